@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty class with no members.
+/// </summary>
+public class Controllable
+{
+
+}

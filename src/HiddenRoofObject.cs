@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker type with no behaviour of its own.
+/// </summary>
+public class HiddenRoofObject : ShipObject {
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public enum TileClaim
+{
+    /// <summary>
+    /// Empty is the zero value, so new tile arrays start as Empty.
+    /// </summary>
+    Empty,
+    Multy,
+    Claimed
+}
