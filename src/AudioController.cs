@@ -15,7 +15,7 @@ public class AudioController : MonoBehaviour
     /// own Start.
     /// </summary>
     public static AudioController instance;
-    [System.NonSerialized] public InputPlayer input;
+    [System.NonSerialized] public InputObject input;
     [Header("FX Mixer Snapshots")]
     public AudioMixer mixer;
     public AudioMixerSnapshot[] noSoundSnapshot;

@@ -189,6 +189,15 @@ public class CargoInventory : MonoBehaviour {
         itemDescriptionText.text = displayItem.ItemDescription;
     }
 
+    /// <summary>
+    /// Opened from a cargo clamp: that clamp's container becomes the current one.
+    /// </summary>
+    public void viewContainerInventory(Container container, ContainerClampObject clamp)
+    {
+        currentContainer = container;
+        updateInventoryList();
+    }
+
     public void ResetProperties()
     {
         currentContainer = null;

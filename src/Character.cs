@@ -739,7 +739,7 @@ public class Character : MonoBehaviour
         }
         if (transform.position.y < -10)
         {
-            this.health.ApplyDamage(new Damage(Vector3.zero, 200, new RaycastHit(), new List<DamageType>() { DamageType.Ap }));
+            this.health.ApplyDamage(new Damage(Vector3.zero, 200, new RaycastHit(), new List<DamageType>() { DamageType.Ap }, 0, null));
         }
     }
 
@@ -1022,7 +1022,7 @@ public class Character : MonoBehaviour
         {
             inDamageZones++;
 
-            health.ApplyDamage(new Damage(Vector3.zero, 35, new RaycastHit(), new List<DamageType>() { DamageType.Ap }));
+            health.ApplyDamage(new Damage(Vector3.zero, 35, new RaycastHit(), new List<DamageType>() { DamageType.Ap }, 0, null));
         }
         if (other.tag == "CharacterPortal")
         {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using EquipmentConstants;
 
 [System.Serializable]
 public class CheckToggle

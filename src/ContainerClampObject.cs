@@ -47,7 +47,7 @@ public class ContainerClampObject : ShipObjectPlaceable
                 ((EjectableContainer)ejectableContainer).SetContainer(clampPos, (this.transform.localRotation.y == 90), this);
                 ejectableContainer.FillInventory(UnityEngine.Random.Range(parentShip.lvl - 2, parentShip.lvl));
 
-                parentShip.containers.Add(container);
+                ((Ship)parentShip).containers.Add(container);
             }
         }
     }
@@ -69,7 +69,7 @@ public class ContainerClampObject : ShipObjectPlaceable
     /// </summary>
     public override void DestroyObject(ref ShipGrid shipGrid, bool updateWalls, bool givePart)
     {
-        parentShip.containers.Remove(container);
+        ((Ship)parentShip).containers.Remove(container);
 
         base.DestroyObject(ref shipGrid, updateWalls, givePart);
     }
@@ -184,7 +184,7 @@ public class ContainerClampObject : ShipObjectPlaceable
   
     public void EjectItem(int itemId)
     {
-        container.EjectItem(itemId, parentShip);
+        container.EjectItem(itemId, (Ship)parentShip);
     }
 
 }

@@ -90,7 +90,7 @@ public class EjectableContainer : Container {
 			// Inherit the ship's velocity before unparenting so the container does not stop dead
 			// behind a moving ship.
 			rigid.velocity = parentClamp.parentShip.rigid.velocity;
-			parentClamp.parentShip.containers.Remove (this);
+			((Ship)parentClamp.parentShip).containers.Remove (this);
 			parentClamp.container = null;
 		}
 		rigid.isKinematic = false;

@@ -96,11 +96,11 @@ public class EncounterController : MonoBehaviour
                 Vector3 gridPos = PlayerData.player.character.transform.position;
                 // World to grid, the inverse of the spawner mapping. Example: x 500 becomes cell
                 // 20, and z -500 becomes cell 20.
-                gridPos.x = Mathf.Round((gridPos.x + 500f) * 0.001f + 20f);
+                gridPos.x = Mathf.Round((gridPos.x - 500f) * 0.001f + 20f);
 
                 gridPos.y = 0;
 
-                gridPos.z = Mathf.Round(40 - (gridPos.z - 500f) * 0.001f - 20f);                
+                gridPos.z = Mathf.Round(40 - (gridPos.z + 500f) * 0.001f - 20f);                
 
                 Vector3 dynamicEncounterPos = GameData.universeData.sectors[PlayerData.SectorID].sectorGrid.GetBlock(gridPos, SceneTile.Type.Encounter, false);
                 if (dynamicEncounterPos != Vector3.zero)

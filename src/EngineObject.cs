@@ -159,7 +159,7 @@ public class EngineObject : ShipObjectPlaceable
 
         if(boostType != BoostType.None)
         {
-            parentShip.hasEngine[(int)boostType]--;
+            ((Ship)parentShip).hasEngine[(int)boostType]--;
         }
     }
 
@@ -169,7 +169,7 @@ public class EngineObject : ShipObjectPlaceable
         {
             input.character.SwitchToItem(-1);
             input.playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.Engine);
-            input.playerUIManager.engineUI.OpenUI(parentShip);
+            input.playerUIManager.engineUI.OpenUI((Ship)parentShip);
         }
         else
         {

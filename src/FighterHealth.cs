@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Rendering;
 
 /// <summary>
-/// Fighter health: reaching 0 hp sends the fighter to land, and while Ready it regenerates 10 hp
+/// Fighter health: reaching 0 hp sends the fighter to land, and while Landed it regenerates 10 hp
 /// per second.
 /// </summary>
 public class FighterHealth : Health
@@ -24,9 +24,9 @@ public class FighterHealth : Health
             fighter.state = Fighter.FighterState.Landing;
         }
 
-        if (fighter.state == Fighter.FighterState.Ready)
+        if (fighter.state == Fighter.FighterState.Landed)
         {
-            // This also adds one frame's regen on every hit while Ready, on top of Update.
+            // This also adds one frame's regen on every hit while Landed, on top of Update.
             hp += 10f * Time.deltaTime;
         }
         hp = Mathf.Clamp(hp, 0, maxHP);
@@ -35,7 +35,7 @@ public class FighterHealth : Health
     {
         base.Update();
 
-        if (fighter.state == Fighter.FighterState.Ready)
+        if (fighter.state == Fighter.FighterState.Landed)
         {
             hp += 10f * Time.deltaTime;
         }

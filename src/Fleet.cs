@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using DG.Tweening;
 using System;
 using System.Xml.Serialization;
 
@@ -312,7 +311,7 @@ public class Fleet
                 if (localPath.Count == 0)
                     if (Vector3.Distance(currentPosition, target) > 100)
                     {
-                        if (localPathFinder[currentStar].FindPath(currentPosition, target, out localPath))
+                        if (localPathFinder[currentStar].FindPath(currentPosition, target, ref localPath))
                         {
                             if (targetSceneObject != null && starDestination == currentStar && targetSceneObject.starID == currentStar)
                             {
@@ -547,7 +546,7 @@ public class Fleet
     {
         if (allShips)
         {
-            for (int i = 0; i < ships.Count; i++)
+            for (int i = ships.Count - 1; i >= 0; i--)
             {
                 ShipPool.instance.SetInPool(ships[i].lvl, ships[i]);
                 // Invokes the ship's despawn callback (Fleet.OnShipDespawn for ships set up by

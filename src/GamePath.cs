@@ -20,41 +20,41 @@ public class GamePath
         switch (type)
         {
             case GenericPaths.LevelData:
-                // Paths are joined with backslashes, which assumes Windows-style separators.
-                return Application.streamingAssetsPath + "\\Levels\\";
+                // Paths are joined with forward slashes, which Windows and other platforms accept.
+                return Application.streamingAssetsPath + "/Levels/";
             case GenericPaths.Savegame:
                 // Creating the parent first keeps both folders in place; CreateDirectory does
                 // nothing when a folder already exists.
-                if (!Directory.Exists(myDocuments + "\\Landinar\\Saves"))
+                if (!Directory.Exists(myDocuments + "/Landinar/Saves"))
                 {
-                    Directory.CreateDirectory(myDocuments + "\\Landinar");
-                    Directory.CreateDirectory(myDocuments + "\\Landinar\\Saves");
+                    Directory.CreateDirectory(myDocuments + "/Landinar");
+                    Directory.CreateDirectory(myDocuments + "/Landinar/Saves");
                 }
-                return myDocuments + "\\Landinar\\Saves\\";
+                return myDocuments + "/Landinar/Saves/";
             case GenericPaths.Settings:
-                if (!Directory.Exists(myDocuments + "\\Landinar"))
+                if (!Directory.Exists(myDocuments + "/Landinar"))
                 {
-                    Directory.CreateDirectory(myDocuments + "\\Landinar");
+                    Directory.CreateDirectory(myDocuments + "/Landinar");
                 }
-                return myDocuments + "\\Landinar\\";
+                return myDocuments + "/Landinar/";
             case GenericPaths.AIShipData:
-                return Application.streamingAssetsPath + "\\AIShips\\";
+                return Application.streamingAssetsPath + "/AIShips/";
             case GenericPaths.PlayerShipData:
-                return Application.streamingAssetsPath + "\\Ships\\";
+                return Application.streamingAssetsPath + "/Ships/";
             case GenericPaths.StationData:
-                return Application.streamingAssetsPath + "\\Stations\\";
+                return Application.streamingAssetsPath + "/Stations/";
             case GenericPaths.EventTrees:
-                return Application.streamingAssetsPath + "\\EventTrees\\";
+                return Application.streamingAssetsPath + "/EventTrees/";
             case GenericPaths.Quests:
-                return Application.streamingAssetsPath + "\\Quests\\";
+                return Application.streamingAssetsPath + "/Quests/";
             case GenericPaths.TemplatesAsset:
                 // TemplatesAsset and TemplatesXML share one folder under Resources in the project
                 // data path.
-                return Application.dataPath + "\\Resources\\Templates\\";
+                return Application.dataPath + "/Resources/Templates/";
             case GenericPaths.TemplatesXML:
-                return Application.dataPath + "\\Resources\\Templates\\";
+                return Application.dataPath + "/Resources/Templates/";
             case GenericPaths.LootTable:
-                return Application.dataPath + "\\Resources\\LootTable\\";
+                return Application.dataPath + "/Resources/LootTable/";
             // Any type without a case here returns an empty string rather than throwing.
             default:
                 return string.Empty;
@@ -70,32 +70,32 @@ public class GamePath
         switch (type)
         {
             case GenericPaths.LevelData:
-                return Application.streamingAssetsPath + "\\Levels\\" + fileName + ".xml";
+                return Application.streamingAssetsPath + "/Levels/" + fileName + ".xml";
             case GenericPaths.Savegame:
-                if (!Directory.Exists(myDocuments + "\\Landinar\\Saves"))
+                if (!Directory.Exists(myDocuments + "/Landinar/Saves"))
                 {
-                    Directory.CreateDirectory(myDocuments + "\\Landinar");
-                    Directory.CreateDirectory(myDocuments + "\\Landinar\\Saves");
+                    Directory.CreateDirectory(myDocuments + "/Landinar");
+                    Directory.CreateDirectory(myDocuments + "/Landinar/Saves");
                 }
-                return myDocuments + "\\Landinar\\Saves\\" + fileName + ".save";
+                return myDocuments + "/Landinar/Saves/" + fileName + ".save";
             case GenericPaths.AIShipData:
-                return Application.streamingAssetsPath + "\\AIShips\\" + fileName + ".xml";
+                return Application.streamingAssetsPath + "/AIShips/" + fileName + ".xml";
             case GenericPaths.Settings:
-                if (!Directory.Exists(myDocuments + "\\Landinar"))
+                if (!Directory.Exists(myDocuments + "/Landinar"))
                 {
-                    Directory.CreateDirectory(myDocuments + "\\Landinar");
+                    Directory.CreateDirectory(myDocuments + "/Landinar");
                 }
-                return myDocuments + "\\Landinar\\" + fileName + ".xml";
+                return myDocuments + "/Landinar/" + fileName + ".xml";
             case GenericPaths.PlayerShipData:
-                return Application.streamingAssetsPath + "\\Ships\\" + fileName + ".xml";
+                return Application.streamingAssetsPath + "/Ships/" + fileName + ".xml";
             case GenericPaths.StationData:
-                return Application.streamingAssetsPath + "\\Stations\\" + fileName + ".xml";
+                return Application.streamingAssetsPath + "/Stations/" + fileName + ".xml";
             case GenericPaths.EventTrees:
-                return Application.streamingAssetsPath + "\\EventTrees\\" + fileName + ".et";
+                return Application.streamingAssetsPath + "/EventTrees/" + fileName + ".et";
             case GenericPaths.Quests:
-                return Application.streamingAssetsPath + "\\Quests\\" + fileName + ".q";
+                return Application.streamingAssetsPath + "/Quests/" + fileName + ".q";
             case GenericPaths.TemplatesXML:
-                return Application.dataPath + "\\Resources\\Templates\\" + fileName + ".xml";
+                return Application.dataPath + "/Resources/Templates/" + fileName + ".xml";
             // LootTable and TemplatesAsset have no file form here and fall through to the empty
             // string.
             default:

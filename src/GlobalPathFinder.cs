@@ -184,7 +184,7 @@ public class GlobalPathFinder
         }
         else
         {
-            Timing.RunCoroutine(FindSectorPath(completePath[index].sector, forward, backward, index, parentObject, highPrio));
+            Timing.RunCoroutine(FindSectorPath(completePath[index].sector, backward, forward, index, parentObject, highPrio));
         }
     }
 

@@ -127,7 +127,7 @@ public class InputAI : InputObject
     {
         currentWaypoint = 0;
 
-        if (path.Count > 0 && path.Count == 0)
+        if (path.Count > 0)
             path.Clear();
     }
 

@@ -6,9 +6,6 @@ using System.Xml.Serialization;
 using System;
 using System.Xml.Schema;
 using Rewired;
-using WelderDynamics;
-using UnityEngine.Networking.NetworkSystem;
-using MeshBaker;
 using UnityEngine.Networking;
 
 [Serializable()]
@@ -143,7 +140,7 @@ public class InputPlayer : InputObject
         {
             ship.Boost(false);
         }
-        if (ship.boostType == EngineObject.BoostType.Blink)
+        if (ship.boostType == EngineObject.BoostType.Normal)
         {
             if (player.GetButton("Turbo"))
             {
@@ -306,7 +303,7 @@ public class InputPlayer : InputObject
 
                     if (ship.shipGrid.weaponGroups[i].active)
                     {
-                        if (ship.shipGrid.weaponGroups[i].weapons[0].weapontype == ShipWeapon.WeaponType.ShipWeaponProjectile)
+                        if (ship.shipGrid.weaponGroups[i].weapons[0].weapontype == WeaponType.Ammo)
                         {
                             ship.FireWeapons(CameraController.mousePos, false);
                             break;
@@ -381,7 +378,7 @@ public class InputPlayer : InputObject
         if (currentMode != ShipMode.Docking && ship.docked)
         {
             ship.UnLockDocking(false);
-            ship.ChangeDockingLight(Color.clear);
+            ship.ChangeDockingLight(Color.clear, false);
         }
         if (currentMode != ShipMode.Combat)
         {
@@ -450,7 +447,7 @@ public class InputPlayer : InputObject
             else
             {
                 currentMode = ShipMode.Default;
-                ship.ChangeDockingLight(Color.clear);
+                ship.ChangeDockingLight(Color.clear, false);
             }
             autoPilot = false;
             ship.inertiaDampeners = true;
@@ -524,7 +521,7 @@ public class InputPlayer : InputObject
                     // the autopilot aims between the next two waypoints instead of at one corner.
                     // For example, waypoints at (0,0,1000) and (1000,0,1000) give a target of
                     // (500,0,1000).
-                    customTargetPos = currentPos / previousWaypointsCount;
+                    customTargetPos = previousWaypointsCount > 0 ? currentPos / previousWaypointsCount : currentResultPos;
 
                     // This flag stops AutoPilot from forcing accelerate off when the next hop is a
                     // transport lane.
@@ -623,7 +620,7 @@ public class InputPlayer : InputObject
                         }
                     }
 
-                    missionTargetPos = currentPos / previousWaypointsCount;
+                    missionTargetPos = previousWaypointsCount > 0 ? currentPos / previousWaypointsCount : currentResultPos;
                 }
                 else
                 {
@@ -1257,7 +1254,7 @@ public class InputPlayer : InputObject
                             if(!ship.docked)
                             {
                                 ship.ChangeDockingLight(Color.red, true);
-                                ship.Dock();
+                                ship.Dock(0);
                             }
                             else
                             {
@@ -1595,8 +1592,8 @@ public class InputPlayer : InputObject
 
         character.CharacterInput = null;
 
-        DontDestroyOnLoad(ship.gameObject);
-        DontDestroyOnLoad(ship.physicsShip.gameObject);
+        UnityEngine.Object.DontDestroyOnLoad(ship.gameObject);
+        UnityEngine.Object.DontDestroyOnLoad(ship.physicsShip.gameObject);
 
         playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.ShipUI);
         character.flashLight.enabled = false;

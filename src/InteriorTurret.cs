@@ -232,7 +232,7 @@ public class InteriorTurret : MonoBehaviour
         // Yaw-only spread of ±randomAngle degrees.
         projectile.transform.eulerAngles += new Vector3(0, Random.Range(-randomAngle, randomAngle), 0);
 
-        StartCoroutine(projectile.ToggleActive());
+        StartCoroutine(projectile.ToggleActive(null, null, Vector3.zero));
 
         return projectile;
 

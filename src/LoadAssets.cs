@@ -850,8 +850,8 @@ public class LoadAssets : MonoBehaviour
     {
         for (int i = 0; i < shipPlaceableObjectTypes.Length; i++)
         {
-            // The Default type has no prefab folder and gets no table.
-            if (shipPlaceableObjectTypes[i] != ShipPlaceableObjectType.Default)
+            // The All type has no prefab folder and gets no table.
+            if (shipPlaceableObjectTypes[i] != ShipPlaceableObjectType.All)
             {
                 Dictionary<int, ShipObjectPlaceable> placeblesObjects = new Dictionary<int, ShipObjectPlaceable>();
                 Assets.shipPlacebleObjects.Add(shipPlaceableObjectTypes[i], placeblesObjects);

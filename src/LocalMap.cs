@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
-using UnityEngine.UI.Windows;
 using EventTreeSystem;
 
 /// <summary>

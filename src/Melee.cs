@@ -111,7 +111,7 @@ public class Melee : CharacterItem {
                 types.Add(DamageType.Ap);
 
                 // apply damage and add blood decal to target
-                health.ApplyDamage(new Damage(hitPosition, dam, rayHit, types ,decalScale));
+                health.ApplyDamage(new Damage(hitPosition, dam, rayHit, types ,decalScale, null));
 
                 parentCharacter.anim.SetTrigger("MeleeHitTarget");
             }

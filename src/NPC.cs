@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using RootMotion.FinalIK;
-using MissionsAndEvents;
 using System.Collections.Generic;
 
 /// <summary>

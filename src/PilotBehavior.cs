@@ -113,7 +113,7 @@ public class PilotBehavior : AiBehavior{
 			for(int i = 0;i<inputAI.ship.shipGrid.rooms.Count;i++){
 				if(inputAI.ship.shipGrid.rooms[i].TypeOfShipObjectExists(Room.shipObjectType.Weapons)){
 					for(int j = 0;j<inputAI.ship.shipGrid.rooms[i].GetFromShipObjects(Room.shipObjectType.Weapons).Count;j++){
-						weapons.Add(inputAI.ship.shipGrid.rooms[i].GetFromShipObjects(Room.shipObjectType.Weapons)[j]);
+						weapons.Add((WeaponObject)inputAI.ship.shipGrid.rooms[i].GetFromShipObjects(Room.shipObjectType.Weapons)[j]);
 					}
 				}
 			}
@@ -173,7 +173,7 @@ public class PilotBehavior : AiBehavior{
 			inputAI.ship.ResetCruiseMode();
 			inputAI.currentMode = InputObject.ShipMode.Combat;
 		}
-		currentSide = AIShipModules.GetReadyWeapons(inputAI.ship, out projectileSpeed,out aimAngle,out maxRange,out minimalRange,dir,distance,ref blackList);
+		currentSide = AIShipModules.GetReadyWeapons(inputAI.ship, ref projectileSpeed,ref aimAngle,ref maxRange,ref minimalRange,dir,distance,ref blackList);
 		timer += Time.deltaTime;
 		// The wanted roll follows the ready gun side only every 6 seconds, which keeps the ship
 		// from flipping between sides each frame.
@@ -275,7 +275,7 @@ public class PilotBehavior : AiBehavior{
 		dir.Normalize();
 		distance = Vector3.Distance(targetPos,inputAI.ship.transform.position);
 		inputAI.currentMode = InputObject.ShipMode.Combat;
-		currentSide = AIShipModules.GetReadyWeapons(inputAI.ship, out projectileSpeed,out aimAngle,out maxRange,out minimalRange,dir,distance,ref blackList);
+		currentSide = AIShipModules.GetReadyWeapons(inputAI.ship, ref projectileSpeed,ref aimAngle,ref maxRange,ref minimalRange,dir,distance,ref blackList);
 		timer += Time.deltaTime;
 		if(timer > 6){
 			timer = 0;
@@ -447,7 +447,7 @@ public class PilotBehavior : AiBehavior{
 			inputAI.currentMode = InputObject.ShipMode.Combat;
 		}
 		
-		currentSide = AIShipModules.GetReadyWeapons(inputAI.ship, out projectileSpeed,out aimAngle ,out maxRange,out minimalRange,dir,distance,ref blackList);
+		currentSide = AIShipModules.GetReadyWeapons(inputAI.ship, ref projectileSpeed,ref aimAngle ,ref maxRange,ref minimalRange,dir,distance,ref blackList);
 		timer += Time.deltaTime;
 		if(timer > 6){
 			timer = 0;

@@ -405,10 +405,10 @@ public class PlayerShipUI : MonoBehaviour
             {
                 weaponGroups[i].gameObject.SetActive(true);
                 // These toggles are display only. Their state is pushed from the ship with
-                // Set(..., false), which does not raise onValueChanged, so the active flag is not
+                // SetIsOnWithoutNotify, which does not raise onValueChanged, so the active flag is not
                 // flipped back.
                 weaponGroups[i].toggle.interactable = false;
-                weaponGroups[i].toggle.Set(currentShip.shipGrid.weaponGroups[i].active, false);
+                weaponGroups[i].toggle.SetIsOnWithoutNotify(currentShip.shipGrid.weaponGroups[i].active);
 
                 for (int j = 0; j < weaponGroups[i].toggleImages.Count; j++)
                 {

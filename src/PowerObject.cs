@@ -52,7 +52,7 @@ public class PowerObject : ShipObjectPlaceable
 		if (this.isPowerCore)
 		{
 			// Cleared before the base call, which may pool or destroy this object.
-			this.parentShip.hasPowerCore = false;
+			((Ship)this.parentShip).hasPowerCore = false;
 		}
 		base.DestroyObject(ref shipGrid, updateWalls, givePart);
 	}

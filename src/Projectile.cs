@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Rewired;
-using Rewired.Demos;
 using UnityEngine;
 public class Projectile : MonoBehaviour
 {

@@ -46,7 +46,7 @@ public class RailgunExtension : ShipObjectPlaceable
 		gridPos -= base.transform.forward;
 		x = (int)Mathf.Round(gridPos.x);
 		z = (int)Mathf.Round(gridPos.z);
-		if (shipGrid.TileIsInBounds((float)x, (float)z) && shipGrid.tiles[x, z].claim != TileClaim.NotClaimed)
+		if (shipGrid.TileIsInBounds((float)x, (float)z) && shipGrid.tiles[x, z].claim != TileClaim.Empty)
 		{
 			var tile = shipGrid.tiles[x, z];
 			for (int i = 0; i < tile.ShipObjects.Count; i++)

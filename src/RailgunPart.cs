@@ -53,7 +53,7 @@ public class RailgunPart : WeaponObject
 		}
 		// The tile directly behind the head must be free, since the end mesh claims it.
 		vector2 -= base.transform.forward;
-		if (ShipBuilder.currentShip.shipGrid.TileIsInBounds((float)((int)Mathf.Round(vector2.x)), (float)((int)Mathf.Round(vector2.z))) && ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].claim != TileClaim.NotClaimed)
+		if (ShipBuilder.currentShip.shipGrid.TileIsInBounds((float)((int)Mathf.Round(vector2.x)), (float)((int)Mathf.Round(vector2.z))) && ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].claim != TileClaim.Empty)
 		{
 			for (int i = 0; i < ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].ShipObjects.Count; i++)
 			{
@@ -75,8 +75,8 @@ public class RailgunPart : WeaponObject
 		// never hold the end claim.
 		if (this.claimed != Vector3.zero)
 		{
-			this.parentShip.shipGrid.tiles[(int)this.claimed.x, (int)this.claimed.z].tileWallsDatas.Remove(this.endPartClaim);
-			this.parentShip.shipGrid.tiles[(int)this.claimed.x, (int)this.claimed.z].UpdateRoof();
+			((Ship)this.parentShip).shipGrid.tiles[(int)this.claimed.x, (int)this.claimed.z].tileWallsDatas.Remove(this.endPartClaim);
+			((Ship)this.parentShip).shipGrid.tiles[(int)this.claimed.x, (int)this.claimed.z].UpdateRoof();
 		}
 		base.DestroyObject(ref shipGrid, updateWalls, givePart);
 	}
@@ -186,11 +186,11 @@ public class RailgunPart : WeaponObject
 		{
 			if (this.claimed != Vector3.zero)
 			{
-				this.parentShip.shipGrid.tiles[(int)this.claimed.x, (int)this.claimed.z].tileWallsDatas.Remove(this.endPartClaim);
-				this.parentShip.shipGrid.tiles[(int)this.claimed.x, (int)this.claimed.z].UpdateRoof();
+				((Ship)this.parentShip).shipGrid.tiles[(int)this.claimed.x, (int)this.claimed.z].tileWallsDatas.Remove(this.endPartClaim);
+				((Ship)this.parentShip).shipGrid.tiles[(int)this.claimed.x, (int)this.claimed.z].UpdateRoof();
 			}
 			this.claimed = this.shipObjectData.gridPosition - base.transform.forward * (float)(1 + this.extentions);
-			this.parentShip.shipGrid.tiles[(int)this.claimed.x, (int)this.claimed.z].AddShipObject(null, this.endPartClaim);
+			((Ship)this.parentShip).shipGrid.tiles[(int)this.claimed.x, (int)this.claimed.z].AddShipObject(null, this.endPartClaim);
 		}
 	}
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Rewired;
-using Rewired.Demos;
 using UnityEngine;
 /// <summary>
 /// A projectile that casts a ray along its path each frame for direct hits and, after armTime,

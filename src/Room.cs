@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-using MeshBaker;
-using MathLib;
 using System.Xml.Serialization;
 
 /// <summary>

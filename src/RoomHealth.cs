@@ -97,7 +97,7 @@ public class RoomHealth : Health
 
     public void SpawnPilots()
     {
-        // The loop tries random tiles until one is Free or Multy; after 10001 attempts it gives up
+        // The loop tries random tiles until one is Empty or Multy; after 10001 attempts it gives up
         // and leaves deadPilots null.
         deadPilots = null;
         int attempt = 0;
@@ -110,7 +110,7 @@ public class RoomHealth : Health
             }
             attempt++;
             int t = Random.Range(0, room.tiles.Count);
-            if (room.tiles[t].claim == TileClaim.Free || room.tiles[t].claim == TileClaim.Multy)
+            if (room.tiles[t].claim == TileClaim.Empty || room.tiles[t].claim == TileClaim.Multy)
             {
                 GameObject ShipDeadPilotGO = PropPool.GetFromPool(MiscPrefabs.DeadPilots);
                 ShipDeadPilotGO.transform.SetParent(transform);

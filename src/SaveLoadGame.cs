@@ -191,7 +191,7 @@ public class SaveLoadGame : MonoBehaviour
     WarpSequence.warpProgress = 0.0f;
     SaveLoadGame.loading = true;
     LoadAssets.somthingIsLoading.Add("Load");
-    if ((UnityEngine.Object) PlayerData.player != (UnityEngine.Object) null)
+    if (PlayerData.player != null)
       PlayerData.player.playerUIManager.Fade(true, string.Empty);
     LoadGame loadGame = new LoadGame();
     loadGame.path = GamePath.GetGenericPath(GenericPaths.Savegame, fileName);
@@ -208,7 +208,7 @@ public class SaveLoadGame : MonoBehaviour
       if (loadui.cancel)
       {
         loadui.cancel = false;
-        if ((UnityEngine.Object) PlayerData.player != (UnityEngine.Object) null)
+        if (PlayerData.player != null)
           PlayerData.player.playerUIManager.Fade(false, string.Empty);
         LoadAssets.somthingIsLoading.Remove("Load");
         SaveLoadGame.loading = false;
@@ -240,9 +240,9 @@ public class SaveLoadGame : MonoBehaviour
     }
     // If no player survived the reset, a spawner prefab is created, and the loop below waits until
     // it has set PlayerData.player.
-    if ((UnityEngine.Object) PlayerData.player == (UnityEngine.Object) null)
+    if (PlayerData.player == null)
       UnityEngine.Object.Instantiate<GameObject>(Assets.editorPrefabs["PlayerSpawner_Load"], this.transform.position, Quaternion.identity);
-    while ((UnityEngine.Object) PlayerData.player == (UnityEngine.Object) null)
+    while (PlayerData.player == null)
       yield return (object) null;
     PlayerData.boostType = loadGame.data.boostType;
     // The character is hidden and unparented while the ship is rebuilt, so it is not carried by or
@@ -273,7 +273,7 @@ public class SaveLoadGame : MonoBehaviour
     this.DeSerializeParts(loadGame.data);
     this.DeSerializeTemplates(loadGame.data);
     CameraController.camPoint.transform.position = (Vector3) loadGame.data.characterCheckpoint;
-    PlayerData.player.character.currentShip = (Transform) null;
+    PlayerData.player.character.currentShip = null;
     PlayerData.characterCheckpoint = (Vector3) loadGame.data.characterCheckpoint;
     PlayerData.characterCheckpointRot = loadGame.data.characterCheckpointRot;
     // A zero position counts as not saved and falls back to the character checkpoint.
@@ -381,7 +381,7 @@ public class SaveLoadGame : MonoBehaviour
       FleetManager.Instance.ReturnAllShipsToPool();
     }
     PatrollFleet.amount = 0;
-    if ((UnityEngine.Object) PlayerData.player != (UnityEngine.Object) null)
+    if (PlayerData.player != null)
     {
       // Crates and clamped containers go back to the pool before the ship is destroyed, so pooled
       // objects are not destroyed with it.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
-using Rewired.Platforms.Custom;
 
 /// <summary>
 /// Save, load and template screen for the ship builder, plus static coroutines that load ships from

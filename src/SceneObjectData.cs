@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using UIEventHandler;
 
 /// <summary>
 /// Shared asset; runtime changes go to local copies so the saved asset is left unchanged.

@@ -308,7 +308,7 @@ public class Sensors : MonoBehaviour
                             target.distance = distance;
                             target.threat = 0;
                             target.inUse = true;
-                            target.name= allSceneObjects[i].gameObject.name;
+                            target.name= allSceneObjects[i].name;
                             target.targetable = allSceneObjects[i].targetable;
                             target.canBeHailed = allSceneObjects[i].canBeHailed;
                         }

@@ -36,7 +36,7 @@ public class Ship : ShipBasic
 
     public bool AddMission(DroneMission mission)
     {
-        if(mission.type == DroneMissionType.COMBAT)
+        if(mission.type == DroneType.defense)
         {
             droneMissions.Add(mission);
             currentMissions++;
@@ -735,7 +735,7 @@ public class Ship : ShipBasic
                     turboFuel = 0;
                 }
             }
-            else if(boostType == EngineObject.BoostType.Thruster)
+            else if(boostType == EngineObject.BoostType.Normal)
             {
                 SetEnginesTurbo(1);
                 boost = true;
@@ -745,7 +745,7 @@ public class Ship : ShipBasic
         {
             if (stop)
             {
-                if(boostType == EngineObject.BoostType.Thruster)
+                if(boostType == EngineObject.BoostType.Normal)
                 {
                     SetEnginesTurbo(0);
                     if (thrust > stats.topSpeed)
@@ -755,7 +755,7 @@ public class Ship : ShipBasic
             }
             else
             {
-                if (boostType == EngineObject.BoostType.Thruster)
+                if (boostType == EngineObject.BoostType.Normal)
                 {
                     thrust = stats.topSpeed;
                 }
@@ -1427,7 +1427,7 @@ public class Ship : ShipBasic
             turboFuel -= turboFuelDepletion * Time.deltaTime;
             if(turboFuel <= 0)
             {
-                if(boostType == EngineObject.BoostType.Thruster)
+                if(boostType == EngineObject.BoostType.Normal)
                     SetEnginesTurbo(0);
             }
         }

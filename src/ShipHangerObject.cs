@@ -35,7 +35,7 @@ public class ShipHangerObject : ShipObjectPlaceable
 		// The U key toggles launching a docked fighter or recalling one that is out.
 		if (Input.GetKeyDown(KeyCode.U))
 		{
-			if (this.fighter.state == Fighter.FighterState.Docked)
+			if (this.fighter.state == Fighter.FighterState.Landed)
 			{
 				this.Launch();
 			}

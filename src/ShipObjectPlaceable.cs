@@ -563,7 +563,7 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 		{
 			((Ship)parentShip).usedCombatSlots -= (int)level;
 		}
-		Vector3 vector = shipObjectData.gridPosition * 3;
+		Vector3 vector = (Vector3)shipObjectData.gridPosition * 3;
 		TileWallsData[,] array = GenericCopier<TileWallsData[,]>.DeepCopy(replaceWallsData);
 		int num = (int)base.transform.eulerAngles.y;
 		// Flipped parts at 0 or 180 degrees are turned into a mirrored 270 or 90, matching the

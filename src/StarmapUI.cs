@@ -156,6 +156,11 @@ public class StarmapUI : MonoBehaviour
 
     public void setWaypoint(int id)
     {
+        Destination dest = new Destination();
+        dest.destinationSector = id;
+        dest.hasDestination = true;
+
+        PlayerData.customDestination.GetPath(dest, PlayerData.SectorID, PlayerData.player.character);
     }
 
     public Text starNameText;

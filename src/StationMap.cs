@@ -196,7 +196,7 @@ public class StationMap : MonoBehaviour {
         newDestination.destination.y = 100;
         RaycastHit hit;
         // If the ray hits nothing, no destination is set.
-        if(Physics.Raycast(newDestination.destination, Vector3.down, out hit, 200)){
+        if(Physics.Raycast(newDestination.destination + selectedStation.position, Vector3.down, out hit, 200)){
             newDestination.destination.y = hit.point.y;
             newDestination.hasDestination = true;
             newDestination.inStation = true;

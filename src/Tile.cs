@@ -267,7 +267,7 @@ public class Tile
                 ShipObjects[i] = null;
                 continue;
             }
-            ShipObjects[i].shipObject.DestroyObject(ref ParentGrid, false);
+            ShipObjects[i].shipObject.DestroyObject(ref ParentGrid, false, false);
         }
         ShipObjects.Clear();
     }
@@ -529,7 +529,7 @@ public class Tile
         }
         else if (walls[index] != null && walls[index].shipObject.gameObject != null || (walls[index] != null && walls[index].shipObject.gameObject != null && wallsData[index]))
         {
-            walls[index].shipObject.DestroyObject(ref ParentGrid, false);
+            walls[index].shipObject.DestroyObject(ref ParentGrid, false, false);
             walls[index] = null;
         }
 
@@ -548,7 +548,7 @@ public class Tile
         if (claim == TileClaim.Empty && roomNumber == 0 && IsOfSameRoom(GridPos.x + diag.x, GridPos.z) && IsOfSameRoom(GridPos.x, GridPos.z + diag.z) && CanFitLargeCorner((int)GridPos.x, (int)GridPos.z, rot) && !cornerData[index - 4]) {
 
             if (walls[index] != null && walls[index].shipObject.gameObject != null && walls[index].objectRoomType != ShipRoomObjectType.LargeCorners) {
-                walls[index].shipObject.DestroyObject(ref ParentGrid,false);
+                walls[index].shipObject.DestroyObject(ref ParentGrid,false,false);
                 walls[index] = null;
             }
             if (walls[index] == null || walls[index].shipObject.gameObject == null) {
@@ -585,7 +585,7 @@ public class Tile
         {
             // Unlike walls, corners that are no longer needed are destroyed with true as the
             // second argument.
-            walls[index].shipObject.DestroyObject(ref ParentGrid,true);
+            walls[index].shipObject.DestroyObject(ref ParentGrid,true,false);
             walls[index] = null;
 
         }
@@ -913,7 +913,7 @@ public class Tile
         {
             if (walls[i] != null && walls[i].shipObject.gameObject != null)
             {
-                walls[i].shipObject.DestroyObject(ref ParentGrid,false);
+                walls[i].shipObject.DestroyObject(ref ParentGrid,false,false);
             }
             // index always equals i, so every slot is set to null whether or not it held a live
             // object.
@@ -957,7 +957,7 @@ public class Tile
             }
             for (var i = 0; i < walls.Length; i++) {
                 if (walls[i] != null && walls[i].shipObject != null) {
-                    walls[i].shipObject.DestroyObject(ref ParentGrid,false);
+                    walls[i].shipObject.DestroyObject(ref ParentGrid,false,false);
                 }
                 walls[i] = null;
             }

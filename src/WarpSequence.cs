@@ -79,9 +79,9 @@ public class WarpSequence : MonoBehaviour
         yield return new WaitForSeconds(3.0f);
         warpWind.Play();
 
-        FleetManager.Instance.OnPlayerWarp();
         if(FleetManager.Instance != null)
         {
+            FleetManager.Instance.OnPlayerWarp();
             // Waits frame by frame while fleets spawn. The elapsed time is taken from delayTimer,
             // which shortens the later wait in the warp scene.
             while (FleetManager.Instance.fleetsSpawning())
@@ -192,6 +192,7 @@ public class WarpSequence : MonoBehaviour
 
         Debug.Log("warp 4");
         yield return new WaitForSeconds(delayTimer);
+        delayTimer = 7.0f;
 
         Debug.Log("warp 5");
         loadNextSceneOperation = SceneManager.LoadSceneAsync(destinationScene, LoadSceneMode.Single);

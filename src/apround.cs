@@ -86,7 +86,7 @@ public class APRound : Projectile {
                 if (lastHitRoom == null)
                 {
                     Impact(SurfaceType.Armor, hit);                  
-                    StartCoroutine(ToggleActive(null, hit.transform));
+                    StartCoroutine(ToggleActive(null, hit.transform, Vector3.zero));
                 }
                 else
                 {
@@ -95,7 +95,7 @@ public class APRound : Projectile {
                     // rest of the time.
                     if (lastHitRoom.hp > 0 || Random.Range(0, 10) <= 3)
                     {
-                        StartCoroutine(ToggleActive(null, hit.transform));
+                        StartCoroutine(ToggleActive(null, hit.transform, Vector3.zero));
                     }
                 }
 
@@ -110,7 +110,7 @@ public class APRound : Projectile {
         currentLifeTime += Time.deltaTime;
         if (currentLifeTime > lifeTime)
         {
-            StartCoroutine(ToggleActive());
+            StartCoroutine(ToggleActive(null, null, Vector3.zero));
         }
     }
 }

@@ -50,7 +50,7 @@ namespace EventTreeSystem
             {
                 if (trigger != null)
                 {
-                    Destroy(trigger.gameObject);
+                    Object.Destroy(trigger.gameObject);
                     blockActivate = false;
                     isActive = false;
                 }
@@ -75,7 +75,7 @@ namespace EventTreeSystem
 
         void Trigger()
         {
-            trigger = Instantiate(prefab, position, Quaternion.identity).GetComponent<Trigger>();
+            trigger = Object.Instantiate(prefab, position, Quaternion.identity).GetComponent<Trigger>();
             trigger.SetTrigger(isSphere, isShipTrigger, radius, bounds, OnTriggerFunc);
 
             if (isWayPoint)

@@ -34,7 +34,7 @@ namespace EventTreeSystem
 
                 // selectedObjectiveID is an ID, not a position, so it is mapped to the index in
                 // the objectives array first.
-                int objectiveIndex = EventTreeSystem.StringToID.NameAndIDMatchIndex(GameData.quests[selectedQuestID].objectiveNames, selectedObjectiveID);
+                int objectiveIndex = StringToID.NameAndIDMatchIndex(GameData.quests[selectedQuestID].objectiveNames, selectedObjectiveID);
                 // Unload is called on any destination already on this objective before it is
                 // replaced, so the old node stops waiting for arrival.
                 if (GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion != null)
@@ -97,7 +97,7 @@ namespace EventTreeSystem
             if (Application.isPlaying && !blockActivate)
             {
                 isActive = true;
-                int objectiveIndex = EventTreeSystem.StringToID.NameAndIDMatchIndex(GameData.quests[selectedQuestID].objectiveNames, selectedObjectiveID);
+                int objectiveIndex = StringToID.NameAndIDMatchIndex(GameData.quests[selectedQuestID].objectiveNames, selectedObjectiveID);
                 if (GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion != null)
                 {
                     if (GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion.unload != null)
@@ -219,7 +219,7 @@ namespace EventTreeSystem
                 {
                     // The objective index is only looked up when a destination exists. Without
                     // one, the destination already on the objective is kept.
-                    int objectiveIndex = EventTreeSystem.StringToID.NameAndIDMatchIndex(GameData.quests[selectedQuestID].objectiveNames, selectedObjectiveID);
+                    int objectiveIndex = StringToID.NameAndIDMatchIndex(GameData.quests[selectedQuestID].objectiveNames, selectedObjectiveID);
                     if (GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion != null)
                     {
                         if (GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion.unload != null)
@@ -266,7 +266,7 @@ namespace EventTreeSystem
             {
                 isActive = true;
 
-                int objectiveIndex = EventTreeSystem.StringToID.NameAndIDMatchIndex(GameData.quests[selectedQuestID].objectiveNames, selectedObjectiveID);
+                int objectiveIndex = StringToID.NameAndIDMatchIndex(GameData.quests[selectedQuestID].objectiveNames, selectedObjectiveID);
                 // Callbacks are attached before the old destination is unloaded, and the new one
                 // replaces it after.
                 destiantion.onDestinationReached = DestinationReached;

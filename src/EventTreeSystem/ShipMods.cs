@@ -132,6 +132,7 @@ namespace EventTreeSystem
     [Serializable]
     public class AdjustShipInventory : ShipMods
     {
+        [System.Xml.Serialization.XmlType("ShipInventoryOptions")]
         public enum Options { Take, Give};
         public Options options = Options.Take;
 

@@ -1,8 +1,3 @@
-using CoE.AI;
-using CoE.Control;
-using CoE.Ships;
-using CoE.StarSystem;
-using CoE.Tradelanes;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -18,6 +13,7 @@ namespace EventTreeSystem
     public class SpawnInteractableShip : EventTreeTrigger
     {
         [Serializable]
+        [System.Xml.Serialization.XmlType("InteractableFleetDestination")]
         public class FleetDestination
         {
             /// <summary>
@@ -152,6 +148,7 @@ namespace EventTreeSystem
             }
         }
 
+        [System.Xml.Serialization.XmlType("InteractableFleetSaveData")]
         public class FleetSaveData : EventTreePart.SaveData
         {
             public int currentDest;
@@ -287,7 +284,7 @@ namespace EventTreeSystem
         {
             if (currentShip != null)
             {
-                CoE.PooledGameObject.CratePool.SpawnCrates(currentShip.transform.position, 1, itemID);
+                CratePool.SpawnCrates(currentShip.transform.position, 1, itemID);
             }
         }
 

@@ -14,6 +14,7 @@ namespace EventTreeSystem
         private int objectIndex;
         public int starIndex =  -1;
         public Vector3 pos;
+        [System.Xml.Serialization.XmlType("SpawnObjectType")]
         public enum Type { Crate, Container, Prefab }
         public Type type = Type.Prefab;
         public List<int> crateIds = new List<int>();

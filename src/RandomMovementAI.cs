@@ -1,0 +1,104 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Base for bots that wander a box-shaped area on the XZ plane and keep out of dead zones. The
+/// probes ahead, right and left sit lookAhead units from the bot; a subclass steers by asking
+/// whether those points are still allowed.
+/// </summary>
+public class RandomMovementAI : MonoBehaviour
+{
+    /// <summary>
+    /// Centre of the area; the bot's start position when left empty.
+    /// </summary>
+    public Transform area;
+    public Vector3 areaSize = new Vector3(10, 0, 10);
+    public List<Transform> deadZones = new List<Transform>();
+    public float deadZoneRadius = 2f;
+    public float lookAhead = 1f;
+
+    private Vector3 startPos;
+    private bool hasStartPos;
+
+    protected Vector3 ahead
+    {
+        get { return transform.position + transform.forward * lookAhead; }
+    }
+
+    protected Vector3 right
+    {
+        get { return transform.position + (transform.forward + transform.right).normalized * lookAhead; }
+    }
+
+    protected Vector3 left
+    {
+        get { return transform.position + (transform.forward - transform.right).normalized * lookAhead; }
+    }
+
+    protected Vector3 AreaCenter
+    {
+        get
+        {
+            if (area != null)
+            {
+                return area.position;
+            }
+            if (!hasStartPos)
+            {
+                startPos = transform.position;
+                hasStartPos = true;
+            }
+            return startPos;
+        }
+    }
+
+    protected bool canGo()
+    {
+        return notOutOfBounds(ahead) && notInDeadZone(ahead);
+    }
+
+    protected bool notOutOfBounds(Vector3 point)
+    {
+        Vector3 offset = point - AreaCenter;
+        return Mathf.Abs(offset.x) <= areaSize.x / 2f && Mathf.Abs(offset.z) <= areaSize.z / 2f;
+    }
+
+    protected bool notInDeadZone(Vector3 point)
+    {
+        for (int i = 0; i < deadZones.Count; i++)
+        {
+            if (deadZones[i] == null)
+            {
+                continue;
+            }
+
+            Vector3 offset = point - deadZones[i].position;
+            offset.y = 0;
+
+            if (offset.magnitude < deadZoneRadius)
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Turns the bot about Y to face the middle of its area, the heading that leads back inside when
+    /// turning on the spot got it nowhere.
+    /// </summary>
+    protected void reset()
+    {
+        Vector3 dir = AreaCenter - transform.position;
+        dir.y = 0;
+
+        if (dir.sqrMagnitude > 0.0001f)
+        {
+            transform.rotation = Quaternion.LookRotation(dir);
+        }
+        else
+        {
+            transform.rotation = Quaternion.identity;
+        }
+    }
+}

@@ -1,0 +1,31 @@
+// Stand-in for the engine's MonoBehaviour (UnityEngine): coroutines, Invoke and print on top of Behaviour.
+using System.Collections;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, null);
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            object result = Messages.Invoke(this, methodName, value, true, out bool found);
+            if (!found) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+            return result is IEnumerator e ? Coroutines.Start(this, e, methodName) : null;
+        }
+        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, c => c == routine);
+        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, c => c.Root == routine);
+        public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.MethodName == methodName);
+        public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
+
+        public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, -1f);
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => Invokes.Add(this, methodName, time, repeatRate);
+        public void CancelInvoke() => Invokes.Cancel(this, null);
+        public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
+        public bool IsInvoking() => Invokes.Any(this, null);
+        public bool IsInvoking(string methodName) => Invokes.Any(this, methodName);
+
+        public static void print(object message) => Debug.Log(message);
+    }
+}
