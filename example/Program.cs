@@ -1,23 +1,37 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
 using UnityEngine;
 
 /// <summary>
-/// The start: does the host's part and runs the stand-in's frame loop for the given number of
-/// frames, printing the engine log.
+/// The start: builds the boot scene and runs frames until the game quits or the frame count given
+/// on the command line (default 600) runs out, printing the engine log as it grows. Frames are
+/// paced at 60 a second, as the engine's are, so the game's worker threads get the time they would.
 /// </summary>
-public static class Program
+static class Program
 {
-    public static void Main(string[] args)
+    static int Main(string[] args)
     {
         int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
+        TextWriter output = Console.Out;
+        // The engine log is printed below, once, with its frame number.
+        Console.SetOut(TextWriter.Null);
+
+        BootScenes.Start();
         int printed = 0;
-        for (int i = 0; i < frames && !Host.QuitRequested; i++)
+        Stopwatch clock = Stopwatch.StartNew();
+        while (Host.Frame < frames && !Host.QuitRequested)
         {
             Host.Step();
             for (; printed < Host.Log.Count; printed++)
             {
-                Console.WriteLine(Host.Log[printed]);
+                output.WriteLine("[" + Host.Frame + "] " + Host.Log[printed]);
             }
+            long ahead = Host.Frame * 1000L / 60 - clock.ElapsedMilliseconds;
+            if (ahead > 0) Thread.Sleep((int)ahead);
         }
+        output.WriteLine(Host.QuitRequested ? "Quit after " + Host.Frame + " frames." : "Stopped after " + Host.Frame + " frames.");
+        return 0;
     }
 }

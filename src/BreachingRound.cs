@@ -81,7 +81,7 @@ public class BreachingRound : APRound
 
 				if(lastHitRoom == null)
 				{
-					Impact(SurfaceType.Armor, allHits[0]);
+					Impact(SurfaceType.Armor, allHits[i]);
 				}
 				else
 				{

@@ -44,7 +44,7 @@ public class ContainerClampObject : ShipObjectPlaceable
             {
                 container = ejectableContainer;
 
-                ((EjectableContainer)ejectableContainer).SetContainer(clampPos, (this.transform.localRotation.y == 90), this);
+                ((EjectableContainer)ejectableContainer).SetContainer(clampPos, (Mathf.RoundToInt(this.transform.localEulerAngles.y) == 90), this);
                 ejectableContainer.FillInventory(UnityEngine.Random.Range(parentShip.lvl - 2, parentShip.lvl));
 
                 ((Ship)parentShip).containers.Add(container);
@@ -101,7 +101,7 @@ public class ContainerClampObject : ShipObjectPlaceable
         {
             // A fixed clamp is expected to hold a container here; its items are ejected one by
             // one.
-            for (int i = 0; i < container.inventory.Count; i++)
+            for (int i = container.inventory.Count - 1; i >= 0; i--)
             {
                 EjectItem(container.inventory[i]);
             }

@@ -153,6 +153,7 @@ public class CratePool : MonoBehaviour
         if (removeFromList)
             instance.containersInScene.Remove(con.persistendID);
 
+        con.inventory.Clear();
         con.indicator.enabled = true;
         con.rigid.isKinematic = false;
         con.transform.SetParent(this.transform);

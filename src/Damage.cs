@@ -103,8 +103,7 @@ public class Damage
     }
 
     /// <summary>
-    /// Stuns only living Flesh or Armor targets and adds no damage. The time argument is not used:
-    /// the stun length is always 7.
+    /// Stuns only living Flesh or Armor targets for time seconds and adds no damage.
     /// </summary>
     private int Stun(SurfaceType surfaceType, Health health, float time)
     {
@@ -116,7 +115,7 @@ public class Damage
                 {
                     return 0;
                 }
-                health.Stun(this.point, 7f);
+                health.Stun(this.point, time);
                 return 0;
             default:
                 return 0;

@@ -40,7 +40,7 @@ public class DroneHealth : MonoBehaviour
     {
         if (parentDrone.type != DroneType.repairBay)
         {
-            if (health <= 0)
+            if (health <= 0 && !broken)
             {
                 broken = true;
                 if (parentDrone.home.ship.shipHealth.isPlayerShip)

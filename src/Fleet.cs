@@ -550,8 +550,8 @@ public class Fleet
             {
                 ShipPool.instance.SetInPool(ships[i].lvl, ships[i]);
                 // Invokes the ship's despawn callback (Fleet.OnShipDespawn for ships set up by
-                // OnShipComplete), which removes the ship from ships, so the list shrinks while
-                // this loop runs.
+                // OnShipComplete), which removes the ship from ships, so the loop runs from the
+                // end.
                 ships[i].shipHealth.onShipDespawn(ships[i]);
             }
         }

@@ -109,6 +109,7 @@ public class GameData
         activeWaitsForCondition.Clear();
         eventTreeTriggerSystem.Clear();
         quests.Clear();
+        questNames.Clear();
 
         // Only NPCs already indexed in npcIDs are reset, so UpdateNameIndexes must have run first.
         foreach (KeyValuePair<float, NPCScriptableObject> npc in npcIDs)
@@ -193,6 +194,7 @@ public class GameData
         {
             starNames.Add(new StringToID(j, universeData.sectors[j].id + "_" + universeData.sectors[j].sectorName));
             universeData.sectors[j].stationNames.Clear();
+            universeData.sectors[j].gateNames.Clear();
             // Sectors and their scene objects are reset before their names are collected.
             universeData.sectors[j].Reset();
             for (int i = 0; i < universeData.sectors[j].GetSceneObject(SceneObject.Types.All).Count; i++)
@@ -202,7 +204,6 @@ public class GameData
             //=======================================================================================================Gates
             for (int i = 0; i < universeData.sectors[j].GetSceneObject(SceneObject.Types.Gates).Count; i++)
             {
-                // gateNames is not cleared here, so each call appends the gate names again.
                 universeData.sectors[j].gateNames.Add(new StringToID(universeData.sectors[j].GetSceneObject(SceneObject.Types.Gates)[i].persistentID, universeData.sectors[j].GetSceneObject(SceneObject.Types.Gates)[i].name));
             }
             //=================================================================================================================Station
@@ -321,8 +322,8 @@ public class GameData
     public static void UpdateConditionNameIndexes()
     {
         // Keys -3, -2 and 0 hold the ranks; -1 is unused, and 1 to 14 follow in order.
-        intConditions.Add(-3, new EventTreeSystem.EventTree.IntCondition("Ship Rank", "Generic", 0));
-        intConditions.Add(-2, new EventTreeSystem.EventTree.IntCondition("Offensive Rank", "Generic", 0));
+        intConditions.Add(-3, new EventTreeSystem.EventTree.IntCondition("Ship Rank", "Generic", -3));
+        intConditions.Add(-2, new EventTreeSystem.EventTree.IntCondition("Offensive Rank", "Generic", -2));
         intConditions.Add(0, new EventTreeSystem.EventTree.IntCondition("Defensive Rank", "Generic", 0));
         intConditions.Add(1, new EventTreeSystem.EventTree.IntCondition("Money", "Generic", 1));
         intConditions.Add(2, new EventTreeSystem.EventTree.IntCondition("Total Jobs Completed", "Generic", 2));

@@ -177,8 +177,7 @@ public class GraphicOptionsMenu : MonoBehaviour
     }
 
     public void SetRenderSacle(float value) {
-        // The int cast truncates, so fractional slider values such as 0.75 are stored as 0.
-        options.renderScale = (int)value;
+        options.renderScale = value;
         // Slider value is a fraction shown as percent, e.g. 0.75 shows "75 %".
         renderScaleText.text = Mathf.Round(value * 100) + " %";
         save.interactable = true;

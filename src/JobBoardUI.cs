@@ -104,7 +104,7 @@ public class JobBoardUI : MonoBehaviour
       {
         toggles[a].gameObject.SetActive(true);
         // Difficulty is shown starting from 1, so a difficulty of 0 reads as "[R: 1]".
-        toggles[a].jobName.text = "[R: " + (jobs[a].difficulty + 1) + "] " + jobs[a].quest.name;
+        toggles[a].jobName.text = "[R: " + (jobs[a].difficulty + 1) + "] " + jobs[a].quest.Name;
         toggles[a].jobReward.text = jobs[a].reward.ToString();
       }
       else
@@ -139,8 +139,8 @@ public class JobBoardUI : MonoBehaviour
         }
 
         //Active UI
-        jobName.text = jobs[selectedJob].quest.name;
-        jobDescription.text = jobs[selectedJob].quest.discription;
+        jobName.text = jobs[selectedJob].quest.Name;
+        jobDescription.text = jobs[selectedJob].quest.Discription;
         jobLocationSector.text = GameData.universeData.sectors[jobs[selectedJob].sector].sectorName;
         jobLocationGrid.text = jobs[selectedJob].gridLocation;
         jobReward.text = jobs[selectedJob].reward.ToString();

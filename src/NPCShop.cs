@@ -128,6 +128,19 @@ public class NPCShop : NPC {
         {
             inputPlayer = (InputPlayer)input;
 
+            // Runs even for players who have no ship, and before the switch below, because the
+            // screen reads its trader as soon as it is shown.
+            switch (type)
+            {
+                case ShopType.wholesale:
+                    input.playerUIManager.shopUI.npcTrader = this;
+                    input.playerUIManager.shopUI.updateInventoryList();
+                    break;
+                case ShopType.utility:
+                    input.playerUIManager.utilityShopUI.updateItemList(this);
+                    break;
+            }
+
             if (inputPlayer.ownedShip)
             {
                 if (!inShop)
@@ -157,16 +170,6 @@ public class NPCShop : NPC {
             else
             {
                 Warning.warnPlayer("You do not own a ship (yet)!");
-            }
-            // Runs even for players who have no ship.
-            switch (type)
-            {
-                case ShopType.wholesale:
-                    input.playerUIManager.shopUI.npcTrader = this;
-                    input.playerUIManager.shopUI.updateInventoryList();
-                    break;
-                case ShopType.utility:
-                    break;
             }
         }
     }

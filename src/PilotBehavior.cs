@@ -351,7 +351,7 @@ public class PilotBehavior : AiBehavior{
 		}
 		if(stateTimer > stateTimerRandom){
 			stateTimerRandom = Random.Range(20,30);
-			inputAI.ship.Boost(false);
+			inputAI.ship.Boost(true);
 			turbo = false;
 			stateTimer = 0;
 			state = PilotState.Engaging;

@@ -336,9 +336,7 @@ public class PlayerData
             // GameData.quests.
             EventTreeSystem.Quest quest = GameData.quests[questID].Clone(); ;
             quest.GetObjective(objectiveID).isActive = true;
-            // The quest is stored under persistentID but looked up by questID. If the two differ,
-            // later calls treat the quest as inactive.
-            activeQuests.Add(quest.persistentID, quest);
+            activeQuests.Add(questID, quest);
             if (Journal.TrackedQuest == null)
             {
                 Journal.TrackedQuest = quest;
@@ -352,6 +350,14 @@ public class PlayerData
             // A repeat activation still activates the requested objective on the running quest.
             ModifyObjective(EventTreeSystem.Quest.ModifyObjective.Active, questID, objectiveID);
         }
+    }
+
+    /// <summary>
+    /// The player's copy of a quest once it is active, else its definition in GameData.quests.
+    /// </summary>
+    public static Quest GetQuest(int questID)
+    {
+        return activeQuests.ContainsKey(questID) ? activeQuests[questID] : GameData.quests[questID];
     }
 
     public static void CompleteQuest(int questID)
@@ -406,8 +412,6 @@ public class PlayerData
             ActivateQuest(questID, objectiveID);
         }
 
-        // This check is repeated because the activation above can store the quest under a
-        // different key.
         if (activeQuests.ContainsKey(questID))
         {
             EventTreeSystem.Quest.QuestObjective obj = activeQuests[questID].GetObjective(objectiveID);

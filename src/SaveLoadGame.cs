@@ -56,9 +56,8 @@ public class SaveLoadGame : MonoBehaviour
       }
       this.firstLoad = false;
     }
-    // This starts a coroutine that keeps running, so the renames below happen before the new
-    // AutoSave_1 has finished writing.
-    this.Save("AutoSave_1");
+    // The older saves are moved down first; the new AutoSave_1 is written only after that, at the
+    // end, so no rename can take a half-written file.
     if (!string.IsNullOrEmpty(this.autoSaveFiles[0]))
     {
       if (!string.IsNullOrEmpty(this.autoSaveFiles[1]))
@@ -90,6 +89,7 @@ public class SaveLoadGame : MonoBehaviour
     // From here on slot 0 always holds the fixed AutoSave_1 path, so the next rotation moves it
     // down even if the folder was never rescanned.
     this.autoSaveFiles[0] = GamePath.GetGenericPath(GenericPaths.Savegame) + "AutoSave_1.save";
+    this.Save("AutoSave_1");
   }
 
   /// <summary>

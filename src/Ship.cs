@@ -603,7 +603,7 @@ public class Ship : ShipBasic
                 infCounter++;
 
                 int num = UnityEngine.Random.Range(0, shipGrid.rooms.Count);
-                if (shipGrid.rooms[num].roomHealth.deadPilots.hasKeyFragment == false)
+                if (shipGrid.rooms[num].roomHealth.deadPilots != null && shipGrid.rooms[num].roomHealth.deadPilots.hasKeyFragment == false)
                 {
                     shipGrid.rooms[num].roomHealth.deadPilots.hasKeyFragment = true;
                     holdCount++;

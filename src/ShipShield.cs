@@ -80,6 +80,9 @@ public class ShipShield : Health
     {
         shieldObjectAmount = 0;
         maxHP = 0;
+        rechargeSpeed = 0;
+        shieldBoostHeatGeneration = 0;
+        shieldBoostEffect = 0;
         for (int i = 0; i < parentShip.shipGrid.rooms.Count; i++)
         {
             if (parentShip.shipGrid.rooms[i].TypeOfShipObjectExists(Room.shipObjectType.Shields))
@@ -89,8 +92,6 @@ public class ShipShield : Health
                     shieldObjectAmount++;
                     ShieldObject obj = (parentShip.shipGrid.rooms[i].GetFromShipObjects(Room.shipObjectType.Shields)[j] as ShieldObject);
                     maxHP += obj.addedHP;
-                    // rechargeSpeed, boost heat and boost effect accumulate onto existing values
-                    // here, but Update rebuilds rechargeSpeed from zero every frame.
                     rechargeSpeed += obj.rechargeSpeed;
                     shieldBoostHeatGeneration += obj.regenerationBoostHeatCost;
                     shieldBoostEffect += obj.regenerationBoostEffect;

@@ -254,7 +254,7 @@ public class WeaponObject : ShipObjectPlaceable {
         newRot = Quaternion.Euler(rot);
 
         //Aim the gun towards the shooting direction the player wanted
-        gunPivot.transform.localRotation = Quaternion.RotateTowards(gunPivot.rotation, newRot, Time.deltaTime * aimSpeed);
+        gunPivot.transform.rotation = Quaternion.RotateTowards(gunPivot.rotation, newRot, Time.deltaTime * aimSpeed);
     }
 
     public override void Init(bool switchLayer)

@@ -89,10 +89,10 @@ public class XmlParser {
             xs = xmlSerializers[pObject.GetType()];
         } else {
             List<Type> types = new List<Type>();
-            // Extra known types are every class in the "EventTreeSystem" namespace plus every type
+            // Extra known types are every public class in the "EventTreeSystem" namespace plus every type
             // assignable to the root type (the root itself included). This lets derived objects be
             // written without attributes on the base class.
-            Type[] typesFirstPass = Assembly.GetExecutingAssembly().GetTypes().Where(type => type.IsClass == true && type.Namespace == "EventTreeSystem").ToArray();
+            Type[] typesFirstPass = Assembly.GetExecutingAssembly().GetTypes().Where(type => type.IsClass == true && type.IsVisible && type.Namespace == "EventTreeSystem").ToArray();
             for(int i = 0; i < typesFirstPass.Length; i++) if(types.Contains(typesFirstPass[i]) == false) types.Add(typesFirstPass[i]);
             foreach (Type t in Assembly.GetExecutingAssembly().GetTypes()) if(pObject.GetType().IsAssignableFrom(t) == true && types.Contains(t) == false) { types.Add(t); }
             xs = new XmlSerializer(pObject.GetType(), types.ToArray());
@@ -116,7 +116,7 @@ public class XmlParser {
         // far more than the cached path.
         if(aSync == true) {
             List<Type> types = new List<Type>();
-            Type[] typesFirstPass = Assembly.GetExecutingAssembly().GetTypes().Where(type => type.IsClass == true && type.Namespace == "EventTreeSystem").ToArray();
+            Type[] typesFirstPass = Assembly.GetExecutingAssembly().GetTypes().Where(type => type.IsClass == true && type.IsVisible && type.Namespace == "EventTreeSystem").ToArray();
             for(int i = 0; i < typesFirstPass.Length; i++) if(types.Contains(typesFirstPass[i]) == false) types.Add(typesFirstPass[i]);
             foreach (Type t in Assembly.GetExecutingAssembly().GetTypes()) if(pObject.GetType().IsAssignableFrom(t) == true && types.Contains(t) == false) { types.Add(t); }
             xs = new XmlSerializer(pObject.GetType(), types.ToArray());
@@ -125,7 +125,7 @@ public class XmlParser {
                 xs = xmlSerializers[pObject.GetType()];
             } else {
                 List<Type> types = new List<Type>();
-                Type[] typesFirstPass = Assembly.GetExecutingAssembly().GetTypes().Where(type => type.IsClass == true && type.Namespace == "EventTreeSystem").ToArray();
+                Type[] typesFirstPass = Assembly.GetExecutingAssembly().GetTypes().Where(type => type.IsClass == true && type.IsVisible && type.Namespace == "EventTreeSystem").ToArray();
                 for(int i = 0; i < typesFirstPass.Length; i++) if(types.Contains(typesFirstPass[i]) == false) types.Add(typesFirstPass[i]);
                 foreach (Type t in Assembly.GetExecutingAssembly().GetTypes()) if(pObject.GetType().IsAssignableFrom(t) == true && types.Contains(t) == false) { types.Add(t); }
                  xs = new XmlSerializer(pObject.GetType(), types.ToArray());

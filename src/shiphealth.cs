@@ -91,7 +91,7 @@ public class ShipHealth : Health
         if (isPlayerShip)
             CameraController.AddShakeTrauma(damage.shakeTrauma);
 
-        if (ship.shield.isActive)
+        if (ship.shield.isActive && damage.projectile != null)
         {
             Debug.Log(damage.projectile.name);
         }

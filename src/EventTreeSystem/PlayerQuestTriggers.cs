@@ -37,10 +37,10 @@ namespace EventTreeSystem
                 int objectiveIndex = StringToID.NameAndIDMatchIndex(GameData.quests[selectedQuestID].objectiveNames, selectedObjectiveID);
                 // Unload is called on any destination already on this objective before it is
                 // replaced, so the old node stops waiting for arrival.
-                if (GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion != null)
+                if (PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion != null)
                 {
-                    if (GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion.unload != null)
-                        GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion.unload();
+                    if (PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion.unload != null)
+                        PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion.unload();
                 }
 
                 // Without a destination, isActive stays false, so a stray reach callback is
@@ -50,7 +50,7 @@ namespace EventTreeSystem
                     destiantion.unload = UnloadD;
                     destiantion.onDestinationReached = DestinationReached;
                     isActive = true;
-                    GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion = destiantion;
+                    PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion = destiantion;
                 }
                 else
                 {
@@ -98,17 +98,17 @@ namespace EventTreeSystem
             {
                 isActive = true;
                 int objectiveIndex = StringToID.NameAndIDMatchIndex(GameData.quests[selectedQuestID].objectiveNames, selectedObjectiveID);
-                if (GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion != null)
+                if (PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion != null)
                 {
-                    if (GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion.unload != null)
-                        GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion.unload();
+                    if (PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion.unload != null)
+                        PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion.unload();
                 }
 
 
                 destiantion.onDestinationReached = DestinationReached;
                 // Here the base Unload is used, not UnloadD, unlike a normal Trigger.
                 destiantion.unload = Unload;
-                GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion = destiantion;
+                PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion = destiantion;
                 
             }
             else
@@ -220,16 +220,16 @@ namespace EventTreeSystem
                     // The objective index is only looked up when a destination exists. Without
                     // one, the destination already on the objective is kept.
                     int objectiveIndex = StringToID.NameAndIDMatchIndex(GameData.quests[selectedQuestID].objectiveNames, selectedObjectiveID);
-                    if (GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion != null)
+                    if (PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion != null)
                     {
-                        if (GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion.unload != null)
-                            GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion.unload();
+                        if (PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion.unload != null)
+                            PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion.unload();
                     }
 
                     destiantion.unload = UnloadD;
                     destiantion.onDestinationReached = DestinationReached;
                     isActive = true;
-                    GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion = destiantion;
+                    PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion = destiantion;
                 }
                 else
                 {
@@ -271,13 +271,13 @@ namespace EventTreeSystem
                 // replaces it after.
                 destiantion.onDestinationReached = DestinationReached;
                 destiantion.unload = Unload;
-                if (GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion != null)
+                if (PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion != null)
                 {
-                    if (GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion.unload != null)
-                        GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion.unload();
+                    if (PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion.unload != null)
+                        PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion.unload();
                 }
 
-                GameData.quests[selectedQuestID].objectives[objectiveIndex].destiantion = destiantion;
+                PlayerData.GetQuest(selectedQuestID).objectives[objectiveIndex].destiantion = destiantion;
                 
             }
             else

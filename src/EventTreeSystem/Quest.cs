@@ -46,9 +46,12 @@ namespace EventTreeSystem
         }
         public Quest Clone()
         {
-            // MemberwiseClone is shallow: the copy shares the objectives list, its objects and
-            // onQuestComplete with the original.
-            return (Quest)this.MemberwiseClone();
+            // The objectives are copied too, so progress on the copy leaves the original's
+            // objectives as they are; onQuestComplete is still shared.
+            Quest quest = (Quest)this.MemberwiseClone();
+            quest.objectives = new List<QuestObjective>();
+            foreach (QuestObjective objective in objectives) quest.objectives.Add(objective.Clone(quest));
+            return quest;
         }
         #endregion
 
@@ -124,6 +127,12 @@ namespace EventTreeSystem
                 name = "Objective " + index;
             }
             #endregion
+
+            public QuestObjective Clone(Quest quest) {
+                QuestObjective objective = (QuestObjective)this.MemberwiseClone();
+                objective.quest = quest;
+                return objective;
+            }
 
             public bool cantTrack() {
                 // True only for an active, unfinished, not failed objective whose destination

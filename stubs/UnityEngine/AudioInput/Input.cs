@@ -12,6 +12,7 @@ namespace UnityEngine
         A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
         Mouse0, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
+        Escape, LeftControl, UpArrow, DownArrow, LeftArrow, RightArrow, PageUp, PageDown,
     }
 
     public enum CursorLockMode { None, Locked, Confined }

@@ -1,0 +1,92 @@
+using System.Diagnostics;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// Jobs 1 and 2 through the objects the start creates: the boot scene loads the loader scene,
+/// LoadAssets fills the game's data from Assets/, and the main menu starts the open world.
+/// </summary>
+public class BootTests : GameTest
+{
+    public BootTests()
+    {
+        // GamePath's Documents folder must exist, or the settings land outside the temporary home.
+        Directory.CreateDirectory(Path.Combine(home, "Documents"));
+    }
+
+    /// <summary>Boots from the start until LoadAssets is done; the quest and tree readers run on worker threads.</summary>
+    static MainMenu Boot()
+    {
+        BootScenes.Start();
+        Stopwatch clock = Stopwatch.StartNew();
+        do Host.Step(); while (!(LoadAssets.instance != null && LoadAssets.Loaded) && clock.Elapsed.TotalSeconds < 60);
+        Host.Step();
+        Assert.True(LoadAssets.Loaded);
+        return MainMenu.instance;
+    }
+
+    static bool Condition(string name) => GameData.conditions[StringToID.IDofName(GameData.conditionsNames, name)].conditionValue;
+
+    [Fact]
+    public void BootFillsGameDataAndAssetsFromTheFiles()
+    {
+        MainMenu menu = Boot();
+
+        Assert.True(menu.menu.activeSelf);
+        Assert.True(SceneManager.GetSceneByName("GameLoader").isLoaded);
+        Assert.Contains(GameData.starNames, s => s.name == "1_Haven");
+        Sector haven = GameData.universeData.sectors[1];
+        Assert.Single(haven.gateNames, g => g.name == "HavenGate");
+        Assert.Contains(haven.stationNames, s => s.name == "HavenStation" && s.persistentID == 20);
+        Assert.Contains(GameData.factionNames, f => f.name == "Player" && f.persistentID == 1);
+        Assert.Equal(GameData.itemData.items.Count, GameData.itemNames.Count);
+        Assert.Contains(GameData.pilots, p => p.pilotName == "Jax");
+        Assert.Contains("Scout", GameData.shipNames);
+
+        Assert.Contains(Assets.templatePaths, t => t.name == "Alpha/Scout");
+        Assert.StartsWith("<ShipGrid>", Assets.shipTemplates[1].text.text);
+        Assert.Equal(8, Assets.shipHullObjects.Count);
+        Assert.IsType<CockpitObject>(Assets.GetShipObjectPlaceable(1101));
+        Assert.Contains(Assets.partPaths, p => p.name == "Avionics/cockpit");
+
+        Assert.Equal(Directory.GetFiles(GamePath.GetGenericPath(GenericPaths.EventTrees), "*.et").Length, GameData.eventTrees.Count);
+        Assert.Equal(Directory.GetFiles(GamePath.GetGenericPath(GenericPaths.Quests), "*.q").Length, GameData.quests.Count);
+        Assert.Equal(GameData.quests.Count, GameData.questNames.Count);
+        Assert.Same(GameData.quests[1], GameData.quests[1].objectives[0].quest);
+        Assert.Contains(GameData.conditionsNames, c => c.name == "Scene 1 - OpenWorldSpawn part1/Tutorial");
+    }
+
+    [Fact]
+    public void MainMenuStartsTheOpenWorldOrTheQuickStartAndQuits()
+    {
+        MainMenu menu = Boot();
+        menu.ToggleFemale(false);
+        Assert.False(PlayerData.isFemale);
+        menu.ToggleFemale(true);
+        menu.ToggleTutorial(true);
+        menu.LoadOpenWorld();
+        Host.Run(300);
+
+        Assert.True(SceneManager.GetSceneByName("1").isLoaded);
+        Assert.False(SceneManager.GetSceneByName("Menu").isLoaded);
+        Assert.Equal("1", SceneManager.GetActiveScene().name);
+        Assert.Equal(1, PlayerData.SectorID);
+        Assert.True(Condition("Scene 1 - OpenWorldSpawn part1/OpenWorldSpawn"));
+        Assert.True(Condition("Scene 1 - OpenWorldSpawn part1/Tutorial"));
+        Assert.True(Condition("Scene 1 - OpenWorldSpawn part1/Female"));
+        Assert.False(Condition("Scene 1 - Quick Start/QuickStart"));
+
+        menu = Boot();
+        menu.LoadQuickStart(true);
+        menu.LoadOpenWorld();
+        Host.Run(300);
+        Assert.True(SceneManager.GetSceneByName("1").isLoaded);
+        Assert.True(Condition("Scene 1 - Quick Start/QuickStart"));
+        Assert.False(Condition("Scene 1 - OpenWorldSpawn part1/OpenWorldSpawn"));
+
+        menu.Quit();
+        Assert.True(Host.QuitRequested);
+    }
+}
