@@ -267,9 +267,7 @@ public class CharacterItem : MonoBehaviour
         var hit = CalculateHit();
         if(hit != null)
         {
-            // The aim vector drops only this item's height, not the target's, so the shot tilts by
-            // the target's y position.
-            Vector3 translation = (hit.transform.position - new Vector3(transform.position.x,0,transform.position.z)).normalized;
+            Vector3 translation = (hit.transform.position - transform.position).normalized;
             p.transform.rotation = Quaternion.LookRotation(translation);
             // Hits still spread by up to fireAngle in pitch and yaw, so a wide fireAngle can turn
             // a rolled hit into a visual miss.

@@ -79,11 +79,10 @@ public class Grenade : CharacterItem
         PlotTrajectory(startPos, throwDir, 0.1f, travelTime);
 
         //start line at weapon muzzle
+        line.positionCount = linePosList.Count + 1;
         line.SetPosition(0, transform.position);
         for (int i = 0; i < linePosList.Count; i++)
         {
-            // The LineRenderer's positionCount must be at least linePosList.Count + 1, or these
-            // writes fail.
             line.SetPosition(i + 1, linePosList[i]);
         }
 

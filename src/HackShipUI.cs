@@ -187,8 +187,9 @@ public class HackShipUI : MonoBehaviour
 	  hacking.value = 0;
 		// Each collected key fragment is worth 5 progress; the maximum adds a base of 5. With 2
 		// fragments, 1 collected: 5/15.
-		hackingProgress.value = ship.collectedKeyFragments * 5;
+		// The maximum is set first, since the slider clamps its value to the current maximum.
 		hackingProgress.maxValue = 5 + (ship.keyFragments * 5);
+		hackingProgress.value = ship.collectedKeyFragments * 5;
 		hackingProgressText.text = hackingProgress.value + "/" + hackingProgress.maxValue;
 		hack = false;
 
@@ -266,8 +267,9 @@ public class HackShipUI : MonoBehaviour
 	public void OnClose()
 	{
 		// The reward icons go back to the pool on close, so SetInfo can fetch them again on the
-		// next open.
-		cockpit.TriggerWracked(cockpit.input);
+		// next open. The player is handed back to the character directly: TriggerWracked calls
+		// this method while the screen is open, so going through it again would never end.
+		cockpit.input.SwitchToCharacter();
 	  if (partIcon != null)
 	  {
 	    PlayerData.player.playerUIManager.partIconPool.SetPart(partIcon);

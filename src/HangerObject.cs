@@ -96,14 +96,14 @@ public class HangerObject : CockpitObject {
         // reset camera
         CameraController.target = null;
         CameraController.CamControleMode = CameraControleMode.BuildMode;
-        // Grid tiles are 3 units wide, so size*3/2 is the ship's centre in world units; a 10x8
-        // ship gives (15, 0, 12). Integer division drops the half for odd sizes.
-        CameraController.camPoint.position = new Vector3(inputPlayer.ownedShip.shipSizeX * 3 / 2, 0, inputPlayer.ownedShip.shipSizeZ * 3 / 2);
         CameraController.camPoint.eulerAngles = new Vector3(0, -90, 0);
         
 
         if (inputPlayer.ownedShip != null)
         {
+            // Grid tiles are 3 units wide, so size*3/2 is the ship's centre in world units; a 10x8
+            // ship gives (15, 0, 12). Integer division drops the half for odd sizes.
+            CameraController.camPoint.position = new Vector3(inputPlayer.ownedShip.shipSizeX * 3 / 2, 0, inputPlayer.ownedShip.shipSizeZ * 3 / 2);
             // Damage is written into the template before the grid is cloned, so the rebuilt ship
             // can read it back in GetShipStats.
             SetShipStats(inputPlayer.ownedShip.shipGrid.TemplateID);

@@ -1596,6 +1596,8 @@ public class InputPlayer : InputObject
         UnityEngine.Object.DontDestroyOnLoad(ship.physicsShip.gameObject);
 
         playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.ShipUI);
+        playerUIManager.shipUI.currentShip = ship;
+        playerUIManager.shipUI.InitCurrentShip();
         character.flashLight.enabled = false;
     }
     public override void SwitchTo(ShipObjectPlaceable newShipObject)

@@ -228,11 +228,10 @@ public class Journal : MonoBehaviour {
             if (currentSelection.Value.rank >= 0) {
                 questToggles[quest].label.text = "[R: " + currentSelection.Value.rank + "] " + currentSelection.Value.Name;
                 // The label is colored Hard when the quest rank is more than 2 above
-                // intConditions[-3]. The medium branch tests the same condition, so as written it
-                // is never reached.
+                // intConditions[-3], medium when it is 1 or 2 above.
                 if((GameData.intConditions[-3].value+2) < currentSelection.Value.rank) {
                     questToggles[quest].label.color = GameData.uiColor.Hard;
-                } else if((GameData.intConditions[-3].value + 2) < currentSelection.Value.rank) {
+                } else if(GameData.intConditions[-3].value < currentSelection.Value.rank) {
                     questToggles[quest].label.color = GameData.uiColor.medium;
                 } else {
                     questToggles[quest].label.color = GameData.uiColor.normal;

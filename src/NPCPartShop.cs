@@ -151,6 +151,11 @@ public class NPCPartShop : NPC
         {
             inputPlayer = (InputPlayer)input;
 
+            // The trader is set and the list refreshed even when the player owns no ship, and
+            // before the switch below, because the screen reads its trader as soon as it is shown.
+            input.playerUIManager.partShopUI.npcTrader = this;
+            input.playerUIManager.partShopUI.updateInventoryList();
+
             if (inputPlayer.ownedShip)
             {
                 if (!inShop)
@@ -168,10 +173,6 @@ public class NPCPartShop : NPC
             {
                 Warning.warnPlayer("You do not own a ship (yet)!");
             }
-
-            // The trader is set and the list refreshed even when the player owns no ship.
-            input.playerUIManager.partShopUI.npcTrader = this;
-            input.playerUIManager.partShopUI.updateInventoryList();
         }
     }
 

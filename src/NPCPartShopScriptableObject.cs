@@ -112,12 +112,12 @@ public class NPCPartShopScriptableObject : NPCScriptableObject
         if (tradeItem == null)
         {
             // Items this supplier does not list are priced from the global placeable cost, e.g.
-            // cost 100 sells for 90 and buys back for 110.
+            // cost 100: the trader sells for 110 and buys for 90.
             ShipObjectPlaceable soP = Assets.GetShipObjectPlaceable(id);
             if (soP != null)
             {
-                //sell at a loss
-                return (int)(soP.cost * 0.9f);
+                //sell a profit if you want to buy it back
+                return (int)(soP.cost * 1.1f);
             }
             else
             {
@@ -137,8 +137,8 @@ public class NPCPartShopScriptableObject : NPCScriptableObject
             ShipObjectPlaceable soP = Assets.GetShipObjectPlaceable(id);
             if (soP != null)
             {
-                //sell a profit if you want to buy it back
-                return (int)(soP.cost * 1.1f);
+                //sell at a loss
+                return (int)(soP.cost * 0.9f);
             }
             else
             {

@@ -22,10 +22,6 @@ public class NavNPCHealth : Health
         col = GetComponent<Collider>();
         ragdollUtility = GetComponent<RagdollUtility>();
 
-        // Each NPC overwrites the player respawn checkpoint with its own spawn position.
-        PlayerData.characterCheckpoint = transform.position;
-        PlayerData.characterCheckpointRot = transform.eulerAngles.y;
-
         // The sensor entry has to be removed again in OnDestroy so sensors never see a destroyed
         // character.
         Sensors.characters.Add(characterTarget);

@@ -245,8 +245,9 @@ public class PartShopUI : MonoBehaviour
                 if (selling)
                 {
                     // Selling starts with the slider at the player's full count. Buying starts at
-                    // one.
-                    baseCost = npcTrader.NpcDataObject.GetSellCost(selectedpart);
+                    // one. As on the goods screen, the player sells at the trader's buy price and
+                    // buys at its sell price.
+                    baseCost = npcTrader.NpcDataObject.GetBuyCost(selectedpart);
                     amountSlider.maxValue = PlayerData.AmountOfParts(selectedpart);
                     sellPrice.SetActive(true);
                     buyPrice.SetActive(false);
@@ -255,7 +256,7 @@ public class PartShopUI : MonoBehaviour
                 }
                 else
                 {
-                    baseCost = npcTrader.NpcDataObject.GetBuyCost(selectedpart);
+                    baseCost = npcTrader.NpcDataObject.GetSellCost(selectedpart);
                     // Uses GetTradeItem without a null check, so the trader must have an entry for
                     // any part shown on its side.
                     amountSlider.maxValue = npcTrader.NpcDataObject.GetTradeItem(selectedpart).amount;

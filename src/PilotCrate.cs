@@ -49,9 +49,9 @@ public class PilotCrate : Crate {
         despawn = Despawn();
         StartCoroutine(despawn);
         if (ship != null) {
-            // X comes from the ejecting ship but Z from the player's ship; both halved then
-            // tripled, so a 10 by 20 ship gives a 15 by 30 half-extent around the ship.
-            shipSize = new Vector3(ship.shipSize.x / 2, 0, PlayerData.player.ownedShip.shipSize.y / 2) * 3;
+            // Half the ejecting ship's size tripled, so a 10 by 20 ship gives a 15 by 30
+            // half-extent around the ship.
+            shipSize = new Vector3(ship.shipSize.x / 2, 0, ship.shipSize.y / 2) * 3;
         }
         while (true) {
             if (ship != null) {

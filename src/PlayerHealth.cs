@@ -26,7 +26,7 @@ public class PlayerHealth : Health
     /// </summary>
     public float rechargeCooldown = 5;
     /// <summary>
-    /// Percent of maxHP regenerated per frame, not per second, once regen has started.
+    /// Percent of maxHP regenerated per second once regen has started.
     /// </summary>
     public float percentage = 10f;
     CharacterTarget characterTarget = new CharacterTarget();
@@ -123,9 +123,8 @@ public class PlayerHealth : Health
 
         if (lastHit > rechargeCooldown)
         {
-            // With percentage 10 and maxHP 200, hp rises by 20 every frame, so the player is full
-            // again within a few frames.
-            hp += maxHP * (percentage * 0.01f);
+            // With percentage 10 and maxHP 200, hp rises by 20 every second.
+            hp += maxHP * (percentage * 0.01f) * Time.deltaTime;
         }
         hp = Mathf.Clamp(hp, 0, maxHP);
     }

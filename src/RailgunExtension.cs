@@ -138,10 +138,15 @@ public class RailgunExtension : ShipObjectPlaceable
 			this.backwardPart.DestroyObject(ref shipGrid, updateWalls, givePart);
 		}
 		this.backwardPart = null;
-		// Only the first segment has no forwardPart, so removing it unhooks the head.
+		// Only the first segment has no forwardPart, so removing it unhooks the head; any other
+		// segment unhooks itself from the segment in front.
 		if (this.forwardPart == null)
 		{
 			this.parent.firstPart = null;
+		}
+		else
+		{
+			this.forwardPart.backwardPart = null;
 		}
 		base.DestroyObject(ref shipGrid, updateWalls, givePart);
 	}

@@ -92,9 +92,9 @@ public class RepairBay : MonoBehaviour {
             }
             else
             {
-                // AI ships are repaired every frame without asking: the hull uses repairAmount and
-                // the rooms use repairAmountAI.
-                shipsToRepair[i].Repair(repairAmount);
+                // AI ships are repaired every frame without asking, hull and rooms at
+                // repairAmountAI.
+                shipsToRepair[i].Repair(repairAmountAI);
                 for (int j = 0; j < shipsToRepair[i].roomsHealth.Count; j++) {
                     shipsToRepair[i].roomsHealth[j].Repair(repairAmountAI);
                 }

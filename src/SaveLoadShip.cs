@@ -164,9 +164,10 @@ public class SaveLoadShip : MonoBehaviour
         string name = t.GetComponentInChildren<Text>().text;
         saveText.text = name;
 
+        // The design keeps the template ID it was saved with.
         ShipBuildController.buildOrders.Add
             (new ShipBuildController.ShipBuildOrderLoad
-            (name, currentPath, BuildShipComplete));
+            (name, currentPath, x => { templateID = x.shipGrid.TemplateID; BuildShipComplete(x); }));
     }
 
     //loads up a template

@@ -1202,13 +1202,38 @@ public class Ship : ShipBasic
         }
     }
 
+    /// <summary>
+    /// Fuel that still fits in the ship's storage tanks.
+    /// </summary>
     public float fuelFit()
     {
-        return 0;
+        float room = 0;
+        for (int i = 0; i < shipGrid.shipObjects.Count; i++)
+        {
+            FuelDevice tank = shipGrid.shipObjects[i].shipObject as FuelDevice;
+            if (tank != null && tank.deviceType == FuelDevice.deviceTypes.Storage)
+            {
+                room += tank.maxFuel - tank.fuelAmount;
+            }
+        }
+        return room;
     }
 
+    /// <summary>
+    /// Fills the storage tanks one after another with up to amount fuel.
+    /// </summary>
     public void refuel(float amount)
     {
+        for (int i = 0; i < shipGrid.shipObjects.Count && amount > 0; i++)
+        {
+            FuelDevice tank = shipGrid.shipObjects[i].shipObject as FuelDevice;
+            if (tank != null && tank.deviceType == FuelDevice.deviceTypes.Storage)
+            {
+                float added = Mathf.Min(amount, tank.maxFuel - tank.fuelAmount);
+                tank.fuelAmount += added;
+                amount -= added;
+            }
+        }
     }
 
     public void ShipDocking()

@@ -51,9 +51,7 @@ public class ShipBuildController : MonoBehaviour
 
         hullMaterials[1].color = shipHulls[value].materials[1].color;
         hullMaterials[1].SetFloat("_Metallic", shipHulls[value].materials[1].GetFloat("_Metallic"));
-        // This glossiness value is read from source slot 2, while the other values for slot 1 come
-        // from slot 1.
-        hullMaterials[1].SetFloat("_Glossiness", shipHulls[value].materials[2].GetFloat("_Glossiness"));
+        hullMaterials[1].SetFloat("_Glossiness", shipHulls[value].materials[1].GetFloat("_Glossiness"));
 
         hullMaterials[2].color = shipHulls[value].materials[2].color;
         hullMaterials[2].SetFloat("_Metallic", shipHulls[value].materials[2].GetFloat("_Metallic"));
@@ -361,8 +359,6 @@ public class ShipBuildController : MonoBehaviour
             newShip.shipGrid.UpdateHullType();
 
             newShip.gameObject.SetActive(true);
-
-            o.ChangeHullMaterials(newShip, PlayerData.selectedHull);
 
             shipOrder.buildShipComplete(newShip);
 

@@ -227,9 +227,7 @@ public class ShipBuilder : MonoBehaviour
 				}
 			}
 			if (PlayerData.player != null) {
-				// The Pilot check also looks at the total Generic space, not the Pilot space, when
-				// deciding about an empty hold.
-				if (PlayerData.player.ownedShip.GetTotalItemAmount (CrateType.Pilot) > currentShip.totalSpaceLeftInInventory (CrateType.Pilot) || currentShip.totalSpaceInInventory (CrateType.Generic) == 0) {
+				if (PlayerData.player.ownedShip.GetTotalItemAmount (CrateType.Pilot) > currentShip.totalSpaceLeftInInventory (CrateType.Pilot) || currentShip.totalSpaceInInventory (CrateType.Pilot) == 0) {
 					shipBuilderMenu.checks [8] = false;
 					canBuild = false;
 				} else {

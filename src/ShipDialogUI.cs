@@ -143,12 +143,11 @@ public class ShipDialogUI : MonoBehaviour
                 {
                     // Calculate the max chance
                     int maxChance = 0;
-                    // Unlike DialogUI, chances are not clamped here. If all chances are zero,
-                    // Range returns 0, the loop runs past the end, and actions[i] indexes out of
-                    // range.
+                    // Each chance counts as at least 1, as in DialogUI, so all-zero chances
+                    // still pick an action.
                     for (i = 0; i < dialog.dialogButtons[j].actions.Count; i++)
                     {
-                        maxChance += dialog.dialogButtons[j].actions[i].chance;
+                        maxChance += Mathf.Clamp(dialog.dialogButtons[j].actions[i].chance, 1, 9999999);
                     }
 
                     // Get a random number between 0 and the maxChance
@@ -157,9 +156,9 @@ public class ShipDialogUI : MonoBehaviour
                     // check in wich chance intervall the random number is and take this intervall action
                     for (i = 0; i < dialog.dialogButtons[j].actions.Count; i++)
                     {
-                        if (random >= dialog.dialogButtons[j].actions[i].chance)
+                        if (random >= Mathf.Clamp(dialog.dialogButtons[j].actions[i].chance, 1, 9999999))
                         {
-                            random -= dialog.dialogButtons[j].actions[i].chance;
+                            random -= Mathf.Clamp(dialog.dialogButtons[j].actions[i].chance, 1, 9999999);
                         }
                         else
                         {

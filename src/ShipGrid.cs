@@ -746,7 +746,7 @@ public class ShipGrid : ISerializationCallbackReceiver
 	/// <returns></returns>
 	public ShipObject CreateTileObject(ShipObjectPlaceable prefab,EventTreeSystem.ShipObjectData s)
 	{
-		var con = GameObject.Instantiate(prefab, (Vector3)s.gridPosition, Quaternion.Euler(new Vector3(0, s.rotiation, 0)));
+		var con = GameObject.Instantiate(prefab, (Vector3)s.gridPosition * 3, Quaternion.Euler(new Vector3(0, s.rotiation, 0)));
 		con.name = prefab.name.ToLower();
 		con.ChangeHullType(hullBiomeType);
 		Vector3 dir = AngleToDir(s.rotiation);
@@ -832,9 +832,9 @@ public class ShipGrid : ISerializationCallbackReceiver
 			{
 				for (int k = 0; k < newSize.y; k++)
 				{
-					// testPos is in world units, so this walk steps 3 units per tile. That scale
-					// differs from the grid-unit positions used in the footprint loop above.
+					// testPos is in world units, 3 per tile, so the walk is divided back into tiles.
 					Vector3 newP = new Vector3(testPos.x + dir.x * (i * 3), 0, testPos.z + dir.z * (k * 3));
+					newP /= 3;
 					if (TileIsInBounds(Mathf.Round(newP.x), Mathf.Round(newP.z)))
 					{
 						if (!IsOuterTile((int)Mathf.Round(newP.x), (int)Mathf.Round(newP.z)))

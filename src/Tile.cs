@@ -272,27 +272,27 @@ public class Tile
         ShipObjects.Clear();
     }
     /// <summary>
-    /// Only reads wallsData. That property builds a fresh array on every get, so these assignments
-    /// are not kept.
+    /// Marks the sides that face off the grid in the tile's own wall data (wallsData is a fresh
+    /// merge on every get, so it cannot hold them).
     /// </summary>
     private void CreateOuterTileWallData(int x, int z)
     {
        if (!ParentGrid.TileIsInBounds(new Vector3(x, 0, z + 1)))
         {
-            wallsData[0] = true;
+            tileWallsData.walls[0] = true;
         }
       
         if (!ParentGrid.TileIsInBounds(new Vector3(x + 1, 0, z))) {
-            wallsData[1] = true;
+            tileWallsData.walls[1] = true;
         }
 
         if (!ParentGrid.TileIsInBounds(new Vector3(x, 0, z - 1)))
         {
-            wallsData[2] = true;
+            tileWallsData.walls[2] = true;
         }
 
         if (!ParentGrid.TileIsInBounds(new Vector3(x - 1, 0, z))) {
-            wallsData[3] = true;
+            tileWallsData.walls[3] = true;
         }
        
     }

@@ -33,8 +33,8 @@ public class TwoSoundOneLoop : MonoBehaviour {
             // Volumes fall by stm per second; with stm 2 the loop at 0.6 reaches 0 after 0.3 s.
             lVolume -= Time.deltaTime * stm;
             osVolume -= Time.deltaTime * stm;
-            Mathf.Clamp(lVolume, 0f, loopStartVolume);
-            Mathf.Clamp(osVolume, 0f, oneShotStartVolume);
+            lVolume = Mathf.Clamp(lVolume, 0f, loopStartVolume);
+            osVolume = Mathf.Clamp(osVolume, 0f, oneShotStartVolume);
             loopSource.volume = lVolume;
             oneShot.volume = osVolume;
         }

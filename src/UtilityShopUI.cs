@@ -42,7 +42,7 @@ public class UtilityShopUI : MonoBehaviour
 
     public void closeShop()
     {
-        npcTrigger.Trigger(npcTrigger.inputPlayer);
+        currentNPC.Trigger(currentNPC.inputPlayer);
     }
 
     /// <summary>
@@ -56,13 +56,13 @@ public class UtilityShopUI : MonoBehaviour
 
         refuelCostText.text = "Refuel cost: " + fuelCost;
 
-        // Expects updateItemList to have set currentNPC first; until then this dereference fails
-        // every frame.
+        // currentNPC is set by updateItemList, which the shop NPC calls before showing this
+        // screen.
         if(currentNPC.inputPlayer.ownedShip.fuelFit() > 0)
         {
             fuelSlider.maxValue = currentNPC.inputPlayer.ownedShip.fuelFit();
             fuelSlider.interactable = true;
-            refuelButton.interactable = true;
+            refuelButton.interactable = fuelCost <= PlayerData.Money;
         }
         else
         {
@@ -75,6 +75,12 @@ public class UtilityShopUI : MonoBehaviour
         ammoCost = ammoPrice * Mathf.RoundToInt(ammoSlider.value);
 
         restockAmmoCostText.text = "Ammo cost: " + ammoCost;
+
+        // Defence ammo follows the same rules as fuel: the slider reaches up to a full store.
+        Ship ship = currentNPC.inputPlayer.ownedShip;
+        ammoSlider.maxValue = ship.maxDefenceAmmo - ship.defenceAmmo;
+        ammoSlider.interactable = ammoSlider.maxValue > 0;
+        restockAmmoButton.interactable = ammoSlider.maxValue > 0 && ammoCost <= PlayerData.Money;
     }
 
     /// <summary>
@@ -107,8 +113,23 @@ public class UtilityShopUI : MonoBehaviour
         sellButtons.Clear();
     }
 
+    /// <summary>
+    /// Buys the fuel set on the slider at the cost shown.
+    /// </summary>
+    public void refuelShip()
+    {
+        PlayerData.TakeMoney(fuelCost, true);
+        currentNPC.inputPlayer.ownedShip.refuel(Mathf.RoundToInt(fuelSlider.value));
+        fuelSlider.value = 0;
+    }
+
+    /// <summary>
+    /// Buys the defence ammo set on the slider at the cost shown.
+    /// </summary>
     public void restockShipDefenseAmmo()
     {
-        
+        PlayerData.TakeMoney(ammoCost, true);
+        currentNPC.inputPlayer.ownedShip.defenceAmmo += Mathf.RoundToInt(ammoSlider.value);
+        ammoSlider.value = 0;
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -42,13 +43,9 @@ public class EconomyTests : GameTest
         ui.shopUI = Make<ShopUI>("ShopUI", ui.transform, false);
         ui.shopUI.buttonPrefab = Make<InventoryButton>("InventoryButton", prefabs);
         ui.shopUI.buttonGroupPrefab = Make<ContainerUIGroup>("ContainerGroup", prefabs);
+        ui.partIconPool = Make<PartIconPool>("PartIconPool", ui.transform);
 
-        Make<Notifications>("Notifications", ui.transform, true, n =>
-        {
-            n.uiManager = ui;
-            n.shipModeIcons = Enumerable.Range(0, 4).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToList();
-            n.notificationPrefab = Make<Notification>("Notification", prefabs);
-        });
+        Hud(ui, prefabs);
 
         Make<CratePool>("CratePool", null, true, pool =>
         {
@@ -64,17 +61,29 @@ public class EconomyTests : GameTest
         hold.crateFilter = CrateType.Generic;
         ship.containers.Add(hold);
 
-        player = new InputPlayer { playerUIManager = ui, ownedShip = ship };
+        player = new InputPlayer { playerUIManager = ui, ownedShip = ship, character = Make<Character>("Character", null, false) };
         ui.inputplayer = player;
         player.Start();
         Host.Step();
+    }
+
+    /// <summary>The HUD's notifications, under the player's UI.</summary>
+    internal static void Hud(PlayerUIManager ui, Transform prefabs)
+    {
+        Make<Notifications>("Notifications", ui.transform, true, n =>
+        {
+            n.uiManager = ui;
+            n.shipModeIcons = Enumerable.Range(0, 4).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToList();
+            n.notificationPrefab = Make<Notification>("Notification", prefabs);
+            n.notificationQuestPrefab = Make<QuestNotification>("QuestNotification", prefabs);
+        });
     }
 
     /// <summary>
     /// A scene object: made inactive, its empty UI references filled with plain controls, set up,
     /// then switched on, as a scene loads it.
     /// </summary>
-    static T Make<T>(string name, Transform parent = null, bool active = true, Action<T> setup = null) where T : Component
+    internal static T Make<T>(string name, Transform parent = null, bool active = true, Action<T> setup = null) where T : Component
     {
         GameObject go = new GameObject(name);
         go.SetActive(false);
@@ -125,6 +134,29 @@ public class EconomyTests : GameTest
         return npc;
     }
 
+    /// <summary>
+    /// The part screen as the scene lays it out: on each side one tab (Auxiliary) holding a button
+    /// for the fuel tank.
+    /// </summary>
+    PartShopUI PartShop()
+    {
+        return ui.partShopUI = Make<PartShopUI>("PartShopUI", ui.transform, false, shop =>
+        {
+            shop.partStats = Make<PartStats>("PartStats", shop.transform);
+            foreach (bool trader in new[] { false, true })
+            {
+                ToggleGroup tabs = trader ? shop.traderGroup : shop.inventoryGroup;
+                Toggle tab = Make<Toggle>("Auxiliary", tabs.transform);
+                tab.group = tabs;
+                ToggleSubGroup parts = new ToggleSubGroup(Make<ToggleGroup>("AuxiliaryParts", tabs.transform));
+                parts.toggleGroup.allowSwitchOff = true;
+                parts.AddToggle(Make<PartButtonBuilder>("FuelTank", parts.box.transform, true, b => b.id = 1201));
+                (trader ? shop.traderToggles : shop.inventoryToggles).Add(tab);
+                (trader ? shop.traderSubGroup : shop.inventorySubGroup).Add(parts);
+            }
+        });
+    }
+
     static InventoryButton Button(ShopUI shop, int id, bool trader)
     {
         return shop.inventoryButtons.First(b => b.ID == id && (b.transform.parent == shop.traderContent) == trader);
@@ -171,12 +203,435 @@ public class EconomyTests : GameTest
 
         first.Trigger(player);
         Button(ui.shopUI, 101, true).toggle.isOn = true;
-        ui.shopUI.CloseShop();
+        ui.SwitchToUI(PlayerUIManager.ActiveUI.CharacterUI);
         second.Trigger(player);
         Host.Step();
 
         Assert.Same(second, ui.shopUI.npcTrader);
         Assert.False(ui.shopUI.amountGroup.activeSelf);
         Assert.False(ui.shopUI.buy.interactable);
+    }
+
+    [Fact]
+    public void TradePartsAtTheTradersPricesAndRestock()
+    {
+        NPCPartShop trader = Make<NPCPartShop>("PartTrader", null, true, n =>
+        {
+            n.npcDataObject = GameData.GetNpc(2003);
+            n.minTimeToEvent = n.maxTimeToEvent = 1;
+        });
+        PartShopUI shop = PartShop();
+        Host.Step();
+        PlayerData.GiveMoney(5000);
+
+        trader.Trigger(player);
+        Assert.True(shop.gameObject.activeSelf);
+        Assert.Equal(2, shop.traderSubGroup[0].toggles[0].amount);
+
+        // The fuel tank costs 1000; the trader sells at 1.5 and buys at 0.5.
+        shop.traderToggles[0].isOn = true;
+        shop.traderSubGroup[0].toggles[0].toggle.isOn = true;
+        Assert.Equal("Fuel Tank", shop.partStats.partName.text);
+        shop.amountSlider.value = 2;
+        shop.Buy();
+        Assert.Equal(5000 - 2 * 1500, PlayerData.Money);
+        Assert.Equal(2, PlayerData.AmountOfParts(1201));
+        Assert.Equal(0, shop.traderSubGroup[0].toggles[0].amount);
+
+        shop.inventoryToggles[0].isOn = true;
+        shop.inventorySubGroup[0].toggles[0].toggle.isOn = true;
+        Assert.Equal(2, shop.amountSlider.value);
+        shop.amountSlider.value = 1;
+        shop.Sell();
+        Assert.Equal(5000 - 2 * 1500 + 500, PlayerData.Money);
+        Assert.Equal(1, PlayerData.AmountOfParts(1201));
+        Assert.Equal(1, trader.NpcDataObject.GetTradeItem(1201).amount);
+
+        Host.Run(70);
+        Assert.Equal(2, trader.NpcDataObject.GetTradeItem(1201).amount);
+        shop.CloseShop();
+        Assert.False(shop.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void UtilityShopSellsFuelAndDefenceAmmo()
+    {
+        ship.shipGrid = new ShipGrid();
+        FuelDevice tank = (FuelDevice)UnityEngine.Object.Instantiate(Assets.GetShipObjectPlaceable(1201), ship.transform);
+        ship.shipGrid.shipObjects.Add(new EventTreeSystem.ShipObjectData { ID = 1201, shipObject = tank });
+        ship.maxDefenceAmmo = 50;
+        NPCShop utility = Make<NPCShop>("Utility", null, true, n =>
+        {
+            n.npcDataObject = GameData.GetNpc(2002);
+            n.type = ShopType.utility;
+        });
+        UtilityShopUI shop = ui.utilityShopUI = Make<UtilityShopUI>("UtilityShopUI", ui.transform, false, u =>
+        {
+            u.fuelPrice = 3;
+            u.ammoPrice = 2;
+        });
+        PlayerData.GiveMoney(1000);
+
+        utility.Trigger(player);
+        Host.Step();
+        Assert.Equal(PlayerUIManager.ActiveUI.ShopUtilityUI, ui.currentUI);
+        Assert.Equal(100, shop.fuelSlider.maxValue);
+        Assert.Equal(50, shop.ammoSlider.maxValue);
+
+        shop.fuelSlider.value = 40;
+        Host.Step();
+        Assert.Equal("Refuel cost: 120", shop.refuelCostText.text);
+        shop.refuelShip();
+        Assert.Equal(880, PlayerData.Money);
+        Assert.Equal(40, tank.fuelAmount);
+
+        shop.ammoSlider.value = 50;
+        Host.Step();
+        shop.restockShipDefenseAmmo();
+        Assert.Equal(780, PlayerData.Money);
+        Assert.Equal(50, ship.defenceAmmo);
+
+        Host.Step();
+        Assert.Equal(60, shop.fuelSlider.maxValue);
+        Assert.False(shop.restockAmmoButton.interactable);
+        shop.closeShop();
+        Assert.False(shop.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void DebugConsoleOpensOnF1AndCheatsAfterThePassword()
+    {
+        DebugConsole cheats = Make<DebugConsole>("DebugConsole", ui.transform, true, c =>
+        {
+            c.debugPassword.onValueChanged.AddListener(c.SetText);
+            c.timeScale.onValueChanged.AddListener(c.TimeScale);
+            c.itemAmount.maxValue = 100;
+            c.tradeAmount.maxValue = 4;
+        });
+        Host.Step();
+        Assert.False(cheats.console.activeSelf);
+
+        Input.SetKey(KeyCode.F1, true);
+        Host.Step();
+        Input.SetKey(KeyCode.F1, false);
+        Assert.True(cheats.console.activeSelf);
+
+        cheats.debugPassword.text = "hacks";
+        Assert.False(cheats.debug.activeSelf);
+        cheats.debugPassword.text = "Hacks!";
+        Assert.True(cheats.debug.activeSelf);
+        Assert.True(DebugConsole.debugMode);
+
+        cheats.GiveMoney();
+        Assert.Equal(10000, PlayerData.Money);
+        cheats.items.value = Assets.partPaths.FindIndex(p => p.persistentID == 1201);
+        cheats.itemAmount.value = 3;
+        cheats.GiveItems();
+        Assert.Equal(3, PlayerData.AmountOfParts(1201));
+        cheats.templates.value = Assets.templatePaths.FindIndex(t => t.persistentID == 1);
+        Assert.False(PlayerData.HasTemplate(1));
+        cheats.GiveTemplate();
+        Assert.True(PlayerData.HasTemplate(1));
+        cheats.tradeItems.value = GameData.itemNames.FindIndex(i => i.persistentID == 101);
+        cheats.tradeAmount.value = 2;
+        cheats.GiveTrade();
+        Assert.Equal(new[] { 101, 101 }, hold.inventory);
+        cheats.UnlockAll();
+        Assert.All(PlayerData.partsInventory, p => Assert.Equal(100, p.amount));
+        Assert.All(PlayerData.templatesInventory, t => Assert.True(t.unlocked && t.build));
+
+        cheats.timeScale.value = 0.46f;
+        Assert.Equal(0.5f, Time.timeScale);
+    }
+
+    [Fact]
+    public void JobBoardOffersBountiesAndTheFleetPaysWhenDestroyed()
+    {
+        PlayerData.SectorID = 1;
+        FleetManager.instance = Make<FleetManager>("FleetManager", null, false);
+        Make<ShipPool>("ShipPool");
+        JobBoard board = (JobBoard)Npc<JobBoard>(2004);
+        JobBoardUI screen = ui.jobBoardUI = Make<JobBoardUI>("JobBoardUI", ui.transform, false, j =>
+            j.prefab = Make<JobBoardToggle>("JobToggle", prefabs).gameObject);
+        Make<StationSceneObject>("Haven Station", null, false, s => s.jobBoards.Add(board)).RestockShops();
+        Assert.Equal(3, board.jobs.Count);
+
+        board.Trigger(player);
+        Host.Step();
+        EventTreeSystem.Job job = board.jobs[1];
+        screen.jobsContent.GetChild(1).GetComponent<Toggle>().isOn = true;
+        Host.Step();
+        Assert.Equal("Bounty: Pirate Fleet", screen.jobName.text);
+        Assert.Equal(job.reward.ToString(), screen.jobReward.text);
+        Assert.Equal("Haven", screen.jobLocationSector.text);
+
+        screen.Accept();
+        Assert.Equal(2, board.jobs.Count);
+        Assert.Same(job, PlayerData.activeJobs.Single());
+        Assert.Same(job.quest, PlayerData.activeQuests[job.persistentID]);
+        BountyFleet fleet = job.fleet;
+        Assert.Same(fleet, FleetManager.instance.fleets.Single());
+
+        // The pool's ships join the fleet as they spawn; each reports its destruction to it.
+        foreach (ShipPool.AIshipStats stats in fleet.shipStats)
+        {
+            fleet.ships.Add(Make<Ship>("Pirate", null, false));
+        }
+        foreach (Ship pirate in fleet.ships.ToArray())
+        {
+            fleet.OnShipDestroyed(pirate);
+        }
+        Assert.Equal(job.reward, PlayerData.Money);
+        Assert.True(job.completed && fleet.destroy);
+        Assert.True(job.quest.objectives[0].completed);
+        Assert.Equal(1, GameData.intConditions[2].value);
+        Assert.Equal(1, PlayerData.AmountOfParts(1201));
+        Assert.True(PlayerData.HasTemplate(1));
+
+        screen.Close();
+        Assert.False(screen.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void APartBoughtSellsBackAtALoss()
+    {
+        NPCPartShop trader = Make<NPCPartShop>("PartTrader", null, true, n =>
+        {
+            n.npcDataObject = GameData.GetNpc(2003);
+            n.sellRandom = true;
+            n.shopTiers = new[] { 0 };
+        });
+        PartShopUI shop = PartShop();
+        Host.Step();
+        PlayerData.GiveMoney(5000);
+        trader.Trigger(player);
+
+        shop.traderToggles[0].isOn = true;
+        shop.traderSubGroup[0].toggles[0].toggle.isOn = true;
+        shop.Buy();
+        shop.inventoryToggles[0].isOn = true;
+        shop.inventorySubGroup[0].toggles[0].toggle.isOn = true;
+        shop.Sell();
+        Assert.Equal(0, PlayerData.AmountOfParts(1201));
+        Assert.InRange(PlayerData.Money, 1, 4999);
+
+        // A part the trader does not list: it sells at 110% and buys at 90% of the part's cost.
+        Assert.Equal(1100, trader.NpcDataObject.GetSellCost(1101));
+        Assert.Equal(900, trader.NpcDataObject.GetBuyCost(1101));
+    }
+
+    [Fact]
+    public void ShopsOnlySellWhatThePlayerCanPayFor()
+    {
+        NPCShop trader = (NPCShop)Npc<NPCShop>(2001);
+        PlayerData.GiveMoney(990);
+        trader.Trigger(player);
+
+        Button(ui.shopUI, 101, true).toggle.isOn = true;
+        ui.shopUI.amountSlider.value = 2;
+        Host.Step();
+        Assert.True(ui.shopUI.buy.interactable);
+        ui.shopUI.amountSlider.value = 3;
+        Host.Step();
+        Assert.False(ui.shopUI.buy.interactable);
+        Assert.Equal(Color.red, ui.shopUI.costText.color);
+
+        // A full hold leaves nothing to buy.
+        hold.inventorySize = 0;
+        Button(ui.shopUI, 101, true).toggle.isOn = false;
+        Button(ui.shopUI, 101, true).toggle.isOn = true;
+        Assert.True(ui.shopUI.cargoFull.activeSelf);
+        Assert.Equal(0, ui.shopUI.amountSlider.maxValue);
+    }
+
+    [Fact]
+    public void RepairBayHealsPassingAiShipsAtItsOwnRate()
+    {
+        RepairBay.repairAmount = new Vector2(15, 50);
+        Make<RepairBay>("Repair Bay", null, true, bay =>
+        {
+            bay.gameObject.AddComponent<SceneObject>().sceneObjectData = GameData.universeData.sectors[1].GetSceneObject(SceneObject.Types.Stations)[0];
+            bay.bounds = new Vector3(400, 50, 400);
+        });
+        Ship trader = Make<Ship>("Trader", null, false);
+        trader.shipHealth = Make<ShipHealth>("Health", trader.transform, true, h =>
+        {
+            h.ship = trader;
+            h.maxHP = 100;
+            h.hp = 10;
+        });
+        Sensors.allShipsInScene.Add(trader);
+
+        Host.Run(420);
+        Sensors.allShipsInScene.Remove(trader);
+        Assert.Equal(100, trader.shipHealth.hp);
+    }
+
+    /// <summary>A pirate wreck's hull: level 0, one key fragment, built from the Scout template.</summary>
+    static Ship Wreck()
+    {
+        Ship wreck = Make<Ship>("Wreck", null, false);
+        wreck.shipGrid = new ShipGrid { templateID = 1 };
+        wreck.keyFragments = 1;
+        return wreck;
+    }
+
+    [Fact]
+    public void DeadPilotIsLootedForMoneyAndItsKeyFragment()
+    {
+        DeadPilotUI screen = ui.deadPilotUI = Make<DeadPilotUI>("DeadPilotUI", ui.transform, false);
+        Ship wreck = Wreck();
+        DeadPilot pilot = Make<DeadPilot>("DeadPilot", wreck.transform, true, p => p.triggerCol = p.gameObject.AddComponent<BoxCollider>());
+        pilot.Init(wreck);
+        pilot.hasKeyFragment = true;
+        player.character.shipTriggerObjects.Add(pilot);
+
+        pilot.Trigger(player);
+        Assert.Equal(PlayerUIManager.ActiveUI.DeadPilotUI, ui.currentUI);
+        Assert.True(screen.fragmentsParent.gameObject.activeSelf);
+        // 10 to 40 percent of the money stat at level 1 (1000).
+        int money = int.Parse(screen.money.text.Substring(3));
+        Assert.InRange(money, 100, 400);
+
+        screen.OnClick();
+        Assert.Equal(money, PlayerData.Money);
+        Assert.Equal(1, wreck.collectedKeyFragments);
+        Assert.False(pilot.triggerCol.enabled);
+        Assert.Empty(player.character.shipTriggerObjects);
+        Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
+    }
+
+    [Fact]
+    public void HackingAWreckUnlocksItsTemplateAndGivesAPart()
+    {
+        HackShipUI screen = ui.hackShipUI = Make<HackShipUI>("HackShipUI", ui.transform, false, h =>
+        {
+            h.fragments = new[] { Make<Image>("Fragment", h.fragmentParent) };
+            h.hacking.maxValue = 2;
+        });
+        Ship wreck = Wreck();
+        wreck.collectedKeyFragments = 1;
+        CockpitObject cockpit = Make<CockpitObject>("Cockpit", wreck.transform, true, c =>
+        {
+            c.triggerCol = c.gameObject.AddComponent<BoxCollider>();
+            c.parentShip = wreck;
+        });
+        player.character.shipTriggerObjects.Add(cockpit);
+        GameData.intConditions[14].value = 100;
+
+        cockpit.TriggerWracked(player);
+        Assert.Equal(PlayerUIManager.ActiveUI.hackShipUI, ui.currentUI);
+        Assert.Equal("5/10", screen.hackingProgressText.text);
+        screen.OnHack();
+        for (int i = 0; i < 6000 && screen.hack; i++)
+        {
+            Host.Step();
+        }
+
+        Assert.True(screen.hackSucces.activeSelf);
+        Assert.True(PlayerData.HasTemplate(1));
+        Assert.Equal(1, PlayerData.AmountOfParts(1201));
+        screen.OnClose();
+        Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
+        Assert.False(cockpit.triggerCol.enabled);
+        Assert.Empty(player.character.shipTriggerObjects);
+    }
+
+    [Fact]
+    public void ShipyardRepairRestoresTheTemplatesStoredHp()
+    {
+        RepairUI screen = ui.repairUI = Make<RepairUI>("RepairUI", ui.transform, false, r =>
+        {
+            r.amount.maxValue = 100;
+            r.amount.onValueChanged.AddListener(r.OnValueChange);
+        });
+        // The Scout's one room of 3 tiles holds 225 HP and gives the hull 247.
+        EventTreeSystem.Template scout = PlayerData.GetTempalte(1);
+        scout.shipStats.hpHull = 47;
+        scout.shipStats.hpRooms[0] = 0;
+        scout.shipStats.brokenRooms[0] = true;
+        Ship design = Make<Ship>("Design", null, false);
+        design.shipGrid = new ShipGrid { templateID = 1 };
+        PlayerData.GiveMoney(1000);
+
+        screen.currentShip = design;
+        ui.SwitchToUI(PlayerUIManager.ActiveUI.Repair);
+        Assert.Equal("0", screen.cost.text);
+        screen.amount.value = 100;
+        Assert.Equal(((200 + 225) / 2).ToString(), screen.cost.text);
+        Assert.True(screen.repairButton.interactable);
+
+        screen.RepairShip();
+        Assert.Equal(1000 - (200 + 225) / 2, PlayerData.Money);
+        Assert.Equal(247, scout.shipStats.hpHull);
+        Assert.Equal(225, scout.shipStats.hpRooms[0]);
+        Assert.False(scout.shipStats.brokenRooms[0]);
+    }
+}
+
+/// <summary>
+/// Job 13 at a station: the loader reads the data and prefabs, the ShipBuildController builds the
+/// player's ship into fly mode, and the station's repair bay heals it once hailed and paid.
+/// </summary>
+public class RepairBayTests : GameTest
+{
+    [Fact]
+    public void HailedRepairBayHealsRoomsAndHullForMoney()
+    {
+        LoadAssets.activateEventsOnStart = false;
+        ShipBuildController.buildOrders.Clear();
+        ShipBuildController.complete = true;
+        new GameObject("LoadAssets").AddComponent<LoadAssets>();
+        UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController"));
+        Stopwatch clock = Stopwatch.StartNew();
+        do Host.Step(); while (!LoadAssets.Loaded && clock.Elapsed.TotalSeconds < 60);
+        LoadAssets.activateEventsOnStart = true;
+
+        PlayerUIManager ui = EconomyTests.Make<PlayerUIManager>("PlayerUI");
+        GameObject prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        EconomyTests.Hud(ui, prefabs.transform);
+        RepairUI screen = ui.repairUI = EconomyTests.Make<RepairUI>("RepairUI", ui.transform, false, r =>
+        {
+            r.notShipyard = true;
+            r.amount.maxValue = 100;
+        });
+        PlayerData.player = new InputPlayer { playerUIManager = ui, character = EconomyTests.Make<Character>("Character", null, false) };
+        SpawnShip spawn = EconomyTests.Make<SpawnShip>("Spawn", null, true, s =>
+        {
+            s.shipNames = new[] { "Starter" };
+            s.templateID = 1;
+        });
+        for (int i = 0; i < 600 && spawn.ship == null; i++) Host.Step();
+        Ship ship = PlayerData.player.ownedShip = spawn.ship;
+        RoomHealth room = ship.shipGrid.rooms[0].roomHealth;
+        room.hp = room.maxHP / 2;
+        ship.shipHealth.hp = ship.shipHealth.maxHP / 2;
+        PlayerData.GiveMoney(2000);
+
+        SceneObjectData station = GameData.universeData.sectors[1].GetSceneObject(SceneObject.Types.Stations)[0];
+        EconomyTests.Make<RepairBay>("Repair Bay", null, true, bay =>
+        {
+            bay.gameObject.AddComponent<SceneObject>().sceneObjectData = station;
+            bay.bounds = new Vector3(400, 50, 400);
+            bay.transform.position = ship.rigid.transform.position;
+        });
+        Host.Step();
+        Assert.True(station.canBeHailed);
+
+        station.OnHail();
+        Assert.Equal(PlayerUIManager.ActiveUI.Repair, ui.currentUI);
+        Assert.Same(ship, screen.currentShip);
+        // Half of the missing HP: the hull's and the room's halves.
+        int cost = (int)((ship.shipHealth.maxHP + room.maxHP) / 2) / 2;
+        Assert.Equal(cost.ToString(), screen.cost.text);
+        screen.RepairShip();
+        Assert.Equal(2000 - cost, PlayerData.Money);
+        Assert.Equal(PlayerUIManager.ActiveUI.ShipUI, ui.currentUI);
+
+        Host.Run(600);
+        Assert.Equal(room.maxHP, room.hp);
+        Assert.Equal(ship.shipHealth.maxHP, ship.shipHealth.hp);
+        Assert.False(RepairBay.canRepair);
     }
 }

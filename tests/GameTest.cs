@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +22,44 @@ public abstract class GameTest : IDisposable
         Directory.CreateDirectory(Path.Combine(home, "Documents"));
         Environment.SetEnvironmentVariable("HOME", home);
         Host.Reset();
+        ResetGameStatics();
+    }
+
+    static List<KeyValuePair<FieldInfo, object>> pristine;
+
+    /// <summary>
+    /// Puts every static field of the game back as it was before the first test ran (collections
+    /// that were empty come back as new empty ones), as a fresh start of the program would.
+    /// </summary>
+    static void ResetGameStatics()
+    {
+        if (pristine == null)
+        {
+            pristine = new List<KeyValuePair<FieldInfo, object>>();
+            foreach (Type type in typeof(GamePath).Assembly.GetTypes())
+            {
+                if (type.IsGenericTypeDefinition)
+                {
+                    continue;
+                }
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsLiteral && !field.IsInitOnly)
+                    {
+                        pristine.Add(new KeyValuePair<FieldInfo, object>(field, field.GetValue(null)));
+                    }
+                }
+            }
+        }
+        foreach (KeyValuePair<FieldInfo, object> entry in pristine)
+        {
+            object value = entry.Value;
+            if (value is ICollection collection && collection.Count == 0 && !(value is Array))
+            {
+                value = Activator.CreateInstance(value.GetType());
+            }
+            entry.Key.SetValue(null, value);
+        }
     }
 
     public virtual void Dispose()

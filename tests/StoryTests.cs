@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Reflection;
+using System.Diagnostics;
 using EventTreeSystem;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,40 +10,24 @@ using Xunit;
 /// </summary>
 public class StoryTests : GameTest
 {
+    /// <summary>
+    /// Boots from the start: LoadAssets reads every tree and quest under StreamingAssets; then
+    /// GameData.ActivateEventTriggers starts their active parts.
+    /// </summary>
     public StoryTests()
     {
-        GameData.ClearData();
-        GameData.universeData = Resources.Load<UniverseData>("UniverseData/UniverseData");
-        GameData.factions = Resources.Load<Factions>("FactionManager/FactionManager");
-        GameData.uiColor = Resources.Load<UIColor>("UIColor/UIColor");
-        GameData.UpdateConditionNameIndexes();
-        // The loader scene's LoadAssets runs the trees' waits; its own load is not started here.
-        LoadAssets loader = new GameObject("GameLoader").AddComponent<LoadAssets>();
-        loader.enabled = false;
-        typeof(LoadAssets).GetField("loadAssets", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, loader);
-    }
-
-    /// <summary>Reads a tree file the way LoadAssets does and links its parts.</summary>
-    static EventTree LoadTree(string file)
-    {
-        EventTree et = XmlParser.LoadData<EventTree>(GamePath.GetGenericPath(GenericPaths.EventTrees) + file);
-        et.LoadConditions();
-        GameData.eventTrees.Add(et);
-        et.InitEventTree();
-        return et;
-    }
-
-    /// <summary>Reads a quest file the way LoadAssets.LoadQuests does.</summary>
-    static Quest LoadQuest(string file)
-    {
-        Quest quest = XmlParser.LoadData<Quest>(GamePath.GetGenericPath(GenericPaths.Quests) + file);
-        GameData.quests.Add(quest.persistentID, quest);
-        foreach (Quest.QuestObjective objective in quest.objectives)
-        {
-            objective.quest = quest;
-            quest.objectiveNames.Add(new StringToID(objective.persistentID, objective.name));
-        }
-        return quest;
+        GameStarter.gameIsLoaded = false;
+        BootScenes.Start();
+        Stopwatch clock = Stopwatch.StartNew();
+        do Host.Step(); while (!(LoadAssets.instance != null && LoadAssets.Loaded) && clock.Elapsed.TotalSeconds < 60);
+        Assert.True(LoadAssets.Loaded);
+        // The sounds the game scene gives the loader's AudioController.
+        AudioController audio = AudioController.instance;
+        audio.notification = audio.gameObject.AddComponent<AudioSource>();
+        audio.popup = audio.gameObject.AddComponent<AudioSource>();
+        audio.male_1_h = new[] { new AudioClip() };
+        // As MainMenu.LoadScene does once the sector scene is in.
+        GameData.ActivateEventTriggers();
     }
 
     static T Ui<T>(string name, Transform parent = null) where T : Component
@@ -68,7 +52,7 @@ public class StoryTests : GameTest
     static PlayerUIManager PlayerUI()
     {
         new PlayerData().Init();
-        PlayerUIManager ui = Ui<PlayerUIManager>("PlayerUI");
+        PlayerUIManager ui = PlayerUIManager.playerUIManager;
         GameObject panel = new GameObject("Notifications");
         panel.SetActive(false);
         panel.transform.SetParent(ui.transform, false);
@@ -127,15 +111,58 @@ public class StoryTests : GameTest
         return journal;
     }
 
+    static T Screen<T>(string name, PlayerUIManager ui) where T : Component
+    {
+        T screen = Ui<T>(name, ui.transform);
+        screen.gameObject.SetActive(false);
+        return screen;
+    }
+
+    static global::DialogButton ButtonPrefab()
+    {
+        global::DialogButton prefab = Ui<global::DialogButton>("DialogButton");
+        prefab.button = prefab.gameObject.AddComponent<Button>();
+        prefab.ButtonName = prefab.gameObject.AddComponent<Text>();
+        prefab.ButtonHotkey = Ui<Text>("hotkey", prefab.transform);
+        prefab.typeImage = prefab.gameObject.AddComponent<Image>();
+        prefab.sprites = new Sprite[4];
+        return prefab;
+    }
+
+    /// <summary>The dialog screens of the player's UI, as its prefab holds them.</summary>
+    static void DialogScreens(PlayerUIManager ui)
+    {
+        DialogUI dialog = ui.dialogUI = Screen<DialogUI>("Dialog", ui);
+        dialog.dialogText = Ui<Text>("text", dialog.transform);
+        dialog.NPCHead = Ui<Image>("head", dialog.transform);
+        dialog.NPCName = Ui<Text>("name", dialog.transform);
+        dialog.DialogButtonsRect = Ui<RectTransform>("buttons", dialog.transform);
+        dialog.DialogButtonPrefab = ButtonPrefab();
+        ShipDialogUI ship = ui.shipDialogUI = Screen<ShipDialogUI>("ShipDialog", ui);
+        ship.gameObject.SetActive(true);
+        ship.dialogText = Ui<Text>("text", ship.transform);
+        ship.NPCHead = Ui<Image>("head", ship.transform);
+        ship.NPCName = Ui<Text>("name", ship.transform);
+        ship.DialogButtonsRect = Ui<RectTransform>("buttons", ship.transform);
+        ship.DialogButtonPrefab = dialog.DialogButtonPrefab;
+        ship.powerUpWeaponsButton = Ui<Button>("fight", ship.transform);
+        ship.threatenButton = Ui<Button>("threaten", ship.transform);
+        ship.tradeButton = Ui<Button>("trade", ship.transform);
+        PopUpDialogUI popUp = ui.popUpDialogUI = Screen<PopUpDialogUI>("PopUp", ui);
+        popUp.rectTransfrom = (RectTransform)popUp.transform;
+        popUp.dialogText = Ui<Text>("text", popUp.transform);
+        popUp.NPCHead = Ui<Image>("head", popUp.transform);
+        popUp.NPCName = Ui<Text>("name", popUp.transform);
+        ui.characterUI = Screen<CharacterUI>("Character", ui);
+    }
+
+    static string[] Buttons(List<Button> buttons) => buttons.ConvertAll(b => b.GetComponent<Text>().text + (b.interactable ? "" : " (off)")).ToArray();
+
     static bool Cond(int id) => GameData.conditions[id].conditionValue;
 
     [Fact]
     public void StoryTreeRunsSwitchesIfsDelaysAndWaits()
     {
-        LoadTree("Story.et");
-
-        GameData.ActivateEventTriggers();
-
         Assert.False(Cond(500));
         Assert.True(Cond(501));
         Assert.Equal(new[] { false, true, false }, new[] { Cond(502), Cond(503), Cond(504) });
@@ -158,10 +185,7 @@ public class StoryTests : GameTest
     [Fact]
     public void QuestTreeActivatesAdvancesAndCompletesTheQuest()
     {
-        LoadQuest("FirstSteps.q");
-        LoadTree("StoryQuest.et");
         PlayerUI();
-        GameData.ActivateEventTriggers();
 
         GameData.conditions[520].conditionValue = true;
         Host.Run(2);
@@ -189,12 +213,9 @@ public class StoryTests : GameTest
     [Fact]
     public void JournalListsTheQuestAndItsNotificationTracksAPath()
     {
-        LoadQuest("FirstSteps.q");
-        LoadTree("StoryQuest.et");
         PlayerUIManager ui = PlayerUI();
         Player(ui);
         Journal journal = OpenJournal(ui);
-        GameData.ActivateEventTriggers();
         GameData.conditions[520].conditionValue = true;
         GameData.conditions[521].conditionValue = true;
         Host.Run(3);
@@ -217,4 +238,64 @@ public class StoryTests : GameTest
         Assert.Equal("Report back.", journal.objectiveDiscription.text);
         Assert.False(journal.trackdQuestButton.interactable);
     }
+
+    [Fact]
+    public void TalkingToTheNpcMovesTheDialogOnAndPays()
+    {
+        PlayerUIManager ui = PlayerUI();
+        InputPlayer player = Player(ui);
+        DialogScreens(ui);
+        NPC npc = new GameObject("Greeter").AddComponent<NPC>();
+        npc.gameObject.SetActive(false);
+        npc.npcDataObject = GameData.GetNpc(2005);
+        npc.voiceType = NPC.VoiceType.No_voice;
+        Assert.True(npc.npcDataObject.Intractable);
+
+        npc.Trigger(player);
+        Assert.Equal(PlayerUIManager.ActiveUI.DialogUI, ui.currentUI);
+        Assert.True(ui.dialogUI.gameObject.activeSelf);
+        Assert.Equal("Hello, pilot.", ui.dialogUI.dialogText.text);
+        Assert.Equal(npc.npcDataObject.name, ui.dialogUI.NPCName.text);
+        Assert.Equal(new[] { "Tell me more", "Bye" }, Buttons(ui.dialogUI.currentButtons));
+        Assert.True(Cond(530));
+        Assert.False(npc.npcDataObject.Intractable);
+
+        ui.dialogUI.currentButtons[0].onClick.Invoke();
+        Assert.Equal("I pay 50 for a hand.", ui.dialogUI.dialogText.text);
+        Assert.Equal(new[] { "Take the job", "Pay 500 (off)", "Hand over electronics (off)", "Back" }, Buttons(ui.dialogUI.currentButtons));
+
+        ui.dialogUI.currentButtons[0].onClick.Invoke();
+        Assert.Equal(50, PlayerData.Money);
+        Assert.Equal(50, GameData.intConditions[1].value);
+        Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
+        Assert.False(ui.dialogUI.gameObject.activeSelf);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void PopUpShowsThenOpensThePilotsDialogOnFootOrInTheShip(bool inShip)
+    {
+        PlayerUIManager ui = PlayerUI();
+        InputPlayer player = Player(ui);
+        DialogScreens(ui);
+        if (inShip) ui.SwitchToUI(PlayerUIManager.ActiveUI.ShipUI);
+
+        GameData.conditions[531].conditionValue = true;
+        Host.Run(2);
+        Assert.True(ui.popUpDialogUI.gameObject.activeSelf);
+        Assert.Equal("Your pilot is calling.", ui.popUpDialogUI.dialogText.text);
+        Assert.Equal(GameData.GetNpc(2005).name, ui.popUpDialogUI.NPCName.text);
+
+        Host.Run(60);
+        Assert.False(ui.popUpDialogUI.gameObject.activeSelf);
+        var screen = inShip ? (ui.shipDialogUI.dialogText, ui.shipDialogUI.NPCName, ui.shipDialogUI.currentButtons) : (ui.dialogUI.dialogText, ui.dialogUI.NPCName, ui.dialogUI.currentButtons);
+        Assert.Equal("Jax here. Welcome aboard.", screen.Item1.text);
+        Assert.Equal(GameData.GetPilot(1).name, screen.Item2.text);
+        Assert.Equal(inShip ? InputObject.ShipMode.Coms : InputObject.ShipMode.Default, player.currentMode);
+
+        screen.Item3[0].onClick.Invoke();
+        Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
+    }
 }
+

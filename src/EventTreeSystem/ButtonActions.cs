@@ -59,7 +59,7 @@ namespace EventTreeSystem
         {
             if (PlayerData.player.ship == null)
             {
-                eventTree.currentInput.playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.CharacterUI);
+                PlayerData.player.playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.CharacterUI);
             }
             else
             {
@@ -187,7 +187,7 @@ namespace EventTreeSystem
                 eventTree.GoToDialog(dConnection);
             else if (PlayerData.player.ship == null)
             {
-                eventTree.currentInput.playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.CharacterUI);
+                PlayerData.player.playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.CharacterUI);
             }
             else
             {
@@ -235,7 +235,7 @@ namespace EventTreeSystem
                 eventTree.GoToDialog(dConnection);
             else if (PlayerData.player.ship == null)
             {
-                eventTree.currentInput.playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.CharacterUI);
+                PlayerData.player.playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.CharacterUI);
             }
             else
             {
@@ -334,7 +334,7 @@ namespace EventTreeSystem
                 eventTree.GoToDialog(dConnection);
             else if (PlayerData.player.ship == null)
             {
-                eventTree.currentInput.playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.CharacterUI);
+                PlayerData.player.playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.CharacterUI);
             }
             else
             {

@@ -33,8 +33,8 @@ namespace EventTreeSystem
         }
 
         /// <summary>
-        /// Both branches need eventTree.currentInput, which is set by a trigger; a dialog reached
-        /// before any trigger has run finds it null.
+        /// Opens in the player's UI, so a dialog reached by a hail or a pop-up works as well as one
+        /// reached by an NPC trigger.
         /// </summary>
         public override void InitPart()
         {
@@ -46,8 +46,8 @@ namespace EventTreeSystem
                 // comms mode with the trade, weapons and threat options.
                 if(PlayerData.player.playerUIManager.currentUI != PlayerUIManager.ActiveUI.ShipUI)
                 {
-                     eventTree.currentInput.playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.DialogUI);
-                     eventTree.currentInput.playerUIManager.dialogUI.SetEventTreeText(eventTree, this, npcPortait, npcName);
+                     PlayerData.player.playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.DialogUI);
+                     PlayerData.player.playerUIManager.dialogUI.SetEventTreeText(eventTree, this, npcPortait, npcName);
                 }
                 else
                 {
@@ -57,8 +57,8 @@ namespace EventTreeSystem
             }
             else
             {
-                eventTree.currentInput.playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.DialogUI);
-                eventTree.currentInput.playerUIManager.dialogUI.SetEventTreeText(eventTree, this);
+                PlayerData.player.playerUIManager.SwitchToUI(PlayerUIManager.ActiveUI.DialogUI);
+                PlayerData.player.playerUIManager.dialogUI.SetEventTreeText(eventTree, this);
             }
         }
 

@@ -22,7 +22,7 @@ namespace EventTreeSystem
         }
 
         /// <summary>
-        /// Records the input and NPC before navigation, since Dialog.InitPart needs currentInput.
+        /// Records the input and NPC before navigation, since DialogUI shows currentNPC.
         /// </summary>
         public override void Trigger(InputObject input)
         {

@@ -102,11 +102,23 @@ namespace UnityEngine
         public float radius = 0.5f;
         public float height = 2f;
 
-        // Moves by the motion as given; nothing blocks it (no collision response here).
+        // Moves by the motion as given; only a downward step into a solid collider (a floor) is held back,
+        // so the controller stands on it. Nothing else blocks it.
         public void Move(Vector3 motion)
         {
             if (!enabled || !gameObject.activeInHierarchy) return;
             transform.position += motion;
+            if (motion.y < 0 && GetShape(out Shape self) && OnSolid(self)) transform.position -= new Vector3(0, motion.y, 0);
+        }
+
+        bool OnSolid(Shape self)
+        {
+            foreach (Object o in FindObjectsOfType(typeof(Collider)))
+            {
+                Collider c = (Collider)o;
+                if (!c.isTrigger && c.transform.root != transform.root && c.Takes(~0) && c.GetShape(out Shape s) && s.OverlapsBox(self.center, self.rotation, self.half)) return true;
+            }
+            return false;
         }
 
         internal override bool GetShape(out Shape shape)

@@ -1,0 +1,299 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using EventTreeSystem;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class SaveLoadTests : GameTest
+{
+    readonly SaveLoadGame saveLoad;
+    readonly Ship ship;
+    readonly string saves;
+
+    // The loader scene's root (kept across scene loads), booting the base data, with the managers
+    // a save and a load use; then the player: character, UI, camera and the Starter ship.
+    public SaveLoadTests()
+    {
+        SaveLoadGame.loading = false;
+        LoadAssets.somthingIsLoading.Clear();
+        // A boot cut short by an earlier test's Host.Reset leaves the loader's busy flags set.
+        foreach (string flag in new[] { "dataLoading", "assatsLoading" })
+            typeof(LoadAssets).GetField(flag, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        var loader = new GameObject("GameLoader");
+        loader.AddComponent<LoadAssets>();
+        ShipBuildController.buildOrders.Clear();
+        ShipBuildController.complete = true;
+        UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController"), loader.transform);
+        Step();
+        for (int i = 0; i < 2000 && !LoadAssets.Loaded; i++)
+            Step();
+        Assert.True(LoadAssets.Loaded);
+        var pool = loader.AddComponent<CratePool>();
+        var crate = Child<Crate>("Crate", loader);
+        crate.gameObject.SetActive(false);
+        crate.indicateCrate = crate.gameObject.AddComponent<IndicateCrate>();
+        pool.manifest.Add(new CratePool.Manifest { type = CrateType.Generic, prefabs = { crate } });
+        pool.cratePool.Add(new CratePool.CrateGroup(CrateType.Generic, new List<Crate>()));
+        loader.AddComponent<EncounterController>();
+        loader.AddComponent<FleetManager>();
+        loader.AddComponent<WorldPopUp>();
+        saveLoad = loader.AddComponent<SaveLoadGame>();
+        // The objects a reset keeps, as the scene's MenuController lists them.
+        loader.AddComponent<MenuController>().ignoreDestroy = new[] { "GameLoader", "Asset Pool", "Character", "CamPoint", "Listener" };
+        var ui = Child<PlayerUIManager>("PlayerUI", loader);
+        ui.popUpDialogUI = Child<PopUpDialogUI>("PopUp", ui.gameObject);
+        var notes = Child<Notifications>("Notifications", ui.gameObject, false);
+        notes.uiManager = ui;
+        notes.shipModeIcons = new List<Sprite> { null, null, null, null };
+        var note = notes.notificationPrefab = Child<Notification>("Note", loader);
+        note.rectTransform = note.gameObject.AddComponent<RectTransform>();
+        note.icon = note.backGround = note.gameObject.AddComponent<Image>();
+        note.text = note.gameObject.AddComponent<Text>();
+        notes.gameObject.SetActive(true);
+        var camera = Child<Camera>("Camera", new GameObject("CamPoint"));
+        camera.gameObject.AddComponent<CameraController>().audioListenerObj = new GameObject("Listener");
+        var character = Child<Character>("Character", null, false);
+        character.items.Add(character.gameObject.AddComponent<CharacterItem>());
+        var spawn = new GameObject("ShipSpawn").AddComponent<SpawnShip>();
+        spawn.shipNames = new[] { "Starter" };
+        spawn.templateID = 1;
+        for (int i = 0; i < 600 && spawn.ship == null; i++)
+            Host.Step();
+        ship = spawn.ship;
+        new InputPlayer { character = character, ownedShip = ship, playerUIManager = ui }.Start();
+        Host.Step();
+        saves = GamePath.GetGenericPath(GenericPaths.Savegame);
+    }
+
+    static T Child<T>(string name, GameObject parent, bool active = true) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(active);
+        go.transform.SetParent(parent?.transform);
+        return go.AddComponent<T>();
+    }
+
+    // One frame, with a little real time for the game's worker threads.
+    static void Step()
+    {
+        System.Threading.Thread.Sleep(1);
+        Host.Step();
+    }
+
+    void RunUntilSaved()
+    {
+        Host.Step();
+        for (int i = 0; i < 500 && LoadAssets.somthingIsLoading.Contains("Save"); i++)
+            Step();
+        Assert.True(!LoadAssets.somthingIsLoading.Contains("Save"), string.Join("\n", Host.Log));
+    }
+
+    static DataSaveLoad Read(string path)
+    {
+        var job = new LoadGame { path = path };
+        job.Start();
+        while (!job.Update())
+            System.Threading.Thread.Sleep(2);
+        return job.data;
+    }
+
+    void Cargo(int id) => ship.AddItem(CratePool.instance.GetFromPool(GameData.itemData.GetItemData(id)));
+
+    static SaveLoadToggle Row()
+    {
+        var row = new GameObject("Row");
+        row.SetActive(false);
+        var toggleRow = row.AddComponent<SaveLoadToggle>();
+        var toggleGo = new GameObject("Toggle");
+        toggleGo.transform.SetParent(row.transform);
+        toggleRow.toggle = toggleGo.AddComponent<Toggle>();
+        new GameObject("Label").AddComponent<Text>().transform.SetParent(toggleGo.transform);
+        toggleRow.Date = new GameObject("Date").AddComponent<Text>();
+        toggleRow.Date.transform.SetParent(row.transform);
+        toggleRow.Time = new GameObject("Time").AddComponent<Text>();
+        toggleRow.Time.transform.SetParent(row.transform);
+        row.SetActive(true);
+        return toggleRow;
+    }
+
+    SaveUI MakeSaveUI()
+    {
+        var menu = new GameObject("SaveMenu");
+        menu.SetActive(false);
+        var ui = menu.AddComponent<SaveUI>();
+        ui.saveTogglePrefab = Row();
+        ui.content = new GameObject("Content").transform;
+        ui.toggleGroup = menu.AddComponent<ToggleGroup>();
+        ui.inputField = menu.AddComponent<InputField>();
+        ui.inputField.textComponent = menu.AddComponent<Text>();
+        ui.saveLoadGame = saveLoad;
+        ui.overrideWindow = new GameObject("Override");
+        ui.overrideWindow.SetActive(false);
+        menu.SetActive(true);
+        return ui;
+    }
+
+    [Fact]
+    public void SaveUISave_WritesMoneyPartsCargoQuestsAndConditions()
+    {
+        PlayerData.GiveMoney(1234);
+        PlayerData.GivePart(1001, 3);
+        PlayerData.UnlockTemplate(1);
+        Cargo(2);
+        Cargo(3);
+        var quest = GameData.quests[500].Clone();
+        quest.objectives[0].completed = true;
+        quest.objectives[1].isActive = true;
+        PlayerData.activeQuests.Add(500, quest);
+        GameData.conditions[506].conditionValue = true;
+        GameData.conditions[507].conditionValue = false;
+        GameData.intConditions[3].value = 17;
+
+        var ui = MakeSaveUI();
+        ui.inputField.text = "Slot";
+        ui.Save(false);
+        RunUntilSaved();
+
+        var data = Read(saves + "Slot.save");
+        Assert.Equal(1234, data.money);
+        Assert.Equal("1001:3", string.Join(",", data.partsInventory.Select(p => p.ID + ":" + p.amount)));
+        Assert.Equal(1, Assert.Single(data.templatesInventory).ID);
+        Assert.Equal(new List<int> { 2, 3 }, data.shipStats.cargo);
+        var q = Assert.Single(data.quests);
+        Assert.Equal(500, q.ID);
+        Assert.Equal(new[] { "0:True:False", "1:False:True" }, q.objectives.Select(o => o.ID + ":" + o.completed + ":" + o.isActive));
+        Assert.Contains(506, data.conditions.Select(c => c.persistentID));
+        Assert.DoesNotContain(507, data.conditions.Select(c => c.persistentID));
+        Assert.Equal(new[] { "1:1234", "3:17", "13:30", "14:30" }, data.intCondition.ConvertAll(c => c.persistentID + ":" + c.value));
+        Assert.Equal(2, data.version);
+    }
+
+    [Fact]
+    public void AutoSaveOnDockAndUndock_KeepsThreeNewestInOrder()
+    {
+        for (int money = 1; money <= 4; money++)
+        {
+            PlayerData.GiveMoney(1);
+            GameEvents.InvokeGameEvent(money % 2 == 1 ? GameEvents.EventType.OnEnterStation : GameEvents.EventType.OnExitStation);
+            Host.Run(3);
+            RunUntilSaved();
+        }
+        Assert.True(new[] { "AutoSave_1.save", "AutoSave_2.save", "AutoSave_3.save" }.SequenceEqual(
+            System.Array.ConvertAll(Directory.GetFiles(saves), Path.GetFileName).OrderBy(n => n)), string.Join("\n", Host.Log));
+        Assert.Equal(new[] { 4, 3, 2 }, new[] { 1, 2, 3 }.Select(i => Read(saves + "AutoSave_" + i + ".save").money));
+    }
+
+    LoadUI MakeLoadUI()
+    {
+        var menu = new GameObject("LoadMenu");
+        menu.SetActive(false);
+        var ui = menu.AddComponent<LoadUI>();
+        ui.saveTogglePrefab = Row();
+        ui.content = new GameObject("Content").transform;
+        ui.toggleGroup = menu.AddComponent<ToggleGroup>();
+        ui.loadButton = menu.AddComponent<Button>();
+        ui.saveLoadGame = saveLoad;
+        ui.VersionChekWindow = new GameObject("VersionCheck");
+        ui.VersionChekWindow.SetActive(false);
+        ui.deathPopup = new GameObject("DeathPopup");
+        ui.deathLoadPopup = new GameObject("DeathLoad");
+        ui.deathRoot = new GameObject("DeathRoot");
+        menu.SetActive(true);
+        return ui;
+    }
+
+    void SaveAs(string name)
+    {
+        var ui = MakeSaveUI();
+        ui.inputField.text = name;
+        ui.Save(false);
+        RunUntilSaved();
+    }
+
+    [Fact]
+    public void SaveUI_ListsNewestFirstAndAsksBeforeOverwriting()
+    {
+        SaveAs("Old");
+        SaveAs("New");
+        File.SetLastWriteTime(saves + "Old.save", System.DateTime.Now.AddDays(-1));
+        PlayerData.GiveMoney(50);
+        var ui = MakeSaveUI();
+        Assert.Equal(new[] { "New", "Old" }, ui.toggles.Select(t => t.text.text));
+        ui.toggles[1].toggle.isOn = true;
+        Assert.Equal("Old", ui.inputField.text);
+        ui.Save(false);
+        RunUntilSaved();
+        Assert.True(ui.overrideWindow.activeSelf);
+        Assert.Equal(0, Read(saves + "Old.save").money);
+        ui.Save(true);
+        RunUntilSaved();
+        Assert.Equal(50, Read(saves + "Old.save").money);
+    }
+
+    [Fact]
+    public void SaveQuitAndSaveMain_SaveUnderATimestampThenLeave()
+    {
+        var ui = MakeSaveUI();
+        ui.SaveQuit();
+        RunUntilSaved();
+        Assert.True(Host.QuitRequested);
+        Assert.StartsWith("SaveGame_", Path.GetFileName(Assert.Single(Directory.GetFiles(saves))));
+        ui.SaveMain();
+        RunUntilSaved();
+        Host.Run(2);
+        Assert.Equal("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Null(PlayerData.player);
+    }
+
+    [Fact]
+    public void WarpSave_PutsTheShipCheckpoint400BackFromTheGate()
+    {
+        ship.transform.position = new Vector3(100, 0, 50);
+        WarpSequence.lastGateDir = Vector3.forward;
+        saveLoad.WarpSave();
+        RunUntilSaved();
+        var data = Read(saves + "AutoSave_Warp.save");
+        Assert.True(data.warpSave);
+        Assert.Equal(new Vector3(100, 0, -350), (Vector3)data.shipCheckpoint);
+    }
+
+    [Fact]
+    public void LoadOnDeath_OldVersionCancelled_LeavesTheGameAsItWas()
+    {
+        SaveAs("Old");
+        File.WriteAllText(saves + "Old.save", File.ReadAllText(saves + "Old.save").Replace("<version>2</version>", "<version>1</version>"));
+        PlayerData.GiveMoney(70);
+        var ui = MakeLoadUI();
+        Assert.False(ui.loadButton.interactable);
+        ui.toggles[0].toggle.isOn = true;
+        Assert.True(ui.loadButton.interactable);
+        ui.LoadOnDeath();
+        for (int i = 0; i < 200 && !ui.VersionChekWindow.activeSelf; i++)
+            Host.Step();
+        Assert.True(SaveLoadGame.loading);
+        ui.Cancel();
+        ui.VersionChekWindow.SetActive(false);
+        Host.Run(2);
+        Assert.False(SaveLoadGame.loading);
+        Assert.DoesNotContain("Load", LoadAssets.somthingIsLoading);
+        Assert.Equal(70, PlayerData.Money);
+        Assert.True(ui.deathLoadPopup.activeSelf && ui.deathRoot.activeSelf && !ui.deathPopup.activeSelf);
+    }
+
+    [Fact]
+    public void AutoSave_AfterARestart_RotatesTheSavesFoundOnDisk()
+    {
+        foreach (int slot in new[] { 3, 2, 1 })
+        {
+            PlayerData.GiveMoney(1);
+            SaveAs("AutoSave_" + slot);
+        }
+        PlayerData.GiveMoney(1);
+        GameEvents.InvokeGameEvent(GameEvents.EventType.OnEnterStation);
+        Host.Run(3);
+        RunUntilSaved();
+        Assert.Equal(new[] { 4, 3, 2 }, new[] { 1, 2, 3 }.Select(i => Read(saves + "AutoSave_" + i + ".save").money));
+    }
+}
