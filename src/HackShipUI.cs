@@ -186,8 +186,8 @@ public class HackShipUI : MonoBehaviour
 
 	  hacking.value = 0;
 		// Each collected key fragment is worth 5 progress; the maximum adds a base of 5. With 2
-		// fragments, 1 collected: 5/15.
-		// The maximum is set first, since the slider clamps its value to the current maximum.
+		// fragments, 1 collected: 5/15. The maximum is set first, since the slider clamps its
+		// value to the current maximum.
 		hackingProgress.maxValue = 5 + (ship.keyFragments * 5);
 		hackingProgress.value = ship.collectedKeyFragments * 5;
 		hackingProgressText.text = hackingProgress.value + "/" + hackingProgress.maxValue;

@@ -1533,7 +1533,7 @@ public class InputPlayer : InputObject
 
                         newMission.missionObject = crate.transform;
                         newMission.crate = crate;
-                        newMission.type = DroneType.transport;
+                        newMission.type = DroneType.retrieve;
                         // The crate becomes unpickable when AddMission accepts it, so a second
                         // click or box cannot queue it twice.
                         crate.NotPickAble = ship.AddMission(newMission);
@@ -1753,7 +1753,7 @@ public class InputPlayer : InputObject
                         if (!selected.NotPickAble)
                         {
                             newMission = new DroneMission();
-                            newMission.type = DroneType.transport;
+                            newMission.type = DroneType.retrieve;
                             newMission.missionObject = selected.transform;
                             newMission.crate = selected;
 

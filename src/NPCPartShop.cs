@@ -200,7 +200,9 @@ public class NPCPartShop : NPC
                 if (part != null)
                 {
                     part.sellPriceModifier = Random.Range(.8f, 1.4f);
-                    part.buyPriceModifier = Random.Range(.9f, part.sellPriceModifier - .1f);
+                    // The buy price stays at least .1 under the sell price; below a sell
+                    // modifier of 1 the range would run backwards, so it is capped there.
+                    part.buyPriceModifier = Mathf.Min(Random.Range(.9f, part.sellPriceModifier - .1f), part.sellPriceModifier - .1f);
                     // Only parts drawn with a sell modifier below 1.1 go on sale, about half of
                     // the draws (0.3 of the 0.6 range). Dearer parts stay listed with zero stock.
                     if(part.sellPriceModifier < 1.1f)

@@ -216,7 +216,8 @@ public class ShipBuilder : MonoBehaviour
 				canBuild = false;
 			}
 
-			if (PlayerData.player != null) {
+			// A player who has no ship yet carries no cargo to move over.
+			if (PlayerData.player != null && PlayerData.player.ownedShip != null) {
 				// Fails when the player's current Generic cargo would not fit in the space left,
 				// or when the design has no Generic space at all.
 				if (PlayerData.player.ownedShip.GetTotalItemAmount (CrateType.Generic) > currentShip.totalSpaceLeftInInventory (CrateType.Generic) || currentShip.totalSpaceInInventory (CrateType.Generic) == 0) {
@@ -226,7 +227,7 @@ public class ShipBuilder : MonoBehaviour
 					shipBuilderMenu.checks [4] = true;
 				}
 			}
-			if (PlayerData.player != null) {
+			if (PlayerData.player != null && PlayerData.player.ownedShip != null) {
 				if (PlayerData.player.ownedShip.GetTotalItemAmount (CrateType.Pilot) > currentShip.totalSpaceLeftInInventory (CrateType.Pilot) || currentShip.totalSpaceInInventory (CrateType.Pilot) == 0) {
 					shipBuilderMenu.checks [8] = false;
 					canBuild = false;

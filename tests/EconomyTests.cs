@@ -127,7 +127,7 @@ public class EconomyTests : GameTest
         }
     }
 
-    static NPC Npc<T>(int id) where T : NPC
+    static T Npc<T>(int id) where T : NPC
     {
         T npc = Make<T>("Npc" + id, null, true, n => n.npcDataObject = GameData.GetNpc(id));
         Host.Step();
@@ -165,7 +165,7 @@ public class EconomyTests : GameTest
     [Fact]
     public void TradeGoodsAtTheTradersPrices()
     {
-        NPCShop trader = (NPCShop)Npc<NPCShop>(2001);
+        NPCShop trader = Npc<NPCShop>(2001);
         PlayerData.GiveMoney(2000);
 
         trader.Trigger(player);
@@ -197,8 +197,8 @@ public class EconomyTests : GameTest
     [Fact]
     public void AnotherTraderDoesNotSellAtThePreviousTradersPrice()
     {
-        NPCShop first = (NPCShop)Npc<NPCShop>(2001);
-        NPCShop second = (NPCShop)Npc<NPCShop>(2002);
+        NPCShop first = Npc<NPCShop>(2001);
+        NPCShop second = Npc<NPCShop>(2002);
         PlayerData.GiveMoney(2000);
 
         first.Trigger(player);
@@ -350,10 +350,11 @@ public class EconomyTests : GameTest
         PlayerData.SectorID = 1;
         FleetManager.instance = Make<FleetManager>("FleetManager", null, false);
         Make<ShipPool>("ShipPool");
-        JobBoard board = (JobBoard)Npc<JobBoard>(2004);
+        JobBoard board = Npc<JobBoard>(2004);
         JobBoardUI screen = ui.jobBoardUI = Make<JobBoardUI>("JobBoardUI", ui.transform, false, j =>
             j.prefab = Make<JobBoardToggle>("JobToggle", prefabs).gameObject);
-        Make<StationSceneObject>("Haven Station", null, false, s => s.jobBoards.Add(board)).RestockShops();
+        StationSceneObject station = Make<StationSceneObject>("Haven Station", null, false, s => s.jobBoards.Add(board));
+        station.RestockShops();
         Assert.Equal(3, board.jobs.Count);
 
         board.Trigger(player);
@@ -390,6 +391,9 @@ public class EconomyTests : GameTest
 
         screen.Close();
         Assert.False(screen.gameObject.activeSelf);
+        station.RestockShops();
+        Assert.Equal(3, board.jobs.Count);
+        Assert.DoesNotContain(job, board.jobs);
     }
 
     [Fact]
@@ -423,7 +427,7 @@ public class EconomyTests : GameTest
     [Fact]
     public void ShopsOnlySellWhatThePlayerCanPayFor()
     {
-        NPCShop trader = (NPCShop)Npc<NPCShop>(2001);
+        NPCShop trader = Npc<NPCShop>(2001);
         PlayerData.GiveMoney(990);
         trader.Trigger(player);
 
@@ -585,7 +589,6 @@ public class RepairBayTests : GameTest
         UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController"));
         Stopwatch clock = Stopwatch.StartNew();
         do Host.Step(); while (!LoadAssets.Loaded && clock.Elapsed.TotalSeconds < 60);
-        LoadAssets.activateEventsOnStart = true;
 
         PlayerUIManager ui = EconomyTests.Make<PlayerUIManager>("PlayerUI");
         GameObject prefabs = new GameObject("Prefabs");

@@ -16,23 +16,15 @@ public class SaveLoadTests : GameTest
     // a save and a load use; then the player: character, UI, camera and the Starter ship.
     public SaveLoadTests()
     {
-        SaveLoadGame.loading = false;
-        LoadAssets.somthingIsLoading.Clear();
-        // A boot cut short by an earlier test's Host.Reset leaves the loader's busy flags set.
-        foreach (string flag in new[] { "dataLoading", "assatsLoading" })
-            typeof(LoadAssets).GetField(flag, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         var loader = new GameObject("GameLoader");
         loader.AddComponent<LoadAssets>();
-        ShipBuildController.buildOrders.Clear();
-        ShipBuildController.complete = true;
         UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController"), loader.transform);
         Step();
         for (int i = 0; i < 2000 && !LoadAssets.Loaded; i++)
             Step();
         Assert.True(LoadAssets.Loaded);
         var pool = loader.AddComponent<CratePool>();
-        var crate = Child<Crate>("Crate", loader);
-        crate.gameObject.SetActive(false);
+        var crate = Child<Crate>("Crate", loader, false);
         crate.indicateCrate = crate.gameObject.AddComponent<IndicateCrate>();
         pool.manifest.Add(new CratePool.Manifest { type = CrateType.Generic, prefabs = { crate } });
         pool.cratePool.Add(new CratePool.CrateGroup(CrateType.Generic, new List<Crate>()));
@@ -103,19 +95,13 @@ public class SaveLoadTests : GameTest
 
     static SaveLoadToggle Row()
     {
-        var row = new GameObject("Row");
-        row.SetActive(false);
-        var toggleRow = row.AddComponent<SaveLoadToggle>();
-        var toggleGo = new GameObject("Toggle");
-        toggleGo.transform.SetParent(row.transform);
-        toggleRow.toggle = toggleGo.AddComponent<Toggle>();
-        new GameObject("Label").AddComponent<Text>().transform.SetParent(toggleGo.transform);
-        toggleRow.Date = new GameObject("Date").AddComponent<Text>();
-        toggleRow.Date.transform.SetParent(row.transform);
-        toggleRow.Time = new GameObject("Time").AddComponent<Text>();
-        toggleRow.Time.transform.SetParent(row.transform);
-        row.SetActive(true);
-        return toggleRow;
+        var row = Child<SaveLoadToggle>("Row", null, false);
+        row.toggle = Child<Toggle>("Toggle", row.gameObject);
+        Child<Text>("Label", row.toggle.gameObject);
+        row.Date = Child<Text>("Date", row.gameObject);
+        row.Time = Child<Text>("Time", row.gameObject);
+        row.gameObject.SetActive(true);
+        return row;
     }
 
     SaveUI MakeSaveUI()
@@ -295,5 +281,49 @@ public class SaveLoadTests : GameTest
         Host.Run(3);
         RunUntilSaved();
         Assert.Equal(new[] { 4, 3, 2 }, new[] { 1, 2, 3 }.Select(i => Read(saves + "AutoSave_" + i + ".save").money));
+    }
+
+    [Fact]
+    public void Load_RestoresMoneyShipCargoQuestsConditionsAndSectorScene()
+    {
+        PlayerData.SectorID = 0;
+        PlayerData.GiveMoney(1234);
+        PlayerData.GivePart(1001, 3);
+        PlayerData.UnlockTemplate(1);
+        Cargo(2);
+        ship.shipHealth.hp = 300;
+        var quest = GameData.quests[500].Clone();
+        quest.objectives[1].isActive = true;
+        PlayerData.activeQuests.Add(500, quest);
+        GameData.conditions[506].conditionValue = true;
+        GameData.universeData.sectors[1].Visible = true;
+        string active = string.Join(",", GameData.eventTrees.SelectMany(t => t.eventTreeParts.Where(p => p.isActive).Select(p => t.persistentID + ":" + p.persistentID)));
+        SaveAs("Slot");
+        PlayerData.SectorID = 1;
+        PlayerData.TakeMoney(1000);
+        PlayerData.TakePart(1001, 2);
+        PlayerData.activeQuests.Clear();
+        GameData.conditions[506].conditionValue = false;
+
+        var ui = MakeLoadUI();
+        ui.toggles[0].toggle.isOn = true;
+        ui.Load();
+        for (int i = 0; i < 2000 && LoadAssets.somthingIsLoading.Contains("Load"); i++)
+            Step();
+        Assert.True(!SaveLoadGame.loading, string.Join("\n", Host.Log.Distinct()));
+        Assert.True(!Host.Log.Any(l => l.Contains("Exception")), string.Join("\n", Host.Log));
+        Assert.Equal("0", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(0, PlayerData.SectorID);
+        Ship loaded = PlayerData.player.ownedShip;
+        Assert.True(ship == null && loaded != null);
+        Assert.Equal(300, loaded.shipHealth.hp);
+        Assert.Equal(new[] { 2 }, loaded.getInventory().Select(c => c.ID));
+        Assert.Equal(1234, PlayerData.Money);
+        Assert.Equal(3, PlayerData.AmountOfParts(1001));
+        Assert.True(PlayerData.HasTemplate(1));
+        Assert.True(PlayerData.activeQuests[500].objectives[1].isActive);
+        Assert.True(GameData.conditions[506].conditionValue);
+        Assert.True(GameData.universeData.sectors[1].Visible);
+        Assert.Equal(active, string.Join(",", GameData.eventTrees.SelectMany(t => t.eventTreeParts.Where(p => p.isActive).Select(p => t.persistentID + ":" + p.persistentID))));
     }
 }

@@ -25,6 +25,8 @@ public class ShipsTests : GameTest
         Assets.assetPool.Clear();
         ShipBuildController.buildOrders.Clear();
         ShipBuildController.complete = true;
+        ShipBuilder.inBuilder = false;
+        ShipBuilder.currentShip = null;
         new GameObject("LoadAssets").AddComponent<LoadAssets>();
         controller = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController")).GetComponent<ShipBuildController>();
         Stopwatch clock = Stopwatch.StartNew();
@@ -37,6 +39,9 @@ public class ShipsTests : GameTest
         foreach (GenericPaths path in new[] { GenericPaths.PlayerShipData, GenericPaths.StationData })
             if (File.Exists(GamePath.GetGenericPath(path, "Test Design"))) File.Delete(GamePath.GetGenericPath(path, "Test Design"));
         PlayerData.player = null;
+        PlayerData.selectedHull = 0;
+        ShipBuilderMenu.showPointDefence = true;
+        ShipBuilder.inBuilder = false;
         LoadAssets.activateEventsOnStart = true;
         base.Dispose();
     }
@@ -82,6 +87,24 @@ public class ShipsTests : GameTest
     /// </summary>
     StationBuilder Editor(int sizeX, int sizeZ)
     {
+        ShipBuilder builder = Builder(sizeX, sizeZ);
+        GameObject root = builder.transform.parent.gameObject;
+        root.SetActive(false);
+        StationBuilder station = root.AddComponent<StationBuilder>();
+        station.shipSize = new Vector2(sizeX, sizeZ);
+        station.shipBuilder = builder;
+        station.saveLoadShip = builder.shipBuilderMenu.saveLoadShip;
+        station.playerSpawn = Add<CharacterSpawner>(root.transform, "Spawn");
+        station.playerSpawn.gameObject.SetActive(false);
+        root.SetActive(true);
+        Await(() => station.saveLoadShip.ship);
+        CameraController.CamControleMode = CameraControleMode.BuildMode;
+        return station;
+    }
+
+    /// <summary>The builder, its menu and save screen under one root, with the camera, build plane and tooltip.</summary>
+    ShipBuilder Builder(int sizeX, int sizeZ)
+    {
         Add<EventSystem>(null, "EventSystem");
         GameObject point = new GameObject("Camera Point");
         Camera cam = Add<Camera>(point.transform, "Main Camera");
@@ -89,8 +112,9 @@ public class ShipsTests : GameTest
         cam.gameObject.AddComponent<HighlightsFX>();
         CameraController cc = cam.gameObject.AddComponent<CameraController>();
         cc.audioListenerObj = new GameObject("Listener");
-        cam.transform.position = new Vector3(sizeX * 1.5f, 100, sizeZ * 1.5f);
-        cam.transform.eulerAngles = new Vector3(90, 0, 0);
+        cc.zoomDist = cc.zoomWantedDist = 0.1f;
+        point.transform.position = new Vector3(sizeX * 1.5f, 0, sizeZ * 1.5f);
+        cam.transform.localRotation = Quaternion.LookRotation(new Vector3(0, -500, 183));
         BoxCollider plane = Add<BoxCollider>(null, "Build Plane");
         plane.gameObject.layer = 14;
         plane.size = new Vector3(1000, 0.1f, 1000);
@@ -108,12 +132,14 @@ public class ShipsTests : GameTest
         menu.repairUI = Wire(Add<RepairUI>(menu.transform, "Repair"));
         menu.repairUI.amount.maxValue = 100;
         menu.mainGroup = Add<ToggleGroup>(menu.transform, "Tabs");
+        menu.mainGroup.allowSwitchOff = true;
         foreach (ShipPlaceableObjectType type in new[] { ShipPlaceableObjectType.Avionics, ShipPlaceableObjectType.Combat, ShipPlaceableObjectType.Auxiliary })
         {
             Toggle tab = Add<Toggle>(menu.mainGroup.transform, type.ToString());
             tab.group = menu.mainGroup;
             menu.mainToggles.Add(tab);
             ToggleSubGroup group = new ToggleSubGroup(Add<ToggleGroup>(menu.transform, type + " Parts"));
+            group.toggleGroup.allowSwitchOff = true;
             if (type == ShipPlaceableObjectType.Avionics)
                 foreach (RoomBiomeType biome in new[] { RoomBiomeType.Generic, RoomBiomeType.Engineering })
                     group.AddToggle(Wire(Add<PartButtonBuilder>(group.box.transform, biome.ToString())));
@@ -143,6 +169,7 @@ public class ShipsTests : GameTest
         save.templates = Wire(Add<Templates>(save.transform, "Templates"));
         save.templates.templateInfo = Wire(Add<TemplateInfo>(save.templates.transform, "Info"));
         save.templates.toggleGroup = Add<ToggleGroup>(save.templates.transform, "Layouts");
+        save.templates.toggleGroup.allowSwitchOff = true;
         save.templates.templateButtons = new System.Collections.Generic.List<TemplateButton>();
         foreach (ShipTemplate layout in Assets.shipTemplates.Values)
         {
@@ -158,17 +185,8 @@ public class ShipsTests : GameTest
         builder.selectionMaterial = new Material(controller.hullMaterials[0]);
         builder.shipBuilderMenu = menu;
         save.shipBuilder = builder;
-
-        StationBuilder station = root.AddComponent<StationBuilder>();
-        station.shipSize = new Vector2(sizeX, sizeZ);
-        station.shipBuilder = builder;
-        station.saveLoadShip = save;
-        station.playerSpawn = Add<CharacterSpawner>(root.transform, "Spawn");
-        station.playerSpawn.gameObject.SetActive(false);
         root.SetActive(true);
-        Await(() => save.ship);
-        CameraController.CamControleMode = CameraControleMode.BuildMode;
-        return station;
+        return builder;
     }
 
     static Ship Await(Func<Ship> built)
@@ -349,5 +367,430 @@ public class ShipsTests : GameTest
         Ship starter = Await(() => save.ship != layout ? save.ship : null);
         Assert.Equal("Starter", starter.shipGrid.saveName);
         Assert.Equal(0, starter.shipGrid.TemplateID);
+    }
+
+    // ---- Job 16: the builder, driven by the mouse and keys over the build plane ----
+
+    static void Point(int x, int z) => Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(x * 3, 0, z * 3)));
+
+    static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Host.Step();
+        Input.SetKey(key, false);
+        Host.Step();
+    }
+
+    static void Click(int button)
+    {
+        Press(KeyCode.Mouse0 + button);
+        Host.Step();
+    }
+
+    static void Pick(ShipBuilderMenu menu, int tab, Func<PartButtonBuilder, bool> which)
+    {
+        menu.mainToggles[tab].isOn = true;
+        Host.Step();
+        menu.subGroup[tab].toggles.First(which).toggle.isOn = true;
+        Host.Run(2);
+    }
+
+    static Tile TileAt(int x, int z) => ShipBuilder.currentShip.shipGrid.tiles[x, z];
+
+    static EventTreeSystem.ShipObjectData PartAt(int x, int z) => TileAt(x, z).ShipObjects.SingleOrDefault();
+
+    [Fact]
+    public void ShipBuilder_PlacesRotatesAndDeletesPartsWithTheMouse()
+    {
+        new PlayerData().Init();
+        PlayerData.GivePart(1101, 1);
+        PlayerData.GivePart(1102, 3);
+        ShipBuilderMenu menu = Editor(8, 8).shipBuilder.shipBuilderMenu;
+        Ship ship = ShipBuilder.currentShip;
+
+        Pick(menu, 0, t => t.id == 1101);
+        Point(3, 3);
+        Host.Step();
+        Click(0);
+        Assert.IsType<CockpitObject>(PartAt(3, 3).shipObject);
+        Assert.True(ship.hasCockpit);
+        Assert.Equal(0, PlayerData.AmountOfParts(1101));
+        Assert.False(menu.subGroup[0].toggles.Single(t => t.id == 1101).toggle.interactable);
+        Assert.True(menu.checks[0]);
+
+        Pick(menu, 0, t => t.id == 1102);
+        Point(2, 4);
+        Press(KeyCode.E);
+        Input.SetKey(KeyCode.LeftShift, true);
+        Click(0);
+        Point(4, 4);
+        Host.Step();
+        Click(0);
+        Input.SetKey(KeyCode.LeftShift, false);
+        Assert.Equal(90, PartAt(2, 4).rotiation);
+        Assert.Equal(90, PartAt(4, 4).rotiation);
+        Assert.Equal(1, PlayerData.AmountOfParts(1102));
+        Assert.True(ship.HasEngine() && menu.checks[2]);
+        Assert.Equal(2, ship.hasEngine[(int)EngineObject.BoostType.Normal]);
+
+        Point(2, 2);
+        Host.Step();
+        Click(1);
+        Host.Run(2);
+        Assert.Null(PartAt(2, 2));
+        Assert.False(menu.subGroup[0].toggleGroup.AnyTogglesOn());
+        Assert.Equal(BuildableTypes.None, menu.selectedBuildableType);
+        Assert.Equal(1, PlayerData.AmountOfParts(1102));
+
+        Point(4, 4);
+        Host.Run(2);
+        Click(1);
+        Host.Run(2);
+        Assert.Null(PartAt(4, 4));
+        Assert.Equal(2, PlayerData.AmountOfParts(1102));
+        Assert.Equal(1, ship.hasEngine[(int)EngineObject.BoostType.Normal]);
+        NoErrors();
+    }
+
+    [Fact]
+    public void StationEditor_DragsARoomAndTheDeleteToolReturnsItsTilesToTheHull()
+    {
+        new PlayerData().Init();
+        PlayerData.GivePart(1202, 1);
+        ShipBuilderMenu menu = Editor(8, 8).shipBuilder.shipBuilderMenu;
+        ShipGrid grid = ShipBuilder.currentShip.shipGrid;
+        grid.CreateTileObject(Assets.GetShipObjectPlaceable(1202), new Vector3(15, 0, 6), Quaternion.identity, ShipPlaceableObjectType.Auxiliary);
+
+        Pick(menu, 0, t => t.name == "Generic");
+        Assert.Equal(BuildableTypes.Rooms, menu.selectedBuildableType);
+        Point(5, 2);
+        Host.Step();
+        Input.SetMouseButton(0, true);
+        Host.Step();
+        Point(6, 4);
+        Host.Run(2);
+        Input.SetMouseButton(0, false);
+        Host.Run(2);
+
+        Assert.Equal(2, grid.rooms.Count);
+        Assert.Equal(6, grid.rooms[1].tiles.Count);
+        Assert.All(grid.rooms[1].tiles, t => Assert.Equal(RoomBiomeType.Generic, t.roomBiomeType));
+        Assert.Equal(2, TileAt(6, 3).roomNumber);
+        Assert.NotNull(TileAt(4, 3).Walls[1]);
+        Assert.Null(PartAt(5, 2));
+        Assert.Equal(2, PlayerData.AmountOfParts(1202));
+
+        menu.deleteRoomToggle.isOn = true;
+        menu.DeleteRoomTool(true);
+        Assert.Equal(BuildableTypes.Tools, menu.selectedBuildableType);
+        Point(3, 2);
+        Host.Step();
+        Input.SetMouseButton(0, true);
+        Host.Step();
+        Point(3, 4);
+        Host.Step();
+        Input.SetMouseButton(0, false);
+        Host.Run(2);
+        Assert.Equal(0, TileAt(3, 3).roomNumber);
+        Assert.Equal(12, grid.rooms.Sum(r => r.tiles.Count));
+        NoErrors();
+    }
+
+    static ShipObjectPlaceable Place(ShipGrid grid, int id, int x, int z, float rot = 0)
+    {
+        grid.CreateTileObject(Assets.GetShipObjectPlaceable(id), new Vector3(x * 3, 0, z * 3), Quaternion.Euler(0, rot, 0), Assets.shipPlacebleObjectsIndex[id].type);
+        return (ShipObjectPlaceable)grid.shipObjects.Last().shipObject;
+    }
+
+    static ShipObjectPlaceable Preview(int id, int x, int z, float rot = 0)
+    {
+        ShipObjectPlaceable preview = UnityEngine.Object.Instantiate(Assets.GetShipObjectPlaceable(id));
+        preview.transform.position = new Vector3(x * 3, 0, z * 3);
+        preview.transform.eulerAngles = new Vector3(0, rot, 0);
+        return preview;
+    }
+
+    static bool Fits(ShipObjectPlaceable preview) => preview.CanPlace(out _, ShipBuilder.currentShip.shipGrid);
+
+    static void Remove(ShipObjectPlaceable part)
+    {
+        ShipGrid grid = ShipBuilder.currentShip.shipGrid;
+        part.DestroyObject(ref grid, true, true);
+    }
+
+    [Fact]
+    public void Checklist_TicksEachNeedAndTheMenuShowsStatsHullRoofAndPointDefence()
+    {
+        new PlayerData().Init();
+        PlayerData.GiveMoney(500);
+        ShipBuilder builder = Editor(8, 8).shipBuilder;
+        ShipBuilderMenu menu = builder.shipBuilderMenu;
+        Ship ship = ShipBuilder.currentShip;
+        PlayerData.player = new InputPlayer { ownedShip = ship };
+        Host.Step();
+        Assert.False(menu.canBuild);
+        Assert.True(menu.toggles[0].toggle.gameObject.activeSelf);
+
+        Place(ship.shipGrid, 1101, 3, 3);
+        Place(ship.shipGrid, 1103, 2, 2);
+        Place(ship.shipGrid, 1102, 2, 4, 180);
+        Place(ship.shipGrid, 1104, 4, 4);
+        Place(ship.shipGrid, 1202, 4, 2);
+        Place(ship.shipGrid, 1203, 3, 2);
+        Host.Run(2);
+        Assert.All(menu.checks, Assert.True);
+        Assert.True(menu.canBuild && menu.buildShipButton.interactable);
+        Assert.False(menu.toggles[0].toggle.gameObject.activeSelf);
+        Assert.Equal("500", menu.wallet.text);
+        string[] stats = menu.shipStats.text.Split('\n');
+        Assert.Equal(new[] { "Fighter", "9", ship.shipGrid.GetShipMass().ToString(), "0", "0", "0", "600" }, stats.Take(7));
+        Assert.Equal("6", stats.Last());
+
+        ship.containers[0].crateFilter = CrateType.Generic;
+        Host.Step();
+        Assert.False(menu.checks[8]);
+        Assert.False(menu.canBuild);
+
+        controller.shipHulls[1].materials[1].SetFloat("_Glossiness", 0.25f);
+        controller.shipHulls[1].materials[2].SetFloat("_Glossiness", 0.75f);
+        menu.OnHullSelected(1);
+        Assert.Equal(1, PlayerData.selectedHull);
+        Assert.Equal(0.25f, controller.hullMaterials[1].GetFloat("_Glossiness"));
+        Assert.Equal(0.75f, controller.hullMaterials[2].GetFloat("_Glossiness"));
+        builder.SetShipHullType(1);
+        Assert.Equal(HullBiomeType.Beta, ship.shipGrid.hullBiomeType);
+        builder.SetShipAI(2);
+        Assert.Equal(PilotBehavior.PilotType.Brawler, ship.shipGrid.pilotType);
+
+        menu.ToggleRoof(false);
+        Assert.False(ship.roofActive);
+        Assert.False(TileAt(3, 3).roof.shipObject.gameObject.activeSelf);
+        menu.ToggleRoof(true);
+        Assert.True(TileAt(3, 3).roof.shipObject.gameObject.activeSelf);
+        menu.TogglePointDefence(false);
+        Assert.False(ShipBuilderMenu.showPointDefence);
+        NoErrors();
+    }
+
+    [Fact]
+    public void CockpitAndPowerCore_AShipTakesOneOfEach_HeatSinksAddUp()
+    {
+        new PlayerData().Init();
+        Editor(8, 8);
+        Ship ship = ShipBuilder.currentShip;
+        ShipObjectPlaceable cockpitPreview = Preview(1101, 3, 3), corePreview = Preview(1103, 3, 3);
+        Assert.True(Fits(cockpitPreview) && Fits(corePreview));
+
+        ShipObjectPlaceable cockpit = Place(ship.shipGrid, 1101, 2, 2);
+        ShipObjectPlaceable core = Place(ship.shipGrid, 1103, 4, 4);
+        Assert.False(Fits(cockpitPreview));
+        Assert.False(Fits(corePreview));
+        Assert.Equal(2, ship.combatSlots);
+        Assert.False(Fits(Preview(1203, 2, 2)));
+        Assert.False(Fits(Preview(1203, 1, 3)));
+
+        Remove(cockpit);
+        Remove(core);
+        Assert.True(Fits(cockpitPreview) && Fits(corePreview));
+        Assert.Equal(0, ship.combatSlots);
+        Assert.Equal(1, PlayerData.AmountOfParts(1101));
+
+        ShipObjectPlaceable sink = Place(ship.shipGrid, 1203, 2, 3);
+        Place(ship.shipGrid, 1203, 3, 3);
+        Assert.Equal(12, ship.heatDissipation);
+        Remove(sink);
+        Assert.Equal(6, ship.heatDissipation);
+    }
+
+    [Fact]
+    public void RailgunChain_GrowsBehindTheHeadAndComesOffFromTheBack()
+    {
+        new PlayerData().Init();
+        Editor(8, 8);
+        ShipGrid grid = ShipBuilder.currentShip.shipGrid;
+        Assert.False(Fits(Preview(1004, 3, 3)));
+
+        RailgunPart head = (RailgunPart)Place(grid, 1003, 3, 4);
+        Host.Step();
+        Assert.Equal(TileClaim.Claimed, TileAt(3, 3).claim);
+        Assert.False(Fits(Preview(1004, 2, 3)));
+        Assert.True(Fits(Preview(1004, 3, 3)));
+        RailgunExtension first = (RailgunExtension)Place(grid, 1004, 3, 3);
+        Host.Step();
+        Assert.Same(first, head.firstPart);
+        Assert.False(Fits(Preview(1004, 3, 3)));
+        RailgunExtension second = (RailgunExtension)Place(grid, 1004, 3, 2);
+        Host.Step();
+        Assert.Same(second, first.backwardPart);
+        Assert.Same(head, second.parent);
+        Assert.Equal(2, head.extentions);
+        Assert.Equal(TileClaim.Claimed, TileAt(3, 1).claim);
+
+        Remove(second);
+        Assert.True(ReferenceEquals(first.backwardPart, null));
+        Assert.Equal(1, head.firstPart.Count(0));
+        Host.Step();
+        Assert.Equal(1, head.extentions);
+
+        second = (RailgunExtension)Place(grid, 1004, 3, 2);
+        Remove(head);
+        Host.Step();
+        Assert.True(first == null && second == null);
+        Assert.Equal(1, PlayerData.AmountOfParts(1003));
+        Assert.Equal(3, PlayerData.AmountOfParts(1004));
+        Assert.DoesNotContain(grid.shipObjects, o => o.shipObject != null);
+    }
+
+    [Fact]
+    public void LaserBender_SitsOnlyInTheCastersBeamAndTurnsIt()
+    {
+        new PlayerData().Init();
+        Editor(8, 8);
+        ShipGrid grid = ShipBuilder.currentShip.shipGrid;
+        Place(grid, 1005, 2, 2);
+        Host.Step();
+        Assert.Equal(new Vector2(0, 1), TileAt(2, 4).laserDir);
+        Assert.False(Fits(Preview(1006, 3, 4, 180)));
+
+        ShipObjectPlaceable preview = Preview(1006, 2, 4, 90);
+        Assert.True(Fits(preview));
+        Assert.Equal(270, (int)preview.transform.eulerAngles.y);
+        Place(grid, 1006, 2, 4, 180);
+        Host.Step();
+        Assert.Equal(new Vector2(1, 0), TileAt(3, 4).laserDir);
+        Assert.Equal(new Vector2(1, 0), TileAt(4, 4).laserDir);
+        Assert.Equal(Vector2.zero, TileAt(3, 3).laserDir);
+    }
+
+    // The design round trip: a part that keeps the tiles in front of it free claims the same strip once loaded.
+    [Fact]
+    public void DesignRoundTrip_APartThatBlocksTheTilesInFrontClaimsTheSameTilesWhenLoaded()
+    {
+        new PlayerData().Init();
+        SaveLoadShip save = Editor(8, 8).saveLoadShip;
+        Assets.GetShipObjectPlaceable(1104).BlockBuildebleForward = true;
+        Place(save.ship.shipGrid, 1104, 4, 3, 90);
+        Assert.Equal(TileClaim.Claimed, TileAt(5, 3).claim);
+        Assert.Equal(TileClaim.Claimed, TileAt(6, 3).claim);
+        save.SubmitFileName("Test Design");
+        save.SaveShipAs();
+
+        save.LoadShipPathData();
+        save.contentLoadScreen.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<Text>().text == "Test Design").isOn = true;
+        Ship old = save.ship;
+        save.LoadShip();
+        Await(() => save.ship != old ? save.ship : null);
+        Assert.Equal(new[] { TileClaim.Claimed, TileClaim.Claimed, TileClaim.Empty }, new[] { 5, 6, 2 }.Select(x => TileAt(x, 3).claim));
+        Assert.Equal(90, PartAt(4, 3).rotiation);
+    }
+
+    // ---- Job 18 in the hangar: the player's ship is copied into the builder and rebuilt ----
+
+    /// <summary>The hangar: the builder screens behind the UI hub, notifications, the player on foot and the hangar cockpit.</summary>
+    HangerObject Hangar(Ship owned)
+    {
+        ShipBuilder builder = Builder(8, 8);
+        PlayerUIManager ui = Add<PlayerUIManager>(null, "UI");
+        ui.shipBuilderUI = builder.shipBuilderMenu;
+        ui.saveLoadShip = builder.shipBuilderMenu.saveLoadShip;
+        GameObject holder = new GameObject("Templates");
+        holder.SetActive(false);
+        GameObject shown = new GameObject("Notifications");
+        shown.SetActive(false);
+        Notifications notifications = shown.AddComponent<Notifications>();
+        notifications.uiManager = ui;
+        notifications.shipModeIcons = new System.Collections.Generic.List<Sprite> { null, null, null, null };
+        notifications.notificationPrefab = Wire(Add<Notification>(holder.transform, "Notification"));
+        shown.SetActive(true);
+
+        GameObject body = new GameObject("Player");
+        body.SetActive(false);
+        Character character = body.AddComponent<Character>();
+        character.flashLight = Add<Light>(body.transform, "Flashlight");
+        character.currentItemIndex = -1;
+        InputPlayer player = new InputPlayer { character = character, playerUIManager = ui, ownedShip = owned };
+        ui.inputplayer = player;
+        PlayerData.player = player;
+
+        HangerObject hangar = Add<HangerObject>(null, "Hangar");
+        hangar.shipBuilder = builder;
+        hangar.shipSize = new Vector2(8, 8);
+        hangar.shipSpawnPos = new GameObject("Dry Dock").transform;
+        hangar.shipSpawnPos.position = new Vector3(500, 0, 500);
+        hangar.tableObject = new GameObject("Table");
+        Host.Run(2);
+        return hangar;
+    }
+
+    [Fact]
+    public void HangerObject_CopiesTheShipIntoTheBuilderAndRebuildsItForThePlayer()
+    {
+        new PlayerData().Init();
+        Player();
+        Ship owned = null;
+        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(null, false, "Starter", GenericPaths.PlayerShipData, Vector3.zero, Quaternion.identity, s => owned = s));
+        Await(() => owned);
+        owned.shipGrid.TemplateID = 1;
+        HangerObject hangar = Hangar(owned);
+        InputPlayer player = PlayerData.player;
+
+        hangar.Trigger(player);
+        Assert.True(ShipBuilder.inBuilder);
+        Assert.Same(hangar, player.controllable);
+        Ship copy = Await(() => ShipBuilder.currentShip);
+        Assert.NotSame(owned, copy);
+        Assert.Equal(1, copy.shipGrid.TemplateID);
+        Assert.Equal(owned.shipGrid.shipObjects.Select(o => o.ID), copy.shipGrid.shipObjects.Select(o => o.ID));
+        Assert.True(hangar.shipBuilder.enabled && hangar.tableObject.activeSelf);
+        Assert.Equal(PlayerUIManager.ActiveUI.ShipBuilderUI, player.playerUIManager.currentUI);
+
+        Place(copy.shipGrid, 1203, 3, 2);
+        hangar.shipBuilder.shipBuilderMenu.buildShipButton.onClick.Invoke();
+        Assert.False(ShipBuilder.inBuilder);
+        Assert.Null(player.controllable);
+        Ship rebuilt = Await(() => player.ownedShip != owned ? player.ownedShip : null);
+        Host.Run(12);
+
+        Assert.Same(copy, rebuilt);
+        Assert.True(owned == null);
+        Assert.True(rebuilt.shipHealth.isPlayerShip && rebuilt.rigid.isKinematic);
+        Assert.Equal(new Vector3(500, 0, 500), rebuilt.rigid.transform.position);
+        Assert.Equal(6, rebuilt.heatDissipation);
+        Assert.Equal(1, rebuilt.shipGrid.TemplateID);
+        Assert.Same(hangar, rebuilt.hangerObject);
+        NoErrors();
+    }
+
+    [Fact]
+    public void HangerObject_StartsANewShipForAPlayerWithoutOne()
+    {
+        new PlayerData().Init();
+        HangerObject hangar = Hangar(null);
+        hangar.Trigger(PlayerData.player);
+        Ship ship = Await(() => ShipBuilder.currentShip);
+        Host.Run(2);
+        Assert.Equal(8, ship.shipSizeX);
+        Assert.Single(ship.shipGrid.rooms);
+        Assert.True(hangar.shipBuilder.enabled);
+        NoErrors();
+    }
+
+    // The order a game load queues: the saved grid becomes the player's flying ship at the checkpoint.
+    [Fact]
+    public void LoadGameOrder_RebuildsTheSavedGridIntoTheFlyingPlayerShip()
+    {
+        Player();
+        ShipGrid saved = Read(GenericPaths.PlayerShipData, "Starter");
+        Ship ship = null;
+        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrderLoadGame(saved, new FactionInstance("Player"), new Vector3(40, 0, 40), Quaternion.Euler(0, 90, 0), s => ship = s));
+        Await(() => ship);
+        Host.Run(5);
+        Assert.Same(saved, ship.shipGrid);
+        Assert.Equal(1, ship.faction.factionID);
+        Assert.True(ship.shipHealth.isPlayerShip && ship.gameObject.activeSelf);
+        Assert.Equal(90, ship.rigid.transform.eulerAngles.y, 3);
+        Assert.Equal(5, ship.shipGrid.shipObjects.Count);
+        Assert.NotEmpty(ship.shield.mesh.sharedMesh.triangles);
+        NoErrors();
     }
 }

@@ -16,7 +16,6 @@ public class StoryTests : GameTest
     /// </summary>
     public StoryTests()
     {
-        GameStarter.gameIsLoaded = false;
         BootScenes.Start();
         Stopwatch clock = Stopwatch.StartNew();
         do Host.Step(); while (!(LoadAssets.instance != null && LoadAssets.Loaded) && clock.Elapsed.TotalSeconds < 60);
@@ -65,17 +64,17 @@ public class StoryTests : GameTest
         return ui;
     }
 
-    /// <summary>The player as InputPlayer holds it, in sector 0; its scripts are not woken.</summary>
-    static InputPlayer Player(PlayerUIManager ui)
+    /// <summary>The player as InputPlayer holds it, in a sector; its scripts are not woken.</summary>
+    static InputPlayer Player(PlayerUIManager ui, int sector = 0)
     {
         GameObject go = new GameObject("Player");
         go.SetActive(false);
         InputPlayer player = new InputPlayer();
-        player.character = go.AddComponent<Character>();
         player.playerUIManager = ui;
+        go.AddComponent<Character>().CharacterInput = player;
         ui.inputplayer = player;
         PlayerData.player = player;
-        PlayerData.SectorID = 0;
+        PlayerData.SectorID = sector;
         return player;
     }
 
@@ -180,6 +179,11 @@ public class StoryTests : GameTest
         Assert.False(Cond(507));
         GameEvents.InvokeGameEvent(GameEvents.EventType.OnDock);
         Assert.True(Cond(507));
+
+        Player(PlayerUI()).character.gameObject.SetActive(true);
+        GameData.conditions[508].conditionValue = true;
+        Host.Run(2);
+        Assert.Equal((false, true), (Cond(509), Cond(510)));
     }
 
     [Fact]
@@ -296,6 +300,105 @@ public class StoryTests : GameTest
 
         screen.Item3[0].onClick.Invoke();
         Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
+    }
+
+    [Fact]
+    public void WorldTreeGivesUnlocksPaysClosesTheGateMovesTheNpcLocksThePlayerAndFades()
+    {
+        PlayerUIManager ui = PlayerUI();
+        InputPlayer player = Player(ui);
+        NPCScriptableObject npc = GameData.GetNpc(2005);
+        Assert.True(GameData.eventTreeTriggerSystem.ContainsKey(2005));
+
+        GameData.conditions[540].conditionValue = true;
+        Host.Run(2);
+        Assert.Equal(2, PlayerData.AmountOfParts(1101));
+        Assert.True(PlayerData.HasTemplate(1));
+        Assert.True(PlayerData.GetTempalte(1).build);
+        Assert.Equal(120, PlayerData.Money);
+        Assert.Equal(GateControll.GateState.Off, GameData.universeData.sectors[1].Gates.Find(g => g.persistentID == 11).GateState);
+        Assert.Equal((false, true, new Vector3(2000, 0, 30), 90f), (npc.Active, npc.Intractable, npc.Pos, npc.Rot));
+        Assert.False(GameData.eventTreeTriggerSystem.ContainsKey(2005));
+        Assert.Equal(new[] { "Safe travels." }, npc.WelcomeMessages);
+        Assert.True(player.character.stunded);
+
+        Assert.False(Cond(541));
+        Host.Run(62);
+        Assert.Equal(1f, ui.amountOfFade);
+        Assert.True(Cond(541));
+        Assert.False(Cond(542));
+        Host.Run(60);
+        Assert.True(Cond(542));
+        Host.Run(61);
+        Assert.Equal(0f, ui.amountOfFade);
+    }
+
+    [Fact]
+    public void ShipsTreeCreatesFleetsMovesOneAndFiresItsTrigger()
+    {
+        PlayerUIManager ui = PlayerUI();
+        InputPlayer player = Player(ui, 1);
+        GameData.conditions[550].conditionValue = true;
+        Host.Run(2);
+        EventTree tree = GameData.eventTrees.Find(t => t.name == "Ships");
+        CreateFleet escort = (CreateFleet)tree.GetPart(6);
+        Assert.Contains(escort.fleet, FleetManager.Instance.fleets);
+        Assert.Equal(new Vector3(0, 0, 3000), escort.fleet.currentPosition);
+        SpawnInteractableShip drifter = (SpawnInteractableShip)tree.GetPart(7);
+        Assert.IsType<InteractableFleet>(drifter.fleet);
+        Assert.Equal(new Vector3(0, 0, -3000), drifter.fleet.currentPosition);
+
+        GameData.conditions[552].conditionValue = true;
+        Host.Run(2);
+        Assert.Equal(new Vector3(1000, 0, 3000), escort.fleet.destination);
+        Assert.Equal(0, ((CreateFleet.FleetSaveData)escort.Serialize()).currentDest);
+
+        Trigger area = Object.FindObjectOfType<Trigger>();
+        Assert.Equal(new Vector3(0, 0, 20), area.transform.position);
+        Assert.True(area.sphereCollider.enabled);
+        Assert.False(Cond(553));
+        area.OnTriggerEnter(player.character.gameObject.AddComponent<CapsuleCollider>());
+        Assert.True(Cond(553));
+    }
+
+    [Fact]
+    public void MapTreeSetsAWaypointAndTogglesEncounters()
+    {
+        PlayerUIManager ui = PlayerUI();
+        InputPlayer player = Player(ui, 1);
+        ui.starmapUI = Screen<StarmapUI>("Starmap", ui);
+        EncounterController encounters = new GameObject("Encounters").AddComponent<EncounterController>();
+        Host.Step();
+        encounters.enabled = false;
+
+        GameData.conditions[560].conditionValue = true;
+        Host.Run(2);
+        Assert.Equal(new[] { 1, 2 }, PlayerData.customDestination.completePath.ConvertAll(p => p.sector));
+        Assert.True(encounters.canUpdate);
+
+        GameData.conditions[561].conditionValue = true;
+        Host.Run(2);
+        Assert.False(encounters.canUpdate);
+        Assert.Empty(EncounterController.staticActiveEncounters);
+    }
+
+    [Fact]
+    public void ObjectiveChangesStartTheQuestAFailStaysAndAllSettledCompletesIt()
+    {
+        PlayerUI();
+        PlayerData.ModifyObjective(Quest.ModifyObjective.Failed, 500, 0);
+        Quest quest = PlayerData.activeQuests[500];
+        Assert.True(quest.objectives[0].failed);
+        Assert.Same(quest, Journal.TrackedQuest);
+
+        PlayerData.ModifyObjective(Quest.ModifyObjective.Complete, 500, 0);
+        Assert.False(quest.objectives[0].completed);
+        Assert.False(quest.completed);
+
+        PlayerData.ModifyObjective(Quest.ModifyObjective.Complete, 500, 1);
+        Assert.True(quest.completed);
+        Assert.Null(Journal.TrackedQuest);
+        Assert.False(GameData.quests[500].objectives[1].completed);
     }
 }
 

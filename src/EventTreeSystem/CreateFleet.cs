@@ -275,6 +275,7 @@ namespace EventTreeSystem
 
 
                 }
+                parent.currentDestIndex = index;
                 parent.fleet.useTransportLanes = useTransportLanes;
                 for (int i = 0; i < parent.fleet.ships.Count; i++)
                 {
