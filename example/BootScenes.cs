@@ -1,18 +1,25 @@
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// The host's part of the boot: the objects the "Menu" scene (GameStarter, MainMenu and its UI)
-/// and the "GameLoader" scene (LoadAssets and the managers) would hold, with the fields the
-/// scenes set. A scene's objects are made when the scene loads, as the engine would.
+/// and the "GameLoader" scene (LoadAssets and the managers) would hold, with the fields and UI
+/// events the scenes set. A scene's objects are made when the scene loads, as the engine would.
 /// </summary>
 public static class BootScenes
 {
     /// <summary>The scenes the game loads by name, in build order.</summary>
     public static readonly string[] Scenes = { "Menu", "GameLoader", "0", "1", "warpScene" };
+
+    /// <summary>The game's one mixer asset: the menu's volume panel and the AudioController both drive it.</summary>
+    static AudioMixer mixer;
 
     /// <summary>Starts a fresh host with "Menu" as the first scene and builds it.</summary>
     public static void Start()
@@ -20,6 +27,7 @@ public static class BootScenes
         Host.BuildScenes.Clear();
         Host.BuildScenes.AddRange(Scenes);
         Host.Reset();
+        mixer = new AudioMixer();
         SceneManager.sceneLoaded -= OnSceneLoaded;
         SceneManager.sceneLoaded += OnSceneLoaded;
         BuildMenu();
@@ -49,6 +57,12 @@ public static class BootScenes
         menu.audioSource = canvas.AddComponent<AudioSource>();
         menu.scale = canvas.AddComponent<CanvasScaler>();
         menu.menu = Child("Buttons", t);
+        Transform buttons = menu.menu.transform;
+        Click("Play", buttons, menu.LoadOpenWorld);
+        Ui<Toggle>("Quick Start", buttons).onValueChanged.AddListener(menu.LoadQuickStart);
+        Ui<Toggle>("Tutorial", buttons).onValueChanged.AddListener(menu.ToggleTutorial);
+        Ui<Toggle>("Female", buttons).onValueChanged.AddListener(menu.ToggleFemale);
+        Click("Quit", buttons, menu.Quit);
         menu.loadingImage = Ui<Image>("Loading", t);
         menu.loadingImage2 = Ui<Image>("Loading Fill", t);
         menu.loadImage = Ui<Image>("Fade", t);
@@ -60,75 +74,125 @@ public static class BootScenes
 
         GameObject settings = Child("Settings", t);
         settings.SetActive(false);
-        menu.audioSettings = Ui<AudioVolumeSetter>("Audio", settings.transform);
-        menu.audioSettings.mixer = new AudioMixer();
+        Click("Settings", buttons, () => settings.SetActive(true));
+        Click("Back", settings.transform, () => settings.SetActive(false));
+
+        AudioVolumeSetter audio = menu.audioSettings = Ui<AudioVolumeSetter>("Audio", settings.transform);
+        audio.mixer = mixer;
         for (int i = 0; i < 4; i++)
         {
-            Slider slider = Ui<Slider>("Volume " + i, menu.audioSettings.transform);
-            slider.maxValue = 100;
-            menu.audioSettings.sliders.Add(slider);
-            menu.audioSettings.dbStrings.Add(Ui<Text>("dB", slider.transform));
+            Slider slider = Range(Ui<Slider>("Volume " + i, audio.transform), 0, 100);
+            audio.sliders.Add(slider);
+            audio.dbStrings.Add(Ui<Text>("dB", slider.transform));
         }
-        GraphicOptionsMenu graphics = Ui<GraphicOptionsMenu>("Graphics", settings.transform);
+        Click("Save", audio.transform, audio.Save);
+        Click("Reset", audio.transform, audio.Reset);
+
+        GraphicOptionsMenu graphics = menu.graphicsOptions = Ui<GraphicOptionsMenu>("Graphics", settings.transform);
         Transform g = graphics.transform;
         graphics.fulscreen = Ui<Toggle>("Fullscreen", g);
+        graphics.fulscreen.onValueChanged.AddListener(graphics.SetFullScreen);
         graphics.volumetric = Ui<Toggle>("Volumetric", g);
+        graphics.volumetric.onValueChanged.AddListener(graphics.SetVolumetric);
         graphics.bloom = Ui<Toggle>("Bloom", g);
+        graphics.bloom.onValueChanged.AddListener(graphics.SetBloom);
         graphics.fps = Range(Ui<Slider>("FPS", g), 30, 240);
+        graphics.fpsText = Ui<Text>("Text", graphics.fps.transform);
+        graphics.fps.onValueChanged.AddListener(graphics.SetFPS);
         graphics.uiScale = Range(Ui<Slider>("UI Scale", g), 5, 20);
+        graphics.uiScaleText = Ui<Text>("Text", graphics.uiScale.transform);
+        graphics.uiScale.onValueChanged.AddListener(graphics.SetUIScale);
+        graphics.renderScale = Range(Ui<Slider>("Render Scale", g), 0.5f, 2);
+        graphics.renderScale.value = 1;
+        graphics.renderScaleText = Ui<Text>("Text", graphics.renderScale.transform);
+        graphics.renderScale.onValueChanged.AddListener(graphics.SetRenderSacle);
         graphics.resolution = Ui<Dropdown>("Resolution", g);
+        graphics.resolution.onValueChanged.AddListener(graphics.SetResolution);
         graphics.AA = Ui<Dropdown>("AA", g);
+        graphics.AA.onValueChanged.AddListener(graphics.SetAA);
         graphics.textures = Ui<Dropdown>("Textures", g);
+        graphics.textures.onValueChanged.AddListener(graphics.SetTextures);
         graphics.vSync = Ui<Dropdown>("VSync", g);
+        graphics.vSync.onValueChanged.AddListener(graphics.SetVsync);
         graphics.AO = Ui<Dropdown>("AO", g);
-        graphics.save = Ui<Button>("Save", g);
-        menu.graphicsOptions = graphics;
+        graphics.AO.onValueChanged.AddListener(graphics.SetAO);
+        graphics.save = Click("Save", g, graphics.Apply);
+        Click("Reset", g, graphics.Reset);
+        GameObject confirm = graphics.conformation = Child("Confirm", g);
+        confirm.SetActive(false);
+        graphics.countDown = Ui<Text>("Count Down", confirm.transform);
+        Click("Keep", confirm.transform, () => { graphics.Save(); confirm.SetActive(false); });
+        Click("Revert", confirm.transform, () => { graphics.Load(false); confirm.SetActive(false); });
         canvas.SetActive(true);
     }
 
+    /// <summary>
+    /// One root, kept across scene loads by LoadAssets, holds every manager: the sector scenes are
+    /// loaded alone (warps, game loads), and a game load's reset keeps the roots named in
+    /// MenuController.ignoreDestroy.
+    /// </summary>
     static void BuildLoader(Scene scene)
     {
-        Place<LoadAssets>(scene);
-        Place<ShipBuildController>(scene);
-        Place<SaveLoadGame>(scene);
-        Place<FleetManager>(scene);
-        Place<ShipPool>(scene);
-        Place<CratePool>(scene);
-        Place<ImpactPool>(scene, p => p.prefabs = new List<FX>());
-        Place<MenuController>(scene, m => m.ignoreDestroy = new string[0]);
-        Place<AudioController>(scene, a =>
+        GameObject loader = Inactive("GameLoader");
+        SceneManager.MoveGameObjectToScene(loader, scene);
+        loader.AddComponent<LoadAssets>();
+        Transform t = loader.transform;
+        Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController"), t);
+        Object.Instantiate(Resources.Load<GameObject>("ShipPool/ShipPool"), t);
+        Ui<SaveLoadGame>("SaveLoadGame", t);
+        Ui<FleetManager>("FleetManager", t);
+        Ui<EncounterController>("EncounterController", t);
+
+        CratePool crates = Ui<CratePool>("CratePool", t);
+        crates.manifest.Add(new CratePool.Manifest { type = CrateType.Generic, prefabs = { Resources.Load<GameObject>("Prefabs/Crates/Crate").GetComponent<Crate>() } });
+        crates.cratePool.Add(new CratePool.CrateGroup(CrateType.Generic, new List<Crate>()));
+        crates.containerPrefab = Resources.Load<GameObject>("Prefabs/Crates/Container").GetComponent<EjectableContainer>();
+        crates.containerMaterials = crates.containerPrefab.ren.sharedMaterials;
+
+        // One effect per ImpactTypes entry, in its order, waiting in a hidden holder as prefabs do;
+        // ship explosions play as they appear, impacts when the projectile calls them.
+        ImpactPool impacts = Ui<ImpactPool>("ImpactPool", t);
+        GameObject effects = Child("Effects", t);
+        effects.SetActive(false);
+        impacts.prefabs = new List<FX>();
+        foreach (ImpactPool.ImpactTypes type in Enum.GetValues(typeof(ImpactPool.ImpactTypes)))
         {
-            a.mixer = new AudioMixer();
-            a.outStationSnapshot = new AudioMixerSnapshot[0];
-            a.weights = new float[0];
-            a.ambientClips = new List<AudioClip> { new AudioClip { name = "Ambient" } };
-            a.suspenseClips = new List<AudioClip> { new AudioClip { name = "Suspense" } };
-            a.actionClips = new List<AudioClip> { new AudioClip { name = "Action" } };
-            a.specificSceneAudioTracks = new AudioController.FixedSceneAudioTracks[0];
-            a.specificStationAudioTracks = new AudioController.FixedStationAudioTracks[0];
-            a.ambientSrc = a.gameObject.AddComponent<AudioSource>();
-            a.suspenseSrc = a.gameObject.AddComponent<AudioSource>();
-            a.actionSrc = a.gameObject.AddComponent<AudioSource>();
-            a.stationSrc = a.gameObject.AddComponent<AudioSource>();
-            a.fireAlarm = a.gameObject.AddComponent<AudioSource>();
-        });
-        Place<PlayerUIManager>(scene, p =>
+            FX fx = Ui<FX>(type.ToString(), effects.transform);
+            fx.type = type;
+            fx.playOnAwake = type >= ImpactPool.ImpactTypes.shipExplosionSmall;
+            impacts.prefabs.Add(fx);
+        }
+
+        Ui<MenuController>("MenuController", t).ignoreDestroy = new[] { "GameLoader", "Asset Pool", "Character", "CamPoint", "Listener" };
+
+        AudioController a = Ui<AudioController>("AudioController", t);
+        a.mixer = mixer;
+        a.noSoundSnapshot = Snapshot("No Sound");
+        a.inStationSnapshot = Snapshot("In Station");
+        a.outStationSnapshot = Snapshot("Out Station");
+        a.warpSnapshot = Snapshot("Warp");
+        a.weights = new[] { 1f };
+        a.ambientClips = new List<AudioClip> { new AudioClip { name = "Ambient" } };
+        a.suspenseClips = new List<AudioClip> { new AudioClip { name = "Suspense" } };
+        a.actionClips = new List<AudioClip> { new AudioClip { name = "Action" } };
+        a.specificSceneAudioTracks = new AudioController.FixedSceneAudioTracks[0];
+        a.specificStationAudioTracks = new AudioController.FixedStationAudioTracks[0];
+        // A source for each sound (music, cruise, alarm, cockpit, pop-ups, voices) and a clip for each voice.
+        foreach (FieldInfo field in typeof(AudioController).GetFields())
         {
-            p.gameObject.AddComponent<Canvas>();
-            p.gameObject.AddComponent<CanvasScaler>();
-        });
+            if (field.FieldType == typeof(AudioSource)) field.SetValue(a, a.gameObject.AddComponent<AudioSource>());
+            else if (field.FieldType == typeof(AudioClip[])) field.SetValue(a, new[] { new AudioClip { name = field.Name } });
+        }
+        a.reverbZone = a.gameObject.AddComponent<AudioReverbZone>();
+        a.reverbZone.enabled = false;
+
+        PlayerUIManager ui = Ui<PlayerUIManager>("PlayerUI", t);
+        ui.gameObject.AddComponent<Canvas>();
+        ui.gameObject.AddComponent<CanvasScaler>();
+        loader.SetActive(true);
     }
 
-    /// <summary>A root object of the scene: its fields are set before it wakes, as a scene's are.</summary>
-    static T Place<T>(Scene scene, System.Action<T> setup = null) where T : Component
-    {
-        GameObject go = Inactive(typeof(T).Name);
-        SceneManager.MoveGameObjectToScene(go, scene);
-        T component = go.AddComponent<T>();
-        setup?.Invoke(component);
-        go.SetActive(true);
-        return component;
-    }
+    static AudioMixerSnapshot[] Snapshot(string name) => new[] { new AudioMixerSnapshot { name = name } };
 
     static GameObject Inactive(string name)
     {
@@ -145,6 +209,13 @@ public static class BootScenes
     }
 
     static T Ui<T>(string name, Transform parent) where T : Component => Child(name, parent).AddComponent<T>();
+
+    static Button Click(string name, Transform parent, UnityAction action)
+    {
+        Button button = Ui<Button>(name, parent);
+        button.onClick.AddListener(action);
+        return button;
+    }
 
     static Slider Range(Slider slider, float min, float max)
     {

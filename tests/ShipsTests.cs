@@ -16,17 +16,10 @@ using Xunit;
 public class ShipsTests : GameTest
 {
     readonly ShipBuildController controller;
-    readonly string shipsFolder = GamePath.GetGenericPath(GenericPaths.PlayerShipData);
 
     public ShipsTests()
     {
         LoadAssets.activateEventsOnStart = false;
-        // The pool lives as long as the process; a fresh host starts with none of its pieces.
-        Assets.assetPool.Clear();
-        ShipBuildController.buildOrders.Clear();
-        ShipBuildController.complete = true;
-        ShipBuilder.inBuilder = false;
-        ShipBuilder.currentShip = null;
         new GameObject("LoadAssets").AddComponent<LoadAssets>();
         controller = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController")).GetComponent<ShipBuildController>();
         Stopwatch clock = Stopwatch.StartNew();
@@ -38,11 +31,6 @@ public class ShipsTests : GameTest
     {
         foreach (GenericPaths path in new[] { GenericPaths.PlayerShipData, GenericPaths.StationData })
             if (File.Exists(GamePath.GetGenericPath(path, "Test Design"))) File.Delete(GamePath.GetGenericPath(path, "Test Design"));
-        PlayerData.player = null;
-        PlayerData.selectedHull = 0;
-        ShipBuilderMenu.showPointDefence = true;
-        ShipBuilder.inBuilder = false;
-        LoadAssets.activateEventsOnStart = true;
         base.Dispose();
     }
 

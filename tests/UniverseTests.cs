@@ -13,9 +13,8 @@ public class UniverseTests : GameTest
 {
     public UniverseTests()
     {
+        Host.BuildScenes.Clear();
         LoadAssets.LoadData();
-        Sensors.allShipsInScene.Clear();
-        LocalSystemPathfinderCoroutine.amountOfFinders = 0;
         new PlayerData();
     }
 
@@ -148,10 +147,6 @@ public class UniverseTests : GameTest
     /// <summary>The GameLoader scene's managers that AI traffic and encounters use (kept across scene loads), with the crate pool's prefabs.</summary>
     static void Managers()
     {
-        FleetManager.instance = null;
-        ShipPool.instance = null;
-        CratePool.instance = null;
-        PatrollFleet.amount = 0;
         Object.DontDestroyOnLoad(new GameObject("FleetManager").AddComponent<FleetManager>().gameObject);
         new GameObject("ShipPool").AddComponent<ShipPool>();
         var holder = new GameObject("CratePool");
@@ -220,10 +215,6 @@ public class UniverseTests : GameTest
     /// <summary>The warp's objects: WarpSequence with its effects and sounds, the save game and the player's screen.</summary>
     static WarpSequence Warp(InputPlayer player)
     {
-        WarpSequence.warpCaller = null;
-        WarpSequence.inWarp = false;
-        SaveLoadGame.loading = false;
-        LoadAssets.somthingIsLoading.Clear();
         var go = new GameObject("WarpSequence");
         go.SetActive(false);
         var warp = go.AddComponent<WarpSequence>();
@@ -576,10 +567,8 @@ public class UniverseTests : GameTest
     {
         Host.BuildScenes.AddRange(new[] { "Menu", "0", "1", "2", "warpScene" });
         AssetsLoaded();
-        FleetManager.instance = null;
         var player = Player(new Vector3(0, 0, 0), 1);
         var warp = Warp(player);
-        ShipPool.instance = null;
         new GameObject("ShipPool").AddComponent<ShipPool>();
         Object.DontDestroyOnLoad(new GameObject("CratePool").AddComponent<CratePool>().gameObject);
         Object.DontDestroyOnLoad(new GameObject("EncounterController").AddComponent<EncounterController>().gameObject);
@@ -616,7 +605,6 @@ public class UniverseTests : GameTest
     public void TradeFleetsTravelFromHubToHubThroughTheGatesWhileThePlayerIsAway()
     {
         AssetsLoaded();
-        TradeFleet.currentActiveFleets = 0;
         Player(new Vector3(20000, 0, 0), 1);
         Managers();
         new GameObject("EncounterController").AddComponent<EncounterController>();
@@ -647,8 +635,6 @@ public class UniverseTests : GameTest
     [Fact]
     public void EncountersSpawnAtTheirGridCellsWhenThePlayerArrivesAndFliesNearAFreeCell()
     {
-        EncounterController.staticActiveEncounters.Clear();
-        EncounterController.cooldown = 0;
         AssetsLoaded();
         var player = Player(new Vector3(0, 0, 0), 2);
         Managers();
