@@ -175,4 +175,29 @@ public class OnFootTests : GameTest
         Assert.Equal(30, smg.ammo);
         Assert.False(smg.reloading);
     }
+
+    [Fact]
+    public void RewiredMovementAxesWalkThePlayerAndTurnItAlongTheWay()
+    {
+        Character player = Spawn();
+        CameraController.cameraController.enabled = false;
+        CameraController.camTransform.rotation = Quaternion.Euler(60, 90, 0);
+        var rewired = Rewired.ReInput.players.GetPlayer(0);
+        rewired.SetAxis("Vertical", 1);
+        Host.Run(30);
+        // Up on the stick moves away from the camera (yawed 90: along +x) at 5 units per second.
+        Assert.Equal(6.5f, player.transform.position.x, 1);
+        Assert.Equal(2, player.transform.position.z, 2);
+        Assert.Equal(0, player.transform.position.y, 2);
+        Assert.True(Vector3.Angle(Vector3.right, player.transform.forward) < 1);
+        // Past a second of moving, sprint is forced on (8 units per second).
+        Host.Run(60);
+        Assert.Equal(8, player.moveSpeed);
+        rewired.SetAxis("Vertical", 0);
+        Host.Step();
+        Assert.Equal(5, player.moveSpeed);
+        float x = player.transform.position.x;
+        Host.Run(30);
+        Assert.Equal(x, player.transform.position.x);
+    }
 }
