@@ -15,8 +15,10 @@ using Object = UnityEngine.Object;
 /// </summary>
 public static class BootScenes
 {
-    /// <summary>The scenes the game loads by name, in build order.</summary>
-    public static readonly string[] Scenes = { "Menu", "GameLoader", "0", "1", "warpScene" };
+    /// <summary>
+    /// The scenes the game loads, in build order: a warp loads sector n by build index n + 1.
+    /// </summary>
+    public static readonly string[] Scenes = { "Menu", "0", "1", "2", "GameLoader", "warpScene" };
 
     /// <summary>The game's one mixer asset: the menu's volume panel and the AudioController both drive it.</summary>
     static AudioMixer mixer;

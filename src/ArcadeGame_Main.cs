@@ -35,14 +35,14 @@ public class ArcadeGame_Main : MonoBehaviour
     {
         fireTimer -= Time.deltaTime;
 
-        if (player.ship != null && !player.dead)
+        if (!player.dead)
         {
             Vector3 pos = player.ship.localPosition;
             pos.x = Mathf.Clamp(pos.x + player.hor * player.speed * Time.deltaTime, -fieldExtents.x, fieldExtents.x);
             pos.y = Mathf.Clamp(pos.y + player.ver * player.speed * Time.deltaTime, -fieldExtents.y, fieldExtents.y);
             player.ship.localPosition = pos;
 
-            if (player.fire && fireTimer <= 0 && shotPrefab != null)
+            if (player.fire && fireTimer <= 0)
             {
                 fireTimer = fireDelay;
                 Transform shot = Instantiate(shotPrefab, player.ship.parent);
@@ -54,12 +54,6 @@ public class ArcadeGame_Main : MonoBehaviour
         // Walks backwards so removing a shot does not skip the next one.
         for (int i = shots.Count - 1; i >= 0; i--)
         {
-            if (shots[i] == null)
-            {
-                shots.RemoveAt(i);
-                continue;
-            }
-
             shots[i].localPosition += Vector3.up * shotSpeed * Time.deltaTime;
 
             if (shots[i].localPosition.y > fieldExtents.y)

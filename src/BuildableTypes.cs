@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// None is value 0, so nothing is selected by default.
 /// </summary>

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// Disable is value 0, so an unset mode leaves the camera alone.
 /// </summary>

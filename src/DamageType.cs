@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// Ap is value 0, so it is the default damage type.
 /// </summary>

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// defense is value 0, so it is the default for unset drones and missions.
 /// </summary>
@@ -8,6 +6,5 @@ public enum DroneType
     defense,
     repair,
     repairBay,
-    retrieve,
-    transport
+    retrieve
 }

@@ -35,7 +35,6 @@ public static class GenerateConvexHull
         List<double[]> points = UniquePoints(verts, scale);
 
         Mesh mesh = new Mesh();
-        mesh.name = "ConvexHull";
 
         double extent = 0;
         for (int i = 0; i < points.Count; i++)
@@ -54,7 +53,6 @@ public static class GenerateConvexHull
                 flat[i] = new Vector3((float)points[i][0], (float)points[i][1], (float)points[i][2]);
             }
             mesh.vertices = flat;
-            mesh.triangles = new int[0];
             return mesh;
         }
 
@@ -156,7 +154,6 @@ public static class GenerateConvexHull
         mesh.vertices = hullVerts.ToArray();
         mesh.triangles = triangles.ToArray();
         mesh.RecalculateNormals();
-        mesh.RecalculateBounds();
         return mesh;
     }
 
@@ -166,12 +163,6 @@ public static class GenerateConvexHull
     /// </summary>
     static List<double[]> UniquePoints(Vector3[] verts, float scale)
     {
-        List<double[]> points = new List<double[]>();
-        if (verts == null || verts.Length == 0)
-        {
-            return points;
-        }
-
         double[] min = { double.MaxValue, double.MaxValue, double.MaxValue };
         double[] max = { double.MinValue, double.MinValue, double.MinValue };
         for (int i = 0; i < verts.Length; i++)
@@ -184,6 +175,7 @@ public static class GenerateConvexHull
             }
         }
 
+        List<double[]> points = new List<double[]>();
         HashSet<string> seen = new HashSet<string>();
         for (int i = 0; i < verts.Length; i++)
         {
@@ -296,16 +288,10 @@ public static class GenerateConvexHull
     {
         double[] normal = Cross(Sub(points[face.b], points[face.a]), Sub(points[face.c], points[face.a]));
         double length = Math.Sqrt(Dot(normal, normal));
-        if (length > 0)
-        {
-            normal[0] /= length;
-            normal[1] /= length;
-            normal[2] /= length;
-        }
-        face.nx = normal[0];
-        face.ny = normal[1];
-        face.nz = normal[2];
-        face.d = Dot(normal, points[face.a]);
+        face.nx = normal[0] / length;
+        face.ny = normal[1] / length;
+        face.nz = normal[2] / length;
+        face.d = Dot(normal, points[face.a]) / length;
     }
 
     static double PlaneDistance(Face face, double[] p)

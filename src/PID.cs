@@ -9,10 +9,10 @@ using UnityEngine;
 [System.Serializable]
 public class PID
 {
-    public float p = 1;
+    public float p;
     public float i;
     public float d;
-    public float maxForce = float.MaxValue;
+    public float maxForce;
 
     float integral;
     float lastError;
@@ -42,11 +42,8 @@ public class PID
             integral += error * dt;
 
             // The integral term alone may never exceed maxForce.
-            if (i != 0)
-            {
-                float maxIntegral = Mathf.Abs(maxForce / i);
-                integral = Mathf.Clamp(integral, -maxIntegral, maxIntegral);
-            }
+            float maxIntegral = Mathf.Abs(maxForce / i);
+            integral = Mathf.Clamp(integral, -maxIntegral, maxIntegral);
 
             // The first call has no previous error, so it gives no derivative kick.
             if (hasLastError)

@@ -136,14 +136,6 @@ public class PlayerUIManager : MonoBehaviour
         GameEvents.RemoveListner(GameEvents.EventType.OnGraphicsSettingsChange, SetSetting);
     }
 
-    void OnDestroy()
-    {
-        if (playerUIManager == this)
-        {
-            playerUIManager = null;
-        }
-    }
-
     void SetSetting()
     {
         if (scale != null && GraphicOptionsMenu.options != null)
@@ -168,13 +160,13 @@ public class PlayerUIManager : MonoBehaviour
         foreach (ActiveUI other in Enum.GetValues(typeof(ActiveUI)))
         {
             GameObject screen = ScreenOf(other);
-            if (screen != null && screen != shown && screen.activeSelf)
+            if (screen != null && screen != shown)
             {
                 screen.SetActive(false);
             }
         }
 
-        if (shown != null && !shown.activeSelf)
+        if (shown != null)
         {
             shown.SetActive(true);
         }
@@ -294,15 +286,8 @@ public class PlayerUIManager : MonoBehaviour
         if (open)
         {
             ingameMenu.root.SetActive(true);
-
-            if (tab >= 0 && tab < ingameMenu.tabButtons.Count)
-            {
-                ingameMenu.OpenTab(tab);
-            }
-            if (tab >= 0 && tab < ingameMenu.tabs.Count)
-            {
-                ingameMenu.SelectTab(tab);
-            }
+            ingameMenu.OpenTab(tab);
+            ingameMenu.SelectTab(tab);
         }
         else
         {
@@ -380,20 +365,17 @@ public class PlayerUIManager : MonoBehaviour
 
     void UpdateBloodPulse()
     {
-        if (bloodPulse <= 0 && (bloodImage == null || !bloodImage.enabled))
+        if (bloodImage == null)
         {
             return;
         }
 
         bloodPulse = Mathf.Max(0, bloodPulse - bloodFadeSpeed * Time.unscaledDeltaTime);
 
-        if (bloodImage != null)
-        {
-            Color c = bloodImage.color;
-            c.a = bloodPulse;
-            bloodImage.color = c;
-            bloodImage.enabled = bloodPulse > 0;
-        }
+        Color c = bloodImage.color;
+        c.a = bloodPulse;
+        bloodImage.color = c;
+        bloodImage.enabled = bloodPulse > 0;
     }
 
     /// <summary>

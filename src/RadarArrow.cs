@@ -14,9 +14,6 @@ public class RadarArrow : MonoBehaviour
     /// </summary>
     public void Toggle(bool value)
     {
-        if (child.gameObject.activeSelf != value)
-        {
-            child.gameObject.SetActive(value);
-        }
+        child.gameObject.SetActive(value);
     }
 }

@@ -11,28 +11,22 @@ public static class RandomID
 
     public static int GetRandomID()
     {
-        lock (usedIDs)
+        int id = Random.Range(1, int.MaxValue);
+
+        while (usedIDs.Contains(id))
         {
-            int id = Random.Range(1, int.MaxValue);
-
-            while (usedIDs.Contains(id))
-            {
-                id = Random.Range(1, int.MaxValue);
-            }
-
-            usedIDs.Add(id);
-            return id;
+            id = Random.Range(1, int.MaxValue);
         }
+
+        usedIDs.Add(id);
+        return id;
     }
 
     /// <summary>
-    /// Frees an ID so it can be handed out again; an unknown ID is ignored.
+    /// Frees an ID so it can be handed out again.
     /// </summary>
     public static void RemoveID(int id)
     {
-        lock (usedIDs)
-        {
-            usedIDs.Remove(id);
-        }
+        usedIDs.Remove(id);
     }
 }

@@ -9,21 +9,13 @@ using UnityEngine;
 public class RandomMovementAI : MonoBehaviour
 {
     /// <summary>
-    /// Centre of the area; the bot's start position when left empty.
+    /// Centre of the area.
     /// </summary>
     public Transform area;
     public Vector3 areaSize = new Vector3(10, 0, 10);
     public List<Transform> deadZones = new List<Transform>();
     public float deadZoneRadius = 2f;
     public float lookAhead = 1f;
-
-    private Vector3 startPos;
-    private bool hasStartPos;
-
-    protected Vector3 ahead
-    {
-        get { return transform.position + transform.forward * lookAhead; }
-    }
 
     protected Vector3 right
     {
@@ -35,31 +27,15 @@ public class RandomMovementAI : MonoBehaviour
         get { return transform.position + (transform.forward - transform.right).normalized * lookAhead; }
     }
 
-    protected Vector3 AreaCenter
-    {
-        get
-        {
-            if (area != null)
-            {
-                return area.position;
-            }
-            if (!hasStartPos)
-            {
-                startPos = transform.position;
-                hasStartPos = true;
-            }
-            return startPos;
-        }
-    }
-
     protected bool canGo()
     {
+        Vector3 ahead = transform.position + transform.forward * lookAhead;
         return notOutOfBounds(ahead) && notInDeadZone(ahead);
     }
 
     protected bool notOutOfBounds(Vector3 point)
     {
-        Vector3 offset = point - AreaCenter;
+        Vector3 offset = point - area.position;
         return Mathf.Abs(offset.x) <= areaSize.x / 2f && Mathf.Abs(offset.z) <= areaSize.z / 2f;
     }
 
@@ -67,11 +43,6 @@ public class RandomMovementAI : MonoBehaviour
     {
         for (int i = 0; i < deadZones.Count; i++)
         {
-            if (deadZones[i] == null)
-            {
-                continue;
-            }
-
             Vector3 offset = point - deadZones[i].position;
             offset.y = 0;
 
@@ -84,21 +55,10 @@ public class RandomMovementAI : MonoBehaviour
     }
 
     /// <summary>
-    /// Turns the bot about Y to face the middle of its area, the heading that leads back inside when
-    /// turning on the spot got it nowhere.
+    /// Sets the rotation back to 0, as CleanerBot does when turning on the spot got it nowhere.
     /// </summary>
     protected void reset()
     {
-        Vector3 dir = AreaCenter - transform.position;
-        dir.y = 0;
-
-        if (dir.sqrMagnitude > 0.0001f)
-        {
-            transform.rotation = Quaternion.LookRotation(dir);
-        }
-        else
-        {
-            transform.rotation = Quaternion.identity;
-        }
+        transform.rotation = Quaternion.identity;
     }
 }

@@ -29,19 +29,13 @@ public class RoomGraphic : MonoBehaviour
 
     void Update()
     {
-        if (roomHealth != null && roomHealth.maxHP > 0)
+        if (roomHealth != null)
         {
             hpRatio = Mathf.Clamp01(roomHealth.hp / roomHealth.maxHP);
         }
 
-        if (flash > 0)
-        {
-            flash = Mathf.Max(0, flash - Time.deltaTime / flashTime);
-        }
+        flash = Mathf.Max(0, flash - Time.deltaTime / flashTime);
 
-        if (image != null)
-        {
-            image.color = Color.Lerp(Color.Lerp(Color.red, Color.white, hpRatio), Color.red, flash);
-        }
+        image.color = Color.Lerp(Color.Lerp(Color.red, Color.white, hpRatio), Color.red, flash);
     }
 }

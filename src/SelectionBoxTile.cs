@@ -2,31 +2,24 @@ using UnityEngine;
 
 /// <summary>
 /// The ship builder's placement box; col is the tint (green for a valid spot, clear to hide it)
-/// and is applied to the box's material each frame it changes.
+/// and is applied to the box's material each frame.
 /// </summary>
 public class SelectionBoxTile : MonoBehaviour
 {
-    public Color col = Color.clear;
-    public Renderer ren;
+    public Color col;
 
-    private Color shownCol;
-    private bool shown;
+    private Renderer ren;
 
     void Awake()
     {
-        if (ren == null)
-        {
-            ren = GetComponentInChildren<Renderer>();
-        }
+        ren = GetComponentInChildren<Renderer>();
     }
 
     void LateUpdate()
     {
-        if (ren != null && (!shown || shownCol != col))
+        if (ren != null)
         {
             ren.material.color = col;
-            shownCol = col;
-            shown = true;
         }
     }
 }

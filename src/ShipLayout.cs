@@ -19,12 +19,10 @@ public class ShipLayout : MonoBehaviour
     public GameObject hostileIcon;
     public Image hostileBracket;
 
-    public RectTransform roomParent;
-    public RoomGraphic roomGraphicPrefab;
     /// <summary>
     /// UI units per ship tile.
     /// </summary>
-    public float tilePixels = 10f;
+    const float tilePixels = 10f;
 
     /// <summary>
     /// Pixels per tile in a room sprite; the outer line is 1 pixel wide.
@@ -69,11 +67,6 @@ public class ShipLayout : MonoBehaviour
             return;
         }
 
-        if (shipName != null && !isTarget)
-        {
-            shipName.text = shipWithGrid.shipName;
-        }
-
         ShipGrid grid = shipWithGrid.shipGrid;
         Vector2 gridSize = new Vector2(grid.tiles.GetLength(0), grid.tiles.GetLength(1));
 
@@ -99,7 +92,6 @@ public class ShipLayout : MonoBehaviour
 
             if (shipHp != null && i < shipHp.hpRooms.Count && i < shipHp.maxHpRooms.Count && shipHp.maxHpRooms[i] > 0)
             {
-                graphic.roomHealth = null;
                 graphic.hpRatio = Mathf.Clamp01(shipHp.hpRooms[i] / shipHp.maxHpRooms[i]);
             }
             else
@@ -128,10 +120,9 @@ public class ShipLayout : MonoBehaviour
             cells.Add(((int)room.tiles[i].GridPos.x, (int)room.tiles[i].GridPos.z));
         }
 
-        int width = Mathf.Max(1, area.width) * spriteTileSize;
-        int height = Mathf.Max(1, area.height) * spriteTileSize;
+        int width = area.width * spriteTileSize;
+        int height = area.height * spriteTileSize;
         Texture2D texture = new Texture2D(width, height, TextureFormat.ARGB32, false);
-        texture.wrapMode = TextureWrapMode.Clamp;
         texture.filterMode = FilterMode.Point;
 
         Color fill = new Color(1f, 1f, 1f, 0.35f);
@@ -179,38 +170,15 @@ public class ShipLayout : MonoBehaviour
             maxX = Mathf.Max(maxX, x);
             maxZ = Mathf.Max(maxZ, z);
         }
-
-        if (room.tiles.Count == 0)
-        {
-            return new TileBounds(0, 0, 0, 0);
-        }
         return new TileBounds(minX, minZ, maxX - minX + 1, maxZ - minZ + 1);
     }
 
     RoomGraphic CreateRoomGraphic()
     {
-        Transform parent = roomParent != null ? (Transform)roomParent : transform;
-        RoomGraphic graphic;
-
-        if (roomGraphicPrefab != null)
-        {
-            graphic = Instantiate(roomGraphicPrefab, parent);
-        }
-        else
-        {
-            GameObject go = new GameObject("Room", typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            graphic = go.AddComponent<RoomGraphic>();
-        }
-
-        if (graphic.image == null)
-        {
-            graphic.image = graphic.GetComponent<Image>();
-            if (graphic.image == null)
-            {
-                graphic.image = graphic.gameObject.AddComponent<Image>();
-            }
-        }
+        GameObject go = new GameObject("Room", typeof(RectTransform));
+        go.transform.SetParent(transform, false);
+        RoomGraphic graphic = go.AddComponent<RoomGraphic>();
+        graphic.image = go.AddComponent<Image>();
         return graphic;
     }
 
@@ -218,15 +186,6 @@ public class ShipLayout : MonoBehaviour
     {
         for (int i = 0; i < roomGraphics.Count; i++)
         {
-            if (roomGraphics[i] == null)
-            {
-                continue;
-            }
-            // The room keeps no link to a graphic that is gone.
-            if (roomGraphics[i].roomHealth != null && roomGraphics[i].roomHealth.roomGraphic == roomGraphics[i])
-            {
-                roomGraphics[i].roomHealth.roomGraphic = null;
-            }
             Destroy(roomGraphics[i].gameObject);
         }
         roomGraphics.Clear();

@@ -18,32 +18,22 @@ public class SignatureGraphic : MonoBehaviour
     /// </summary>
     public void Toggle(bool value)
     {
-        if (gameObject.activeSelf != value)
-        {
-            gameObject.SetActive(value);
-        }
+        gameObject.SetActive(value);
     }
 
     public void SetGraphic(ShipTarget target)
     {
         id = target.persistentID;
 
-        if (label != null)
-        {
-            label.text = target.name;
-        }
-
-        if (target.icon != null)
-        {
-            icon.sprite = target.icon;
-        }
+        label.text = target.name;
+        icon.sprite = target.icon;
 
         // Wrecks get the wreck colour, factionless targets keep their own colour.
         if (target.ship != null && target.ship.Wracked)
         {
             icon.color = GameData.uiColor.wrecked;
         }
-        else if (target.faction != null && PlayerData.faction != null)
+        else if (target.faction != null)
         {
             icon.color = GameData.uiColor.GetTeamColor(PlayerData.faction.GetFactionStatusCompared(target.faction, target.ship));
         }

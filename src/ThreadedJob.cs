@@ -14,7 +14,6 @@ public class ThreadedJob
     private bool finishedCalled;
     private Exception error;
     private readonly object handle = new object();
-    private Thread thread;
 
     public bool IsDone
     {
@@ -34,13 +33,13 @@ public class ThreadedJob
         }
     }
 
-    public virtual void Start()
+    public void Start()
     {
         IsDone = false;
         finishedCalled = false;
         error = null;
 
-        thread = new Thread(Run);
+        Thread thread = new Thread(Run);
         thread.IsBackground = true;
         thread.Start();
     }
@@ -53,7 +52,7 @@ public class ThreadedJob
     {
     }
 
-    public virtual bool Update()
+    public bool Update()
     {
         if (!IsDone)
         {

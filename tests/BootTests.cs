@@ -1,7 +1,9 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -88,5 +90,28 @@ public class BootTests : GameTest
 
         menu.Quit();
         Assert.True(Host.QuitRequested);
+    }
+
+    [Fact]
+    public void SettingsPanelOpensFromTheMenuAndClosingRevertsToTheSavedOptions()
+    {
+        MainMenu menu = Boot();
+        GraphicOptionsMenu graphics = menu.graphicsOptions;
+        void Click(string name) => menu.GetComponentsInChildren<Button>(true).First(b => b.name == name).onClick.Invoke();
+        Click("Settings");
+        Host.Step();
+        graphics.fps.value = 144;
+        graphics.AO.value = 1;
+        graphics.save.onClick.Invoke();
+        graphics.fps.value = 30;
+        Click("Back");
+        Click("Settings");
+        Host.Step();
+
+        Assert.Equal(144, GraphicOptionsMenu.options.fps);
+        Assert.Equal("144", graphics.fpsText.text);
+        Assert.Equal(GraphicOptions.AOSettings.Low, GraphicOptionsMenu.options.aoSettings);
+        Assert.False(graphics.save.interactable);
+        Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception"));
     }
 }

@@ -158,8 +158,6 @@ namespace EventTreeSystem
         /// </summary>
         public void ReLoadJob()
         {
-            quest.persistentID = persistentID;
-
             if (completed)
             {
                 // Already done, so it returns without a "new mission" notice.

@@ -56,6 +56,10 @@ namespace UnityEngine
 
         public static void Run(int frames) { for (int i = 0; i < frames; i++) Step(); }
 
+        // For the host's part of a scene whose objects take frames to make (a sceneLoaded handler starts them):
+        // the load stays unfinished (isDone false) until ready() is true, as a load is done once its objects are there.
+        public static void HoldLoad(Scene scene, Func<bool> ready) => SceneManager.holds[scene.handle] = ready;
+
         // Destroys every object without messages and clears engine state (Host.BuildScenes is kept).
         public static void Reset()
         {

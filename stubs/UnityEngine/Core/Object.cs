@@ -27,7 +27,8 @@ namespace UnityEngine
             return other == null && destroyed;
         }
 
-        static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
+        // A component made with new (not by AddComponent or Instantiate) has no object behind it and equals null, as in the engine.
+        static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed || o is Component c && c.owner == null;
         public static bool operator ==(Object a, Object b)
         {
             bool an = IsNull(a), bn = IsNull(b);

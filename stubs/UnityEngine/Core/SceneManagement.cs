@@ -35,6 +35,7 @@ namespace UnityEngine.SceneManagement
         internal const int DontDestroyHandle = -1;
         static int nextHandle = 1;
         internal static readonly List<SceneData> loaded = new List<SceneData>();
+        internal static readonly Dictionary<int, Func<bool>> holds = new Dictionary<int, Func<bool>>();
         static SceneData active;
         static List<string> buildScenes => Host.BuildScenes;
 
@@ -48,6 +49,7 @@ namespace UnityEngine.SceneManagement
         internal static void ResetScenes()
         {
             loaded.Clear();
+            holds.Clear();
             active = new SceneData { handle = nextHandle++, name = buildScenes.Count > 0 ? buildScenes[0] : "Main", buildIndex = buildScenes.Count > 0 ? 0 : -1 };
             loaded.Add(active);
             Time.levelLoadNow = Time.now;
@@ -103,21 +105,22 @@ namespace UnityEngine.SceneManagement
 
         // As in the engine, LoadScene finishes at the start of the next frame.
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { var d = Resolve(sceneName, -1); Later(() => Load(d, mode)); }
+        public static void LoadScene(string sceneName, LoadSceneMode mode) { var d = Resolve(sceneName, -1); Later(() => Load(d, mode), d); }
         public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { var d = Resolve(null, sceneBuildIndex); Later(() => Load(d, mode)); }
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { var d = Resolve(null, sceneBuildIndex); Later(() => Load(d, mode), d); }
 
-        static AsyncOperation Later(Action action)
+        static AsyncOperation Later(Action action, SceneData scene = null)
         {
             var op = new AsyncOperation { progressValue = 0.9f, finish = action };
+            if (scene != null) op.ready = () => !holds.TryGetValue(scene.handle, out var ready) || ready();
             Host.pendingOps.Add((op, Time.frameCount));
             return op;
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { var d = Resolve(sceneName, -1); return d == null ? null : Later(() => Load(d, mode)); }
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { var d = Resolve(sceneName, -1); return d == null ? null : Later(() => Load(d, mode), d); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { var d = Resolve(null, sceneBuildIndex); return d == null ? null : Later(() => Load(d, mode)); }
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { var d = Resolve(null, sceneBuildIndex); return d == null ? null : Later(() => Load(d, mode), d); }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) => Later(() => Unload(loaded.FirstOrDefault(s => s.name == sceneName)));
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => Later(() => Unload(loaded.FirstOrDefault(s => s.buildIndex == sceneBuildIndex)));

@@ -49,6 +49,7 @@ namespace UnityEngine
         internal bool done;
         internal float progressValue;
         internal Action finish;
+        internal Func<bool> ready;
         public bool isDone => done;
         public float progress => done ? 1f : progressValue;
         public bool allowSceneActivation { get; set; } = true;
@@ -64,6 +65,8 @@ namespace UnityEngine
         {
             if (done) return;
             finish?.Invoke();
+            finish = null;
+            if (ready != null && !ready()) { Host.pendingOps.Add((this, Time.frameCount)); return; }
             done = true;
             completedHandlers?.Invoke(this);
         }
