@@ -362,6 +362,49 @@ public class StoryTests : GameTest
     }
 
     [Fact]
+    public void PlayerShipTreeSpawnsAHailableShipDamagesThePlayersShipDropsACrateAndEndsTheGame()
+    {
+        PlayerUIManager ui = PlayerUI();
+        InputPlayer player = Player(ui, 1);
+        DialogScreens(ui);
+        ui.DeathWindow = Screen<RectTransform>("Death", ui).gameObject;
+        ui.fadeText = Ui<Text>("Fade", ui.transform);
+        // The player's ship, built from its design as the sector's spawner queues it.
+        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(PlayerData.faction, false, "Starter", GenericPaths.PlayerShipData, Vector3.zero, Quaternion.identity, s => player.ownedShip = s));
+        for (int i = 0; i < 600 && player.ownedShip == null; i++) Host.Step();
+        Ship ship = player.ownedShip;
+        RoomHealth room = ship.shipGrid.rooms[0].roomHealth;
+        ui.SwitchToUI(PlayerUIManager.ActiveUI.ShipUI);
+
+        GameData.conditions[570].conditionValue = true;
+        Host.Run(2);
+        Assert.Equal((ship.shipHealth.maxHP / 2, room.maxHP / 4, true), (ship.shipHealth.hp, room.hp, room.broken));
+        Crate crate = Object.FindObjectOfType<Crate>();
+        Assert.Equal((101, new Vector3(0, 0, 60)), (crate.ID, crate.transform.position));
+        for (int i = 0; i < 600 && !Cond(571); i++) Host.Step();
+        Host.Run(120);
+        ShipTarget scout = ship.targets.Find(t => t.ship != null && t.ship.shipName == "Scout");
+        Assert.Equal((3, false, true), (scout.ship.faction.factionID, scout.ship.shipHealth.isPlayerShip, scout.canBeHailed));
+
+        // The ship screen's hail button calls the target that the player's sensors list.
+        scout.OnHail();
+        Assert.Same(scout.ship, ShipDialogUI.hailedShip);
+        Assert.Equal("Scout here. State your business.", ui.shipDialogUI.dialogText.text);
+        Assert.Equal(InputObject.ShipMode.Coms, player.currentMode);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+
+        GameData.conditions[572].conditionValue = true;
+        Host.Run(2);
+        Assert.True(ship.stunned);
+        Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
+        Host.Run(300);
+        Assert.Equal(("Lost in the void.", 1f), (ui.fadeText.text, ui.amountOfFade));
+        Assert.False(ui.DeathWindow.activeSelf);
+        Host.Run(200);
+        Assert.True(ui.DeathWindow.activeSelf);
+    }
+
+    [Fact]
     public void MapTreeSetsAWaypointAndTogglesEncounters()
     {
         PlayerUIManager ui = PlayerUI();

@@ -17,6 +17,8 @@ namespace RootMotion.FinalIK
             public IKSolverTarget lookAt = new IKSolverTarget();
         }
 
+        // Serialized with the component, so a copied character keeps its bones (pointing at the copy's).
+        [System.Serializable]
         public class References
         {
             public Transform[] spine = new Transform[0];

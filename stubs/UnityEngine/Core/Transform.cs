@@ -15,7 +15,7 @@ namespace UnityEngine
         Vector3 localScl = Vector3.one;
 
         public Vector3 localPosition { get => localPos; set => localPos = value; }
-        public Quaternion localRotation { get => localRot; set => localRot = value; }
+        public Quaternion localRotation { get => localRot; set => localRot = Valid(value); }
         public Vector3 localScale { get => localScl; set => localScl = value; }
         public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRot = Quaternion.Euler(value); }
 
@@ -27,8 +27,10 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get => parentRef == null ? localRot : parentRef.rotation * localRot;
-            set => localRot = parentRef == null ? value : Quaternion.Inverse(parentRef.rotation) * value;
+            set => localRot = parentRef == null ? Valid(value) : Quaternion.Inverse(parentRef.rotation) * Valid(value);
         }
+        // As the engine's transform does, a rotation of zero length (e.g. an unset Quaternion) is taken as no rotation.
+        static Quaternion Valid(Quaternion q) => q.x == 0f && q.y == 0f && q.z == 0f && q.w == 0f ? Quaternion.identity : q;
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentRef == null ? localScl : Vector3.Scale(parentRef.lossyScale, localScl);
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
