@@ -18,6 +18,8 @@ static class Program
         // The engine log is printed below, once, with its frame number.
         Console.SetOut(TextWriter.Null);
 
+        // The user's Documents folder, where GamePath keeps saves and settings, as a desktop has one.
+        Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
         BootScenes.Start();
         int printed = 0;
         Stopwatch clock = Stopwatch.StartNew();

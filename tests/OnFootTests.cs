@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -199,5 +200,409 @@ public class OnFootTests : GameTest
         float x = player.transform.position.x;
         Host.Run(30);
         Assert.Equal(x, player.transform.position.x);
+    }
+
+    static T Trigger<T>(string tag, Vector3 position) where T : Component
+    {
+        var box = new GameObject(typeof(T).Name) { tag = tag }.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(2, 2, 2);
+        box.transform.position = position;
+        return box.gameObject.AddComponent<T>();
+    }
+
+    static void Press(string action)
+    {
+        var rewired = Rewired.ReInput.players.GetPlayer(0);
+        rewired.SetButton(action, true);
+        Host.Run(2);
+        rewired.SetButton(action, false);
+        Host.Step();
+    }
+
+    [Fact]
+    public void UseAtADoorButtonShowsAPromptThenOpensTheDoorOnlyOnceWhenToggleOnce()
+    {
+        var door = new GameObject("Door").AddComponent<Door>();
+        door.hasSensor = false;
+        var blocker = door.gameObject.AddComponent<BoxCollider>();
+        door.collidersToToggle = new Collider[] { blocker };
+        var button = Trigger<DoorButton>("InteractableButton", new Vector3(4, 1, 3));
+        button.doors.Add(door);
+        button.toggleOnce = true;
+        Spawn();
+        PopUp prompt = Assert.Single(WorldPopUp.instance.GetComponentsInChildren<PopUp>());
+        Assert.Equal(button.transform, prompt.pos);
+        Assert.Equal("F", prompt.text.text);
+
+        Press("Use");
+        Assert.True(door.isOpen);
+        Assert.False(blocker.enabled);
+        Assert.Empty(WorldPopUp.instance.GetComponentsInChildren<PopUp>());
+        // The button is locked now: a later press (past the 1 s Use cooldown) leaves the door open.
+        Host.Run(60);
+        Press("Use");
+        Assert.True(door.isOpen);
+    }
+
+    [Fact]
+    public void NpcGreetsThePlayerInABalloonAndUseStartsItsEventTrigger()
+    {
+        var data = ScriptableObject.CreateInstance<NPCScriptableObject>();
+        data.persistentID = 77;
+        data.Pos = new Vector3(4, 0, 3.2f);
+        data.Active = data.Intractable = true;
+        data.WelcomeMessages = new List<string> { "Welcome aboard." };
+        InputObject used = null;
+        GameData.npcIDs[77] = data;
+        GameData.eventTreeTriggerSystem[77] = input => used = input;
+        var audio = new GameObject("Audio");
+        audio.SetActive(false);
+        AudioController.instance = audio.AddComponent<AudioController>();
+        AudioController.instance.male_1_h = new[] { new AudioClip() };
+        AudioController.instance.voiceSrc = audio.AddComponent<AudioSource>();
+        NPC npc = Trigger<NPC>("NPC", data.Pos);
+        npc.npcDataObject = data;
+        npc.speech = string.Empty;
+        Character player = Spawn();
+
+        Text balloon = Assert.Single(WorldPopUp.instance.GetComponentsInChildren<Text>(), t => t.GetComponentInParent<PopUp>() == null);
+        Assert.Equal("Welcome aboard.", balloon.text);
+        Assert.Single(WorldPopUp.instance.GetComponentsInChildren<PopUp>());
+        Press("Use");
+        Assert.Same(player.CharacterInput, used);
+        Assert.False(data.Intractable);
+        Assert.Empty(WorldPopUp.instance.GetComponentsInChildren<PopUp>());
+        // The greeting shows for 6 s.
+        Host.Run(6 * 60);
+        Assert.DoesNotContain(WorldPopUp.instance.GetComponentsInChildren<Text>(), t => t.text == "Welcome aboard.");
+    }
+
+    [Fact]
+    public void WalkingThroughAStationPortalRaisesOnEnterStationAndMovesTheCheckpoint()
+    {
+        var root = new GameObject("Haven").AddComponent<StationSceneObject>();
+        root.sceneObjectData = Resources.Load<SceneObjectData>("UniverseData/HavenStation");
+        var station = new GameObject("Station").AddComponent<Station>();
+        station.transform.SetParent(root.transform);
+        Trigger<BoxCollider>("CharacterPortal", new Vector3(4, 1, 6)).transform.SetParent(station.transform);
+        int entered = 0;
+        GameEvents.AddListner(GameEvents.EventType.OnEnterStation, () => entered++);
+        Character player = Spawn();
+        CameraController.cameraController.enabled = false;
+
+        Rewired.ReInput.players.GetPlayer(0).SetAxis("Vertical", 1);
+        Host.Run(45);
+        Assert.Equal(1, entered);
+        Assert.Same(station, player.currentShip);
+        Assert.True(player.InStation);
+        Assert.Same(root.sceneObjectData, PlayerData.currentStation);
+        Assert.Same(station.transform, player.transform.parent);
+        Assert.False(station.roofActive);
+        Assert.InRange(PlayerData.characterCheckpoint.z, 4.5f, 5);
+    }
+
+    // The scene's impact effect pool: one blank effect per impact type, in the enum's order.
+    static void Impacts()
+    {
+        var pool = new GameObject("ImpactPool").AddComponent<ImpactPool>();
+        pool.prefabs = new List<FX>();
+        foreach (ImpactPool.ImpactTypes type in System.Enum.GetValues(typeof(ImpactPool.ImpactTypes)))
+        {
+            var fx = new GameObject(type.ToString()).AddComponent<FX>();
+            fx.type = type;
+            pool.prefabs.Add(fx);
+        }
+        ImpactPool.instance = pool;
+    }
+
+    static Health Crewman(Vector3 position, float hp = 100)
+    {
+        var crew = new GameObject("Crew") { layer = 10 };
+        crew.AddComponent<CapsuleCollider>().center = new Vector3(0, 1, 0);
+        crew.transform.position = position;
+        var health = crew.AddComponent<Health>();
+        health.maxHP = health.hp = hp;
+        return health;
+    }
+
+    [Fact]
+    public void ThrownFragGrenadeFollowsItsArcAndHurtsTheCrewmanWhereItBursts()
+    {
+        Impacts();
+        Character player = Spawn("Grenade");
+        var grenade = (Grenade)player.currentItem;
+        CameraController.cameraController.enabled = false;
+        CameraController.mousePos = player.transform.position + new Vector3(0, 0, 8);
+        Host.Run(61);
+        Press("Fire");
+        var frag = (FragGrenade)Assert.Single(grenade.projectiles);
+        Assert.True(frag.enabled);
+        // The crewman walks in while it flies; it bursts after the last bounce, past the aim point.
+        Health near = Crewman(new Vector3(4, 0, 14));
+        Health far = Crewman(new Vector3(4, 0, 6));
+        Host.Run(120);
+        Assert.False(frag.enabled);
+        Assert.True(frag.transform.position.z > 12);
+        float d = Vector3.Distance(frag.transform.position, near.transform.position);
+        Assert.Equal(100 - (int)(90 * (3 - d) / 3), near.hp);
+        Assert.Equal(100, far.hp);
+    }
+
+    [Fact]
+    public void DispensedExtinguisherPutsOutARoomFireThenTheStationFireBehindIt()
+    {
+        var dispenser = Trigger<ItemDispenser>("CharacterTrigger", new Vector3(5, 1, 2));
+        dispenser.triggerCol = dispenser.GetComponent<Collider>();
+        dispenser.prefab = Resources.Load<GameObject>("Prefabs/Characters/Extinguisher");
+        dispenser.pivot = dispenser.transform;
+        dispenser.delay = 1;
+        dispenser.triggerEvent = GameEvents.EventType.OnPickupExtinguisher;
+        int pickups = 0;
+        GameEvents.AddListner(GameEvents.EventType.OnPickupExtinguisher, () => pickups++);
+        Character player = Spawn();
+        CameraController.cameraController.enabled = false;
+        Vector3 ahead = player.transform.forward;
+        CameraController.mousePos = player.transform.position + ahead * 6;
+        var roomFire = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Misc/ShipFire/ShipFire")).GetComponent<RoomFireController>();
+        roomFire.transform.position = player.transform.position + ahead * 4 + Vector3.up * 1.2f;
+        roomFire.FireStart();
+        var stationFire = new GameObject("StationFire").AddComponent<EnvironmentFireController>();
+        stationFire.transform.position = player.transform.position + ahead * 6 + Vector3.up * 1.2f;
+        stationFire.col = stationFire.gameObject.AddComponent<SphereCollider>();
+        stationFire.fire = stationFire.gameObject.AddComponent<ParticleSystem>();
+        stationFire.fireSrc = stationFire.gameObject.AddComponent<AudioSource>();
+        stationFire.FireStart();
+        Host.Run(60);
+
+        Press("Use");
+        var extinguisher = Assert.IsType<Extinguisher>(player.currentItem);
+        Assert.Equal(1, pickups);
+        var rewired = Rewired.ReInput.players.GetPlayer(0);
+        rewired.SetButton("Fire", true);
+        // Ten sprays of 1 put out the room fire (hp 10); the next one reaches the station fire.
+        for (int frame = 0; frame < 120 && roomFire.col.enabled; frame++) Host.Step();
+        Assert.InRange(roomFire.hp, -0.01f, 0.01f);
+        Assert.True(stationFire.fireEnabled);
+        Host.Run(10);
+        Assert.False(stationFire.fireEnabled);
+        rewired.SetButton("Fire", false);
+        Host.Step();
+        Assert.InRange(extinguisher.ammo, 85, 95);
+        // The dispenser hands out a fresh one a second later.
+        Host.Run(60);
+        Assert.NotNull(dispenser.slot);
+        Assert.NotSame(extinguisher, dispenser.slot);
+    }
+
+    [Fact]
+    public void StunKnocksThePlayerBackAndHoldsItsInputUntilItStandsUp()
+    {
+        Character player = Spawn();
+        var health = (PlayerHealth)player.health;
+        Rigidbody spine = player.bipedIK.references.spine[0].GetComponent<Rigidbody>();
+        var rewired = Rewired.ReInput.players.GetPlayer(0);
+        rewired.SetAxis("Horizontal", 1);
+        health.ApplyDamage(new Damage(player.transform.position + Vector3.left, 10, new RaycastHit(), new List<DamageType> { DamageType.StunMedium }, 0, null));
+        Assert.Equal(200, health.hp);
+        Vector3 at = player.transform.position;
+        Host.Run(60 * 5);
+        Assert.Equal(at, player.transform.position);
+        // Knocked away from the hit point, level, by an impulse of 150.
+        Assert.Equal(150, spine.velocity.x, 1);
+        Assert.Equal(0, spine.velocity.y);
+        Assert.False(player.enabled);
+        Host.Run(70);
+        Assert.True(player.enabled);
+        Assert.True(player.anim.GetBool("StandUp"));
+        Host.Run(10);
+        Assert.True(player.transform.position.x > at.x);
+    }
+
+    [Fact]
+    public void FireRaisesAFullForcefieldThatDrainsWhileUpAndRechargesThriceAsFastWhenDown()
+    {
+        Character player = Spawn("Forcefield");
+        var shield = (Forcefield)player.currentItem;
+        var col = shield.GetComponent<CapsuleCollider>();
+        Assert.False(col.enabled);
+        Press("Fire");
+        Assert.True(shield.isActive);
+        Assert.True(col.enabled);
+        // Up, it drains 5 per second; it can be lowered only once 30 below full.
+        Host.Run(60 * 5);
+        Press("Fire");
+        Assert.True(shield.isActive);
+        Host.Run(60 * 2);
+        Press("Fire");
+        Assert.False(shield.isActive);
+        Assert.False(col.enabled);
+        float hp = shield.Hp;
+        Host.Run(60);
+        Assert.Equal(hp + 15, shield.Hp, 1);
+        // Not full again yet: Fire does not raise it.
+        Press("Fire");
+        Assert.False(shield.isActive);
+    }
+
+    // A crewman as the scene's crew spawner makes one: the Crew prefab on InputAI, its items equipped.
+    Character Crew(Vector3 position, params string[] items)
+    {
+        new GameObject("FleetManager").AddComponent<FleetManager>();
+        Host.Step();
+        var crewSpawner = new GameObject("CrewSpawner").AddComponent<CharacterSpawner>();
+        crewSpawner.CharacterPrefab = crewSpawner.CharacterPrefabFemale = Resources.Load<GameObject>("Prefabs/Characters/Crew");
+        crewSpawner.inputType = InputControleType.InputAI;
+        crewSpawner.trails = new GameObject("CrewTrails");
+        crewSpawner.spawnOnce = true;
+        crewSpawner.spawnWithWeapon = items.Length > 0;
+        crewSpawner.items = System.Array.ConvertAll(items, i => Resources.Load<GameObject>("Prefabs/Characters/" + i));
+        crewSpawner.transform.position = position;
+        Host.Run(25);
+        return Character.Characters.FindLast(c => c.CharacterInput is InputAI);
+    }
+
+    [Fact]
+    public void MeleeHurtsOnlyWhomItMeetsDuringTheSwingAnimation()
+    {
+        Character player = Spawn("Melee");
+        Character first = Crew(new Vector3(4, 0, 5.5f));
+        Character second = Crew(new Vector3(4, 0, 8.5f));
+        CameraController.cameraController.enabled = false;
+        CameraController.camTransform.rotation = Quaternion.Euler(60, 0, 0);
+        var rewired = Rewired.ReInput.players.GetPlayer(0);
+        Press("Fire");
+        var melee = (Melee)player.currentItem;
+        Assert.True(melee.activeted);
+        // Walking into the first before the animator reaches the swing state does nothing.
+        rewired.SetAxis("Vertical", 1);
+        Host.Run(30);
+        Assert.Equal(100, first.health.hp);
+        player.anim.Play("Tools.SwingMelee", 2);
+        Host.Run(30);
+        rewired.SetAxis("Vertical", 0);
+        Assert.Equal(30, second.health.hp);
+        Assert.Equal(100, first.health.hp);
+        // Back in the hold state the swing is over and Fire swings again.
+        player.anim.Play("Tools.HoldMelee", 2);
+        Host.Step();
+        Assert.False(melee.activeted);
+    }
+
+    [Fact]
+    public void CrewmanOnInputAIStandsIdleAndItsRaisedForcefieldTakesTheGrenadeBlast()
+    {
+        Impacts();
+        Character player = Spawn("Grenade");
+        var grenade = (Grenade)player.currentItem;
+        CameraController.cameraController.enabled = false;
+        CameraController.mousePos = player.transform.position + new Vector3(0, 0, 8);
+        Host.Run(61);
+        Press("Fire");
+        var frag = (FragGrenade)grenade.projectiles[0];
+        Character crew = Crew(new Vector3(4, 0, 16.5f), "Forcefield");
+        Assert.Equal(AiState.Idle, Assert.IsType<InputAI>(crew.CharacterInput).aiState);
+        var shield = (Forcefield)crew.currentItem;
+        shield.isAiControlled = true;
+        crew.ActivateItem();
+
+        Host.Run(120);
+        Assert.False(frag.enabled);
+        Assert.Equal(100, crew.health.hp);
+        float d = Vector3.Distance(frag.transform.position, crew.transform.position);
+        Assert.Equal(200 - (int)(90 * (3 - d) / 3), shield.Hp);
+        Assert.True(shield.isActive);
+        Assert.Equal(new Vector3(4, 0, 16.5f), crew.transform.position);
+    }
+
+    [Fact]
+    public void RepairGunMendsABrokenGeneratorUpToTheRepairGunLevelWithoutSpendingAmmo()
+    {
+        GameData.UpdateConditionNameIndexes();
+        Character player = Spawn("RepairGun");
+        var gun = (RepairGun)player.currentItem;
+        CameraController.cameraController.enabled = false;
+        Vector3 ahead = player.transform.forward;
+        CameraController.mousePos = player.transform.position + ahead * 4;
+        var generator = new GameObject("Generator").AddComponent<DestroyedObstacleHealth>();
+        generator.transform.position = player.transform.position + ahead * 4 + Vector3.up;
+        generator.col = generator.gameObject.AddComponent<BoxCollider>();
+        generator.col.size = new Vector3(2, 2, 2);
+        generator.brokenGenerator = generator.gameObject.AddComponent<MeshRenderer>();
+        generator.maxHP = 100;
+        generator.hp = 0;
+        var rewired = Rewired.ReInput.players.GetPlayer(0);
+
+        // 20% a second, up to the Repair Gun level (condition 13, 30% at the start).
+        rewired.SetButton("Fire", true);
+        Host.Run(60);
+        Assert.InRange(generator.hp, 19, 21);
+        Host.Run(120);
+        Assert.InRange(generator.hp, 30, 31);
+        Assert.True(generator.col.enabled);
+        GameData.intConditions[13].value = 100;
+        Host.Run(60 * 4);
+        Assert.Equal(100, generator.hp);
+        Assert.False(generator.col.enabled);
+        Assert.False(generator.brokenGenerator.enabled);
+        Assert.Equal(100, gun.ammo);
+    }
+
+    [Fact]
+    public void PlayerSpawnerPutsThePlayerOnceAboardTheStationBelowIt()
+    {
+        var station = new GameObject("Haven").AddComponent<ShipBase>();
+        var deck = new GameObject("Deck") { layer = 20 }.AddComponent<BoxCollider>();
+        deck.transform.SetParent(station.transform);
+        deck.center = new Vector3(4, -0.5f, 2);
+        deck.size = new Vector3(20, 1, 20);
+        var audio = new GameObject("Audio");
+        audio.SetActive(false);
+        var events = new List<GameEvents.EventType>();
+        GameEvents.AddListner(GameEvents.EventType.OnEnterStation, () => events.Add(GameEvents.EventType.OnEnterStation));
+        GameEvents.AddListner(GameEvents.EventType.OnPlayerSpawn, () => events.Add(GameEvents.EventType.OnPlayerSpawn));
+        spawner.spawnOnStart = false;
+        var playerSpawner = new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>();
+        playerSpawner.transform.position = spawner.transform.position;
+        playerSpawner.characterSpawner = spawner;
+        playerSpawner.shipSpawner = playerSpawner.gameObject.AddComponent<SpawnShip>();
+        playerSpawner.shipSpawner.SpawnOnStart = false;
+        playerSpawner.audioController = audio.AddComponent<AudioController>();
+        playerSpawner.spawnOnStation = true;
+        playerSpawner.camRot = 45;
+        playerSpawner.gameObjects = new GameObject[0];
+        Host.Run(2);
+
+        Character player = PlayerData.player.character;
+        Assert.Same(station.transform, player.transform.parent);
+        Assert.Same(station, player.currentShip);
+        Assert.False(station.roofActive);
+        Assert.Same(PlayerData.player, playerSpawner.audioController.input);
+        Assert.Equal(new[] { GameEvents.EventType.OnEnterStation, GameEvents.EventType.OnPlayerSpawn }, events);
+        Assert.Equal(45, CameraController.CamRotation);
+        Assert.False(playerSpawner.enabled);
+        Host.Run(2);
+        Assert.Single(Character.Characters);
+    }
+
+    [Fact]
+    public void UseAtAFireSwitchStopsTheStationFiresAndTheNextUseRestartsThem()
+    {
+        var fire = new GameObject("StationFire").AddComponent<EnvironmentFireController>();
+        fire.col = fire.gameObject.AddComponent<SphereCollider>();
+        fire.fire = fire.gameObject.AddComponent<ParticleSystem>();
+        fire.fireSrc = fire.gameObject.AddComponent<AudioSource>();
+        fire.fireEnabled = true;
+        var button = Trigger<FireOnOffButton>("InteractableButton", new Vector3(4, 1, 3));
+        button.fires.Add(fire);
+        Spawn();
+        Assert.True(fire.fire.isPlaying);
+        Press("Use");
+        Assert.False(fire.fireEnabled);
+        Assert.False(fire.col.enabled);
+        Host.Run(60);
+        Press("Use");
+        Assert.True(fire.fireEnabled);
+        Assert.True(fire.col.enabled);
     }
 }
