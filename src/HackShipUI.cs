@@ -267,8 +267,7 @@ public class HackShipUI : MonoBehaviour
 	public void OnClose()
 	{
 		// The reward icons go back to the pool on close, so SetInfo can fetch them again on the
-		// next open. The player is handed back to the character directly: TriggerWracked calls
-		// this method while the screen is open, so going through it again would never end.
+		// next open. TriggerWracked calls this method, so the player is handed back directly.
 		cockpit.input.SwitchToCharacter();
 	  if (partIcon != null)
 	  {

@@ -56,8 +56,7 @@ public class SaveLoadGame : MonoBehaviour
       }
       this.firstLoad = false;
     }
-    // The older saves are moved down first; the new AutoSave_1 is written only after that, at the
-    // end, so no rename can take a half-written file.
+    // The new AutoSave_1 is written last, once the older saves are moved down.
     if (!string.IsNullOrEmpty(this.autoSaveFiles[0]))
     {
       if (!string.IsNullOrEmpty(this.autoSaveFiles[1]))

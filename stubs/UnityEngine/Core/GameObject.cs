@@ -97,13 +97,13 @@ namespace UnityEngine
         }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => Descendants(includeInactive).SelectMany(g => g.Live).OfType<T>().FirstOrDefault();
-        public Component GetComponentInChildren(Type type) => Descendants(false).SelectMany(g => g.Live).FirstOrDefault(type.IsInstanceOfType);
+        public T GetComponentInChildren<T>(bool includeInactive) => SearchedTree(includeInactive).SelectMany(g => g.Live).OfType<T>().FirstOrDefault();
+        public Component GetComponentInChildren(Type type) => SearchedTree(false).SelectMany(g => g.Live).FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => SearchedTree(includeInactive).SelectMany(g => g.Live).OfType<T>().ToArray();
         public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive) => SearchedTree(includeInactive).SelectMany(g => g.Live).Where(type.IsInstanceOfType).ToArray();
-        // GetComponentsInChildren always searches the object it is called on, active or not; includeInactive only picks the children.
+        // GetComponent(s)InChildren always searches the object it is called on, active or not; includeInactive only picks the children.
         IEnumerable<GameObject> SearchedTree(bool includeInactive) =>
             new[] { this }.Concat(transformRef.children.ToArray().SelectMany(c => c.gameObject.Descendants(includeInactive)));
         public T GetComponentInParent<T>() => Ancestors(false).SelectMany(g => g.Live).OfType<T>().FirstOrDefault();

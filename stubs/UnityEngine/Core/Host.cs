@@ -76,6 +76,7 @@ namespace UnityEngine
             Application.lastOpenedURL = Application.lastScreenshot = null;
             Time.ResetClock();
             Input.Reset();
+            Random.InitState(1);
         }
 
         static void RunStarts()
