@@ -520,8 +520,8 @@ public class InputPlayer : InputObject
                     // This is the average of the qualifying waypoints among indices 1 and 2, so
                     // the autopilot aims between the next two waypoints instead of at one corner.
                     // For example, waypoints at (0,0,1000) and (1000,0,1000) give a target of
-                    // (500,0,1000).
-                    customTargetPos = currentPos / previousWaypointsCount;
+                    // (500,0,1000). If both are within 300 units, it aims at the last one.
+                    customTargetPos = previousWaypointsCount > 0 ? currentPos / previousWaypointsCount : currentResultPos;
 
                     // This flag stops AutoPilot from forcing accelerate off when the next hop is a
                     // transport lane.
@@ -620,7 +620,7 @@ public class InputPlayer : InputObject
                         }
                     }
 
-                    missionTargetPos = currentPos / previousWaypointsCount;
+                    missionTargetPos = previousWaypointsCount > 0 ? currentPos / previousWaypointsCount : currentResultPos;
                 }
                 else
                 {
