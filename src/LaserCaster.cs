@@ -369,20 +369,6 @@ public class LaserCaster : WeaponObject
 
         base.UpdatePart();
         onCooldown = !(fireCooldown >= rateOfFire);
-
-        // no ammo left
-        if (ammo <=0 && weapontype == WeaponType.Ammo)
-        {
-            return;
-        }
-
-        if (fireCooldown < rateOfFire)
-        {
-            fireCooldown += Time.deltaTime;
-            // The clamp stops fireCooldown from overshooting rateOfFire, so the >= checks stay
-            // exact.
-            fireCooldown = Mathf.Clamp(fireCooldown, 0, rateOfFire);
-        }
     }
 
     public override void DestroyObject(ref ShipGrid shipGrid, bool updateWalls, bool givePart)

@@ -807,9 +807,9 @@ public class CombatTests : GameTest
     }
 
     // An AI ship ahead of the player whose rooms can be hit.
-    static Ship Target(float z, int rooms = 1)
+    static Ship Target(float z, int rooms = 1, int shields = 0)
     {
-        var ai = MakeShip(false, 1000, 500, rooms);
+        var ai = MakeShip(false, 1000, 500, rooms, shields);
         ai.transform.position = ai.rigid.transform.position = new Vector3(0, 0, z);
         for (int i = 0; i < rooms; i++)
         {
@@ -1464,6 +1464,174 @@ public class CombatTests : GameTest
         Host.Run(60);
         Assert.True(Vector3.Angle(turret.turretPivot.forward, Vector3.right) < 5);
         Assert.True(health.hp < 100);
+        NoErrors();
+    }
+
+    // ---- Weapons built into a ship: railgun chain, laser caster with bender, missiles, mines ----
+
+    // The loaded game rebuilds the Starter design with the given parts in place of its own on their tiles, as a saved game's ship is rebuilt.
+    static Ship BuildStarter(params EventTreeSystem.ShipObjectData[] parts)
+    {
+        LoadAssets.activateEventsOnStart = false;
+        new GameObject("LoadAssets").AddComponent<LoadAssets>();
+        Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController"));
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        do Host.Step(); while (!LoadAssets.Loaded && clock.Elapsed.TotalSeconds < 60);
+        var body = new GameObject("Character");
+        body.SetActive(false);
+        PlayerData.player = new InputPlayer { character = body.AddComponent<Character>() };
+        var grid = XmlParser.LoadData<ShipGrid>(GamePath.GetGenericPath(GenericPaths.PlayerShipData, "Starter"));
+        grid.shipObjects.RemoveAll(o => parts.Any(p => p.gridPosition.x == o.gridPosition.x && p.gridPosition.z == o.gridPosition.z));
+        grid.shipObjects.AddRange(parts);
+        Ship ship = null;
+        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrderLoadGame(grid, PlayerData.faction, Vector3.zero, Quaternion.identity, s => ship = s));
+        for (int i = 0; i < 600 && ship == null; i++)
+            Host.Step();
+        Assert.NotNull(ship);
+        return ship;
+    }
+
+    static EventTreeSystem.ShipObjectData Part(int id, int x, int z, int rot = 0) => new EventTreeSystem.ShipObjectData { ID = id, gridPosition = new Vector3(x, 0, z), rotiation = rot };
+
+    [Fact]
+    public void Railgun_ChargesThenFiresASlugWhoseDamageGrowsWithItsExtensions()
+    {
+        Impacts();
+        var ship = BuildStarter(Part(1003, 4, 4), Part(1004, 4, 3));
+        var gun = ship.GetComponentInChildren<RailgunPart>();
+        Assert.Equal(1, gun.extentions);
+        var pad = Pilot(ship);
+        var ai = Target(60);
+
+        FireOnce(pad);
+        Host.Run(170);
+        Assert.Empty(gun.projectiles);
+        Host.Run(30);
+
+        float hit = 1.3f * gun.Damage * (0.2f + 0.1f * (gun.extentions + 1));
+        Assert.Equal(500 - hit, ai.shipGrid.rooms[0].roomHealth.hp, 1);
+        Assert.Equal(1000 - hit, ai.shipHealth.hp, 1);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Laser_CasterBeamTurnsAtTheBenderAndTheCannonBurnsThroughTheShieldWhileFireIsHeld()
+    {
+        Impacts();
+        var bender = new EventTreeSystem.LaserBenderData { ID = 1006, gridPosition = new Vector3(4, 0, 3), rotiation = 270, recieveLaserDirection = new Vector2(0, 1), setDirection = new Vector2(0, 1), dir = new Vector2(-1, 0) };
+        var ship = BuildStarter(Part(1005, 4, 2), bender, Part(1007, 2, 3, 270));
+        var caster = ship.GetComponentInChildren<LaserCaster>();
+        var cannon = Assert.Single(caster.cannons);
+        var pad = Pilot(ship);
+        var ai = Target(0, shields: 1);
+        var beam = cannon.laser.transform;
+        var aim = beam.position + beam.forward * 60;
+        ai.shipGrid.rooms[0].roomHealth.transform.position = aim;
+        ai.shield.transform.position = aim - new Vector3(0, 3, 0);
+        ai.shield.transform.localScale = new Vector3(6, 2, 6);
+        ai.shield.shieldCollider.sharedMesh = Resources.Load<Mesh>("Meshes/ShipBlock");
+
+        pad.SetButton("CombatMode", true);
+        Host.Step();
+        pad.SetButton("ShipFireAll", true);
+        Host.Run(10);
+        Assert.True(cannon.laser.width > 0);
+        Assert.False(ai.shield.hasHP);
+        Assert.Equal(500, ai.shipGrid.rooms[0].roomHealth.hp);
+        Host.Run(60);
+        pad.SetButton("ShipFireAll", false);
+
+        Assert.Equal(500 - 1.3f * caster.Damage, ai.shipGrid.rooms[0].roomHealth.hp, 1);
+        Assert.Equal(1000 - 1.3f * caster.Damage, ai.shipHealth.hp, 1);
+        Host.Run(60);
+        Assert.Equal(0, cannon.laser.width);
+        NoErrors();
+    }
+
+    [Fact]
+    public void CruiseMissile_ClimbsToCruiseHeightThenDivesOntoTheAimPoint()
+    {
+        Impacts();
+        var ship = MakeShip(true);
+        Fly(ship);
+        var missile = Round<CruiseMissile>(60);
+        missile.lifeTime = 10;
+        missile.heightSetSequence = new AnimationCurve(new Keyframe(0, 25), new Keyframe(1, 0));
+        missile.angularMultiplyer = 90;
+        missile.smokeTrail = missile.thrusterParticle = missile.gameObject.AddComponent<ParticleSystem>();
+        missile.flyingSrc = missile.gameObject.AddComponent<AudioSource>();
+        missile.ren = missile.gameObject.AddComponent<MeshRenderer>();
+        var launcher = Gun(ship, missile, new GameObject("Launcher").AddComponent<CruiseMissileLauncher>());
+        var pad = Pilot(ship);
+        var room = Target(200).shipGrid.rooms[0].roomHealth;
+        CameraController.lateMousePos = room.transform.position;
+
+        FireOnce(pad);
+        Host.Run(75);
+        var flying = (CruiseMissile)Assert.Single(launcher.projectiles);
+        Assert.Equal(2, flying.stage);
+        Assert.True(flying.transform.position.y > 24);
+        for (int i = 0; i < 600 && room.hp == 500; i++)
+            Host.Step();
+
+        Assert.Equal(500 - 1.3f * launcher.Damage, room.hp, 1);
+        Assert.Equal(1000 - 1.3f * launcher.Damage, room.shipHP.hp, 1);
+        Assert.False(flying.enabled);
+        Assert.True(flying.lastHitPos.y < 2);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Mine_RisesSettlesArmsThenHomesOntoANearbyRoomAndBursts()
+    {
+        Impacts();
+        var ship = MakeShip(true);
+        Fly(ship);
+        var gun = Gun(ship, Resources.Load<GameObject>("Prefabs/Projectiles/Mine").GetComponent<Mine>());
+        var pad = Pilot(ship);
+        var room = Target(40).shipGrid.rooms[0].roomHealth;
+
+        FireOnce(pad);
+        Host.Run(120);
+        var mine = (Mine)Assert.Single(gun.projectiles);
+        Assert.False(mine.armed);
+        Assert.InRange(mine.transform.position.y, 1.6f, 4.9f);
+        for (int i = 0; i < 900 && room.hp == 500; i++)
+            Host.Step();
+
+        Assert.True(mine.armed);
+        Assert.True(mine.transform.position.z > 20);
+        Assert.Equal(500 - 1.3f * gun.Damage, room.hp, 1);
+        Assert.Equal(1000 - 1.3f * gun.Damage, room.shipHP.hp, 1);
+        Assert.False(mine.enabled);
+        NoErrors();
+    }
+
+    [Fact]
+    public void SpaceMine_DroppedBehindArmsOnceItsShipLeavesAndBurstsOnARoomInReach()
+    {
+        Impacts();
+        var ship = MakeShip(true);
+        Fly(ship);
+        var gun = Gun(ship, Resources.Load<GameObject>("Prefabs/Projectiles/SpaceMine").GetComponent<SpaceMine>());
+        gun.transform.localPosition = new Vector3(0, 0, -5);
+        gun.transform.localEulerAngles = new Vector3(0, 180, 0);
+        var pad = Pilot(ship);
+        var room = Target(-25).shipGrid.rooms[0].roomHealth;
+
+        FireOnce(pad);
+        Host.Run(120);
+        var mine = Assert.Single(gun.projectiles);
+        Assert.True(mine.enabled);
+        Assert.Equal(500, room.hp);
+        pad.SetAxis("Throttle", 1);
+        for (int i = 0; i < 600 && room.hp == 500; i++)
+            Host.Step();
+
+        Assert.True(Vector3.Distance(ship.transform.position, mine.transform.position) > 15 * 1.1f);
+        Assert.Equal(500 - 1.3f * gun.Damage, room.hp, 1);
+        Assert.Equal(1000 - 1.3f * gun.Damage, room.shipHP.hp, 1);
+        Assert.False(mine.enabled);
         NoErrors();
     }
 }

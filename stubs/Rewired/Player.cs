@@ -38,17 +38,17 @@ namespace Rewired
 
         public readonly ControllerHelper controllers = new ControllerHelper();
 
-        private int lastFrame;
+        private int lastReset;
 
-        // Host.Reset restarts the frame count: input set before it is dropped.
+        // Input set before the last Host.Reset is dropped.
         private void Sync()
         {
-            if (Time.frameCount < lastFrame)
+            if (Time.resets != lastReset)
             {
                 axes.Clear();
                 buttons.Clear();
             }
-            lastFrame = Time.frameCount;
+            lastReset = Time.resets;
         }
 
         public void SetAxis(string actionName, float value)

@@ -18,8 +18,12 @@ namespace UnityEngine
         public static float timeSinceLevelLoad => (float)(now - levelLoadNow);
         public static int frameCount { get; internal set; }
 
+        // Counts Host.Reset calls, so input stand-ins can drop state set before the last one.
+        internal static int resets;
+
         internal static void ResetClock()
         {
+            resets++;
             now = unscaledNow = fixedNow = levelLoadNow = 0;
             frameCount = 0;
             timeScale = 1f;
