@@ -9,9 +9,10 @@ using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The host's part of the boot: the objects the "Menu" scene (GameStarter, MainMenu and its UI)
-/// and the "GameLoader" scene (LoadAssets and the managers) would hold, with the fields and UI
-/// events the scenes set. A scene's objects are made when the scene loads, as the engine would.
+/// The host's part of the boot: the objects the "Menu" scene (GameStarter, MainMenu and its UI,
+/// the screen swipe, links and credits) and the "GameLoader" scene (LoadAssets and the managers)
+/// would hold, with the fields and UI events the scenes set. A scene's objects are made when the
+/// scene loads, as the engine would.
 /// </summary>
 public static class BootScenes
 {
@@ -58,7 +59,9 @@ public static class BootScenes
         menu.uiSounds = new[] { new AudioClip { name = "Enter" }, new AudioClip { name = "Click" } };
         menu.audioSource = canvas.AddComponent<AudioSource>();
         menu.scale = canvas.AddComponent<CanvasScaler>();
-        menu.menu = Child("Buttons", t);
+        // The main screen; MainMenu shows its buttons once the data is loaded.
+        GameObject main = Child("Main", t);
+        menu.menu = Child("Buttons", main.transform);
         Transform buttons = menu.menu.transform;
         Click("Play", buttons, menu.LoadOpenWorld);
         Ui<Toggle>("Quick Start", buttons).onValueChanged.AddListener(menu.LoadQuickStart);
@@ -76,8 +79,42 @@ public static class BootScenes
 
         GameObject settings = Child("Settings", t);
         settings.SetActive(false);
-        Click("Settings", buttons, () => settings.SetActive(true));
-        Click("Back", settings.transform, () => settings.SetActive(false));
+        GameObject credits = Child("Credits", t);
+        credits.SetActive(false);
+        CreditsScroll scroll = credits.AddComponent<CreditsScroll>();
+        scroll.content = Ui<RectTransform>("Content", credits.transform);
+        scroll.startPos = -500;
+        scroll.endPos = 1500;
+        scroll.scrollDuration = 20;
+
+        // Screens swipe in under two sliding masks; a hidden screen waits under the canvas root.
+        MenuMask swipe = canvas.AddComponent<MenuMask>();
+        swipe.canvasRoot = canvas;
+        swipe.mask1 = Child("Mask 1", t);
+        swipe.maskedItem1 = Child("Masked Item 1", swipe.mask1.transform);
+        swipe.mask2 = Child("Mask 2", t);
+        swipe.mask2.transform.position = new Vector3(1920, 0, 0);
+        swipe.maskedItem2 = Child("Masked Item 2", swipe.mask2.transform);
+        swipe.mask2OffX = 1920;
+        swipe.maskLeftPosX = -1920;
+        swipe.menuClickThroughShield = Child("Click Shield", t);
+        swipe.menuClickThroughShield.SetActive(false);
+        swipe._0_mainScreens = new List<GameObject> { main };
+        swipe._1_subSettingsScreens = new List<GameObject> { settings };
+        swipe._4_subCreditsScreens = new List<GameObject> { credits };
+        swipe.previousActivatedScreen = main;
+        Click("Settings", buttons, () => { swipe.SelectScreenID(0); swipe.NextScreen(1); });
+        Click("Credits", buttons, () => { swipe.SelectScreenID(0); swipe.NextScreen(4); });
+        Click("Back", settings.transform, () => { swipe.SelectScreenID(0); swipe.PrevScreen(0); });
+        Click("Back", credits.transform, () => { swipe.SelectScreenID(0); swipe.PrevScreen(0); });
+
+        MenuLinks links = Ui<MenuLinks>("Links", buttons);
+        Click("Discord", links.transform, links.discordLink);
+        Click("Facebook", links.transform, links.facebookLink);
+        Click("Twitter", links.transform, links.twitterLink);
+        Click("YouTube", links.transform, links.youtubeLink);
+        Click("Game Page", links.transform, links.landingpageLink);
+        Click("Website", links.transform, links.websiteLink);
 
         AudioVolumeSetter audio = menu.audioSettings = Ui<AudioVolumeSetter>("Audio", settings.transform);
         audio.mixer = mixer;

@@ -98,20 +98,57 @@ public class BootTests : GameTest
         MainMenu menu = Boot();
         GraphicOptionsMenu graphics = menu.graphicsOptions;
         void Click(string name) => menu.GetComponentsInChildren<Button>(true).First(b => b.name == name).onClick.Invoke();
+        // Each click swipes the screens; the outgoing one is hidden when the swipe ends (40 frames).
         Click("Settings");
-        Host.Step();
+        Host.Run(60);
         graphics.fps.value = 144;
         graphics.AO.value = 1;
         graphics.save.onClick.Invoke();
         graphics.fps.value = 30;
         Click("Back");
+        Host.Run(60);
         Click("Settings");
-        Host.Step();
+        Host.Run(60);
 
         Assert.Equal(144, GraphicOptionsMenu.options.fps);
         Assert.Equal("144", graphics.fpsText.text);
         Assert.Equal(GraphicOptions.AOSettings.Low, GraphicOptionsMenu.options.aoSettings);
         Assert.False(graphics.save.interactable);
+        Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception"));
+    }
+
+    [Fact]
+    public void MenuSwipesToTheCreditsWhichScrollAndBackAndOpensLinks()
+    {
+        MainMenu menu = Boot();
+        MenuMask swipe = menu.GetComponent<MenuMask>();
+        GameObject main = swipe._0_mainScreens[0], credits = swipe._4_subCreditsScreens[0];
+        void Click(string name, GameObject parent) => parent.GetComponentsInChildren<Button>(true).First(b => b.name == name).onClick.Invoke();
+        Click("Credits", menu.menu);
+        Host.Step();
+        Assert.True(swipe.menuClickThroughShield.activeSelf);
+        Assert.True(main.activeSelf && credits.activeSelf);
+        Assert.False(MenuMask.transitionComplete);
+
+        Host.Run(59);
+        Assert.True(MenuMask.transitionComplete);
+        Assert.False(main.activeSelf);
+        Assert.Same(menu.transform, main.transform.parent);
+        Assert.True(credits.activeSelf);
+        Assert.False(swipe.menuClickThroughShield.activeSelf);
+        Assert.Equal(0, swipe.mask2.transform.position.x, 3);
+        // Shown for 60 frames of 1/60 s: 1 of 20 seconds from -500 to 1500.
+        Assert.Equal(-400, credits.GetComponent<CreditsScroll>().content.anchoredPosition.y, 2);
+
+        Click("Back", credits);
+        Host.Run(60);
+        Assert.True(main.activeSelf);
+        Assert.False(credits.activeSelf);
+        Assert.Same(menu.transform, credits.transform.parent);
+        Assert.Equal(0, swipe.mask1.transform.position.x, 3);
+
+        Click("Discord", menu.menu);
+        Assert.Equal("https://discord.gg/example", Application.lastOpenedURL);
         Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception"));
     }
 }
