@@ -431,45 +431,14 @@ public class CombatTests : GameTest
             var lit = new GameObject("RoomMesh");
             room.roomObject = new RoomObject { parent = lit, light = lit.AddComponent<Light>() };
         }
-        var engine = new GameObject("Engine").AddComponent<EngineObject>();
-        engine.transform.SetParent(ship.transform);
-        engine.parentShip = ship;
+        var engine = Engine(ship, ship.shipGrid.rooms[0]);
         engine.boostType = EngineObject.BoostType.Normal;
-        engine.forwardThrustPower = 50;
-        engine.backwardThrustPower = -25;
-        engine.sideThrustPower = 20;
-        engine.torquePower = 10;
-        engine.topSpeed = 100;
-        engine.topReverse = -40;
-        engine.topSide = 30;
-        engine.topCruise = 300;
-        engine.boostTopSpeed = 50;
-        engine.boostThrustPower = 50;
-        ship.shipGrid.rooms[0].roomShipObjects.Add(new Room.RoomShipObject(Room.shipObjectType.Engines, engine));
-        ship.hasEngine[0]++;
         ship.turboFuelRecharge = 10;
         ship.dockingSpeed = 20;
         ship.dockingRotSpeed = 90;
         ship.currentDockingPorts = new List<DockingPortObject>();
         ship.enabled = true;
         return engine;
-    }
-
-    // Gives each control, plain object and child transform a script holds an object of its own, as its scene does.
-    static T Wire<T>(T script) where T : Component
-    {
-        foreach (var f in script.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
-        {
-            if (f.GetValue(script) as Object != null)
-                continue;
-            var t = f.FieldType;
-            if (t != typeof(GameObject) && t != typeof(Transform) && t != typeof(RectTransform) && t != typeof(ToggleGroup) && !typeof(Selectable).IsAssignableFrom(t) && !typeof(Graphic).IsAssignableFrom(t))
-                continue;
-            var go = new GameObject(f.Name);
-            go.transform.SetParent(script.transform, false);
-            f.SetValue(script, t == typeof(GameObject) ? go : t == typeof(Transform) ? go.transform : (object)go.AddComponent(t));
-        }
-        return script;
     }
 
     // The ship screen as its scene holds it: gauges, sensor list, weapon group bar, arrows and layouts.
@@ -517,7 +486,6 @@ public class CombatTests : GameTest
         return ReInput.players.GetPlayer(0);
     }
 
-    static void NoErrors() => Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
 
     static Vector3 LocalVelocity(Ship ship) => ship.physicsShip.transform.InverseTransformDirection(ship.rigid.velocity);
 

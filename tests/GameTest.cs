@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -23,6 +24,57 @@ public abstract class GameTest : IDisposable
         Environment.SetEnvironmentVariable("HOME", home);
         Host.Reset();
         ResetGameStatics();
+    }
+
+    protected static void NoErrors() => Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+
+    /// <summary>A UI object of type T named name under parent.</summary>
+    protected static T Ui<T>(string name, Transform parent = null) where T : Component
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    /// <summary>
+    /// Gives each control, audio source, plain object and child transform a script holds an object
+    /// of its own under the script, as its scene does.
+    /// </summary>
+    protected static T Wire<T>(T script) where T : Component
+    {
+        foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            Type t = f.FieldType;
+            if (f.GetValue(script) as UnityEngine.Object != null || t != typeof(GameObject) && t != typeof(Transform) && t != typeof(RectTransform) && t != typeof(ToggleGroup) && t != typeof(AudioSource) && !typeof(Selectable).IsAssignableFrom(t) && !typeof(Graphic).IsAssignableFrom(t))
+            {
+                continue;
+            }
+            GameObject go = new GameObject(f.Name);
+            go.transform.SetParent(script.transform, false);
+            f.SetValue(script, t == typeof(GameObject) ? go : t == typeof(Transform) ? go.transform : (object)go.AddComponent(t));
+        }
+        return script;
+    }
+
+    /// <summary>An engine in room of a hand-built ship, as a flying ship holds it.</summary>
+    protected static EngineObject Engine(Ship ship, Room room)
+    {
+        var engine = new GameObject("Engine").AddComponent<EngineObject>();
+        engine.transform.SetParent(ship.transform);
+        engine.parentShip = ship;
+        engine.forwardThrustPower = 50;
+        engine.backwardThrustPower = -25;
+        engine.sideThrustPower = 20;
+        engine.torquePower = 10;
+        engine.topSpeed = 100;
+        engine.topReverse = -40;
+        engine.topSide = 30;
+        engine.topCruise = 300;
+        engine.boostTopSpeed = 50;
+        engine.boostThrustPower = 50;
+        room.roomShipObjects.Add(new Room.RoomShipObject(Room.shipObjectType.Engines, engine));
+        ship.hasEngine[0]++;
+        return engine;
     }
 
     static List<KeyValuePair<FieldInfo, object>> pristine;

@@ -34,7 +34,6 @@ public class ShipsTests : GameTest
         base.Dispose();
     }
 
-    static void NoErrors() => Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
 
     /// <summary>The player, on foot and outside any station.</summary>
     static InputPlayer Player()
@@ -51,22 +50,6 @@ public class ShipsTests : GameTest
         GameObject go = new GameObject(name);
         go.transform.SetParent(parent, false);
         return go.AddComponent<T>();
-    }
-
-    /// <summary>Gives each control a script holds (buttons, texts, sliders, audio, plain objects) a child object, as its scene does.</summary>
-    static T Wire<T>(T script) where T : Component
-    {
-        foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-        {
-            if (f.GetValue(script) as UnityEngine.Object != null) continue;
-            if (f.FieldType == typeof(GameObject)) f.SetValue(script, new GameObject(f.Name));
-            else if (typeof(Selectable).IsAssignableFrom(f.FieldType) || typeof(Graphic).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(AudioSource) || f.FieldType == typeof(ToggleGroup) || f.FieldType == typeof(RectTransform))
-                f.SetValue(script, new GameObject(f.Name, f.FieldType == typeof(RectTransform) ? new[] { typeof(RectTransform) } : new[] { f.FieldType }).GetComponent(f.FieldType));
-            else continue;
-            Component c = f.GetValue(script) as Component;
-            (c != null ? c.transform : ((GameObject)f.GetValue(script)).transform).SetParent(script.transform, false);
-        }
-        return script;
     }
 
     /// <summary>

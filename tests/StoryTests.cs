@@ -29,13 +29,6 @@ public class StoryTests : GameTest
         GameData.ActivateEventTriggers();
     }
 
-    static T Ui<T>(string name, Transform parent = null) where T : Component
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
-
     static T NotePrefab<T>() where T : Notification
     {
         T note = Ui<T>("note");

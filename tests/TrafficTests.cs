@@ -75,7 +75,6 @@ public class TrafficTests : GameTest
         return PlayerData.player;
     }
 
-    static void NoErrors() => Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
 
     // Job 27: an event's CreateFleet puts a pirate fleet 1000 units from the player; the FleetManager
     // finds it near him, loads its ship scene and takes the built ships from the pool around it.

@@ -36,13 +36,6 @@ public class UniverseTests : GameTest
         return input;
     }
 
-    static T Ui<T>(string name, Transform parent = null) where T : Component
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
-
     /// <summary>Runs frames until the route's leg through sector index `leg` is planned (the search is sliced by time).</summary>
     static void Routed(int leg)
     {
@@ -238,21 +231,6 @@ public class UniverseTests : GameTest
         return warp;
     }
 
-    // Gives each control, plain object and child transform a script holds an object of its own, as its scene does.
-    static T Wire<T>(T script) where T : Component
-    {
-        foreach (var f in script.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
-        {
-            var t = f.FieldType;
-            if (f.GetValue(script) as Object != null || t != typeof(GameObject) && t != typeof(Transform) && t != typeof(RectTransform) && t != typeof(ToggleGroup) && !typeof(Selectable).IsAssignableFrom(t) && !typeof(Graphic).IsAssignableFrom(t))
-                continue;
-            var go = new GameObject(f.Name);
-            go.transform.SetParent(script.transform, false);
-            f.SetValue(script, t == typeof(GameObject) ? go : t == typeof(Transform) ? go.transform : (object)go.AddComponent(t));
-        }
-        return script;
-    }
-
     /// <summary>
     /// The player's ship under way: one room with an engine, flown from its helm with the ship
     /// screen showing; input comes from Rewired.
@@ -291,21 +269,7 @@ public class UniverseTests : GameTest
         ship.shield.parentShip = ship;
         ship.shield.shieldCollider = shield.AddComponent<MeshCollider>();
         ship.shield.physicsShieldCollider = shield.AddComponent<MeshCollider>();
-        var engine = new GameObject("Engine").AddComponent<EngineObject>();
-        engine.transform.SetParent(ship.transform);
-        engine.parentShip = ship;
-        engine.forwardThrustPower = 50;
-        engine.backwardThrustPower = -25;
-        engine.sideThrustPower = 20;
-        engine.torquePower = 10;
-        engine.topSpeed = 100;
-        engine.topReverse = -40;
-        engine.topSide = 30;
-        engine.topCruise = 300;
-        engine.boostTopSpeed = 50;
-        engine.boostThrustPower = 50;
-        room.roomShipObjects.Add(new Room.RoomShipObject(Room.shipObjectType.Engines, engine));
-        ship.hasEngine[0]++;
+        Engine(ship, room);
         ship.turboFuelRecharge = 10;
         ship.currentDockingPorts = new List<DockingPortObject>();
         ship.sensor = ship.gameObject.AddComponent<Sensors>();
