@@ -316,6 +316,19 @@ public class OnFootTests : GameTest
         ImpactPool.instance = pool;
     }
 
+    // The player, spawned with a grenade, throws it 8 units ahead.
+    FragGrenade ThrowGrenade()
+    {
+        Impacts();
+        Character player = Spawn("Grenade");
+        var grenade = (Grenade)player.currentItem;
+        CameraController.cameraController.enabled = false;
+        CameraController.mousePos = player.transform.position + new Vector3(0, 0, 8);
+        Host.Run(61);
+        Press("Fire");
+        return (FragGrenade)Assert.Single(grenade.projectiles);
+    }
+
     static Health Crewman(Vector3 position, float hp = 100)
     {
         var crew = new GameObject("Crew") { layer = 10 };
@@ -329,14 +342,7 @@ public class OnFootTests : GameTest
     [Fact]
     public void ThrownFragGrenadeFollowsItsArcAndHurtsTheCrewmanWhereItBursts()
     {
-        Impacts();
-        Character player = Spawn("Grenade");
-        var grenade = (Grenade)player.currentItem;
-        CameraController.cameraController.enabled = false;
-        CameraController.mousePos = player.transform.position + new Vector3(0, 0, 8);
-        Host.Run(61);
-        Press("Fire");
-        var frag = (FragGrenade)Assert.Single(grenade.projectiles);
+        var frag = ThrowGrenade();
         Assert.True(frag.enabled);
         // The crewman walks in while it flies; it bursts after the last bounce, past the aim point.
         Health near = Crewman(new Vector3(4, 0, 14));
@@ -492,14 +498,7 @@ public class OnFootTests : GameTest
     [Fact]
     public void CrewmanOnInputAIStandsIdleAndItsRaisedForcefieldTakesTheGrenadeBlast()
     {
-        Impacts();
-        Character player = Spawn("Grenade");
-        var grenade = (Grenade)player.currentItem;
-        CameraController.cameraController.enabled = false;
-        CameraController.mousePos = player.transform.position + new Vector3(0, 0, 8);
-        Host.Run(61);
-        Press("Fire");
-        var frag = (FragGrenade)grenade.projectiles[0];
+        var frag = ThrowGrenade();
         Character crew = Crew(new Vector3(4, 0, 16.5f), "Forcefield");
         Assert.Equal(AiState.Idle, Assert.IsType<InputAI>(crew.CharacterInput).aiState);
         var shield = (Forcefield)crew.currentItem;

@@ -280,18 +280,7 @@ public class UniverseTests : GameTest
         player.character.flashLight = player.character.gameObject.AddComponent<Light>();
 
         var ui = new GameObject("PlayerUI").AddComponent<PlayerUIManager>();
-        var go = new GameObject("ShipUI");
-        go.SetActive(false);
-        var hud = ui.shipUI = Wire(go.AddComponent<PlayerShipUI>());
-        hud.shipModeIcons = new Image[6];
-        for (int i = 0; i < 6; i++)
-            hud.shipModeIcons[i] = new GameObject("Mode" + i).AddComponent<Image>();
-        hud.playerShipLayout = Wire(new GameObject("Layout").AddComponent<ShipLayout>());
-        hud.targetShipLayout = Wire(new GameObject("Target").AddComponent<ShipLayout>());
-        hud.signatureTogglePrefab = Wire(new GameObject("Signature").AddComponent<SignatureGraphic>()).transform;
-        var group = new GameObject("Group").AddComponent<WeaponGroupToggle>();
-        group.toggle = group.gameObject.AddComponent<Toggle>();
-        hud.weaponGroepPrefab = Wire(group).toggle;
+        var hud = ui.shipUI = Hud();
         var arrow = Wire(new GameObject("Arrow").AddComponent<RadarArrow>());
         arrow.ren = arrow.child.gameObject.AddComponent<MeshRenderer>();
         arrow.ren.sharedMaterials = new[] { Mat() };
