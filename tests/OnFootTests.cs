@@ -472,27 +472,21 @@ public class OnFootTests : GameTest
     public void MeleeHurtsOnlyWhomItMeetsDuringTheSwingAnimation()
     {
         Character player = Spawn("Melee");
-        Character first = Crew(new Vector3(4, 0, 5.5f));
-        Character second = Crew(new Vector3(4, 0, 8.5f));
+        Character first = Crew(new Vector3(4, 0, 5));
+        Character second = Crew(new Vector3(4, 0, 9));
         CameraController.cameraController.enabled = false;
         CameraController.camTransform.rotation = Quaternion.Euler(60, 0, 0);
-        var rewired = Rewired.ReInput.players.GetPlayer(0);
-        Press("Fire");
         var melee = (Melee)player.currentItem;
-        Assert.True(melee.activeted);
-        // Walking into the first before the animator reaches the swing state does nothing.
-        rewired.SetAxis("Vertical", 1);
+        // Fire swings for the controller's 0.5 s while the player steps on: the first crewman comes into reach.
+        Rewired.ReInput.players.GetPlayer(0).SetAxis("Vertical", 1);
+        Press("Fire");
         Host.Run(30);
-        Assert.Equal(100, first.health.hp);
-        player.anim.Play("Tools.SwingMelee", 2);
-        Host.Run(30);
-        rewired.SetAxis("Vertical", 0);
-        Assert.Equal(30, second.health.hp);
-        Assert.Equal(100, first.health.hp);
-        // Back in the hold state the swing is over and Fire swings again.
-        player.anim.Play("Tools.HoldMelee", 2);
-        Host.Step();
+        Assert.Equal(30, first.health.hp);
         Assert.False(melee.activeted);
+        // Back in the hold state: walking into the second one does nothing.
+        Host.Run(40);
+        Assert.Equal(100, second.health.hp);
+        Assert.Equal(30, first.health.hp);
     }
 
     [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for the engine's animation components (UnityEngine): Animator keeps its parameters, layer weights and states and sends the animation messages each frame; nothing is animated.
+// Stand-in for the engine's animation components (UnityEngine): Animator keeps its parameters and layer weights, moves each layer between the states of its controller asset each frame and sends the animation messages; nothing is animated.
 using System.Collections.Generic;
 using System.Text;
 
@@ -15,15 +15,55 @@ namespace UnityEngine
     {
     }
 
+    // The controller asset as plain data. Per layer (by index) its states, the first the default one. A state
+    // leaves by the first of its transitions whose conditions all hold; one with hasExitTime waits until the
+    // state has played for length seconds.
+    public class RuntimeAnimatorController : Object
+    {
+        public List<Layer> layers = new List<Layer>();
+
+        public class Layer
+        {
+            public string name;
+            public List<State> states = new List<State>();
+        }
+
+        public class State
+        {
+            public string name;
+            public float length;
+            public List<Transition> transitions = new List<Transition>();
+        }
+
+        public class Transition
+        {
+            public string destination;
+            public bool hasExitTime;
+            public List<Condition> conditions = new List<Condition>();
+        }
+
+        public enum ConditionMode { If, IfNot, Greater, Less, Equals, NotEqual }
+
+        public class Condition
+        {
+            public string parameter;
+            public ConditionMode mode;
+            public float threshold;
+        }
+    }
+
     public class Animator : Behaviour
     {
         public bool applyRootMotion;
+        public RuntimeAnimatorController runtimeAnimatorController;
 
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, int> ints = new Dictionary<string, int>();
         readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
-        readonly Dictionary<int, AnimatorStateInfo> states = new Dictionary<int, AnimatorStateInfo>();
+        readonly HashSet<string> triggers = new HashSet<string>();
+        readonly Dictionary<int, RuntimeAnimatorController.State> states = new Dictionary<int, RuntimeAnimatorController.State>();
+        readonly Dictionary<int, float> times = new Dictionary<int, float>();
 
         // Root motion velocity: no clip moves the character here.
         public Vector3 velocity => Vector3.zero;
@@ -45,7 +85,11 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) => bools[name] = value;
         public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
-        public void SetTrigger(string name) => bools[name] = true;
+        public void SetTrigger(string name)
+        {
+            bools[name] = true;
+            triggers.Add(name);
+        }
         public void SetFloat(string name, float value) => floats[name] = value;
         // Damped: moves toward the value, closing the gap with time constant dampTime.
         public void SetFloat(string name, float value, float dampTime, float deltaTime)
@@ -60,11 +104,63 @@ namespace UnityEngine
         public void SetLayerWeight(int layerIndex, float weight) => layerWeights[layerIndex] = weight;
         public float GetLayerWeight(int layerIndex) => layerWeights.TryGetValue(layerIndex, out float w) ? w : (layerIndex == 0 ? 1f : 0f);
 
-        // Enters a state by its full path ("Layer.State") on a layer.
-        public void Play(string stateName, int layer = 0) => states[layer] = new AnimatorStateInfo { fullPathHash = StringToHash(stateName) };
+        // The full path ("Layer.State") of the layer's current state, hashed.
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            RuntimeAnimatorController.State state = Current(layerIndex);
+            return state == null ? default : new AnimatorStateInfo { fullPathHash = StringToHash(runtimeAnimatorController.layers[layerIndex].name + "." + state.name) };
+        }
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
-            states.TryGetValue(layerIndex, out AnimatorStateInfo info) ? info : default;
+        RuntimeAnimatorController.Layer Layer(int index) =>
+            runtimeAnimatorController != null && index < runtimeAnimatorController.layers.Count ? runtimeAnimatorController.layers[index] : null;
+
+        RuntimeAnimatorController.State Current(int layerIndex)
+        {
+            if (!states.TryGetValue(layerIndex, out RuntimeAnimatorController.State state))
+            {
+                RuntimeAnimatorController.Layer layer = Layer(layerIndex);
+                state = layer == null || layer.states.Count == 0 ? null : layer.states[0];
+                states[layerIndex] = state;
+                times[layerIndex] = 0f;
+            }
+            return state;
+        }
+
+        bool Holds(RuntimeAnimatorController.Condition c)
+        {
+            float value = ints.TryGetValue(c.parameter, out int i) ? i : GetFloat(c.parameter);
+            switch (c.mode)
+            {
+                case RuntimeAnimatorController.ConditionMode.If: return GetBool(c.parameter);
+                case RuntimeAnimatorController.ConditionMode.IfNot: return !GetBool(c.parameter);
+                case RuntimeAnimatorController.ConditionMode.Greater: return value > c.threshold;
+                case RuntimeAnimatorController.ConditionMode.Less: return value < c.threshold;
+                case RuntimeAnimatorController.ConditionMode.Equals: return value == c.threshold;
+                default: return value != c.threshold;
+            }
+        }
+
+        // One step of each layer: the current state plays on, then the first transition that holds is taken and
+        // the triggers its conditions read are used up.
+        void Evaluate()
+        {
+            if (runtimeAnimatorController == null) return;
+            for (int layer = 0; layer < runtimeAnimatorController.layers.Count; layer++)
+            {
+                RuntimeAnimatorController.State state = Current(layer);
+                if (state == null) continue;
+                times[layer] += Time.deltaTime;
+                foreach (RuntimeAnimatorController.Transition t in state.transitions)
+                {
+                    if (t.hasExitTime && times[layer] < state.length || !t.conditions.TrueForAll(Holds)) continue;
+                    foreach (RuntimeAnimatorController.Condition c in t.conditions)
+                        if (triggers.Remove(c.parameter)) bools[c.parameter] = false;
+                    states[layer] = Layer(layer).states.Find(s => s.name == t.destination);
+                    times[layer] = 0f;
+                    break;
+                }
+            }
+        }
 
         // The bone is the child transform named after it (e.g. "Hips" or "mixamorig:Hips").
         public Transform GetBoneTransform(HumanBodyBones humanBoneId)
@@ -85,6 +181,7 @@ namespace UnityEngine
         // After every Update, as the engine's animation pass: scripts on the object may move it themselves and set IK.
         void LateUpdate()
         {
+            Evaluate();
             SendMessage("OnAnimatorMove", SendMessageOptions.DontRequireReceiver);
             SendMessage("OnAnimatorIK", 0, SendMessageOptions.DontRequireReceiver);
         }
