@@ -489,6 +489,44 @@ public class OnFootTests : GameTest
         Assert.Equal(30, first.health.hp);
     }
 
+    // Sitting down puts the item away (the animator reaches Hands); Tool 1 draws it again once up.
+    [Fact]
+    public void AfterLeavingTheCockpitThePlayerDrawsItsMeleeAgainAndSwingsIt()
+    {
+        Character player = Spawn("Melee");
+        var melee = (Melee)player.currentItem;
+        var ship = new GameObject("Ship").AddComponent<Ship>();
+        ship.enabled = false;
+        ship.shipGrid = new ShipGrid(3, 3, ship);
+        ship.physicsShip = new GameObject("Body").AddComponent<PhysicsShip>();
+        ship.physicsShip.enabled = false;
+        ship.rigid = ship.physicsShip.gameObject.AddComponent<Rigidbody>();
+        ship.sensor = ship.gameObject.AddComponent<Sensors>();
+        ship.sensor.enabled = false;
+        var room = new Room { roomObject = new RoomObject { parent = new GameObject("RoomMesh") } };
+        ship.shipGrid.rooms.Add(room);
+        var cockpit = new GameObject("Cockpit").AddComponent<CockpitObject>();
+        cockpit.transform.SetParent(ship.transform);
+        cockpit.parentShip = ship;
+        cockpit.parentRoom = room;
+        cockpit.cockpitPath = new List<CockpitObject.CocpitSeat> { new CockpitObject.CocpitSeat { seat = new Vector3(4, 0, 3), exit = new Vector3(4, 0, 2) } };
+        PlayerUIManager.playerUIManager.shipUI = Hud();
+
+        cockpit.Trigger(PlayerData.player);
+        Assert.Same(ship, PlayerData.player.ship);
+        Host.Run(10);
+        Assert.False(melee.gameObject.activeSelf);
+        Assert.False(player.switchingItem);
+        cockpit.Trigger(PlayerData.player);
+        Assert.Null(PlayerData.player.ship);
+        Press("Tool 1");
+        Assert.True(melee.gameObject.activeSelf);
+        Assert.False(player.switchingItem);
+        Press("Fire");
+        Assert.True(melee.swinging);
+        NoErrors();
+    }
+
     [Fact]
     public void CrewmanOnInputAIStandsIdleAndItsRaisedForcefieldTakesTheGrenadeBlast()
     {
