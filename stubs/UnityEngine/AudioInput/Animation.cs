@@ -119,8 +119,8 @@ namespace UnityEngine
             if (!states.TryGetValue(layerIndex, out RuntimeAnimatorController.State state))
             {
                 RuntimeAnimatorController.Layer layer = Layer(layerIndex);
-                state = layer == null || layer.states.Count == 0 ? null : layer.states[0];
-                states[layerIndex] = state;
+                if (layer == null || layer.states.Count == 0) return null;
+                state = states[layerIndex] = layer.states[0];
                 times[layerIndex] = 0f;
             }
             return state;
