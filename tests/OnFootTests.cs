@@ -10,6 +10,7 @@ using Xunit;
 public class OnFootTests : GameTest
 {
     readonly CharacterSpawner spawner;
+    readonly BoxCollider deck;
 
     public OnFootTests()
     {
@@ -24,9 +25,6 @@ public class OnFootTests : GameTest
         camera.AddComponent<Camera>();
         camera.AddComponent<CameraController>().audioListenerObj = new GameObject("Listener");
         Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/WorldPopUp"));
-        var floor = new GameObject("Floor").AddComponent<BoxCollider>();
-        floor.center = new Vector3(0, -0.5f, 0);
-        floor.size = new Vector3(100, 1, 100);
         spawner = new GameObject("CharacterSpawner").AddComponent<CharacterSpawner>();
         spawner.CharacterPrefab = spawner.CharacterPrefabFemale = Resources.Load<GameObject>("Prefabs/Characters/Player");
         spawner.uiPrefab = Resources.Load<GameObject>("Prefabs/UI/PlayerUI").transform;
@@ -34,8 +32,14 @@ public class OnFootTests : GameTest
         spawner.trails = new GameObject("Trails");
         spawner.spawnOnce = true;
         spawner.transform.position = new Vector3(4, 0, 2);
-        spawner.parentShip = new GameObject("Deck").AddComponent<ShipBase>();
+        // The player stands on the deck of the ship or station he spawns on, parented to it.
+        spawner.parentShip = new GameObject("Station").AddComponent<ShipBase>();
         spawner.parentShip.enabled = false;
+        spawner.parent = spawner.parentShip.transform;
+        deck = new GameObject("Deck").AddComponent<BoxCollider>();
+        deck.transform.SetParent(spawner.parent);
+        deck.center = new Vector3(0, -0.5f, 0);
+        deck.size = new Vector3(100, 1, 100);
     }
 
     // The spawner's first frame creates the player; the items are equipped 0.3 s later.
@@ -548,13 +552,11 @@ public class OnFootTests : GameTest
     }
 
     [Fact]
-    public void PlayerSpawnerPutsThePlayerOnceAboardTheStationBelowIt()
+    public void PlayerSpawnerPutsThePlayerOnceAboardTheStationBelowItOnWhoseDeckHeStands()
     {
-        var station = new GameObject("Haven").AddComponent<ShipBase>();
-        var deck = new GameObject("Deck") { layer = 20 }.AddComponent<BoxCollider>();
-        deck.transform.SetParent(station.transform);
-        deck.center = new Vector3(4, -0.5f, 2);
-        deck.size = new Vector3(20, 1, 20);
+        ShipBase station = spawner.parentShip;
+        deck.gameObject.layer = 20;
+        spawner.parent = null;
         var audio = new GameObject("Audio");
         audio.SetActive(false);
         var events = new List<GameEvents.EventType>();
@@ -580,8 +582,10 @@ public class OnFootTests : GameTest
         Assert.Equal(new[] { GameEvents.EventType.OnEnterStation, GameEvents.EventType.OnPlayerSpawn }, events);
         Assert.Equal(45, CameraController.CamRotation);
         Assert.False(playerSpawner.enabled);
-        Host.Run(2);
+        Host.Run(60);
         Assert.Single(Character.Characters);
+        Assert.Same(station.transform, player.transform.parent);
+        Assert.Equal(new Vector3(4, 0, 2), player.transform.position);
     }
 
     [Fact]

@@ -116,7 +116,7 @@ namespace UnityEngine
             foreach (Object o in FindObjectsOfType(typeof(Collider)))
             {
                 Collider c = (Collider)o;
-                if (!c.isTrigger && c.transform.root != transform.root && c.Takes(~0) && c.GetShape(out Shape s) && s.OverlapsBox(self.center, self.rotation, self.half)) return true;
+                if (!c.isTrigger && !c.transform.IsChildOf(transform) && c.Takes(~0) && c.GetShape(out Shape s) && s.OverlapsBox(self.center, self.rotation, self.half)) return true;
             }
             return false;
         }
