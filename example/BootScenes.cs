@@ -10,16 +10,20 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// The host's part of the boot: the objects the "Menu" scene (GameStarter, MainMenu and its UI,
-/// the screen swipe, links and credits) and the "GameLoader" scene (LoadAssets and the managers)
-/// would hold, with the fields and UI events the scenes set. A scene's objects are made when the
-/// scene loads, as the engine would.
+/// the screen swipe, links and credits), the "GameLoader" scene (LoadAssets and the managers) and
+/// each ship scene of the ShipPool (its ShipSubPool and ships) would hold, with the fields and UI
+/// events the scenes set. A scene's objects are made when the scene loads, as the engine would.
 /// </summary>
 public static class BootScenes
 {
     /// <summary>
-    /// The scenes the game loads, in build order: a warp loads sector n by build index n + 1.
+    /// The scenes the game loads, in build order: a warp loads sector n by build index n + 1. The
+    /// ship scenes the ShipPool prefab lists come last.
     /// </summary>
-    public static readonly string[] Scenes = { "Menu", "0", "1", "2", "GameLoader", "warpScene" };
+    public static readonly string[] Scenes = { "Menu", "0", "1", "2", "GameLoader", "warpScene", "Raider", "Guard", "Hauler", "Freighter", "Bulker" };
+
+    /// <summary>How many ships a ship scene holds.</summary>
+    const int ShipsPerScene = 2;
 
     /// <summary>The game's one mixer asset: the menu's volume panel and the AudioController both drive it.</summary>
     static AudioMixer mixer;
@@ -40,6 +44,8 @@ public static class BootScenes
     {
         if (scene.name == "Menu") BuildMenu();
         else if (scene.name == "GameLoader") BuildLoader(scene);
+        // Another scene is a sector (it loads empty) or a ship scene of the pool, once the pool is up.
+        else if (ShipPool.instance != null) BuildShipScene(scene);
     }
 
     static void BuildMenu()
@@ -229,6 +235,38 @@ public static class BootScenes
         ui.gameObject.AddComponent<Canvas>();
         ui.gameObject.AddComponent<CanvasScaler>();
         loader.SetActive(true);
+    }
+
+    /// <summary>
+    /// A ship scene of the pool's manifest: its ShipSubPool, and its ships, which the
+    /// ShipBuildController builds from the design (PoolLoad) into that sub pool. The load is done
+    /// once they are built, as a scene's load is done once its objects are there.
+    /// </summary>
+    static void BuildShipScene(Scene scene)
+    {
+        foreach (ShipPool.ShipSubPoolmanifest faction in ShipPool.instance.shipSubPools)
+        {
+            for (int lvl = 0; lvl < faction.levels.Count; lvl++)
+            {
+                foreach (ShipPool.ShipSubPoolmanifest.shipScene entry in faction.levels[lvl].ships)
+                {
+                    if (entry.sceneName != scene.name) continue;
+                    GameObject root = new GameObject(scene.name);
+                    SceneManager.MoveGameObjectToScene(root, scene);
+                    ShipSubPool sub = root.AddComponent<ShipSubPool>();
+                    sub.lvl = lvl;
+                    sub.shipName = entry.sceneName;
+                    sub.persistendID = entry.persitendID;
+                    int built = 0;
+                    for (int i = 0; i < ShipsPerScene; i++)
+                    {
+                        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrderPoolLoad(entry.sceneName, GenericPaths.AIShipData, faction.factionID, lvl, s => built++));
+                    }
+                    Host.HoldLoad(scene, () => built == ShipsPerScene);
+                    return;
+                }
+            }
+        }
     }
 
     static AudioMixerSnapshot[] Snapshot(string name) => new[] { new AudioMixerSnapshot { name = name } };

@@ -7,61 +7,21 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// Job 27, AI traffic. The data: Assets/Resources/ShipPool/ShipPool.xml lists one ship scene, "Raider"
-/// (Pirates, level 0), built from the design StreamingAssets/AIShips/Pirates/0/Raider.xml. The
-/// GameLoader's managers (LoadAssets, ShipBuildController, ShipPool, FleetManager) are made as its
-/// scene holds them.
+/// Job 27, AI traffic. The data: Assets/Resources/ShipPool/ShipPool.xml lists the ship scenes, "Raider"
+/// (Pirates, level 0), "Guard" (Player, level 0) and the KJL traders "Hauler", "Freighter" and "Bulker"
+/// (levels 2, 5, 9), each built from its design StreamingAssets/AIShips/Faction/level/Name.xml. The game
+/// boots from the start (example/BootScenes.cs), whose host's part makes the GameLoader's managers and,
+/// when the pool loads a ship scene, its ShipSubPool and ships.
 /// </summary>
 public class TrafficTests : GameTest
 {
-    /// <summary>How many ships a ship scene holds.</summary>
-    const int ShipsPerScene = 2;
-
     public TrafficTests()
     {
-        Host.BuildScenes.Clear();
-        SceneManager.sceneLoaded += ShipScene;
-        LoadAssets.activateEventsOnStart = false;
-        new GameObject("LoadAssets").AddComponent<LoadAssets>();
-        Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController"));
-        Object.Instantiate(Resources.Load<GameObject>("ShipPool/ShipPool"));
-        new GameObject("FleetManager").AddComponent<FleetManager>();
+        BootScenes.Start();
         Stopwatch clock = Stopwatch.StartNew();
-        do Host.Step(); while (!LoadAssets.Loaded && clock.Elapsed.TotalSeconds < 60);
+        do Host.Step(); while (!(LoadAssets.instance != null && LoadAssets.Loaded) && clock.Elapsed.TotalSeconds < 60);
         Assert.True(LoadAssets.Loaded);
         new PlayerData();
-    }
-
-    public override void Dispose()
-    {
-        SceneManager.sceneLoaded -= ShipScene;
-        base.Dispose();
-    }
-
-    /// <summary>
-    /// The host's part for a ship scene of the pool's manifest: its ShipSubPool, and its ships, which
-    /// the ShipBuildController builds from the design (PoolLoad) into that sub pool. The load is done
-    /// once they are built, as a scene's load is done once its objects are there.
-    /// </summary>
-    static void ShipScene(Scene scene, LoadSceneMode mode)
-    {
-        foreach (ShipPool.ShipSubPoolmanifest faction in ShipPool.instance.shipSubPools)
-            for (int lvl = 0; lvl < faction.levels.Count; lvl++)
-                foreach (ShipPool.ShipSubPoolmanifest.shipScene entry in faction.levels[lvl].ships)
-                {
-                    if (entry.sceneName != scene.name) continue;
-                    var root = new GameObject(scene.name);
-                    SceneManager.MoveGameObjectToScene(root, scene);
-                    var sub = root.AddComponent<ShipSubPool>();
-                    sub.lvl = lvl;
-                    sub.shipName = entry.sceneName;
-                    sub.persistendID = entry.persitendID;
-                    int built = 0;
-                    for (int i = 0; i < ShipsPerScene; i++)
-                        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrderPoolLoad(entry.sceneName, GenericPaths.AIShipData, faction.factionID, lvl, s => built++));
-                    Host.HoldLoad(scene, () => built == ShipsPerScene);
-                    return;
-                }
     }
 
     /// <summary>The player on foot in a sector, as the character spawner leaves him.</summary>
@@ -74,7 +34,6 @@ public class TrafficTests : GameTest
         PlayerData.SectorID = sector;
         return PlayerData.player;
     }
-
 
     // Job 27: an event's CreateFleet puts a pirate fleet 1000 units from the player; the FleetManager
     // finds it near him, loads its ship scene and takes the built ships from the pool around it.
@@ -149,6 +108,25 @@ public class TrafficTests : GameTest
         NoErrors();
     }
 
+    // Job 27: once the player spawns in Haven the FleetManager's own fleets near him, a patrol of
+    // the sector's faction and a trader between the hubs, take their ships from the ship scenes the
+    // pool lists for their faction and level.
+    [Fact]
+    public void ThePatrolAndTraderNearASpawnedPlayerTakeTheirShipsFromThePool()
+    {
+        Player(Vector3.zero, 1);
+        GameEvents.InvokeGameEvent(GameEvents.EventType.OnPlayerSpawn);
+        List<Ship> spawned = new List<Ship>();
+        for (int i = 0; i < 1200 && spawned.Count < 2; i++)
+        {
+            Host.Step();
+            spawned = FleetManager.instance.fleets.Where(f => f is PatrollFleet || f is TradeFleet).SelectMany(f => f.ships).ToList();
+        }
+        Assert.Contains(spawned, s => s.name == "Guard" && s.faction.factionID == 1);
+        Assert.Contains(spawned, s => s.name == "Hauler" && s.faction.factionID == 94233);
+        NoErrors();
+    }
+
     static Fleet CreateFleet(InputPlayer player, int ships)
     {
         var node = new CreateFleet { eventTree = new EventTree(), spawnNearPlayer = true, sectorID = 2, factionID = 2, shipLevel = 1 };
@@ -197,6 +175,7 @@ public class TrafficTests : GameTest
     {
         Vector3 home = new Vector3(30000, 0, 30000);
         InputPlayer player = Player(home, 2);
+        int scenes = SceneManager.sceneCount;
         Fleet first = CreateFleet(player, 2);
         for (int i = 0; i < 1200 && first.ships.Count < 2; i++) Host.Step();
         Fleet second = CreateFleet(player, 2);
@@ -206,7 +185,7 @@ public class TrafficTests : GameTest
         Assert.Equal(2, second.ships.Count);
         Assert.Empty(first.ships.Intersect(second.ships));
         Assert.Single(Object.FindObjectsOfType<ShipSubPool>());
-        Assert.Equal(3, SceneManager.sceneCount);
+        Assert.Equal(scenes + 2, SceneManager.sceneCount);
         NoErrors();
     }
 }
