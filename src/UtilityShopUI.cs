@@ -62,7 +62,7 @@ public class UtilityShopUI : MonoBehaviour
         {
             fuelSlider.maxValue = currentNPC.inputPlayer.ownedShip.fuelFit();
             fuelSlider.interactable = true;
-            refuelButton.interactable = true;
+            refuelButton.interactable = fuelCost <= PlayerData.Money;
         }
         else
         {
@@ -80,7 +80,7 @@ public class UtilityShopUI : MonoBehaviour
         Ship ship = currentNPC.inputPlayer.ownedShip;
         ammoSlider.maxValue = ship.maxDefenceAmmo - ship.defenceAmmo;
         ammoSlider.interactable = ammoSlider.maxValue > 0;
-        restockAmmoButton.interactable = ammoSlider.maxValue > 0;
+        restockAmmoButton.interactable = ammoSlider.maxValue > 0 && ammoCost <= PlayerData.Money;
     }
 
     /// <summary>

@@ -294,6 +294,19 @@ public class EconomyTests : GameTest
         Host.Step();
         Assert.Equal(60, shop.fuelSlider.maxValue);
         Assert.False(shop.restockAmmoButton.interactable);
+
+        // Buying needs the money: 50 pays for 16 fuel (48) but not 25 (75) nor 30 ammo (60).
+        PlayerData.TakeMoney(730);
+        ship.defenceAmmo = 20;
+        Host.Step();
+        shop.fuelSlider.value = 25;
+        shop.ammoSlider.value = 30;
+        Host.Step();
+        Assert.False(shop.refuelButton.interactable);
+        Assert.False(shop.restockAmmoButton.interactable);
+        shop.fuelSlider.value = 16;
+        Host.Step();
+        Assert.True(shop.refuelButton.interactable);
         shop.closeShop();
         Assert.False(shop.gameObject.activeSelf);
     }
