@@ -7,6 +7,13 @@ public class Interact_Arcade : NPC
 	public Transform camPos;
 	bool playing;
 
+	// A cabinet has no event tree trigger, yet can always be played.
+	public override System.Collections.IEnumerator DelaydStart()
+	{
+		yield return base.DelaydStart();
+		npcDataObject.Intractable = true;
+	}
+
 	public override void Trigger(InputObject input)
 	{
 		inputPlayer = (InputPlayer)input;

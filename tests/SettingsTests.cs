@@ -589,10 +589,15 @@ public class SettingsTests : GameTest
     [Fact]
     public void ArcadeCabinetTakesThePlayersInputUntilItsPlayerIsDead()
     {
+        LoadAssets.activateEventsOnStart = false;
+        new GameObject("LoadAssets").AddComponent<LoadAssets>();
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        do Host.Step(); while (!LoadAssets.Loaded && clock.Elapsed.TotalSeconds < 60);
         var rig = MakePlayer();
         new GameObject("WorldPopUp").AddComponent<WorldPopUp>();
-        var cabinet = new GameObject("Arcade");
+        var cabinet = new GameObject("Arcade") { tag = "NPC" };
         cabinet.SetActive(false);
+        cabinet.AddComponent<BoxCollider>().isTrigger = true;
         var arcade = cabinet.AddComponent<Interact_Arcade>();
         arcade.update = false;
         arcade.npcDataObject = ScriptableObject.CreateInstance<NPCScriptableObject>();
@@ -603,9 +608,12 @@ public class SettingsTests : GameTest
         arcade.game.player.ship = new GameObject("ArcadeShip").transform;
         arcade.game.player.ship.SetParent(screen);
         arcade.game.shotPrefab = new GameObject("Shot").transform;
+        cabinet.transform.position = new Vector3(0, 0, 5);
         cabinet.SetActive(true);
-        // Standing at the cabinet, as its trigger adds it.
-        rig.character.npcTriggerObjects.Add(arcade);
+        Host.Run(2);
+        // The player steps into the cabinet's trigger.
+        rig.character.transform.position = cabinet.transform.position;
+        Host.Step();
         var cam = CameraController.cameraController;
         Quaternion before = cam.transform.rotation;
 
