@@ -23,6 +23,10 @@ public class ItemDispenser : ShipObjectPlaceable {
 
     public override void Start()
     {
+        // Set as Update sets it, so an empty dispenser is not entered on the physics step before
+        // its first Update: once its collider is off no exit comes, and it would stay in the
+        // character's list.
+        triggerCol.enabled = slot != null;
         // Only extinguisher dispensers subscribe to the fire events.
         if (isFireExtinguisher)
         {

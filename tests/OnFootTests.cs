@@ -358,6 +358,8 @@ public class OnFootTests : GameTest
     [Fact]
     public void DispensedExtinguisherPutsOutARoomFireThenTheStationFireBehindIt()
     {
+        // The player already stands where the dispenser comes in, still empty.
+        Character player = Spawn();
         var dispenser = Trigger<ItemDispenser>("CharacterTrigger", new Vector3(5, 1, 2));
         dispenser.triggerCol = dispenser.GetComponent<Collider>();
         dispenser.prefab = Resources.Load<GameObject>("Prefabs/Characters/Extinguisher");
@@ -366,7 +368,6 @@ public class OnFootTests : GameTest
         dispenser.triggerEvent = GameEvents.EventType.OnPickupExtinguisher;
         int pickups = 0;
         GameEvents.AddListner(GameEvents.EventType.OnPickupExtinguisher, () => pickups++);
-        Character player = Spawn();
         CameraController.cameraController.enabled = false;
         Vector3 ahead = player.transform.forward;
         CameraController.mousePos = player.transform.position + ahead * 6;
@@ -379,7 +380,8 @@ public class OnFootTests : GameTest
         stationFire.fire = stationFire.gameObject.AddComponent<ParticleSystem>();
         stationFire.fireSrc = stationFire.gameObject.AddComponent<AudioSource>();
         stationFire.FireStart();
-        Host.Run(60);
+        // The dispenser fills a second after it comes in and offers the item on the next step.
+        Host.Run(62);
 
         Press("Use");
         var extinguisher = Assert.IsType<Extinguisher>(player.currentItem);
@@ -399,6 +401,19 @@ public class OnFootTests : GameTest
         Host.Run(60);
         Assert.NotNull(dispenser.slot);
         Assert.NotSame(extinguisher, dispenser.slot);
+
+        // Walking on to a second dispenser, Use takes its item, not the first one's.
+        var second = Trigger<ItemDispenser>("CharacterTrigger", player.transform.position + new Vector3(8, 1, 0));
+        second.triggerCol = second.GetComponent<Collider>();
+        second.prefab = Resources.Load<GameObject>("Prefabs/Characters/RepairGun");
+        second.pivot = second.transform;
+        CameraController.camTransform.rotation = Quaternion.Euler(60, 90, 0);
+        rewired.SetAxis("Vertical", 1);
+        Host.Run(84);
+        rewired.SetAxis("Vertical", 0);
+        Press("Use");
+        Assert.IsType<RepairGun>(player.currentItem);
+        Assert.NotNull(dispenser.slot);
     }
 
     [Fact]
