@@ -585,11 +585,10 @@ public class CombatTests : GameTest
         return notes;
     }
 
-    // A docking port part: ramp, doors and indicator, with its hit box on the docking layer.
-    static DockingPortObject Port(Transform parent, Vector3 pos, float yaw)
+    // A station's docking port as its scene holds it: ramp, doors and indicator, with its hit box on the docking layer.
+    static DockingPortObject Port(Vector3 pos, float yaw)
     {
         var go = new GameObject("DockingPort");
-        go.transform.SetParent(parent);
         go.transform.localPosition = pos;
         go.transform.localEulerAngles = new Vector3(0, yaw, 0);
         go.layer = 24;
@@ -610,19 +609,13 @@ public class CombatTests : GameTest
     [Fact]
     public void Fly_DockingModeAlignsToAStationPortExtendsTheRampAndUndocks()
     {
-        var ship = MakeShip(true);
-        Fly(ship);
+        var ship = Spawned();
         var pad = Pilot(ship);
         var notes = Notes(PlayerUIManager.playerUIManager);
-        var roomGo = new GameObject("RoomParts");
-        roomGo.transform.SetParent(ship.transform, false);
-        var port = Port(roomGo.transform, new Vector3(0, 0, 6), 0);
-        port.parentShip = ship;
-        ship.shipGrid.rooms[0].roomShipObjects.Add(new Room.RoomShipObject(Room.shipObjectType.DockingPorts, port));
-        var station = Port(null, new Vector3(1, 0, 30), 180);
+        var port = ship.GetComponentInChildren<DockingPortObject>();
+        var station = Port(port.transform.position + port.transform.forward * 24 + port.transform.right, port.transform.eulerAngles.y + 180);
         station.isOnStation = true;
         Host.Step();
-        port.Init(false);
 
         pad.SetButton("DockingMode", true);
         Host.Step();
@@ -1297,46 +1290,55 @@ public class CombatTests : GameTest
         NoErrors();
     }
 
-    [Fact]
-    public void Fly_AShipBuiltFromItsDesignFliesOnThrottle()
+    // The loader reads the data and a scene's SpawnShip has the controller build the Starter design into a flying ship.
+    static Ship Spawned()
     {
         LoadAssets.activateEventsOnStart = false;
         ShipBuildController.buildOrders.Clear();
         ShipBuildController.complete = true;
-        try
-        {
-            new GameObject("LoadAssets").AddComponent<LoadAssets>();
-            Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController"));
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            do Host.Step(); while (!LoadAssets.Loaded && clock.Elapsed.TotalSeconds < 60);
-            var body = new GameObject("Character");
-            body.SetActive(false);
-            PlayerData.player = new InputPlayer { character = body.AddComponent<Character>() };
-            var go = new GameObject("Spawn");
-            go.SetActive(false);
-            var spawn = go.AddComponent<SpawnShip>();
-            spawn.shipNames = new[] { "Starter" };
-            spawn.templateID = 1;
-            go.SetActive(true);
-            for (int i = 0; i < 600 && spawn.ship == null; i++)
-                Host.Step();
-            var ship = spawn.ship;
-            var pad = Pilot(ship);
+        new GameObject("LoadAssets").AddComponent<LoadAssets>();
+        Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController"));
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        do Host.Step(); while (!LoadAssets.Loaded && clock.Elapsed.TotalSeconds < 60);
+        var body = new GameObject("Character");
+        body.SetActive(false);
+        PlayerData.player = new InputPlayer { character = body.AddComponent<Character>() };
+        var go = new GameObject("Spawn");
+        go.SetActive(false);
+        var spawn = go.AddComponent<SpawnShip>();
+        spawn.shipNames = new[] { "Starter" };
+        spawn.templateID = 1;
+        go.SetActive(true);
+        for (int i = 0; i < 600 && spawn.ship == null; i++)
+            Host.Step();
+        return spawn.ship;
+    }
 
-            pad.SetAxis("Throttle", 1);
-            Host.Run(600);
+    [Fact]
+    public void Fly_AShipBuiltFromItsDesignFliesOnThrottleStrafeAndTurbo()
+    {
+        var ship = Spawned();
+        var pad = Pilot(ship);
 
-            Assert.InRange(LocalVelocity(ship).z, 50, 65);
-            Assert.True(ship.transform.position.z > 100);
-            pad.SetAxis("Stearing", 1);
-            Host.Run(120);
-            Assert.InRange(ship.transform.eulerAngles.y, 5, 180);
-            NoErrors();
-        }
-        finally
-        {
-            LoadAssets.activateEventsOnStart = true;
-        }
+        pad.SetAxis("Throttle", 1);
+        Host.Run(600);
+
+        Assert.InRange(LocalVelocity(ship).z, 50, 65);
+        Assert.True(ship.transform.position.z > 100);
+        pad.SetButton("Turbo", true);
+        Host.Run(300);
+        Assert.True(ship.boost);
+        Assert.InRange(LocalVelocity(ship).z, 95, 105);
+        pad.SetButton("Turbo", false);
+        pad.SetAxis("Throttle", 0);
+        pad.SetAxis("Strafe", 1);
+        Host.Run(120);
+        Assert.InRange(LocalVelocity(ship).x, 15, 25);
+        pad.SetAxis("Strafe", 0);
+        pad.SetAxis("Stearing", 1);
+        Host.Run(120);
+        Assert.InRange(ship.transform.eulerAngles.y, 5, 180);
+        NoErrors();
     }
 
     [Fact]
