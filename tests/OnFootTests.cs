@@ -148,13 +148,12 @@ public class OnFootTests : GameTest
     }
 
     [Fact]
-    public void FireKeyShootsTheSMGFromTheMuzzleAtItsTargetAndReloadsWhenEmpty()
+    public void FireKeyShootsTheSMGFromTheMuzzleAtItsTargetAndReloadsWhenEmptyTillTheCrewmanDies()
     {
+        Impacts();
         Character player = Spawn("SMG");
         var smg = (SMG)player.currentItem;
-        var target = new GameObject("Target").AddComponent<Character>();
-        target.enabled = false;
-        target.transform.position = new Vector3(4, 3, 12);
+        Character target = Crew(new Vector3(4, 0, 12));
         smg.targets.Add(target);
         var rewired = Rewired.ReInput.players.GetPlayer(0);
 
@@ -175,6 +174,11 @@ public class OnFootTests : GameTest
         Host.Run(60);
         Assert.Equal(30, smg.ammo);
         Assert.False(smg.reloading);
+        // Both rounds of the first clip hit the crewman ahead; the next ones kill him.
+        Assert.Equal(60, target.health.hp);
+        rewired.SetButton("Fire", true);
+        Host.Run(60);
+        Assert.Equal(0, target.health.hp);
     }
 
     [Fact]
