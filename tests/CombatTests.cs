@@ -1341,6 +1341,40 @@ public class CombatTests : GameTest
         NoErrors();
     }
 
+    // The Scout that an event tree spawns as an AI ship: turned on the player, its pilot engages with the gun its design holds.
+    [Fact]
+    public void Pilot_TheScoutDesignTurnedHostileEngagesThePlayerWithItsGun()
+    {
+        Impacts();
+        // AI input registers with the fleet manager; its own loop stays off (its patrols need the ship pool) and the pilot is stepped below.
+        var fleets = new GameObject("FleetManager").AddComponent<FleetManager>();
+        fleets.enabled = false;
+        FleetManager.instance = fleets;
+        Pilot(Spawned());
+        var go = new GameObject("Spawn");
+        go.SetActive(false);
+        go.transform.position = new Vector3(0, 0, 400);
+        var spawn = go.AddComponent<SpawnShip>();
+        spawn.path = GenericPaths.AIShipData;
+        spawn.shipNames = new[] { "Scout" };
+        spawn.AI = true;
+        spawn.faction = new FactionInstance(3);
+        go.SetActive(true);
+        for (int i = 0; i < 600 && spawn.ship == null; i++)
+            Host.Step();
+
+        spawn.ship.MakeHostileToPlayer();
+        for (int i = 0; i < 300; i++)
+        {
+            Host.Step();
+            ((InputAI)spawn.ship.input).UpdateCurrentBehavior();
+        }
+        Assert.IsType<PilotBehavior>(((InputAI)spawn.ship.input).currentBehavior);
+        Assert.True(Assert.Single(spawn.ship.shipGrid.weaponGroups).active);
+        Assert.NotEmpty(spawn.ship.GetComponentInChildren<WeaponObject>().projectiles);
+        NoErrors();
+    }
+
     [Fact]
     public void Indicators_ACrateOnScreenTakesAMarkerAndReturnsItOffScreen()
     {
