@@ -6,8 +6,8 @@ using Xunit;
 
 /// <summary>
 /// Jobs 24 to 29 on Assets/Resources/UniverseData (Outskirts 0 - Haven 1 - Frontier 2, one gate
-/// each way, two transport lanes and a station in Haven, a trade hub at each end, encounter cells
-/// in Frontier) and FactionManager (Player 1, Pirates 2, Traders 3, KJL 94233).
+/// each way, two transport lanes and a station in Haven, a trade hub and a waypoint at each end,
+/// encounter cells in Frontier) and FactionManager (Player 1, Pirates 2, Traders 3, KJL 94233).
 /// </summary>
 public class UniverseTests : GameTest
 {
@@ -324,10 +324,13 @@ public class UniverseTests : GameTest
         Click(ui, 2, PointerEventData.InputButton.Right);
         Assert.True(ui.subMenu.gameObject.activeSelf);
         ui.setWaypoint();
-        Routed(1);
+        for (int leg = 0; leg < 3; leg++)
+            Routed(leg);
 
         List<GlobalPathFinder.Path> route = PlayerData.customDestination.completePath;
         Assert.Equal(new[] { 0, 1, 2 }, route.ConvertAll(p => p.sector));
+        // Every sector's leg has waypoints: Outskirts and Frontier from their waypoint, Haven from its lanes.
+        Assert.All(route, p => Assert.NotEmpty(p.waypoints));
         // Haven is crossed from its entry beside the Outskirts gate, along both lanes, to the Frontier gate.
         Near(new Vector3(290, 0, -5000), route[1].waypoints[0].position);
         Assert.Equal(new Vector3(0, 0, -4000), route[1].waypoints[1].position);
