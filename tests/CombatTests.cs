@@ -918,7 +918,8 @@ public class CombatTests : GameTest
         Assert.Equal(PlayerUIManager.ActiveUI.InventoryUI, ui.currentUI);
         Assert.Same(clamp.container, ui.inventoryUI.currentContainer);
         var item = Assert.Single(Object.FindObjectsOfType<InventoryButton>(), b => b.ID == 1);
-        Assert.Equal(GameData.itemData.GetItemData(1).ItemName, item.title.text);
+        Assert.Equal("Food", item.title.text);
+        Assert.Equal("Rations that keep crews fed.", item.tooltip.DescriptionToShow);
         Assert.Equal("Quantity: 1", item.amountText.text);
         NoErrors();
     }
