@@ -320,7 +320,8 @@ public class Drone : MonoBehaviour
     /// <summary>
     /// Docks when the local position exactly equals the clamp's local position; the exact match
     /// relies on MoveTowards landing precisely on its target. Quits early if a new Deploy sets
-    /// deployed.
+    /// deployed, and then clears flyingHome so Flight reads the new mission's targets in world
+    /// space.
     /// </summary>
     public virtual IEnumerator ReturnHome()
     {
@@ -330,6 +331,7 @@ public class Drone : MonoBehaviour
         {
             if (deployed )
             {
+                flyingHome = false;
                 yield break;
             }
             targetPosition = clamp.localPosition;

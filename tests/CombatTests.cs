@@ -863,28 +863,14 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void Cargo_ClickedCrateIsFetchedByADroneIntoTheHoldAndListed()
+    public void Cargo_ClickedCratesAreFetchedByTheDesignsDroneIntoTheHoldAndListed()
     {
-        MakeCratePool();
-        GameData.itemData = Resources.Load<GameObject>("ItemData/ItemData").GetComponent<TradeItemData>();
-        var ship = MakeShip(true);
-        Fly(ship);
-        var roomParts = new GameObject("RoomParts");
-        roomParts.transform.SetParent(ship.transform, false);
-        var clamp = new GameObject("Clamp").AddComponent<ContainerClampObject>();
-        clamp.transform.SetParent(roomParts.transform, false);
-        clamp.container = clamp.gameObject.AddComponent<Container>();
-        clamp.container.inventorySize = 4;
-        ship.shipGrid.rooms[0].roomShipObjects.Add(new Room.RoomShipObject(Room.shipObjectType.Container, clamp));
-        ship.containers.Add(clamp.container);
-        var port = new GameObject("DronePort").AddComponent<DronePort>();
-        port.transform.SetParent(roomParts.transform, false);
-        var dock = new GameObject("Clamp");
-        dock.transform.SetParent(port.transform, false);
-        dock.transform.localPosition = new Vector3(0, 2, -5);
-        port.droneClamps.Add(dock.transform);
-        var drone = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Drones/RetrieveDrone"), dock.transform).GetComponent<Drone>();
-        port.drones.Add(drone);
+        var pool = MakeCratePool();
+        pool.cratePool.Add(new CratePool.CrateGroup(CrateType.Generic, new List<Crate>()));
+        pool.manifest.Add(new CratePool.Manifest { type = CrateType.Generic, prefabs = { Resources.Load<GameObject>("Prefabs/Crates/Crate").GetComponent<Crate>() } });
+        var ship = SpawnCarrier();
+        var clamp = ship.GetComponentInChildren<ContainerClampObject>();
+        var drone = ship.GetComponentInChildren<Drone>();
         var pad = Pilot(ship);
         var ui = PlayerUIManager.playerUIManager;
         Notes(ui);
@@ -903,53 +889,50 @@ public class CombatTests : GameTest
         ui.inventoryUI.buttonPrefab = Wire(new GameObject("Item").AddComponent<InventoryButton>());
         ui.inventoryUI.buttonPrefab.tooltip = ui.inventoryUI.buttonPrefab.gameObject.AddComponent<MouseOverTooltip>();
         ui.inventoryUI.buttonGroupPrefab = Wire(new GameObject("Group").AddComponent<ContainerUIGroup>());
-        var crate = MakeCrate(1);
-        crate.rigid = crate.gameObject.AddComponent<Rigidbody>();
-        crate.rigid.useGravity = false;
-        crate.transform.position = new Vector3(40, 0, 30);
+        var ore = pool.GetFromPool(GameData.itemData.GetItemData(2), new Vector3(40, 0, 30), false, false, false);
+        var food = pool.GetFromPool(GameData.itemData.GetItemData(1), new Vector3(-30, 0, 40), false, false, false);
         Host.Run(5);
 
-        crate.indicateCrate.OnButtonClick();
-        Assert.True(crate.NotPickAble);
-        for (int i = 0; i < 1800 && clamp.container.inventory.Count == 0; i++)
+        ore.indicateCrate.OnButtonClick();
+        Assert.True(ore.NotPickAble);
+        for (int i = 0; i < 60 * 40 && clamp.container.inventory.Count == 0; i++)
+            Host.Step();
+        Assert.Equal(new List<int> { 2 }, clamp.container.inventory);
+        Assert.False(drone.atHome);
+        food.indicateCrate.OnButtonClick();
+        for (int i = 0; i < 60 * 40 && clamp.container.inventory.Count < 2; i++)
             Host.Step();
 
-        Assert.Equal(new List<int> { 1 }, clamp.container.inventory);
-        Assert.Same(clamp.container.transform, crate.transform.parent);
-        Host.Run(600);
+        Assert.Equal(new List<int> { 2, 1 }, clamp.container.inventory);
+        Assert.Same(clamp.container.transform, food.transform.parent);
+        for (int i = 0; i < 60 * 20 && !drone.atHome; i++)
+            Host.Step();
         Assert.True(drone.atHome);
+        Assert.Equal(drone.clamp.position, drone.transform.position);
 
         PlayerData.player.SwitchToCharacter(PlayerData.player.character);
         clamp.Trigger(PlayerData.player);
         Host.Step();
         Assert.Equal(PlayerUIManager.ActiveUI.InventoryUI, ui.currentUI);
         Assert.Same(clamp.container, ui.inventoryUI.currentContainer);
-        var item = Assert.Single(Object.FindObjectsOfType<InventoryButton>(), b => b.ID == 1);
-        Assert.Equal(GameData.itemData.GetItemData(1).ItemName, item.title.text);
+        var item = Assert.Single(Object.FindObjectsOfType<InventoryButton>(), b => b.ID == 2);
+        Assert.Equal(GameData.itemData.GetItemData(2).ItemName, item.title.text);
         Assert.Equal("Quantity: 1", item.amountText.text);
         NoErrors();
     }
 
     [Fact]
-    public void PointDefenceTurret_ShootsAHostileHazardInItsArcWithDefenceAmmo()
+    public void PointDefenceTurret_OfTheDesignShootsAHostileHazardInItsArcWithDefenceAmmo()
     {
-        InSector();
+        var ship = SpawnCarrier();
+        Pilot(ship);
         Impacts();
-        var ship = MakeShip(false);
-        ship.faction = new FactionInstance(1);
-        Fly(ship);
-        ship.sensor = ship.gameObject.AddComponent<Sensors>();
-        ship.sensor.ship = ship;
-        ship.sensor.hazardDetectionRange = 300;
-        ship.defenceAmmo = ship.maxDefenceAmmo = 10;
-        var turret = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Turrets/PointDefence"), ship.transform).GetComponent<Turret>();
-        turret.transform.localPosition = new Vector3(0, 0, 5);
-        turret.projectilePrefab = Round<APRound>().gameObject;
-        ship.shipGrid.rooms[0].roomShipObjects.Add(new Room.RoomShipObject(Room.shipObjectType.Weapons, turret));
+        var turret = ship.GetComponentInChildren<Turret>();
+        Assert.Equal(10, ship.defenceAmmo);
         var raider = MakeShip(false);
         raider.faction = new FactionInstance(2);
         var rocket = new GameObject("Rocket");
-        rocket.transform.position = new Vector3(10, 0, 70);
+        rocket.transform.position = turret.transform.position + new Vector3(10, 0, 70);
         rocket.AddComponent<BoxCollider>().size = new Vector3(4, 4, 4);
         var threat = rocket.AddComponent<Threat>();
         threat.ship = raider;
@@ -963,7 +946,7 @@ public class CombatTests : GameTest
         Assert.Same(threat, Assert.Single(ship.hazards).hazard);
         Assert.Equal(0, hull.hp);
         Assert.True(ship.defenceAmmo < 10);
-        Assert.True(Vector3.Angle(turret.gunPivot.forward, new Vector3(10, 0, 65)) < 3);
+        Assert.True(Vector3.Angle(turret.gunPivot.forward, new Vector3(10, 0, 68)) < 3);
         NoErrors();
     }
 
@@ -1417,8 +1400,8 @@ public class CombatTests : GameTest
 
     // ---- Weapons built into a ship: railgun chain, laser caster with bender, missiles, mines ----
 
-    // The loaded game rebuilds the Starter design with the given parts in place of its own on their tiles, as a saved game's ship is rebuilt.
-    static Ship BuildStarter(params EventTreeSystem.ShipObjectData[] parts)
+    // The game loaded, with the ship build controller and the player's character.
+    static void Boot()
     {
         LoadAssets.activateEventsOnStart = false;
         new GameObject("LoadAssets").AddComponent<LoadAssets>();
@@ -1428,6 +1411,28 @@ public class CombatTests : GameTest
         var body = new GameObject("Character");
         body.SetActive(false);
         PlayerData.player = new InputPlayer { character = body.AddComponent<Character>() };
+    }
+
+    // The player's ship as SpawnShip builds it from the Carrier design: shield, hangar, missile launcher, point defence, cargo clamp and drone port.
+    static Ship SpawnCarrier(Vector3 at = default)
+    {
+        Boot();
+        var go = new GameObject("Spawn");
+        go.SetActive(false);
+        go.transform.position = at;
+        var spawn = go.AddComponent<SpawnShip>();
+        spawn.shipNames = new[] { "Carrier" };
+        go.SetActive(true);
+        for (int i = 0; i < 600 && spawn.ship == null; i++)
+            Host.Step();
+        Assert.NotNull(spawn.ship);
+        return spawn.ship;
+    }
+
+    // The loaded game rebuilds the Starter design with the given parts in place of its own on their tiles, as a saved game's ship is rebuilt.
+    static Ship BuildStarter(params EventTreeSystem.ShipObjectData[] parts)
+    {
+        Boot();
         var grid = XmlParser.LoadData<ShipGrid>(GamePath.GetGenericPath(GenericPaths.PlayerShipData, "Starter"));
         grid.shipObjects.RemoveAll(o => parts.Any(p => p.gridPosition.x == o.gridPosition.x && p.gridPosition.z == o.gridPosition.z));
         grid.shipObjects.AddRange(parts);
