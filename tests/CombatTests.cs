@@ -1100,58 +1100,13 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void Fighter_UKeyLaunchesItToAttackAHostileShipAndRecallsItToItsHangar()
+    public void Fighter_UKeyLaunchesTheDesignsFighterToAttackAHostileShipAndRecallsItToItsHangar()
     {
-        InSector();
-        Loader();
+        var ship = SpawnCarrier();
+        Pilot(ship);
         Impacts();
-        var ship = MakeShip(false);
-        ship.faction = new FactionInstance(1);
-        Fly(ship);
-        var bay = new GameObject("Hangar").AddComponent<ShipHangerObject>();
-        bay.transform.SetParent(new GameObject("RoomParts").transform, false);
-        bay.transform.parent.SetParent(ship.transform, false);
-        bay.parentShip = ship;
-        bay.anim = bay.gameObject.AddComponent<Animator>();
-        bay.lift = new GameObject("Lift").transform;
-        bay.lift.SetParent(bay.transform, false);
-        bay.dockPath = new List<Vector3> { new Vector3(0, 10, -60), new Vector3(0, 6, -20), new Vector3(0, 4, -5), new Vector3(0, 2, 0), new Vector3(0, 0, 0) };
-        var go = new GameObject("Fighter");
-        go.SetActive(false);
-        go.transform.SetParent(bay.lift, false);
-        var fighter = go.AddComponent<Fighter>();
-        fighter.rigid = go.AddComponent<Rigidbody>();
-        fighter.rigid.isKinematic = true;
-        fighter.rigid.useGravity = false;
-        fighter.rigid.drag = 1;
-        fighter.rigid.angularDrag = 4;
-        fighter.trail = go.AddComponent<TrailRenderer>();
-        fighter.hull = go.AddComponent<BoxCollider>();
-        fighter.insideHull = go.AddComponent<SphereCollider>();
-        fighter.outsideHull = go.AddComponent<CapsuleCollider>();
-        fighter.forwardSpeedMod = 60;
-        fighter.torqueMod = 3;
-        fighter.autoLevelSpeed = new Vector3(1, 0, 1);
-        fighter.heightThrustMod = 20;
-        fighter.landSpeed = 30;
-        fighter.landrotaionSpeed = 180;
-        fighter.rateOfFire = 0.5f;
-        fighter.multiFireAmount = 1;
-        fighter.randomAngle = fighter.randomFireDelay = 0;
-        var muzzle = new GameObject("Muzzle").AddComponent<MuzzlePoint>();
-        muzzle.transform.SetParent(go.transform, false);
-        fighter.muzzlePoints = new[] { muzzle };
-        go.layer = 23;
-        var round = Round<APRound>();
-        round.damage = 20;
-        round.layer = ~(1 << 23);
-        fighter.projectilePrefab = round.gameObject;
-        fighter.sensor = go.AddComponent<Sensors>();
-        fighter.sensor.ship = fighter;
-        fighter.sensor.range = 2000;
-        bay.fighter = fighter;
-        go.SetActive(true);
-        ship.shipGrid.rooms[0].roomShipObjects.Add(new Room.RoomShipObject(Room.shipObjectType.Generic, bay));
+        var bay = ship.GetComponentInChildren<ShipHangerObject>();
+        var fighter = bay.fighter;
         var raider = Target(300);
         raider.faction = new FactionInstance(2);
         Sensors.allShipsInScene.Add(raider);
@@ -1414,14 +1369,17 @@ public class CombatTests : GameTest
     }
 
     // The player's ship as SpawnShip builds it from the Carrier design: shield, hangar, missile launcher, point defence, cargo clamp and drone port.
-    static Ship SpawnCarrier(Vector3 at = default)
+    static Ship SpawnCarrier(Vector3 at = default, FactionInstance ai = null)
     {
-        Boot();
+        if (!LoadAssets.Loaded)
+            Boot();
         var go = new GameObject("Spawn");
         go.SetActive(false);
         go.transform.position = at;
         var spawn = go.AddComponent<SpawnShip>();
         spawn.shipNames = new[] { "Carrier" };
+        spawn.AI = ai != null;
+        spawn.faction = ai;
         go.SetActive(true);
         for (int i = 0; i < 600 && spawn.ship == null; i++)
             Host.Step();
@@ -1502,35 +1460,43 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void CruiseMissile_ClimbsToCruiseHeightThenDivesOntoTheAimPoint()
+    public void CruiseMissile_TheDesignsLauncherClimbsThenDivesOntoAHostileCarrierWhoseShieldDrainsBeforeItsRooms()
     {
-        Impacts();
-        var ship = MakeShip(true);
-        Fly(ship);
-        var missile = Round<CruiseMissile>(60);
-        missile.lifeTime = 10;
-        missile.heightSetSequence = new AnimationCurve(new Keyframe(0, 25), new Keyframe(1, 0));
-        missile.angularMultiplyer = 90;
-        missile.smokeTrail = missile.thrusterParticle = missile.gameObject.AddComponent<ParticleSystem>();
-        missile.flyingSrc = missile.gameObject.AddComponent<AudioSource>();
-        missile.ren = missile.gameObject.AddComponent<MeshRenderer>();
-        var launcher = Gun(ship, missile, new GameObject("Launcher").AddComponent<CruiseMissileLauncher>());
+        var ship = SpawnCarrier();
         var pad = Pilot(ship);
-        var room = Target(200).shipGrid.rooms[0].roomHealth;
+        Impacts();
+        var launcher = ship.GetComponentInChildren<CruiseMissileLauncher>();
+        var fleets = new GameObject("FleetManager").AddComponent<FleetManager>();
+        fleets.enabled = false;
+        FleetManager.instance = fleets;
+        var ai = SpawnCarrier(new Vector3(0, 0, 200), new FactionInstance { factionID = 3, otherFactionStatus = { new FactionStatus(1) } });
+        var room = ai.shipGrid.rooms[0].roomHealth;
         CameraController.lateMousePos = room.transform.position;
+        float roomHP = room.hp, hullHP = ai.shipHealth.hp;
+        Assert.Equal(300, ai.shield.hp);
 
         FireOnce(pad);
         Host.Run(75);
-        var flying = (CruiseMissile)Assert.Single(launcher.projectiles);
-        Assert.Equal(2, flying.stage);
-        Assert.True(flying.transform.position.y > 24);
-        for (int i = 0; i < 600 && room.hp == 500; i++)
+        var first = (CruiseMissile)Assert.Single(launcher.projectiles);
+        Assert.Equal(2, first.stage);
+        Assert.True(first.transform.position.y > 24);
+        Host.Run(45);
+        pad.SetButton("ShipFireAll", true);
+        Host.Step();
+        pad.SetButton("ShipFireAll", false);
+        for (int i = 0; i < 600 && ai.shield.hasHP; i++)
+            Host.Step();
+        Assert.False(first.enabled);
+        Assert.True(first.lastHitPos.y < 2);
+        Assert.True(ai.shield.hp <= 0);
+        Assert.Equal(roomHP, room.hp);
+        Assert.Equal(hullHP, ai.shipHealth.hp);
+        for (int i = 0; i < 600 && room.hp == roomHP; i++)
             Host.Step();
 
-        Assert.Equal(500 - 1.3f * launcher.Damage, room.hp, 1);
-        Assert.Equal(1000 - 1.3f * launcher.Damage, room.shipHP.hp, 1);
-        Assert.False(flying.enabled);
-        Assert.True(flying.lastHitPos.y < 2);
+        Assert.Equal(2, launcher.projectiles.Count);
+        Assert.Equal(Mathf.Max(0, roomHP - 1.3f * launcher.Damage), room.hp, 1);
+        Assert.True(ai.shipHealth.hp < hullHP);
         NoErrors();
     }
 
