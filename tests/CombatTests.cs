@@ -946,7 +946,7 @@ public class CombatTests : GameTest
         Assert.Same(threat, Assert.Single(ship.hazards).hazard);
         Assert.Equal(0, hull.hp);
         Assert.True(ship.defenceAmmo < 10);
-        Assert.True(Vector3.Angle(turret.gunPivot.forward, new Vector3(10, 0, 68)) < 3);
+        Assert.True(Vector3.Angle(turret.gunPivot.forward, new Vector3(10, 0, 70)) < 3);
         NoErrors();
     }
 
@@ -1117,6 +1117,7 @@ public class CombatTests : GameTest
         Input.SetKey(KeyCode.U, false);
         Assert.Equal(Fighter.FighterState.Takeoff, fighter.state);
         Assert.True(bay.anim.GetBool("Toggle"));
+        // The hangar's lift animation raises the fighter out of the hull.
         bay.lift.localPosition = new Vector3(0, 5, 0);
         Host.Run(2);
         Assert.Equal(Fighter.FighterState.CreateDistance, fighter.state);
