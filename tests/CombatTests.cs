@@ -856,28 +856,14 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void Cargo_ClickedCrateIsFetchedByADroneIntoTheHoldAndListed()
+    public void Cargo_ClickedCratesAreFetchedByTheDesignsDroneIntoTheHoldAndListed()
     {
-        MakeCratePool();
-        GameData.itemData = Resources.Load<GameObject>("ItemData/ItemData").GetComponent<TradeItemData>();
-        var ship = MakeShip(true);
-        Fly(ship);
-        var roomParts = new GameObject("RoomParts");
-        roomParts.transform.SetParent(ship.transform, false);
-        var clamp = new GameObject("Clamp").AddComponent<ContainerClampObject>();
-        clamp.transform.SetParent(roomParts.transform, false);
-        clamp.container = clamp.gameObject.AddComponent<Container>();
-        clamp.container.inventorySize = 4;
-        ship.shipGrid.rooms[0].roomShipObjects.Add(new Room.RoomShipObject(Room.shipObjectType.Container, clamp));
-        ship.containers.Add(clamp.container);
-        var port = new GameObject("DronePort").AddComponent<DronePort>();
-        port.transform.SetParent(roomParts.transform, false);
-        var dock = new GameObject("Clamp");
-        dock.transform.SetParent(port.transform, false);
-        dock.transform.localPosition = new Vector3(0, 2, -5);
-        port.droneClamps.Add(dock.transform);
-        var drone = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Drones/RetrieveDrone"), dock.transform).GetComponent<Drone>();
-        port.drones.Add(drone);
+        var pool = MakeCratePool();
+        pool.cratePool.Add(new CratePool.CrateGroup(CrateType.Generic, new List<Crate>()));
+        pool.manifest.Add(new CratePool.Manifest { type = CrateType.Generic, prefabs = { Resources.Load<GameObject>("Prefabs/Crates/Crate").GetComponent<Crate>() } });
+        var ship = SpawnCarrier();
+        var clamp = ship.GetComponentInChildren<ContainerClampObject>();
+        var drone = ship.GetComponentInChildren<Drone>();
         var pad = Pilot(ship);
         var ui = PlayerUIManager.playerUIManager;
         Notes(ui);
@@ -896,54 +882,51 @@ public class CombatTests : GameTest
         ui.inventoryUI.buttonPrefab = Wire(new GameObject("Item").AddComponent<InventoryButton>());
         ui.inventoryUI.buttonPrefab.tooltip = ui.inventoryUI.buttonPrefab.gameObject.AddComponent<MouseOverTooltip>();
         ui.inventoryUI.buttonGroupPrefab = Wire(new GameObject("Group").AddComponent<ContainerUIGroup>());
-        var crate = MakeCrate(1);
-        crate.rigid = crate.gameObject.AddComponent<Rigidbody>();
-        crate.rigid.useGravity = false;
-        crate.transform.position = new Vector3(40, 0, 30);
+        var ore = pool.GetFromPool(GameData.itemData.GetItemData(2), new Vector3(40, 0, 30), false, false, false);
+        var food = pool.GetFromPool(GameData.itemData.GetItemData(1), new Vector3(-30, 0, 40), false, false, false);
         Host.Run(5);
 
-        crate.indicateCrate.OnButtonClick();
-        Assert.True(crate.NotPickAble);
-        for (int i = 0; i < 1800 && clamp.container.inventory.Count == 0; i++)
+        ore.indicateCrate.OnButtonClick();
+        Assert.True(ore.NotPickAble);
+        for (int i = 0; i < 60 * 40 && clamp.container.inventory.Count == 0; i++)
+            Host.Step();
+        Assert.Equal(new List<int> { 2 }, clamp.container.inventory);
+        Assert.False(drone.atHome);
+        food.indicateCrate.OnButtonClick();
+        for (int i = 0; i < 60 * 40 && clamp.container.inventory.Count < 2; i++)
             Host.Step();
 
-        Assert.Equal(new List<int> { 1 }, clamp.container.inventory);
-        Assert.Same(clamp.container.transform, crate.transform.parent);
-        Host.Run(600);
+        Assert.Equal(new List<int> { 2, 1 }, clamp.container.inventory);
+        Assert.Same(clamp.container.transform, food.transform.parent);
+        for (int i = 0; i < 60 * 20 && !drone.atHome; i++)
+            Host.Step();
         Assert.True(drone.atHome);
+        Assert.Equal(drone.clamp.position, drone.transform.position);
 
         PlayerData.player.SwitchToCharacter(PlayerData.player.character);
         clamp.Trigger(PlayerData.player);
         Host.Step();
         Assert.Equal(PlayerUIManager.ActiveUI.InventoryUI, ui.currentUI);
         Assert.Same(clamp.container, ui.inventoryUI.currentContainer);
-        var item = Assert.Single(Object.FindObjectsOfType<InventoryButton>(), b => b.ID == 1);
-        Assert.Equal("Food", item.title.text);
-        Assert.Equal("Rations that keep crews fed.", item.tooltip.DescriptionToShow);
+        var item = Assert.Single(Object.FindObjectsOfType<InventoryButton>(), b => b.ID == 2);
+        Assert.Equal("Ore", item.title.text);
+        Assert.Equal("Raw ore for the smelters.", item.tooltip.DescriptionToShow);
         Assert.Equal("Quantity: 1", item.amountText.text);
         NoErrors();
     }
 
     [Fact]
-    public void PointDefenceTurret_ShootsAHostileHazardInItsArcWithDefenceAmmo()
+    public void PointDefenceTurret_OfTheDesignShootsAHostileHazardInItsArcWithDefenceAmmo()
     {
-        InSector();
+        var ship = SpawnCarrier();
+        Pilot(ship);
         Impacts();
-        var ship = MakeShip(false);
-        ship.faction = new FactionInstance(1);
-        Fly(ship);
-        ship.sensor = ship.gameObject.AddComponent<Sensors>();
-        ship.sensor.ship = ship;
-        ship.sensor.hazardDetectionRange = 300;
-        ship.defenceAmmo = ship.maxDefenceAmmo = 10;
-        var turret = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Turrets/PointDefence"), ship.transform).GetComponent<Turret>();
-        turret.transform.localPosition = new Vector3(0, 0, 5);
-        turret.projectilePrefab = Round<APRound>().gameObject;
-        ship.shipGrid.rooms[0].roomShipObjects.Add(new Room.RoomShipObject(Room.shipObjectType.Weapons, turret));
+        var turret = ship.GetComponentInChildren<Turret>();
+        Assert.Equal(10, ship.defenceAmmo);
         var raider = MakeShip(false);
         raider.faction = new FactionInstance(2);
         var rocket = new GameObject("Rocket");
-        rocket.transform.position = new Vector3(10, 0, 70);
+        rocket.transform.position = turret.transform.position + new Vector3(10, 0, 70);
         rocket.AddComponent<BoxCollider>().size = new Vector3(4, 4, 4);
         var threat = rocket.AddComponent<Threat>();
         threat.ship = raider;
@@ -957,7 +940,7 @@ public class CombatTests : GameTest
         Assert.Same(threat, Assert.Single(ship.hazards).hazard);
         Assert.Equal(0, hull.hp);
         Assert.True(ship.defenceAmmo < 10);
-        Assert.True(Vector3.Angle(turret.gunPivot.forward, new Vector3(10, 0, 65)) < 3);
+        Assert.True(Vector3.Angle(turret.gunPivot.forward, new Vector3(10, 0, 70)) < 3);
         NoErrors();
     }
 
@@ -1111,58 +1094,13 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void Fighter_UKeyLaunchesItToAttackAHostileShipAndRecallsItToItsHangar()
+    public void Fighter_UKeyLaunchesTheDesignsFighterToAttackAHostileShipAndRecallsItToItsHangar()
     {
-        InSector();
-        Loader();
+        var ship = SpawnCarrier();
+        Pilot(ship);
         Impacts();
-        var ship = MakeShip(false);
-        ship.faction = new FactionInstance(1);
-        Fly(ship);
-        var bay = new GameObject("Hangar").AddComponent<ShipHangerObject>();
-        bay.transform.SetParent(new GameObject("RoomParts").transform, false);
-        bay.transform.parent.SetParent(ship.transform, false);
-        bay.parentShip = ship;
-        bay.anim = bay.gameObject.AddComponent<Animator>();
-        bay.lift = new GameObject("Lift").transform;
-        bay.lift.SetParent(bay.transform, false);
-        bay.dockPath = new List<Vector3> { new Vector3(0, 10, -60), new Vector3(0, 6, -20), new Vector3(0, 4, -5), new Vector3(0, 2, 0), new Vector3(0, 0, 0) };
-        var go = new GameObject("Fighter");
-        go.SetActive(false);
-        go.transform.SetParent(bay.lift, false);
-        var fighter = go.AddComponent<Fighter>();
-        fighter.rigid = go.AddComponent<Rigidbody>();
-        fighter.rigid.isKinematic = true;
-        fighter.rigid.useGravity = false;
-        fighter.rigid.drag = 1;
-        fighter.rigid.angularDrag = 4;
-        fighter.trail = go.AddComponent<TrailRenderer>();
-        fighter.hull = go.AddComponent<BoxCollider>();
-        fighter.insideHull = go.AddComponent<SphereCollider>();
-        fighter.outsideHull = go.AddComponent<CapsuleCollider>();
-        fighter.forwardSpeedMod = 60;
-        fighter.torqueMod = 3;
-        fighter.autoLevelSpeed = new Vector3(1, 0, 1);
-        fighter.heightThrustMod = 20;
-        fighter.landSpeed = 30;
-        fighter.landrotaionSpeed = 180;
-        fighter.rateOfFire = 0.5f;
-        fighter.multiFireAmount = 1;
-        fighter.randomAngle = fighter.randomFireDelay = 0;
-        var muzzle = new GameObject("Muzzle").AddComponent<MuzzlePoint>();
-        muzzle.transform.SetParent(go.transform, false);
-        fighter.muzzlePoints = new[] { muzzle };
-        go.layer = 23;
-        var round = Round<APRound>();
-        round.damage = 20;
-        round.layer = ~(1 << 23);
-        fighter.projectilePrefab = round.gameObject;
-        fighter.sensor = go.AddComponent<Sensors>();
-        fighter.sensor.ship = fighter;
-        fighter.sensor.range = 2000;
-        bay.fighter = fighter;
-        go.SetActive(true);
-        ship.shipGrid.rooms[0].roomShipObjects.Add(new Room.RoomShipObject(Room.shipObjectType.Generic, bay));
+        var bay = ship.GetComponentInChildren<ShipHangerObject>();
+        var fighter = bay.fighter;
         var raider = Target(300);
         raider.faction = new FactionInstance(2);
         Sensors.allShipsInScene.Add(raider);
@@ -1173,6 +1111,7 @@ public class CombatTests : GameTest
         Input.SetKey(KeyCode.U, false);
         Assert.Equal(Fighter.FighterState.Takeoff, fighter.state);
         Assert.True(bay.anim.GetBool("Toggle"));
+        // The hangar's lift animation raises the fighter out of the hull.
         bay.lift.localPosition = new Vector3(0, 5, 0);
         Host.Run(2);
         Assert.Equal(Fighter.FighterState.CreateDistance, fighter.state);
@@ -1454,8 +1393,8 @@ public class CombatTests : GameTest
 
     // ---- Weapons built into a ship: railgun chain, laser caster with bender, missiles, mines ----
 
-    // The loaded game rebuilds the Starter design with the given parts in place of its own on their tiles, as a saved game's ship is rebuilt.
-    static Ship BuildStarter(params EventTreeSystem.ShipObjectData[] parts)
+    // The game loaded, with the ship build controller and the player's character.
+    static void Boot()
     {
         LoadAssets.activateEventsOnStart = false;
         new GameObject("LoadAssets").AddComponent<LoadAssets>();
@@ -1465,6 +1404,31 @@ public class CombatTests : GameTest
         var body = new GameObject("Character");
         body.SetActive(false);
         PlayerData.player = new InputPlayer { character = body.AddComponent<Character>() };
+    }
+
+    // The player's ship as SpawnShip builds it from the Carrier design: shield, hangar, missile launcher, point defence, cargo clamp and drone port.
+    static Ship SpawnCarrier(Vector3 at = default, FactionInstance ai = null)
+    {
+        if (!LoadAssets.Loaded)
+            Boot();
+        var go = new GameObject("Spawn");
+        go.SetActive(false);
+        go.transform.position = at;
+        var spawn = go.AddComponent<SpawnShip>();
+        spawn.shipNames = new[] { "Carrier" };
+        spawn.AI = ai != null;
+        spawn.faction = ai;
+        go.SetActive(true);
+        for (int i = 0; i < 600 && spawn.ship == null; i++)
+            Host.Step();
+        Assert.NotNull(spawn.ship);
+        return spawn.ship;
+    }
+
+    // The loaded game rebuilds the Starter design with the given parts in place of its own on their tiles, as a saved game's ship is rebuilt.
+    static Ship BuildStarter(params EventTreeSystem.ShipObjectData[] parts)
+    {
+        Boot();
         var grid = XmlParser.LoadData<ShipGrid>(GamePath.GetGenericPath(GenericPaths.PlayerShipData, "Starter"));
         grid.shipObjects.RemoveAll(o => parts.Any(p => p.gridPosition.x == o.gridPosition.x && p.gridPosition.z == o.gridPosition.z));
         grid.shipObjects.AddRange(parts);
@@ -1534,35 +1498,43 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void CruiseMissile_ClimbsToCruiseHeightThenDivesOntoTheAimPoint()
+    public void CruiseMissile_TheDesignsLauncherClimbsThenDivesOntoAHostileCarrierWhoseShieldDrainsBeforeItsRooms()
     {
-        Impacts();
-        var ship = MakeShip(true);
-        Fly(ship);
-        var missile = Round<CruiseMissile>(60);
-        missile.lifeTime = 10;
-        missile.heightSetSequence = new AnimationCurve(new Keyframe(0, 25), new Keyframe(1, 0));
-        missile.angularMultiplyer = 90;
-        missile.smokeTrail = missile.thrusterParticle = missile.gameObject.AddComponent<ParticleSystem>();
-        missile.flyingSrc = missile.gameObject.AddComponent<AudioSource>();
-        missile.ren = missile.gameObject.AddComponent<MeshRenderer>();
-        var launcher = Gun(ship, missile, new GameObject("Launcher").AddComponent<CruiseMissileLauncher>());
+        var ship = SpawnCarrier();
         var pad = Pilot(ship);
-        var room = Target(200).shipGrid.rooms[0].roomHealth;
+        Impacts();
+        var launcher = ship.GetComponentInChildren<CruiseMissileLauncher>();
+        var fleets = new GameObject("FleetManager").AddComponent<FleetManager>();
+        fleets.enabled = false;
+        FleetManager.instance = fleets;
+        var ai = SpawnCarrier(new Vector3(0, 0, 200), new FactionInstance { factionID = 3, otherFactionStatus = { new FactionStatus(1) } });
+        var room = ai.shipGrid.rooms[0].roomHealth;
         CameraController.lateMousePos = room.transform.position;
+        float roomHP = room.hp, hullHP = ai.shipHealth.hp;
+        Assert.Equal(300, ai.shield.hp);
 
         FireOnce(pad);
         Host.Run(75);
-        var flying = (CruiseMissile)Assert.Single(launcher.projectiles);
-        Assert.Equal(2, flying.stage);
-        Assert.True(flying.transform.position.y > 24);
-        for (int i = 0; i < 600 && room.hp == 500; i++)
+        var first = (CruiseMissile)Assert.Single(launcher.projectiles);
+        Assert.Equal(2, first.stage);
+        Assert.True(first.transform.position.y > 24);
+        Host.Run(45);
+        pad.SetButton("ShipFireAll", true);
+        Host.Step();
+        pad.SetButton("ShipFireAll", false);
+        for (int i = 0; i < 600 && ai.shield.hasHP; i++)
+            Host.Step();
+        Assert.False(first.enabled);
+        Assert.True(first.lastHitPos.y < 2);
+        Assert.True(ai.shield.hp <= 0);
+        Assert.Equal(roomHP, room.hp);
+        Assert.Equal(hullHP, ai.shipHealth.hp);
+        for (int i = 0; i < 600 && room.hp == roomHP; i++)
             Host.Step();
 
-        Assert.Equal(500 - 1.3f * launcher.Damage, room.hp, 1);
-        Assert.Equal(1000 - 1.3f * launcher.Damage, room.shipHP.hp, 1);
-        Assert.False(flying.enabled);
-        Assert.True(flying.lastHitPos.y < 2);
+        Assert.Equal(2, launcher.projectiles.Count);
+        Assert.Equal(Mathf.Max(0, roomHP - 1.3f * launcher.Damage), room.hp, 1);
+        Assert.True(ai.shipHealth.hp < hullHP);
         NoErrors();
     }
 
