@@ -26,7 +26,7 @@ public abstract class GameTest : IDisposable
         ResetGameStatics();
     }
 
-    protected static void NoErrors() => Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    protected static void NoErrors() => Assert.True(!Host.Log.Exists(l => l.Contains("Exception")), string.Join("\n", Host.Log.FindAll(l => l.Contains("Exception"))));
 
     /// <summary>A UI object of type T named name under parent.</summary>
     protected static T Ui<T>(string name, Transform parent = null) where T : Component
@@ -54,6 +54,59 @@ public abstract class GameTest : IDisposable
             f.SetValue(script, t == typeof(GameObject) ? go : t == typeof(Transform) ? go.transform : (object)go.AddComponent(t));
         }
         return script;
+    }
+
+    /// <summary>
+    /// The player as the game spawns it on a station: a camera rig, the station's deck (layer 20),
+    /// and a PlayerSpawner whose CharacterSpawner takes the Player and PlayerUI prefabs; the star
+    /// map waits under the spawner until loading has finished. The player holds a repair gun, as the
+    /// game's spawner gives it. Returns the spawned player's UI.
+    /// </summary>
+    protected static PlayerUIManager SpawnPlayer(Vector3 at = default)
+    {
+        var camera = new GameObject("Camera");
+        camera.transform.SetParent(new GameObject("CamPoint").transform);
+        camera.AddComponent<Camera>();
+        camera.AddComponent<CameraController>().audioListenerObj = new GameObject("Listener");
+        var station = new GameObject("Haven").AddComponent<ShipBase>();
+        station.enabled = false;
+        var deck = new GameObject("Deck") { layer = 20 }.AddComponent<BoxCollider>();
+        deck.transform.SetParent(station.transform);
+        deck.center = at + new Vector3(0, -0.5f, 0);
+        deck.size = new Vector3(40, 1, 40);
+        // The floor the character walks on; the stand-in's controller does not stand on colliders
+        // of its own root, which the station becomes once the character is spawned onto it.
+        var floor = new GameObject("Floor").AddComponent<BoxCollider>();
+        floor.center = deck.center;
+        floor.size = deck.size;
+
+        var spawner = new GameObject("PlayerSpawner");
+        spawner.SetActive(false);
+        spawner.transform.position = at;
+        var characters = spawner.AddComponent<CharacterSpawner>();
+        characters.CharacterPrefab = characters.CharacterPrefabFemale = Resources.Load<GameObject>("Prefabs/Characters/Player");
+        characters.uiPrefab = Resources.Load<GameObject>("Prefabs/UI/PlayerUI").transform;
+        characters.inputType = InputControleType.InputPlayer;
+        characters.trails = new GameObject("Trails");
+        characters.spawnOnce = true;
+        characters.spawnOnStart = false;
+        characters.spawnWithWeapon = true;
+        characters.items = new[] { Resources.Load<GameObject>("Prefabs/Characters/RepairGun") };
+        var player = spawner.AddComponent<PlayerSpawner>();
+        player.characterSpawner = characters;
+        player.shipSpawner = spawner.AddComponent<SpawnShip>();
+        player.shipSpawner.SpawnOnStart = false;
+        var audio = new GameObject("Audio");
+        audio.SetActive(false);
+        player.audioController = audio.AddComponent<AudioController>();
+        player.spawnOnStation = true;
+        GameObject map = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/StarMap"), spawner.transform);
+        map.SetActive(false);
+        player.gameObjects = new[] { map };
+        spawner.SetActive(true);
+        // The hand items are equipped 0.3 s after the spawn.
+        Host.Run(30);
+        return PlayerData.player.playerUIManager;
     }
 
     /// <summary>An engine in room of a hand-built ship, as a flying ship holds it.</summary>

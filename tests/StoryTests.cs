@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using System.Diagnostics;
 using EventTreeSystem;
@@ -266,6 +267,137 @@ public class StoryTests : GameTest
         Assert.Equal(50, GameData.intConditions[1].value);
         Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
         Assert.False(ui.dialogUI.gameObject.activeSelf);
+    }
+
+    static T Npc<T>(int id) where T : NPC
+    {
+        T npc = new GameObject("Npc" + id).AddComponent<T>();
+        npc.npcDataObject = GameData.GetNpc(id);
+        npc.voiceType = NPC.VoiceType.No_voice;
+        return npc;
+    }
+
+    /// <summary>
+    /// The walk-through: a player spawned from the prefabs talks to the greeter, whose
+    /// answer pays, then opens each screen of its UI through the game's handlers.
+    /// </summary>
+    [Fact]
+    public void SpawnedPlayerTalksToTheGreeterAndOpensEveryScreen()
+    {
+        PlayerData.SectorID = 1;
+        // AI traffic (job 27) is not part of this walk-through.
+        FleetManager.Instance.enabled = false;
+        PlayerUIManager ui = SpawnPlayer();
+        InputPlayer player = PlayerData.player;
+        NPC greeter = Npc<NPC>(2005);
+        Host.Step();
+
+        greeter.Trigger(player);
+        Assert.True(ui.dialogUI.gameObject.activeSelf);
+        Assert.Equal("Hello, pilot.", ui.dialogUI.dialogText.text);
+        ui.dialogUI.currentButtons[0].onClick.Invoke();
+        ui.dialogUI.currentButtons[0].onClick.Invoke();
+        Assert.Equal(50, PlayerData.Money);
+        Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
+
+        // The player's ship, built from its design, waits beside the station.
+        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(PlayerData.faction, false, "Starter", GenericPaths.PlayerShipData, new Vector3(0, 0, 100), Quaternion.identity, s => player.ownedShip = s));
+        for (int i = 0; i < 600 && player.ownedShip == null; i++) Host.Step();
+        Ship ship = player.ownedShip;
+
+        PlayerData.GiveMoney(1000);
+        Npc<NPCShop>(2001).Trigger(player);
+        ui.shopUI.inventoryButtons.First(b => b.ID == 101 && b.transform.parent == ui.shopUI.traderContent).toggle.isOn = true;
+        ui.shopUI.amountSlider.value = 1;
+        ui.shopUI.Buy();
+        Assert.Equal(1050 - 495, PlayerData.Money);
+        ui.shopUI.CloseShop();
+        NPCPartShop parts = Npc<NPCPartShop>(2003);
+        Host.Step();
+        parts.Trigger(player);
+        Assert.Equal(2, ui.partShopUI.traderSubGroup[2].toggles.Find(t => t.id == 1201).amount);
+        ui.partShopUI.CloseShop();
+        NPCShop utility = Npc<NPCShop>(2002);
+        utility.type = ShopType.utility;
+        utility.Trigger(player);
+        Host.Step();
+        Assert.True(ui.utilityShopUI.gameObject.activeSelf);
+        ui.utilityShopUI.closeShop();
+        JobBoard board = Npc<JobBoard>(2004);
+        board.ResetJobs();
+        board.Trigger(player);
+        Host.Step();
+        Assert.Equal(3, ui.jobBoardUI.jobsContent.childCount);
+        ui.jobBoardUI.Close();
+
+        ship.shipHealth.hp = ship.shipHealth.maxHP / 2;
+        ui.repairUI.currentShip = ship;
+        ui.SwitchToUI(PlayerUIManager.ActiveUI.Repair);
+        Assert.Equal(((int)(ship.shipHealth.maxHP / 2) / 2).ToString(), ui.repairUI.cost.text);
+        var hull = new GameObject("Wreck");
+        hull.SetActive(false);
+        Ship wreck = hull.AddComponent<Ship>();
+        wreck.shipGrid = new ShipGrid { templateID = 1 };
+        wreck.keyFragments = 1;
+        DeadPilot pilot = new GameObject("Pilot").AddComponent<DeadPilot>();
+        pilot.triggerCol = pilot.gameObject.AddComponent<BoxCollider>();
+        pilot.Init(wreck);
+        pilot.Trigger(player);
+        Assert.Equal(PlayerUIManager.ActiveUI.DeadPilotUI, ui.currentUI);
+        ui.deadPilotUI.OnClick();
+        CockpitObject cockpit = new GameObject("Cockpit").AddComponent<CockpitObject>();
+        cockpit.triggerCol = cockpit.gameObject.AddComponent<BoxCollider>();
+        cockpit.parentShip = wreck;
+        cockpit.TriggerWracked(player);
+        Assert.Equal(PlayerUIManager.ActiveUI.hackShipUI, ui.currentUI);
+        ui.hackShipUI.OnClose();
+
+        PlayerData.UnlockTemplate(1);
+        ui.SwitchToUI(PlayerUIManager.ActiveUI.ShipBuilderUI);
+        Host.Step();
+        Assert.True(ui.saveLoadShip.templates.templateButtons[0].gameObject.activeSelf);
+        ui.saveLoadShip.ship = ship;
+        ui.saveLoadShip.SubmitFileName("Mine");
+        ui.saveLoadShip.SaveShipAs();
+        ui.saveLoadShip.LoadShipPathData();
+        Assert.Contains("Mine", ui.saveLoadShip.contentLoadScreen.GetComponentsInChildren<Text>().Select(t => t.text));
+
+        player.SwitchMap(true);
+        ui.SwitchToUI(PlayerUIManager.ActiveUI.Starmap);
+        Host.Run(2);
+        Assert.Equal(3, ui.starmapUI.starInds.Count);
+        player.SwitchMap(false);
+        ui.OpenMenu(true, 3);
+        Host.Step();
+        Assert.Equal("Haven", ui.ingameMenu.tabs[3].GetComponentInChildren<LocalMap>().sectorName.text);
+        ui.OpenMenu(true, 0);
+        SaveUI save = ui.ingameMenu.tabs[0].GetComponentInChildren<SaveUI>();
+        save.inputField.text = "Slot";
+        save.Save(false);
+        for (int i = 0; i < 500 && LoadAssets.somthingIsLoading.Contains("Save"); i++)
+        {
+            System.Threading.Thread.Sleep(1);
+            Host.Step();
+        }
+        ui.OpenMenu(false);
+        ui.OpenMenu(true, 0);
+        Assert.Equal("Slot", ui.ingameMenu.tabs[0].GetComponentInChildren<LoadUI>().toggles[0].text.text);
+        ui.OpenMenu(false);
+
+        // At the cockpit the ship screen shows; the raider ahead is listed and picked as the target.
+        Ship raider = null;
+        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(new FactionInstance(2), false, "Starter", GenericPaths.PlayerShipData, new Vector3(0, 0, 400), Quaternion.identity, s => raider = s));
+        for (int i = 0; i < 600 && raider == null; i++) Host.Step();
+        player.SwitchTo(ship);
+        Host.Run(90);
+        SignatureGraphic target = Assert.Single(ui.shipUI.activeSensorToggles, t => t.id == raider.persistentID);
+        target.toggle.isOn = true;
+        Host.Run(30);
+        Assert.Equal(raider.shipName, ui.shipUI.targetShipLayout.shipName.text);
+        ui.SwitchToUI(PlayerUIManager.ActiveUI.InventoryUI);
+        Assert.Equal(101, ui.inventoryUI.contentObject.GetComponentInChildren<InventoryButton>().ID);
+        Host.Run(10);
+        NoErrors();
     }
 
     [Theory]
