@@ -30,123 +30,17 @@ public class StoryTests : GameTest
         GameData.ActivateEventTriggers();
     }
 
-    static T NotePrefab<T>() where T : Notification
-    {
-        T note = Ui<T>("note");
-        Image body = Ui<Image>("body", note.transform);
-        note.rectTransform = (RectTransform)body.transform;
-        note.icon = note.backGround = body;
-        note.text = body.gameObject.AddComponent<Text>();
-        if (note is QuestNotification qn) qn.button = body.gameObject.AddComponent<Button>();
-        return note;
-    }
-
-    /// <summary>The player's UI with its notification panel, as the player's prefab holds it.</summary>
-    static PlayerUIManager PlayerUI()
+    /// <summary>The player as the game spawns it, in a sector, with its UI.</summary>
+    static InputPlayer Player(int sector = 0)
     {
         new PlayerData().Init();
-        PlayerUIManager ui = PlayerUIManager.playerUIManager;
-        GameObject panel = new GameObject("Notifications");
-        panel.SetActive(false);
-        panel.transform.SetParent(ui.transform, false);
-        Notifications notes = panel.AddComponent<Notifications>();
-        notes.uiManager = ui;
-        notes.shipModeIcons = new List<Sprite> { null, null, null, null };
-        notes.notificationPrefab = NotePrefab<Notification>();
-        notes.notificationQuestPrefab = NotePrefab<QuestNotification>();
-        panel.SetActive(true);
-        return ui;
-    }
-
-    /// <summary>The player as InputPlayer holds it, in a sector; its scripts are not woken.</summary>
-    static InputPlayer Player(PlayerUIManager ui, int sector = 0)
-    {
-        GameObject go = new GameObject("Player");
-        go.SetActive(false);
-        InputPlayer player = new InputPlayer();
-        player.playerUIManager = ui;
-        go.AddComponent<Character>().CharacterInput = player;
-        ui.inputplayer = player;
-        PlayerData.player = player;
         PlayerData.SectorID = sector;
-        return player;
-    }
-
-    static QuestToggle QuestToggle(Transform parent)
-    {
-        QuestToggle entry = Ui<QuestToggle>("entry", parent);
-        entry.toggle = entry.gameObject.AddComponent<Toggle>();
-        entry.statusMark = entry.tracking = entry.gameObject.AddComponent<Image>();
-        entry.label = entry.gameObject.AddComponent<Text>();
-        entry.removeButton = Ui<Button>("remove", entry.transform);
-        return entry;
-    }
-
-    static Journal OpenJournal(PlayerUIManager ui)
-    {
-        Journal journal = Ui<Journal>("Journal", ui.transform);
-        journal.gameObject.SetActive(false);
-        Transform t = journal.transform;
-        journal.quests = Ui<RectTransform>("main", t);
-        journal.sideQuests = Ui<RectTransform>("side", t);
-        journal.completed = Ui<RectTransform>("done", t);
-        journal.objectives = Ui<RectTransform>("objectives", t);
-        journal.titel = Ui<Text>("title", t);
-        journal.discription = Ui<Text>("text", t);
-        journal.objectiveDiscription = Ui<Text>("objective", t);
-        journal.toggleGroup = Ui<ToggleGroup>("group", t);
-        journal.objectivetoggleGroup = Ui<ToggleGroup>("objectiveGroup", t);
-        journal.trackdQuestButton = Ui<Button>("track", t);
-        journal.missions = new[] { Ui<Toggle>("Main", t), Ui<Toggle>("Side", t), Ui<Toggle>("Done", t) };
-        journal.prefab = Ui<RectTransform>("questPrefab").gameObject;
-        QuestToggle(journal.prefab.transform);
-        journal.objectivePrefab = QuestToggle(null).gameObject;
-        return journal;
-    }
-
-    static T Screen<T>(string name, PlayerUIManager ui) where T : Component
-    {
-        T screen = Ui<T>(name, ui.transform);
-        screen.gameObject.SetActive(false);
-        return screen;
-    }
-
-    static global::DialogButton ButtonPrefab()
-    {
-        global::DialogButton prefab = Ui<global::DialogButton>("DialogButton");
-        prefab.button = prefab.gameObject.AddComponent<Button>();
-        prefab.ButtonName = prefab.gameObject.AddComponent<Text>();
-        prefab.ButtonHotkey = Ui<Text>("hotkey", prefab.transform);
-        prefab.typeImage = prefab.gameObject.AddComponent<Image>();
-        prefab.sprites = new Sprite[4];
-        return prefab;
-    }
-
-    /// <summary>The dialog screens of the player's UI, as its prefab holds them.</summary>
-    static void DialogScreens(PlayerUIManager ui)
-    {
-        DialogUI dialog = ui.dialogUI = Screen<DialogUI>("Dialog", ui);
-        dialog.dialogText = Ui<Text>("text", dialog.transform);
-        dialog.NPCHead = Ui<Image>("head", dialog.transform);
-        dialog.NPCName = Ui<Text>("name", dialog.transform);
-        dialog.DialogButtonsRect = Ui<RectTransform>("buttons", dialog.transform);
-        dialog.DialogButtonPrefab = ButtonPrefab();
-        ShipDialogUI ship = ui.shipDialogUI = Screen<ShipDialogUI>("ShipDialog", ui);
-        ship.gameObject.SetActive(true);
-        ship.dialogText = Ui<Text>("text", ship.transform);
-        ship.NPCHead = Ui<Image>("head", ship.transform);
-        ship.NPCName = Ui<Text>("name", ship.transform);
-        ship.DialogButtonsRect = Ui<RectTransform>("buttons", ship.transform);
-        ship.DialogButtonPrefab = dialog.DialogButtonPrefab;
-        ship.powerUpWeaponsButton = Ui<Button>("fight", ship.transform);
-        ship.threatenButton = Ui<Button>("threaten", ship.transform);
-        ship.tradeButton = Ui<Button>("trade", ship.transform);
-        PopUpDialogUI popUp = ui.popUpDialogUI = Screen<PopUpDialogUI>("PopUp", ui);
-        popUp.rectTransfrom = (RectTransform)popUp.transform;
-        popUp.dialogText = Ui<Text>("text", popUp.transform);
-        popUp.NPCHead = Ui<Image>("head", popUp.transform);
-        popUp.NPCName = Ui<Text>("name", popUp.transform);
-        ui.characterUI = Screen<CharacterUI>("Character", ui);
+        // Patrol traffic (job 27) stays out of the story: the fleet manager turns it on a frame
+        // after loading.
+        Host.Step();
+        FleetManager.Instance.spawnPatrollShips = false;
+        SpawnPlayer();
+        return PlayerData.player;
     }
 
     static string[] Buttons(List<Button> buttons) => buttons.ConvertAll(b => b.GetComponent<Text>().text + (b.interactable ? "" : " (off)")).ToArray();
@@ -174,7 +68,7 @@ public class StoryTests : GameTest
         GameEvents.InvokeGameEvent(GameEvents.EventType.OnDock);
         Assert.True(Cond(507));
 
-        Player(PlayerUI()).character.gameObject.SetActive(true);
+        Player();
         GameData.conditions[508].conditionValue = true;
         Host.Run(2);
         Assert.Equal((false, true), (Cond(509), Cond(510)));
@@ -183,7 +77,7 @@ public class StoryTests : GameTest
     [Fact]
     public void QuestTreeActivatesAdvancesAndCompletesTheQuest()
     {
-        PlayerUI();
+        Player();
 
         GameData.conditions[520].conditionValue = true;
         Host.Run(2);
@@ -211,9 +105,8 @@ public class StoryTests : GameTest
     [Fact]
     public void JournalListsTheQuestAndItsNotificationTracksAPath()
     {
-        PlayerUIManager ui = PlayerUI();
-        Player(ui);
-        Journal journal = OpenJournal(ui);
+        PlayerUIManager ui = Player().playerUIManager;
+        Journal journal = ui.ingameMenu.tabs[4].GetComponent<Journal>();
         GameData.conditions[520].conditionValue = true;
         GameData.conditions[521].conditionValue = true;
         Host.Run(3);
@@ -227,7 +120,7 @@ public class StoryTests : GameTest
         Assert.Equal(1, Journal.trackedObjectiveID);
         Assert.Equal(0, PlayerData.questDestination.completePath[0].sector);
 
-        journal.gameObject.SetActive(true);
+        ui.OpenMenu(true, 4);
         Host.Run(2);
         QuestToggle entry = journal.quests.GetComponentInChildren<QuestToggle>();
         Assert.Equal("First Steps", entry.label.text);
@@ -235,38 +128,6 @@ public class StoryTests : GameTest
         Assert.Equal("First Steps", journal.titel.text);
         Assert.Equal("Report back.", journal.objectiveDiscription.text);
         Assert.False(journal.trackdQuestButton.interactable);
-    }
-
-    [Fact]
-    public void TalkingToTheNpcMovesTheDialogOnAndPays()
-    {
-        PlayerUIManager ui = PlayerUI();
-        InputPlayer player = Player(ui);
-        DialogScreens(ui);
-        NPC npc = new GameObject("Greeter").AddComponent<NPC>();
-        npc.gameObject.SetActive(false);
-        npc.npcDataObject = GameData.GetNpc(2005);
-        npc.voiceType = NPC.VoiceType.No_voice;
-        Assert.True(npc.npcDataObject.Intractable);
-
-        npc.Trigger(player);
-        Assert.Equal(PlayerUIManager.ActiveUI.DialogUI, ui.currentUI);
-        Assert.True(ui.dialogUI.gameObject.activeSelf);
-        Assert.Equal("Hello, pilot.", ui.dialogUI.dialogText.text);
-        Assert.Equal(npc.npcDataObject.name, ui.dialogUI.NPCName.text);
-        Assert.Equal(new[] { "Tell me more", "Bye" }, Buttons(ui.dialogUI.currentButtons));
-        Assert.True(Cond(530));
-        Assert.False(npc.npcDataObject.Intractable);
-
-        ui.dialogUI.currentButtons[0].onClick.Invoke();
-        Assert.Equal("I pay 50 for a hand.", ui.dialogUI.dialogText.text);
-        Assert.Equal(new[] { "Take the job", "Pay 500 (off)", "Hand over electronics (off)", "Back" }, Buttons(ui.dialogUI.currentButtons));
-
-        ui.dialogUI.currentButtons[0].onClick.Invoke();
-        Assert.Equal(50, PlayerData.Money);
-        Assert.Equal(50, GameData.intConditions[1].value);
-        Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
-        Assert.False(ui.dialogUI.gameObject.activeSelf);
     }
 
     static T Npc<T>(int id) where T : NPC
@@ -284,21 +145,27 @@ public class StoryTests : GameTest
     [Fact]
     public void SpawnedPlayerTalksToTheGreeterAndOpensEveryScreen()
     {
-        PlayerData.SectorID = 1;
-        // AI traffic (job 27) is not part of this walk-through.
-        FleetManager.Instance.enabled = false;
-        PlayerUIManager ui = SpawnPlayer();
-        InputPlayer player = PlayerData.player;
+        InputPlayer player = Player(1);
+        PlayerUIManager ui = player.playerUIManager;
         NPC greeter = Npc<NPC>(2005);
-        Host.Step();
+        Assert.True(greeter.npcDataObject.Intractable);
 
         greeter.Trigger(player);
+        Assert.Equal(PlayerUIManager.ActiveUI.DialogUI, ui.currentUI);
         Assert.True(ui.dialogUI.gameObject.activeSelf);
         Assert.Equal("Hello, pilot.", ui.dialogUI.dialogText.text);
+        Assert.Equal(greeter.npcDataObject.name, ui.dialogUI.NPCName.text);
+        Assert.Equal(new[] { "Tell me more", "Bye" }, Buttons(ui.dialogUI.currentButtons));
+        Assert.True(Cond(530));
+        Assert.False(greeter.npcDataObject.Intractable);
         ui.dialogUI.currentButtons[0].onClick.Invoke();
+        Assert.Equal("I pay 50 for a hand.", ui.dialogUI.dialogText.text);
+        Assert.Equal(new[] { "Take the job", "Pay 500 (off)", "Hand over electronics (off)", "Back" }, Buttons(ui.dialogUI.currentButtons));
         ui.dialogUI.currentButtons[0].onClick.Invoke();
         Assert.Equal(50, PlayerData.Money);
+        Assert.Equal(50, GameData.intConditions[1].value);
         Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
+        Assert.False(ui.dialogUI.gameObject.activeSelf);
 
         // The player's ship, built from its design, waits beside the station.
         ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(PlayerData.faction, false, "Starter", GenericPaths.PlayerShipData, new Vector3(0, 0, 100), Quaternion.identity, s => player.ownedShip = s));
@@ -405,9 +272,8 @@ public class StoryTests : GameTest
     [InlineData(true)]
     public void PopUpShowsThenOpensThePilotsDialogOnFootOrInTheShip(bool inShip)
     {
-        PlayerUIManager ui = PlayerUI();
-        InputPlayer player = Player(ui);
-        DialogScreens(ui);
+        InputPlayer player = Player();
+        PlayerUIManager ui = player.playerUIManager;
         if (inShip) ui.SwitchToUI(PlayerUIManager.ActiveUI.ShipUI);
 
         GameData.conditions[531].conditionValue = true;
@@ -430,8 +296,8 @@ public class StoryTests : GameTest
     [Fact]
     public void WorldTreeGivesUnlocksPaysClosesTheGateMovesTheNpcLocksThePlayerAndFades()
     {
-        PlayerUIManager ui = PlayerUI();
-        InputPlayer player = Player(ui);
+        InputPlayer player = Player();
+        PlayerUIManager ui = player.playerUIManager;
         NPCScriptableObject npc = GameData.GetNpc(2005);
         Assert.True(GameData.eventTreeTriggerSystem.ContainsKey(2005));
 
@@ -461,8 +327,8 @@ public class StoryTests : GameTest
     [Fact]
     public void ShipsTreeCreatesFleetsMovesOneAndFiresItsTrigger()
     {
-        PlayerUIManager ui = PlayerUI();
-        InputPlayer player = Player(ui, 1);
+        InputPlayer player = Player(1);
+        PlayerUIManager ui = player.playerUIManager;
         GameData.conditions[550].conditionValue = true;
         Host.Run(2);
         EventTree tree = GameData.eventTrees.Find(t => t.name == "Ships");
@@ -489,17 +355,14 @@ public class StoryTests : GameTest
     [Fact]
     public void PlayerShipTreeSpawnsAHailableShipDamagesThePlayersShipDropsACrateAndEndsTheGame()
     {
-        PlayerUIManager ui = PlayerUI();
-        InputPlayer player = Player(ui, 1);
-        DialogScreens(ui);
-        ui.DeathWindow = Screen<RectTransform>("Death", ui).gameObject;
-        ui.fadeText = Ui<Text>("Fade", ui.transform);
+        InputPlayer player = Player(1);
+        PlayerUIManager ui = player.playerUIManager;
         // The player's ship, built from its design as the sector's spawner queues it.
         ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(PlayerData.faction, false, "Starter", GenericPaths.PlayerShipData, Vector3.zero, Quaternion.identity, s => player.ownedShip = s));
         for (int i = 0; i < 600 && player.ownedShip == null; i++) Host.Step();
         Ship ship = player.ownedShip;
         RoomHealth room = ship.shipGrid.rooms[0].roomHealth;
-        ui.SwitchToUI(PlayerUIManager.ActiveUI.ShipUI);
+        player.SwitchTo(ship);
 
         GameData.conditions[570].conditionValue = true;
         Host.Run(2);
@@ -516,7 +379,7 @@ public class StoryTests : GameTest
         Assert.Same(scout.ship, ShipDialogUI.hailedShip);
         Assert.Equal("Scout here. State your business.", ui.shipDialogUI.dialogText.text);
         Assert.Equal(InputObject.ShipMode.Coms, player.currentMode);
-        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+        NoErrors();
 
         GameData.conditions[572].conditionValue = true;
         Host.Run(2);
@@ -532,9 +395,8 @@ public class StoryTests : GameTest
     [Fact]
     public void MapTreeSetsAWaypointAndTogglesEncounters()
     {
-        PlayerUIManager ui = PlayerUI();
-        InputPlayer player = Player(ui, 1);
-        ui.starmapUI = Screen<StarmapUI>("Starmap", ui);
+        InputPlayer player = Player(1);
+        PlayerUIManager ui = player.playerUIManager;
         EncounterController encounters = new GameObject("Encounters").AddComponent<EncounterController>();
         Host.Step();
         encounters.enabled = false;
@@ -553,7 +415,7 @@ public class StoryTests : GameTest
     [Fact]
     public void ObjectiveChangesStartTheQuestAFailStaysAndAllSettledCompletesIt()
     {
-        PlayerUI();
+        Player();
         PlayerData.ModifyObjective(Quest.ModifyObjective.Failed, 500, 0);
         Quest quest = PlayerData.activeQuests[500];
         Assert.True(quest.objectives[0].failed);
