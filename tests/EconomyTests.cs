@@ -8,8 +8,8 @@ using Xunit;
 
 /// <summary>
 /// Jobs 9 to 15: trade goods and parts, the utility shop, the job board, repair, hacking wrecks and
-/// looting pilots, and the debug console. The scene is built as the station scene holds it: the
-/// player's UI with its screens, the HUD notifications, the crate pool and the audio controller.
+/// looting pilots, and the debug console. The player is spawned on the station with its UI, as the
+/// game spawns it; the crate pool and the audio controller stand as the station scene holds them.
 /// </summary>
 public class EconomyTests : GameTest
 {
@@ -39,13 +39,8 @@ public class EconomyTests : GameTest
         audio.voiceSrc = audio.gameObject.AddComponent<AudioSource>();
         AudioController.instance = audio;
 
-        ui = Make<PlayerUIManager>("PlayerUI");
-        ui.shopUI = Make<ShopUI>("ShopUI", ui.transform, false);
-        ui.shopUI.buttonPrefab = Make<InventoryButton>("InventoryButton", prefabs);
-        ui.shopUI.buttonGroupPrefab = Make<ContainerUIGroup>("ContainerGroup", prefabs);
-        ui.partIconPool = Make<PartIconPool>("PartIconPool", ui.transform);
-
-        Hud(ui, prefabs);
+        ui = SpawnPlayer();
+        player = PlayerData.player;
 
         Make<CratePool>("CratePool", null, true, pool =>
         {
@@ -61,22 +56,8 @@ public class EconomyTests : GameTest
         hold.crateFilter = CrateType.Generic;
         ship.containers.Add(hold);
 
-        player = new InputPlayer { playerUIManager = ui, ownedShip = ship, character = Make<Character>("Character", null, false) };
-        ui.inputplayer = player;
-        player.Start();
+        player.ownedShip = ship;
         Host.Step();
-    }
-
-    /// <summary>The HUD's notifications, under the player's UI.</summary>
-    internal static void Hud(PlayerUIManager ui, Transform prefabs)
-    {
-        Make<Notifications>("Notifications", ui.transform, true, n =>
-        {
-            n.uiManager = ui;
-            n.shipModeIcons = Enumerable.Range(0, 4).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToList();
-            n.notificationPrefab = Make<Notification>("Notification", prefabs);
-            n.notificationQuestPrefab = Make<QuestNotification>("QuestNotification", prefabs);
-        });
     }
 
     /// <summary>
@@ -134,28 +115,8 @@ public class EconomyTests : GameTest
         return npc;
     }
 
-    /// <summary>
-    /// The part screen as the scene lays it out: on each side one tab (Auxiliary) holding a button
-    /// for the fuel tank.
-    /// </summary>
-    PartShopUI PartShop()
-    {
-        return ui.partShopUI = Make<PartShopUI>("PartShopUI", ui.transform, false, shop =>
-        {
-            shop.partStats = Make<PartStats>("PartStats", shop.transform);
-            foreach (bool trader in new[] { false, true })
-            {
-                ToggleGroup tabs = trader ? shop.traderGroup : shop.inventoryGroup;
-                Toggle tab = Make<Toggle>("Auxiliary", tabs.transform);
-                tab.group = tabs;
-                ToggleSubGroup parts = new ToggleSubGroup(Make<ToggleGroup>("AuxiliaryParts", tabs.transform));
-                parts.toggleGroup.allowSwitchOff = true;
-                parts.AddToggle(Make<PartButtonBuilder>("FuelTank", parts.box.transform, true, b => b.id = 1201));
-                (trader ? shop.traderToggles : shop.inventoryToggles).Add(tab);
-                (trader ? shop.traderSubGroup : shop.inventorySubGroup).Add(parts);
-            }
-        });
-    }
+    /// <summary>The part screens' tabs are Avionics, Combat and Auxiliary; the fuel tank heads the last.</summary>
+    const int Auxiliary = 2;
 
     static InventoryButton Button(ShopUI shop, int id, bool trader)
     {
@@ -220,26 +181,26 @@ public class EconomyTests : GameTest
             n.npcDataObject = GameData.GetNpc(2003);
             n.minTimeToEvent = n.maxTimeToEvent = 1;
         });
-        PartShopUI shop = PartShop();
+        PartShopUI shop = ui.partShopUI;
         Host.Step();
         PlayerData.GiveMoney(5000);
 
         trader.Trigger(player);
         Assert.True(shop.gameObject.activeSelf);
-        Assert.Equal(2, shop.traderSubGroup[0].toggles[0].amount);
+        Assert.Equal(2, shop.traderSubGroup[Auxiliary].toggles[0].amount);
 
         // The fuel tank costs 1000; the trader sells at 1.5 and buys at 0.5.
-        shop.traderToggles[0].isOn = true;
-        shop.traderSubGroup[0].toggles[0].toggle.isOn = true;
+        shop.traderToggles[Auxiliary].isOn = true;
+        shop.traderSubGroup[Auxiliary].toggles[0].toggle.isOn = true;
         Assert.Equal("Fuel Tank", shop.partStats.partName.text);
         shop.amountSlider.value = 2;
         shop.Buy();
         Assert.Equal(5000 - 2 * 1500, PlayerData.Money);
         Assert.Equal(2, PlayerData.AmountOfParts(1201));
-        Assert.Equal(0, shop.traderSubGroup[0].toggles[0].amount);
+        Assert.Equal(0, shop.traderSubGroup[Auxiliary].toggles[0].amount);
 
-        shop.inventoryToggles[0].isOn = true;
-        shop.inventorySubGroup[0].toggles[0].toggle.isOn = true;
+        shop.inventoryToggles[Auxiliary].isOn = true;
+        shop.inventorySubGroup[Auxiliary].toggles[0].toggle.isOn = true;
         Assert.Equal(2, shop.amountSlider.value);
         shop.amountSlider.value = 1;
         shop.Sell();
@@ -265,11 +226,7 @@ public class EconomyTests : GameTest
             n.npcDataObject = GameData.GetNpc(2002);
             n.type = ShopType.utility;
         });
-        UtilityShopUI shop = ui.utilityShopUI = Make<UtilityShopUI>("UtilityShopUI", ui.transform, false, u =>
-        {
-            u.fuelPrice = 3;
-            u.ammoPrice = 2;
-        });
+        UtilityShopUI shop = ui.utilityShopUI;
         PlayerData.GiveMoney(1000);
 
         utility.Trigger(player);
@@ -351,8 +308,7 @@ public class EconomyTests : GameTest
         FleetManager.instance = Make<FleetManager>("FleetManager", null, false);
         Make<ShipPool>("ShipPool");
         JobBoard board = Npc<JobBoard>(2004);
-        JobBoardUI screen = ui.jobBoardUI = Make<JobBoardUI>("JobBoardUI", ui.transform, false, j =>
-            j.prefab = Make<JobBoardToggle>("JobToggle", prefabs).gameObject);
+        JobBoardUI screen = ui.jobBoardUI;
         StationSceneObject station = Make<StationSceneObject>("Haven Station", null, false, s => s.jobBoards.Add(board));
         station.RestockShops();
         Assert.Equal(3, board.jobs.Count);
@@ -405,16 +361,16 @@ public class EconomyTests : GameTest
             n.sellRandom = true;
             n.shopTiers = new[] { 0 };
         });
-        PartShopUI shop = PartShop();
+        PartShopUI shop = ui.partShopUI;
         Host.Step();
         PlayerData.GiveMoney(5000);
         trader.Trigger(player);
 
-        shop.traderToggles[0].isOn = true;
-        shop.traderSubGroup[0].toggles[0].toggle.isOn = true;
+        shop.traderToggles[Auxiliary].isOn = true;
+        shop.traderSubGroup[Auxiliary].toggles[0].toggle.isOn = true;
         shop.Buy();
-        shop.inventoryToggles[0].isOn = true;
-        shop.inventorySubGroup[0].toggles[0].toggle.isOn = true;
+        shop.inventoryToggles[Auxiliary].isOn = true;
+        shop.inventorySubGroup[Auxiliary].toggles[0].toggle.isOn = true;
         shop.Sell();
         Assert.Equal(0, PlayerData.AmountOfParts(1201));
         Assert.InRange(PlayerData.Money, 1, 4999);
@@ -483,7 +439,7 @@ public class EconomyTests : GameTest
     [Fact]
     public void DeadPilotIsLootedForMoneyAndItsKeyFragment()
     {
-        DeadPilotUI screen = ui.deadPilotUI = Make<DeadPilotUI>("DeadPilotUI", ui.transform, false);
+        DeadPilotUI screen = ui.deadPilotUI;
         Ship wreck = Wreck();
         DeadPilot pilot = Make<DeadPilot>("DeadPilot", wreck.transform, true, p => p.triggerCol = p.gameObject.AddComponent<BoxCollider>());
         pilot.Init(wreck);
@@ -508,11 +464,7 @@ public class EconomyTests : GameTest
     [Fact]
     public void HackingAWreckUnlocksItsTemplateAndGivesAPart()
     {
-        HackShipUI screen = ui.hackShipUI = Make<HackShipUI>("HackShipUI", ui.transform, false, h =>
-        {
-            h.fragments = new[] { Make<Image>("Fragment", h.fragmentParent) };
-            h.hacking.maxValue = 2;
-        });
+        HackShipUI screen = ui.hackShipUI;
         Ship wreck = Wreck();
         wreck.collectedKeyFragments = 1;
         CockpitObject cockpit = Make<CockpitObject>("Cockpit", wreck.transform, true, c =>
@@ -544,11 +496,8 @@ public class EconomyTests : GameTest
     [Fact]
     public void ShipyardRepairRestoresTheTemplatesStoredHp()
     {
-        RepairUI screen = ui.repairUI = Make<RepairUI>("RepairUI", ui.transform, false, r =>
-        {
-            r.amount.maxValue = 100;
-            r.amount.onValueChanged.AddListener(r.OnValueChange);
-        });
+        // The shipyard's repair panel, in the ship builder.
+        RepairUI screen = ui.shipBuilderUI.repairUI;
         // The Scout's one room of 3 tiles holds 225 HP and gives the hull 247.
         EventTreeSystem.Template scout = PlayerData.GetTempalte(1);
         scout.shipStats.hpHull = 47;
@@ -558,10 +507,13 @@ public class EconomyTests : GameTest
         design.shipGrid = new ShipGrid { templateID = 1 };
         PlayerData.GiveMoney(1000);
 
+        // As the hangar opens the builder, and as the slider's event passes its value on.
         screen.currentShip = design;
-        ui.SwitchToUI(PlayerUIManager.ActiveUI.Repair);
+        screen.amount.value = 0;
+        screen.OnValueChange(0);
         Assert.Equal("0", screen.cost.text);
         screen.amount.value = 100;
+        screen.OnValueChange(100);
         Assert.Equal(((200 + 225) / 2).ToString(), screen.cost.text);
         Assert.True(screen.repairButton.interactable);
 
@@ -590,16 +542,8 @@ public class RepairBayTests : GameTest
         Stopwatch clock = Stopwatch.StartNew();
         do Host.Step(); while (!LoadAssets.Loaded && clock.Elapsed.TotalSeconds < 60);
 
-        PlayerUIManager ui = EconomyTests.Make<PlayerUIManager>("PlayerUI");
-        GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        EconomyTests.Hud(ui, prefabs.transform);
-        RepairUI screen = ui.repairUI = EconomyTests.Make<RepairUI>("RepairUI", ui.transform, false, r =>
-        {
-            r.notShipyard = true;
-            r.amount.maxValue = 100;
-        });
-        PlayerData.player = new InputPlayer { playerUIManager = ui, character = EconomyTests.Make<Character>("Character", null, false) };
+        PlayerUIManager ui = SpawnPlayer();
+        RepairUI screen = ui.repairUI;
         SpawnShip spawn = EconomyTests.Make<SpawnShip>("Spawn", null, true, s =>
         {
             s.shipNames = new[] { "Starter" };
