@@ -441,14 +441,14 @@ public class CombatTests : GameTest
         return engine;
     }
 
-    // The player takes the ship's controls (as at its cockpit) with the ship screen showing; input comes from Rewired.
+    // The player takes the ship's controls (as at its cockpit) with the ship screen of its UI
+    // prefab showing; input comes from Rewired.
     static Player Pilot(Ship ship)
     {
         InSector();
         GameData.factionNames.Add(new StringToID(1, "Player"));
         GameData.uiColor = Resources.Load<UIColor>("UIColor/UIColor");
-        var ui = new GameObject("PlayerUI").AddComponent<PlayerUIManager>();
-        ui.shipUI = Hud();
+        var ui = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/PlayerUI")).GetComponent<PlayerUIManager>();
         var input = PlayerData.player;
         input.playerUIManager = ui;
         input.character.flashLight = input.character.gameObject.AddComponent<Light>();
@@ -534,8 +534,7 @@ public class CombatTests : GameTest
         ship.hasEngine[0]--;
         ship.hasEngine[1]++;
         var pad = Pilot(ship);
-        var engineUI = new GameObject("EngineUI").AddComponent<EngineUI>();
-        engineUI.toggles = new[] { new GameObject("Normal").AddComponent<Toggle>(), new GameObject("Pulse").AddComponent<Toggle>(), new GameObject("Cruise").AddComponent<Toggle>() };
+        var engineUI = PlayerUIManager.playerUIManager.engineUI;
         engineUI.OpenUI(ship);
         Assert.True(engineUI.toggles[1].isOn);
         Assert.False(engineUI.toggles[0].interactable);
@@ -559,30 +558,6 @@ public class CombatTests : GameTest
         Assert.Equal(0, engine.boost);
         Assert.True(LocalVelocity(ship).z > 10);
         NoErrors();
-    }
-
-    // The HUD's notification list with its prefab, as the ship screen holds it.
-    static Notifications Notes(PlayerUIManager ui)
-    {
-        var proto = new GameObject("Notification");
-        var note = proto.AddComponent<Notification>();
-        var panel = new GameObject("Panel");
-        panel.transform.SetParent(proto.transform);
-        note.rectTransform = panel.AddComponent<RectTransform>();
-        note.icon = panel.AddComponent<Image>();
-        note.backGround = new GameObject("Back").AddComponent<Image>();
-        note.backGround.transform.SetParent(panel.transform);
-        note.text = panel.AddComponent<Text>();
-        var go = new GameObject("Notifications");
-        go.SetActive(false);
-        var notes = go.AddComponent<Notifications>();
-        notes.uiManager = ui;
-        notes.notificationPrefab = note;
-        var icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-        notes.shipModeIcons = new List<Sprite> { icon, icon, icon, icon, icon, icon };
-        Notifications.instance = null;
-        go.SetActive(true);
-        return notes;
     }
 
     // A docking port part: ramp, doors and indicator, with its hit box on the docking layer.
@@ -613,7 +588,7 @@ public class CombatTests : GameTest
         var ship = MakeShip(true);
         Fly(ship);
         var pad = Pilot(ship);
-        var notes = Notes(PlayerUIManager.playerUIManager);
+        var notes = Notifications.instance;
         var roomGo = new GameObject("RoomParts");
         roomGo.transform.SetParent(ship.transform, false);
         var port = Port(roomGo.transform, new Vector3(0, 0, 6), 0);
@@ -838,7 +813,7 @@ public class CombatTests : GameTest
         Gun(ship, Round<APRound>());
         var pad = Pilot(ship);
         var hud = PlayerUIManager.playerUIManager.shipUI;
-        var notes = Notes(PlayerUIManager.playerUIManager);
+        var notes = Notifications.instance;
         var raider = MakeShip(false);
         raider.faction = new FactionInstance(2);
         raider.shipName = "Raider";
@@ -887,22 +862,6 @@ public class CombatTests : GameTest
         port.drones.Add(drone);
         var pad = Pilot(ship);
         var ui = PlayerUIManager.playerUIManager;
-        Notes(ui);
-        ui.indicatorManager = Wire(new GameObject("Indicators").AddComponent<IndicatorManager>());
-        ui.indicatorManager.tagAnimator = ui.indicatorManager.gameObject.AddComponent<Animator>();
-        var tips = new GameObject("ToolTip").AddComponent<ToolTipController>();
-        var box = new GameObject("Box").AddComponent<RectTransform>();
-        box.SetParent(tips.transform, false);
-        tips.toolTip = new GameObject("Text").AddComponent<Text>();
-        tips.toolTip.transform.SetParent(box, false);
-        tips.partStats = new GameObject("Part").AddComponent<PartStats>();
-        tips.templateStats = new GameObject("Template").AddComponent<TemplateStats>();
-        var screen = new GameObject("Inventory");
-        screen.SetActive(false);
-        ui.inventoryUI = Wire(screen.AddComponent<CargoInventory>());
-        ui.inventoryUI.buttonPrefab = Wire(new GameObject("Item").AddComponent<InventoryButton>());
-        ui.inventoryUI.buttonPrefab.tooltip = ui.inventoryUI.buttonPrefab.gameObject.AddComponent<MouseOverTooltip>();
-        ui.inventoryUI.buttonGroupPrefab = Wire(new GameObject("Group").AddComponent<ContainerUIGroup>());
         var crate = MakeCrate(1);
         crate.rigid = crate.gameObject.AddComponent<Rigidbody>();
         crate.rigid.useGravity = false;
@@ -1347,12 +1306,6 @@ public class CombatTests : GameTest
         var ship = MakeShip(true);
         Fly(ship);
         Pilot(ship);
-        var ui = PlayerUIManager.playerUIManager;
-        ui.scale = ui.gameObject.AddComponent<CanvasScaler>();
-        ui.indicatorManager = Wire(new GameObject("Indicators").AddComponent<IndicatorManager>());
-        var marker = Wire(new GameObject("Marker").AddComponent<Indicator>());
-        marker.anim = marker.gameObject.AddComponent<Animator>();
-        ui.indicatorManager.indicatorPool.Add(new IndicatorManager.IndicatorGroup(IndicatorManager.IndicatorType.Crate, new List<Indicator> { marker }));
         var cam = new GameObject("Camera").AddComponent<Camera>();
         cam.transform.position = new Vector3(0, 100, 0);
         cam.transform.eulerAngles = new Vector3(90, 0, 0);
@@ -1362,7 +1315,8 @@ public class CombatTests : GameTest
         crate.transform.position = new Vector3(10, 0, 10);
 
         Host.Run(2);
-        Assert.Same(marker, crate.indicateCrate.currentIndicator);
+        Indicator marker = crate.indicateCrate.currentIndicator;
+        Assert.Contains(marker, PlayerUIManager.playerUIManager.indicatorManager.GetComponentsInChildren<Indicator>());
         Assert.Equal(GameData.itemData.GetItemData(1).bracketColor, marker.border.color);
         Assert.True(marker.gameObject.activeSelf);
         crate.transform.position = new Vector3(5000, 0, 0);
