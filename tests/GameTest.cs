@@ -130,29 +130,6 @@ public abstract class GameTest : IDisposable
         return engine;
     }
 
-    /// <summary>
-    /// The ship screen as its scene holds it: gauges, sensor list, weapon group bar, arrows and
-    /// layouts.
-    /// </summary>
-    protected static PlayerShipUI Hud()
-    {
-        var go = new GameObject("ShipUI");
-        go.SetActive(false);
-        var hud = Wire(go.AddComponent<PlayerShipUI>());
-        hud.timeBetweenNewLog = 0.5f;
-        hud.shipModeIcons = new Image[6];
-        for (int i = 0; i < 6; i++)
-            hud.shipModeIcons[i] = new GameObject("Mode" + i).AddComponent<Image>();
-        hud.playerShipLayout = Wire(new GameObject("Layout").AddComponent<ShipLayout>());
-        hud.targetShipLayout = Wire(new GameObject("Target").AddComponent<ShipLayout>());
-        hud.signatureTogglePrefab = Wire(new GameObject("Signature").AddComponent<SignatureGraphic>()).transform;
-        var group = new GameObject("Group").AddComponent<WeaponGroupToggle>();
-        group.toggle = group.gameObject.AddComponent<Toggle>();
-        hud.weaponGroepPrefab = Wire(group).toggle;
-        hud.arrowPrefab = Resources.Load<GameObject>("Prefabs/UI/RadarArrow").GetComponent<RadarArrow>();
-        return hud;
-    }
-
     static List<KeyValuePair<FieldInfo, object>> pristine;
 
     /// <summary>

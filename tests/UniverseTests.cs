@@ -50,50 +50,33 @@ public class UniverseTests : GameTest
 
     static Material Mat() => (Material)System.Activator.CreateInstance(typeof(Material), true);
 
-    /// <summary>The star map scene objects: the map root with StarSystem, and the player's StarmapUI.</summary>
-    static StarmapUI StarMap()
+    /// <summary>The player's UI from its prefab, as the character spawner hands it to the player.</summary>
+    static PlayerUIManager PlayerUI(InputPlayer player)
     {
-        var root = new GameObject("StarMap");
-        root.SetActive(false);
-        var system = root.AddComponent<StarSystem>();
-        system.map = root;
-        system.starSystemParent = new GameObject("Stars").transform;
-        system.starSystemParent.SetParent(root.transform);
-        system.starPrefab = new GameObject("Star");
-        system.starPrefab.SetActive(false);
-        system.starPrefab.AddComponent<LineRenderer>();
-        system.starmapCamera = new GameObject("StarmapCamera").AddComponent<Starmap_Camera>();
-        system.starmapCamera.gameObject.AddComponent<Camera>();
-        system.starmapCamera.starSystem = system;
-        root.SetActive(true);
+        if (player.playerUIManager == null)
+        {
+            player.playerUIManager = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/PlayerUI")).GetComponent<PlayerUIManager>();
+            player.playerUIManager.inputplayer = player;
+        }
+        return player.playerUIManager;
+    }
 
-        var ui = Ui<StarmapUI>("StarmapUI");
-        ui.gameObject.SetActive(false);
-        var ind = Ui<StarMapIndicator>("StarInd");
-        ind.gameObject.SetActive(false);
-        ind.starMapButton = ind.gameObject.AddComponent<StarmapButton>();
-        ind.nameText = Ui<Text>("Name", ind.transform);
-        ind.icons.Add(Ui<Image>("Station", ind.transform));
-        ui.starInd = ind.gameObject;
-        var info = Ui<FleetInfoUI>("FleetInfo");
-        info.gameObject.SetActive(false);
-        info.fleetName = Ui<Text>("Title", info.transform);
-        info.prefab = new GameObject("Row", typeof(RectTransform));
-        Ui<Text>("Text", info.prefab.transform);
-        Ui<Image>("Icon", info.prefab.transform);
-        ui.prefab = info.gameObject;
-        ui.content = Ui<RectTransform>("Content", ui.transform);
-        ui.starIndicators = Ui<RectTransform>("Indicators", ui.transform);
-        ui.subMenu = Ui<RectTransform>("SubMenu", ui.transform);
-        ui.playerPosInd = Ui<RectTransform>("PlayerPos", ui.transform);
-        ui.playerPosStarNameText = Ui<Text>("PlayerStar", ui.transform);
-        ui.starNameText = Ui<Text>("StarName", ui.transform);
-        ui.discription = Ui<Text>("Description", ui.transform);
-        ui.localMapObject = new GameObject("LocalMap");
-        ui.lineRenMat = Mat();
-        ui.gameObject.SetActive(true);
+    /// <summary>The star map root from its prefab, and the star map screen of the player's UI showing.</summary>
+    static StarmapUI StarMap(InputPlayer player)
+    {
+        Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/StarMap"));
+        PlayerUIManager ui = PlayerUI(player);
+        ui.SwitchToUI(PlayerUIManager.ActiveUI.Starmap);
         Host.Step();
-        return ui;
+        return ui.starmapUI;
+    }
+
+    /// <summary>The sector map in the map tab of the player's pause menu, opened.</summary>
+    static LocalMap SectorMap(InputPlayer player)
+    {
+        PlayerUIManager ui = PlayerUI(player);
+        ui.OpenMenu(true, 3);
+        return ui.ingameMenu.tabs[3].GetComponentInChildren<LocalMap>();
     }
 
     /// <summary>A ship owned by the player, placed in space (not flown: no frames reach it).</summary>
@@ -104,35 +87,6 @@ public class UniverseTests : GameTest
         go.transform.position = pos;
         player.ownedShip = go.AddComponent<Ship>();
         return player.ownedShip;
-    }
-
-    static MapIcon IconPrefab()
-    {
-        var icon = new GameObject("MapIcon", typeof(RectTransform)).AddComponent<MapIcon>();
-        icon.image = icon.gameObject.AddComponent<Image>();
-        icon.toolTip = icon.gameObject.AddComponent<MouseOverTooltip>();
-        return icon;
-    }
-
-    /// <summary>The map panel fields LocalMap and StationMap share.</summary>
-    static void MapPanel(Component map, Transform t)
-    {
-        dynamic m = map;
-        m.prefab = IconPrefab().gameObject;
-        m.prefab.transform.SetParent(t, false);
-        m.parent = Ui<RectTransform>("Icons", t);
-        m.playerShip = Ui<Image>("PlayerShip", t);
-        m.topBar = Ui<RectTransform>("Top", t);
-        m.leftBar = Ui<RectTransform>("Left", t);
-        m.map = Ui<RectTransform>("Map", t);
-        m.grid = Ui<RectTransform>("Grid", t);
-        m.sectorName = Ui<Text>("Name", t);
-        m.lineRendererCustom = Ui<UnityEngine.UI.Extensions.UILineRenderer>("Custom", t);
-        m.lineRendererQuest = Ui<UnityEngine.UI.Extensions.UILineRenderer>("Quest", t);
-        m.gridRenderer = Ui<UnityEngine.UI.Extensions.UIGridRenderer>("GridLines", t);
-        m.mapImage = Ui<Image>("Image", Ui<RectTransform>("ImageRoot", t));
-        m.mapMenu = Ui<RectTransform>("MapMenu", t);
-        m.scaleMod = 1f;
     }
 
     static void AssetsLoaded() => typeof(LoadAssets).GetField("loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
@@ -226,8 +180,9 @@ public class UniverseTests : GameTest
         assets.enabled = false;
         typeof(LoadAssets).GetField("loadAssets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, assets);
         loader.AddComponent<SaveLoadGame>();
-        player.playerUIManager = loader.AddComponent<PlayerUIManager>();
         Object.DontDestroyOnLoad(loader);
+        // The player's screens are kept across scene loads.
+        Object.DontDestroyOnLoad(PlayerUI(player).gameObject);
         return warp;
     }
 
@@ -279,14 +234,7 @@ public class UniverseTests : GameTest
         player.character.transform.SetParent(body.transform);
         player.character.flashLight = player.character.gameObject.AddComponent<Light>();
 
-        var ui = new GameObject("PlayerUI").AddComponent<PlayerUIManager>();
-        var hud = ui.shipUI = Hud();
-        var arrow = Wire(new GameObject("Arrow").AddComponent<RadarArrow>());
-        arrow.ren = arrow.child.gameObject.AddComponent<MeshRenderer>();
-        arrow.ren.sharedMaterials = new[] { Mat() };
-        hud.arrowPrefab = arrow;
-        player.playerUIManager = ui;
-        ui.inputplayer = player;
+        PlayerUI(player);
         player.SwitchTo(ship);
         CameraController.camTransform = new GameObject("Camera").transform;
         return Rewired.ReInput.players.GetPlayer(0);
@@ -303,7 +251,7 @@ public class UniverseTests : GameTest
     public void StarMapShowsSectorsAndPlansARouteThroughTheMiddleSector()
     {
         var player = Player(new Vector3(0, 0, 0), 0);
-        var ui = StarMap();
+        var ui = StarMap(player);
         Assert.False(StarSystem.starsystem.map.activeSelf);
 
         player.SwitchMap(true);
@@ -342,8 +290,7 @@ public class UniverseTests : GameTest
         Assert.Equal(new List<int> { 1, 0 }, finder.FindPath(2, 0));
         Assert.Empty(finder.FindPath(1, 1));
 
-        Player(new Vector3(0, 0, 0), 2);
-        var ui = StarMap();
+        var ui = StarMap(Player(new Vector3(0, 0, 0), 2));
         // The SetWaypoint event node calls setWaypoint(star).
         ui.setWaypoint(1);
         Routed(1);
@@ -373,11 +320,7 @@ public class UniverseTests : GameTest
     {
         var player = Player(new Vector3(300, 0, -4800), 1);
         OwnedShip(player, new Vector3(300, 0, -4800));
-        var panel = new GameObject("LocalMap", typeof(RectTransform));
-        panel.SetActive(false);
-        var map = panel.AddComponent<LocalMap>();
-        MapPanel(map, panel.transform);
-        panel.SetActive(true);
+        var map = SectorMap(player);
 
         Assert.Equal("Haven", map.sectorName.text);
         Assert.Equal(5, map.locations.FindAll(l => l.image.enabled).Count);
@@ -404,11 +347,7 @@ public class UniverseTests : GameTest
         // The ship starts facing east, across the route.
         ship.physicsShip.transform.rotation = Quaternion.Euler(0, 90, 0);
         Host.Run(2);
-        var panel = new GameObject("LocalMap", typeof(RectTransform));
-        panel.SetActive(false);
-        var map = panel.AddComponent<LocalMap>();
-        MapPanel(map, panel.transform);
-        panel.SetActive(true);
+        var map = SectorMap(player);
         map.mapMenu.anchoredPosition = new Vector2(0, 150);
         map.SetPath();
         Routed(0);
@@ -436,12 +375,11 @@ public class UniverseTests : GameTest
         floor.transform.position = new Vector3(2000, 0, 0);
         floor.size = new Vector3(100, 1, 100);
 
-        var panel = new GameObject("StationMap", typeof(RectTransform));
-        panel.SetActive(false);
-        var map = panel.AddComponent<StationMap>();
-        MapPanel(map, panel.transform);
-        map.icons = new Sprite[7];
-        panel.SetActive(true);
+        // Docked, the map tab's station toggle shows the station map.
+        PlayerUIManager ui = PlayerUI(player);
+        ui.OpenMenu(true, 3);
+        var map = ui.ingameMenu.tabs[3].GetComponentInChildren<StationMap>(true);
+        map.gameObject.SetActive(true);
 
         Assert.Equal("HavenStation", map.sectorName.text);
         // The ship icon sits 50 units east of the station, at zoom 0.75 (scale 0.04).
@@ -526,13 +464,7 @@ public class UniverseTests : GameTest
         Object.DontDestroyOnLoad(new GameObject("CratePool").AddComponent<CratePool>().gameObject);
         Object.DontDestroyOnLoad(new GameObject("EncounterController").AddComponent<EncounterController>().gameObject);
         Ship ship = PilotedShip(player, Vector3.zero);
-        var panel = new GameObject("LocalMap", typeof(RectTransform));
-        panel.SetActive(false);
-        var map = panel.AddComponent<LocalMap>();
-        MapPanel(map, panel.transform);
-        // The player's screens are kept across scene loads.
-        Object.DontDestroyOnLoad(panel);
-        panel.SetActive(true);
+        var map = SectorMap(player);
         Host.Step();
 
         map.mapMenu.anchoredPosition = new Vector2(30, 0);
