@@ -657,22 +657,11 @@ public class ShipsTests : GameTest
 
     // ---- Job 18 in the hangar: the player's ship is copied into the builder and rebuilt ----
 
-    /// <summary>The hangar: the builder screens behind the UI hub, notifications, the player on foot and the hangar cockpit.</summary>
+    /// <summary>The hangar: the builder scene, the player on foot with its UI prefab, and the hangar cockpit.</summary>
     HangerObject Hangar(Ship owned)
     {
         ShipBuilder builder = Builder(8, 8);
-        PlayerUIManager ui = Add<PlayerUIManager>(null, "UI");
-        ui.shipBuilderUI = builder.shipBuilderMenu;
-        ui.saveLoadShip = builder.shipBuilderMenu.saveLoadShip;
-        GameObject holder = new GameObject("Templates");
-        holder.SetActive(false);
-        GameObject shown = new GameObject("Notifications");
-        shown.SetActive(false);
-        Notifications notifications = shown.AddComponent<Notifications>();
-        notifications.uiManager = ui;
-        notifications.shipModeIcons = new System.Collections.Generic.List<Sprite> { null, null, null, null };
-        notifications.notificationPrefab = Wire(Add<Notification>(holder.transform, "Notification"));
-        shown.SetActive(true);
+        PlayerUIManager ui = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/PlayerUI")).GetComponent<PlayerUIManager>();
 
         GameObject body = new GameObject("Player");
         body.SetActive(false);
@@ -680,7 +669,9 @@ public class ShipsTests : GameTest
         character.flashLight = Add<Light>(body.transform, "Flashlight");
         character.currentItemIndex = -1;
         InputPlayer player = new InputPlayer { character = character, playerUIManager = ui, ownedShip = owned };
+        // As the character spawner hands its UI to the player.
         ui.inputplayer = player;
+        ui.characterUI.Init(character);
         PlayerData.player = player;
 
         HangerObject hangar = Add<HangerObject>(null, "Hangar");
