@@ -260,15 +260,14 @@ public class SettingsTests : GameTest
         Assert.Equal("I", rows["OpenInventory"]);
     }
 
-    // The on-foot player as CharacterSpawner joins it: camera rig, UI hub with the pause menu,
-    // a character driven by InputPlayer, and the owned ship the menu's exits tear down.
+    // The on-foot player as the game spawns it, with its UI and pause menu, and the owned ship
+    // the menu's exits tear down.
     sealed class PlayerRig
     {
         public Character character;
         public InputPlayer input;
         public PlayerUIManager ui;
         public InGameMenu menu;
-        public GameObject popup;
     }
 
     static PlayerRig MakePlayer()
@@ -276,58 +275,23 @@ public class SettingsTests : GameTest
         var rig = new PlayerRig();
         GameData.universeData = Resources.Load<UniverseData>("UniverseData/UniverseData");
         GameData.factions = Resources.Load<Factions>("FactionManager/FactionManager");
+        GameData.uiColor = Resources.Load<UIColor>("UIColor/UIColor");
         PlayerData.SectorID = 1;
-        var point = new GameObject("CamPoint");
-        var camGo = new GameObject("Camera");
-        camGo.transform.SetParent(point.transform);
-        camGo.AddComponent<Camera>();
-        camGo.AddComponent<CameraController>().audioListenerObj = new GameObject("Listener");
-        Host.Step();
-
-        var body = new GameObject("Character");
-        body.AddComponent<Animator>();
-        body.AddComponent<Rigidbody>().isKinematic = true;
-        body.AddComponent<Health>();
-        rig.character = body.AddComponent<Character>();
-        rig.character.characterController = body.AddComponent<CharacterController>();
-        rig.character.navAgentQuest = body.AddComponent<UnityEngine.AI.NavMeshAgent>();
-        rig.character.navAgentCustom = body.AddComponent<UnityEngine.AI.NavMeshAgent>();
-        rig.character.flashLight = body.AddComponent<Light>();
-        rig.character.arrowQuest = new GameObject("QuestArrow");
-        rig.character.arrowCustom = new GameObject("CustomArrow");
-
-        var canvas = new GameObject("PlayerUI");
-        rig.ui = canvas.AddComponent<PlayerUIManager>();
-        rig.menu = canvas.AddComponent<InGameMenu>();
-        rig.ui.ingameMenu = rig.menu;
-        rig.menu.root = new GameObject("MenuRoot");
-        rig.menu.root.SetActive(false);
-        rig.menu.wallet = Ui<Text>(canvas);
-        rig.menu.saveButtons = new Button[0];
-        rig.menu.saveButtonTooltips = new MouseOverTooltip[0];
-        rig.menu.malePortrait = new GameObject("Male");
-        rig.menu.femalePortrait = new GameObject("Female");
-        rig.menu.noSaveText = new GameObject("NoSave");
-        for (int i = 0; i < 5; i++)
-        {
-            rig.menu.tabs.Add(new GameObject("Tab" + i));
-            rig.menu.tabButtons.Add(Ui<Toggle>(canvas));
-        }
-        rig.popup = new GameObject("Popup");
-        rig.popup.SetActive(false);
-        rig.ui.popupWindows = new[] { rig.popup };
+        rig.ui = SpawnPlayer();
+        rig.menu = rig.ui.ingameMenu;
+        rig.input = PlayerData.player;
+        rig.character = rig.input.character;
 
         var hull = new GameObject("Ship");
         hull.SetActive(false);
         var ship = hull.AddComponent<Ship>();
         ship.sensor = hull.AddComponent<Sensors>();
+        ship.shipHealth = hull.AddComponent<ShipHealth>();
+        ship.shipGrid = new ShipGrid(3, 3, ship);
         ship.rigid = hull.AddComponent<Rigidbody>();
         ship.physicsShip = new GameObject("PhysicsShip").AddComponent<PhysicsShip>();
         ship.physicsShip.transform.SetParent(hull.transform);
-
-        rig.input = new InputPlayer { playerUIManager = rig.ui, ownedShip = ship };
-        rig.ui.inputplayer = rig.input;
-        rig.character.CharacterInput = rig.input;
+        rig.input.ownedShip = ship;
         Host.Step();
         return rig;
     }
@@ -368,13 +332,14 @@ public class SettingsTests : GameTest
         Assert.Equal(4, rig.menu.openTab);
 
         // Escape closes an open popup first, then the menu.
-        rig.popup.SetActive(true);
+        GameObject popup = rig.ui.popupWindows[0];
+        popup.SetActive(true);
         Press("Escape");
-        Assert.False(rig.popup.activeSelf);
+        Assert.False(popup.activeSelf);
         Assert.True(rig.menu.root.activeSelf);
         Press("Escape");
         Assert.False(rig.menu.root.activeSelf);
-        Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception"));
+        NoErrors();
     }
 
     [Fact]
@@ -393,6 +358,8 @@ public class SettingsTests : GameTest
         Assert.True(rig.ui == null);
         Assert.Null(PlayerData.player);
 
+        // The main menu lets the next game spawn its player.
+        PlayerSpawner.spawned = false;
         rig = MakePlayer();
         new GameObject("MenuController").AddComponent<MenuController>();
         Host.Step();
@@ -401,7 +368,7 @@ public class SettingsTests : GameTest
         Assert.Equal("0", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.True(rig.character == null);
         Assert.True(rig.input.ownedShip == null);
-        Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception"));
+        NoErrors();
     }
 
     [Fact]
@@ -574,16 +541,14 @@ public class SettingsTests : GameTest
 
         // Taking the helm: the character hands its input over and the camera follows the ship,
         // within the ship's zoom range.
-        rig.character.CharacterInput = null;
-        rig.input.ship = rig.input.ownedShip;
-        rig.ui.SwitchToUI(PlayerUIManager.ActiveUI.ShipUI);
+        rig.input.SwitchTo(rig.input.ownedShip);
         Assert.Equal(CameraControleMode.FollowShip, CameraController.CamControleMode);
         rig.input.ship.transform.position = new Vector3(0, 0, 50);
         Host.Run(180);
         Assert.True(Vector3.Distance(CameraController.camPoint.position, rig.input.ship.transform.position) < 0.05f);
         Assert.Equal(0.025f, cam.zoomWantedDist);
 
-        Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception"));
+        NoErrors();
     }
 
     [Fact]
@@ -641,7 +606,7 @@ public class SettingsTests : GameTest
         Assert.Null(rig.input.currentMachine);
         Assert.Equal(1f, CameraController.cam.nearClipPlane);
         Assert.True(Quaternion.Angle(before, cam.transform.rotation) < 0.01f);
-        Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception"));
+        NoErrors();
     }
 
     [Fact]
@@ -761,6 +726,6 @@ public class SettingsTests : GameTest
         Assert.False(cine.gameObject.activeSelf);
         Assert.False(cine.orbitMode);
         Assert.True(CameraController.cam.gameObject.activeSelf);
-        Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception"));
+        NoErrors();
     }
 }
