@@ -202,7 +202,7 @@ public static class BootScenes
             impacts.prefabs.Add(fx);
         }
 
-        Ui<MenuController>("MenuController", t).ignoreDestroy = new[] { "GameLoader", "Asset Pool", "Character", "CamPoint", "Listener" };
+        Ui<MenuController>("MenuController", t).ignoreDestroy = new[] { "GameLoader", "Asset Pool", "Character", "CamPoint", "Listener", "Player(Clone)", "PlayerUI(Clone)" };
 
         AudioController a = Ui<AudioController>("AudioController", t);
         a.mixer = mixer;

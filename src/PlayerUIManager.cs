@@ -113,6 +113,13 @@ public class PlayerUIManager : MonoBehaviour
     {
         playerUIManager = this;
 
+        // The player's UI outlives scene loads (warps, game loads), as the character does; going
+        // back to the main menu destroys it (MenuController.DestroyAllObjects).
+        if (transform.root == transform)
+        {
+            DontDestroyOnLoad(gameObject);
+        }
+
         if (canvas == null)
         {
             canvas = GetComponent<Canvas>();

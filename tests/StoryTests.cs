@@ -240,6 +240,7 @@ public class StoryTests : GameTest
         ui.OpenMenu(true, 0);
         SaveUI save = ui.ingameMenu.tabs[0].GetComponentInChildren<SaveUI>();
         save.inputField.text = "Slot";
+        int money = PlayerData.Money;
         save.Save(false);
         for (int i = 0; i < 500 && LoadAssets.somthingIsLoading.Contains("Save"); i++)
         {
@@ -248,7 +249,8 @@ public class StoryTests : GameTest
         }
         ui.OpenMenu(false);
         ui.OpenMenu(true, 0);
-        Assert.Equal("Slot", ui.ingameMenu.tabs[0].GetComponentInChildren<LoadUI>().toggles[0].text.text);
+        LoadUI load = ui.ingameMenu.tabs[0].GetComponentInChildren<LoadUI>();
+        Assert.Equal("Slot", load.toggles[0].text.text);
         ui.OpenMenu(false);
 
         // At the cockpit the ship screen shows; the raider ahead is listed and picked as the target.
@@ -264,6 +266,23 @@ public class StoryTests : GameTest
         ui.SwitchToUI(PlayerUIManager.ActiveUI.InventoryUI);
         Assert.Equal(101, ui.inventoryUI.contentObject.GetComponentInChildren<InventoryButton>().ID);
         Host.Run(10);
+
+        // Loading from another sector loads the saved sector's scene; the player's UI, its
+        // notifications and pop-ups stay.
+        PlayerData.SectorID = 0;
+        PlayerData.GiveMoney(100);
+        ui.OpenMenu(true, 0);
+        load.toggles[0].toggle.isOn = true;
+        load.Load();
+        for (int i = 0; i < 2000 && LoadAssets.somthingIsLoading.Contains("Load"); i++)
+        {
+            System.Threading.Thread.Sleep(1);
+            Host.Step();
+        }
+        Assert.Equal("1", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(money, PlayerData.Money);
+        Assert.Same(ui, PlayerData.player.playerUIManager);
+        Assert.True(ui != null && Notifications.instance != null && WorldPopUp.instance != null);
         NoErrors();
     }
 
