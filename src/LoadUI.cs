@@ -80,6 +80,7 @@ public class LoadUI : MonoBehaviour
                 Destroy(children[i].gameObject);
             }
         }
+        toggles.Clear();
 
         string[] files = Directory.GetFiles(GamePath.GetGenericPath(GenericPaths.Savegame));
         List<FileInfo> saveDatas = new List<FileInfo>();

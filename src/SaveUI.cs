@@ -56,6 +56,7 @@ public class SaveUI : MonoBehaviour
               Destroy(children[i].gameObject);
             }
         }
+        toggles.Clear();
         
         //Create new data
         string[] filePaths = Directory.GetFiles(GamePath.GetGenericPath(GenericPaths.Savegame));

@@ -13,7 +13,7 @@ public class SaveLoadTests : GameTest
     readonly string saves;
 
     // The loader scene's root (kept across scene loads), booting the base data, with the managers
-    // a save and a load use; then the player: character, UI, camera and the Starter ship.
+    // a save and a load use; then the player, spawned with its UI, and the Starter ship.
     public SaveLoadTests()
     {
         var loader = new GameObject("GameLoader");
@@ -30,31 +30,24 @@ public class SaveLoadTests : GameTest
         pool.cratePool.Add(new CratePool.CrateGroup(CrateType.Generic, new List<Crate>()));
         loader.AddComponent<EncounterController>();
         loader.AddComponent<FleetManager>();
-        loader.AddComponent<WorldPopUp>();
-        saveLoad = loader.AddComponent<SaveLoadGame>();
         // The objects a reset keeps, as the scene's MenuController lists them.
-        loader.AddComponent<MenuController>().ignoreDestroy = new[] { "GameLoader", "Asset Pool", "Character", "CamPoint", "Listener" };
-        var ui = Child<PlayerUIManager>("PlayerUI", loader);
-        ui.popUpDialogUI = Child<PopUpDialogUI>("PopUp", ui.gameObject);
-        var notes = Child<Notifications>("Notifications", ui.gameObject, false);
-        notes.uiManager = ui;
-        notes.shipModeIcons = new List<Sprite> { null, null, null, null };
-        var note = notes.notificationPrefab = Child<Notification>("Note", loader);
-        note.rectTransform = note.gameObject.AddComponent<RectTransform>();
-        note.icon = note.backGround = note.gameObject.AddComponent<Image>();
-        note.text = note.gameObject.AddComponent<Text>();
-        notes.gameObject.SetActive(true);
-        var camera = Child<Camera>("Camera", new GameObject("CamPoint"));
-        camera.gameObject.AddComponent<CameraController>().audioListenerObj = new GameObject("Listener");
-        var character = Child<Character>("Character", null, false);
-        character.items.Add(character.gameObject.AddComponent<CharacterItem>());
+        loader.AddComponent<MenuController>().ignoreDestroy = new[] { "GameLoader", "Asset Pool", "Character", "CamPoint", "Listener", "Player(Clone)", "PlayerUI(Clone)" };
+        // AI traffic (job 27) stays out of these tests: the fleet manager keeps its fleets but does
+        // not run them.
+        Step();
+        FleetManager.Instance.enabled = false;
+        PlayerData.SectorID = 0;
+        SpawnPlayer();
+        // Added once the player holds its repair gun: the station spawn's auto save would read
+        // it before the spawner hands it over.
+        saveLoad = loader.AddComponent<SaveLoadGame>();
         var spawn = new GameObject("ShipSpawn").AddComponent<SpawnShip>();
         spawn.shipNames = new[] { "Starter" };
         spawn.templateID = 1;
+        spawn.faction = PlayerData.faction;
         for (int i = 0; i < 600 && spawn.ship == null; i++)
             Host.Step();
-        ship = spawn.ship;
-        new InputPlayer { character = character, ownedShip = ship, playerUIManager = ui }.Start();
+        ship = PlayerData.player.ownedShip = spawn.ship;
         Host.Step();
         saves = GamePath.GetGenericPath(GenericPaths.Savegame);
     }
@@ -93,32 +86,13 @@ public class SaveLoadTests : GameTest
 
     void Cargo(int id) => ship.AddItem(CratePool.instance.GetFromPool(GameData.itemData.GetItemData(id)));
 
-    static SaveLoadToggle Row()
+    // The save menu of the player's pause menu, opened afresh so it lists the saves on disk.
+    static SaveUI MakeSaveUI()
     {
-        var row = Child<SaveLoadToggle>("Row", null, false);
-        row.toggle = Child<Toggle>("Toggle", row.gameObject);
-        Child<Text>("Label", row.toggle.gameObject);
-        row.Date = Child<Text>("Date", row.gameObject);
-        row.Time = Child<Text>("Time", row.gameObject);
-        row.gameObject.SetActive(true);
-        return row;
-    }
-
-    SaveUI MakeSaveUI()
-    {
-        var menu = new GameObject("SaveMenu");
-        menu.SetActive(false);
-        var ui = menu.AddComponent<SaveUI>();
-        ui.saveTogglePrefab = Row();
-        ui.content = new GameObject("Content").transform;
-        ui.toggleGroup = menu.AddComponent<ToggleGroup>();
-        ui.inputField = menu.AddComponent<InputField>();
-        ui.inputField.textComponent = menu.AddComponent<Text>();
-        ui.saveLoadGame = saveLoad;
-        ui.overrideWindow = new GameObject("Override");
-        ui.overrideWindow.SetActive(false);
-        menu.SetActive(true);
-        return ui;
+        PlayerUIManager ui = PlayerData.player.playerUIManager;
+        ui.OpenMenu(false);
+        ui.OpenMenu(true, 0);
+        return ui.ingameMenu.tabs[0].GetComponentInChildren<SaveUI>();
     }
 
     [Fact]
@@ -171,23 +145,13 @@ public class SaveLoadTests : GameTest
         Assert.Equal(new[] { 4, 3, 2 }, new[] { 1, 2, 3 }.Select(i => Read(saves + "AutoSave_" + i + ".save").money));
     }
 
-    LoadUI MakeLoadUI()
+    // The load menu of the player's pause menu, opened afresh.
+    static LoadUI MakeLoadUI()
     {
-        var menu = new GameObject("LoadMenu");
-        menu.SetActive(false);
-        var ui = menu.AddComponent<LoadUI>();
-        ui.saveTogglePrefab = Row();
-        ui.content = new GameObject("Content").transform;
-        ui.toggleGroup = menu.AddComponent<ToggleGroup>();
-        ui.loadButton = menu.AddComponent<Button>();
-        ui.saveLoadGame = saveLoad;
-        ui.VersionChekWindow = new GameObject("VersionCheck");
-        ui.VersionChekWindow.SetActive(false);
-        ui.deathPopup = new GameObject("DeathPopup");
-        ui.deathLoadPopup = new GameObject("DeathLoad");
-        ui.deathRoot = new GameObject("DeathRoot");
-        menu.SetActive(true);
-        return ui;
+        PlayerUIManager ui = PlayerData.player.playerUIManager;
+        ui.OpenMenu(false);
+        ui.OpenMenu(true, 0);
+        return ui.ingameMenu.tabs[0].GetComponentInChildren<LoadUI>();
     }
 
     void SaveAs(string name)
@@ -251,7 +215,11 @@ public class SaveLoadTests : GameTest
         SaveAs("Old");
         File.WriteAllText(saves + "Old.save", File.ReadAllText(saves + "Old.save").Replace("<version>2</version>", "<version>1</version>"));
         PlayerData.GiveMoney(70);
-        var ui = MakeLoadUI();
+        // The death window's load button shows its load list.
+        GameObject death = PlayerData.player.playerUIManager.DeathWindow;
+        death.SetActive(true);
+        var ui = death.GetComponentInChildren<LoadUI>(true);
+        ui.deathLoadPopup.SetActive(true);
         Assert.False(ui.loadButton.interactable);
         ui.toggles[0].toggle.isOn = true;
         Assert.True(ui.loadButton.interactable);
