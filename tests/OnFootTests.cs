@@ -23,7 +23,6 @@ public class OnFootTests : GameTest
         camera.transform.SetParent(new GameObject("CamPoint").transform);
         camera.AddComponent<Camera>();
         camera.AddComponent<CameraController>().audioListenerObj = new GameObject("Listener");
-        Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/WorldPopUp"));
         var floor = new GameObject("Floor").AddComponent<BoxCollider>();
         floor.center = new Vector3(0, -0.5f, 0);
         floor.size = new Vector3(100, 1, 100);
