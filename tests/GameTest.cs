@@ -23,6 +23,9 @@ public abstract class GameTest : IDisposable
         Directory.CreateDirectory(Path.Combine(home, "Documents"));
         Environment.SetEnvironmentVariable("HOME", home);
         Host.Reset();
+        // An earlier test's scene handlers (the boot scenes' host part) go, as a fresh program has
+        // none.
+        typeof(UnityEngine.SceneManagement.SceneManager).GetField("sceneLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         ResetGameStatics();
     }
 
@@ -62,7 +65,7 @@ public abstract class GameTest : IDisposable
     /// map waits under the spawner until loading has finished. The player holds a repair gun, as the
     /// game's spawner gives it. Returns the spawned player's UI.
     /// </summary>
-    protected static PlayerUIManager SpawnPlayer(Vector3 at = default)
+    protected static PlayerUIManager SpawnPlayer()
     {
         var camera = new GameObject("Camera");
         camera.transform.SetParent(new GameObject("CamPoint").transform);
@@ -72,7 +75,7 @@ public abstract class GameTest : IDisposable
         station.enabled = false;
         var deck = new GameObject("Deck") { layer = 20 }.AddComponent<BoxCollider>();
         deck.transform.SetParent(station.transform);
-        deck.center = at + new Vector3(0, -0.5f, 0);
+        deck.center = new Vector3(0, -0.5f, 0);
         deck.size = new Vector3(40, 1, 40);
         // The floor the character walks on; the stand-in's controller does not stand on colliders
         // of its own root, which the station becomes once the character is spawned onto it.
@@ -82,7 +85,6 @@ public abstract class GameTest : IDisposable
 
         var spawner = new GameObject("PlayerSpawner");
         spawner.SetActive(false);
-        spawner.transform.position = at;
         var characters = spawner.AddComponent<CharacterSpawner>();
         characters.CharacterPrefab = characters.CharacterPrefabFemale = Resources.Load<GameObject>("Prefabs/Characters/Player");
         characters.uiPrefab = Resources.Load<GameObject>("Prefabs/UI/PlayerUI").transform;
