@@ -555,7 +555,6 @@ public class SettingsTests : GameTest
     public void ArcadeCabinetTakesThePlayersInputUntilItsPlayerIsDead()
     {
         var rig = MakePlayer();
-        new GameObject("WorldPopUp").AddComponent<WorldPopUp>();
         var cabinet = new GameObject("Arcade");
         cabinet.SetActive(false);
         var arcade = cabinet.AddComponent<Interact_Arcade>();
