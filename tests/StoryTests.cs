@@ -40,6 +40,9 @@ public class StoryTests : GameTest
         Host.Step();
         FleetManager.Instance.spawnPatrollShips = false;
         SpawnPlayer();
+        // The spawner fades the screen in six seconds after the spawn; the story's own fades come
+        // after it.
+        Host.Run(340);
         return PlayerData.player;
     }
 
