@@ -29,6 +29,9 @@ public class SaveUI : MonoBehaviour
 
     void OnEnable()
     {
+        // The game's SaveLoadGame sits on the loader, outside the player's UI, so the menu takes it
+        // when it opens.
+        saveLoadGame = SaveLoadGame.instance;
         // Rebuilds the list each time the menu opens, so saves made elsewhere appear.
         ReloadSaveData();
         inputField.text = "New SaveGame";
@@ -53,6 +56,7 @@ public class SaveUI : MonoBehaviour
               Destroy(children[i].gameObject);
             }
         }
+        toggles.Clear();
         
         //Create new data
         string[] filePaths = Directory.GetFiles(GamePath.GetGenericPath(GenericPaths.Savegame));

@@ -23,10 +23,13 @@ public abstract class GameTest : IDisposable
         Directory.CreateDirectory(Path.Combine(home, "Documents"));
         Environment.SetEnvironmentVariable("HOME", home);
         Host.Reset();
+        // An earlier test's scene handlers (the boot scenes' host part) go, as a fresh program has
+        // none.
+        typeof(UnityEngine.SceneManagement.SceneManager).GetField("sceneLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         ResetGameStatics();
     }
 
-    protected static void NoErrors() => Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    protected static void NoErrors() => Assert.True(!Host.Log.Exists(l => l.Contains("Exception")), string.Join("\n", Host.Log.FindAll(l => l.Contains("Exception"))));
 
     /// <summary>A UI object of type T named name under parent.</summary>
     protected static T Ui<T>(string name, Transform parent = null) where T : Component
@@ -56,6 +59,58 @@ public abstract class GameTest : IDisposable
         return script;
     }
 
+    /// <summary>
+    /// The player as the game spawns it on a station: a camera rig, the station's deck (layer 20),
+    /// and a PlayerSpawner whose CharacterSpawner takes the Player and PlayerUI prefabs; the star
+    /// map waits under the spawner until loading has finished. The player holds a repair gun, as the
+    /// game's spawner gives it. Returns the spawned player's UI.
+    /// </summary>
+    protected static PlayerUIManager SpawnPlayer()
+    {
+        var camera = new GameObject("Camera");
+        camera.transform.SetParent(new GameObject("CamPoint").transform);
+        camera.AddComponent<Camera>();
+        camera.AddComponent<CameraController>().audioListenerObj = new GameObject("Listener");
+        var station = new GameObject("Haven").AddComponent<ShipBase>();
+        station.enabled = false;
+        var deck = new GameObject("Deck") { layer = 20 }.AddComponent<BoxCollider>();
+        deck.transform.SetParent(station.transform);
+        deck.center = new Vector3(0, -0.5f, 0);
+        deck.size = new Vector3(40, 1, 40);
+        // The floor the character walks on; the stand-in's controller does not stand on colliders
+        // of its own root, which the station becomes once the character is spawned onto it.
+        var floor = new GameObject("Floor").AddComponent<BoxCollider>();
+        floor.center = deck.center;
+        floor.size = deck.size;
+
+        var spawner = new GameObject("PlayerSpawner");
+        spawner.SetActive(false);
+        var characters = spawner.AddComponent<CharacterSpawner>();
+        characters.CharacterPrefab = characters.CharacterPrefabFemale = Resources.Load<GameObject>("Prefabs/Characters/Player");
+        characters.uiPrefab = Resources.Load<GameObject>("Prefabs/UI/PlayerUI").transform;
+        characters.inputType = InputControleType.InputPlayer;
+        characters.trails = new GameObject("Trails");
+        characters.spawnOnce = true;
+        characters.spawnOnStart = false;
+        characters.spawnWithWeapon = true;
+        characters.items = new[] { Resources.Load<GameObject>("Prefabs/Characters/RepairGun") };
+        var player = spawner.AddComponent<PlayerSpawner>();
+        player.characterSpawner = characters;
+        player.shipSpawner = spawner.AddComponent<SpawnShip>();
+        player.shipSpawner.SpawnOnStart = false;
+        var audio = new GameObject("Audio");
+        audio.SetActive(false);
+        player.audioController = audio.AddComponent<AudioController>();
+        player.spawnOnStation = true;
+        GameObject map = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/StarMap"), spawner.transform);
+        map.SetActive(false);
+        player.gameObjects = new[] { map };
+        spawner.SetActive(true);
+        // The hand items are equipped 0.3 s after the spawn.
+        Host.Run(30);
+        return PlayerData.player.playerUIManager;
+    }
+
     /// <summary>An engine in room of a hand-built ship, as a flying ship holds it.</summary>
     protected static EngineObject Engine(Ship ship, Room room)
     {
@@ -75,29 +130,6 @@ public abstract class GameTest : IDisposable
         room.roomShipObjects.Add(new Room.RoomShipObject(Room.shipObjectType.Engines, engine));
         ship.hasEngine[0]++;
         return engine;
-    }
-
-    /// <summary>
-    /// The ship screen as its scene holds it: gauges, sensor list, weapon group bar, arrows and
-    /// layouts.
-    /// </summary>
-    protected static PlayerShipUI Hud()
-    {
-        var go = new GameObject("ShipUI");
-        go.SetActive(false);
-        var hud = Wire(go.AddComponent<PlayerShipUI>());
-        hud.timeBetweenNewLog = 0.5f;
-        hud.shipModeIcons = new Image[6];
-        for (int i = 0; i < 6; i++)
-            hud.shipModeIcons[i] = new GameObject("Mode" + i).AddComponent<Image>();
-        hud.playerShipLayout = Wire(new GameObject("Layout").AddComponent<ShipLayout>());
-        hud.targetShipLayout = Wire(new GameObject("Target").AddComponent<ShipLayout>());
-        hud.signatureTogglePrefab = Wire(new GameObject("Signature").AddComponent<SignatureGraphic>()).transform;
-        var group = new GameObject("Group").AddComponent<WeaponGroupToggle>();
-        group.toggle = group.gameObject.AddComponent<Toggle>();
-        hud.weaponGroepPrefab = Wire(group).toggle;
-        hud.arrowPrefab = Resources.Load<GameObject>("Prefabs/UI/RadarArrow").GetComponent<RadarArrow>();
-        return hud;
     }
 
     static List<KeyValuePair<FieldInfo, object>> pristine;

@@ -24,7 +24,6 @@ public class OnFootTests : GameTest
         camera.transform.SetParent(new GameObject("CamPoint").transform);
         camera.AddComponent<Camera>();
         camera.AddComponent<CameraController>().audioListenerObj = new GameObject("Listener");
-        Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/WorldPopUp"));
         spawner = new GameObject("CharacterSpawner").AddComponent<CharacterSpawner>();
         spawner.CharacterPrefab = spawner.CharacterPrefabFemale = Resources.Load<GameObject>("Prefabs/Characters/Player");
         spawner.uiPrefab = Resources.Load<GameObject>("Prefabs/UI/PlayerUI").transform;
@@ -533,7 +532,6 @@ public class OnFootTests : GameTest
         cockpit.parentShip = ship;
         cockpit.parentRoom = room;
         cockpit.cockpitPath = new List<CockpitObject.CocpitSeat> { new CockpitObject.CocpitSeat { seat = new Vector3(4, 0, 3), exit = new Vector3(4, 0, 2) } };
-        PlayerUIManager.playerUIManager.shipUI = Hud();
 
         cockpit.Trigger(PlayerData.player);
         Assert.Same(ship, PlayerData.player.ship);
