@@ -77,11 +77,6 @@ public abstract class GameTest : IDisposable
         deck.transform.SetParent(station.transform);
         deck.center = new Vector3(0, -0.5f, 0);
         deck.size = new Vector3(40, 1, 40);
-        // The floor the character walks on; the stand-in's controller does not stand on colliders
-        // of its own root, which the station becomes once the character is spawned onto it.
-        var floor = new GameObject("Floor").AddComponent<BoxCollider>();
-        floor.center = deck.center;
-        floor.size = deck.size;
 
         var spawner = new GameObject("PlayerSpawner");
         spawner.SetActive(false);
