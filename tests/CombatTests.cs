@@ -841,7 +841,7 @@ public class CombatTests : GameTest
         var drone = ship.GetComponentInChildren<Drone>();
         var pad = Pilot(ship);
         var ui = PlayerUIManager.playerUIManager;
-        var ore = pool.GetFromPool(GameData.itemData.GetItemData(2), new Vector3(40, 0, 30), false, false, false);
+        var ore = pool.GetFromPool(GameData.itemData.GetItemData(2), new Vector3(40, 0, 30), true, false, true);
         var food = pool.GetFromPool(GameData.itemData.GetItemData(1), new Vector3(-30, 0, 40), false, false, false);
         Host.Run(5);
 
