@@ -1117,9 +1117,7 @@ public class CombatTests : GameTest
     public void Pilot_BrawlerBreaksOffWithBoostAndStopsBoostingWhenTheBreakOffEnds()
     {
         InSector();
-        var fleets = new GameObject("FleetManager").AddComponent<FleetManager>();
-        fleets.enabled = false;
-        FleetManager.instance = fleets;
+        StoppedFleetManager();
         var player = MakeShip(true);
         player.transform.position = player.rigid.transform.position = new Vector3(0, 0, 250);
         var ai = MakeShip(false);
@@ -1189,29 +1187,16 @@ public class CombatTests : GameTest
         NoErrors();
     }
 
-    // The loader reads the data and a scene's SpawnShip has the controller build the Starter design into a flying ship.
-    static Ship Spawned()
+    // AI input registers with the fleet manager; its own loop stays off (its patrols need the ship pool) and the test steps the pilots.
+    static void StoppedFleetManager()
     {
-        LoadAssets.activateEventsOnStart = false;
-        ShipBuildController.buildOrders.Clear();
-        ShipBuildController.complete = true;
-        new GameObject("LoadAssets").AddComponent<LoadAssets>();
-        Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController"));
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        do Host.Step(); while (!LoadAssets.Loaded && clock.Elapsed.TotalSeconds < 60);
-        var body = new GameObject("Character");
-        body.SetActive(false);
-        PlayerData.player = new InputPlayer { character = body.AddComponent<Character>() };
-        var go = new GameObject("Spawn");
-        go.SetActive(false);
-        var spawn = go.AddComponent<SpawnShip>();
-        spawn.shipNames = new[] { "Starter" };
-        spawn.templateID = 1;
-        go.SetActive(true);
-        for (int i = 0; i < 600 && spawn.ship == null; i++)
-            Host.Step();
-        return spawn.ship;
+        var fleets = new GameObject("FleetManager").AddComponent<FleetManager>();
+        fleets.enabled = false;
+        FleetManager.instance = fleets;
     }
+
+    // The loader reads the data and a scene's SpawnShip has the controller build the Starter design into a flying ship.
+    static Ship Spawned() => SpawnDesign("Starter", templateID: 1);
 
     [Fact]
     public void Fly_AShipBuiltFromItsDesignFliesOnThrottleStrafeAndTurbo()
@@ -1245,32 +1230,19 @@ public class CombatTests : GameTest
     public void Pilot_TheScoutDesignTurnedHostileEngagesThePlayerWithItsGun()
     {
         Impacts();
-        // AI input registers with the fleet manager; its own loop stays off (its patrols need the ship pool) and the pilot is stepped below.
-        var fleets = new GameObject("FleetManager").AddComponent<FleetManager>();
-        fleets.enabled = false;
-        FleetManager.instance = fleets;
+        StoppedFleetManager();
         Pilot(Spawned());
-        var go = new GameObject("Spawn");
-        go.SetActive(false);
-        go.transform.position = new Vector3(0, 0, 400);
-        var spawn = go.AddComponent<SpawnShip>();
-        spawn.path = GenericPaths.AIShipData;
-        spawn.shipNames = new[] { "Scout" };
-        spawn.AI = true;
-        spawn.faction = new FactionInstance(3);
-        go.SetActive(true);
-        for (int i = 0; i < 600 && spawn.ship == null; i++)
-            Host.Step();
+        var scout = SpawnDesign("Scout", new Vector3(0, 0, 400), new FactionInstance(3), GenericPaths.AIShipData);
 
-        spawn.ship.MakeHostileToPlayer();
+        scout.MakeHostileToPlayer();
         for (int i = 0; i < 300; i++)
         {
             Host.Step();
-            ((InputAI)spawn.ship.input).UpdateCurrentBehavior();
+            ((InputAI)scout.input).UpdateCurrentBehavior();
         }
-        Assert.IsType<PilotBehavior>(((InputAI)spawn.ship.input).currentBehavior);
-        Assert.True(Assert.Single(spawn.ship.shipGrid.weaponGroups).active);
-        Assert.NotEmpty(spawn.ship.GetComponentInChildren<WeaponObject>().projectiles);
+        Assert.IsType<PilotBehavior>(((InputAI)scout.input).currentBehavior);
+        Assert.True(Assert.Single(scout.shipGrid.weaponGroups).active);
+        Assert.NotEmpty(scout.GetComponentInChildren<WeaponObject>().projectiles);
         NoErrors();
     }
 
@@ -1361,7 +1333,10 @@ public class CombatTests : GameTest
     }
 
     // The player's ship as SpawnShip builds it from the Carrier design: shield, hangar, missile launcher, point defence, cargo clamp and drone port.
-    static Ship SpawnCarrier(Vector3 at = default, FactionInstance ai = null)
+    static Ship SpawnCarrier(Vector3 at = default, FactionInstance ai = null) => SpawnDesign("Carrier", at, ai);
+
+    // A ship as SpawnShip builds it from a design, once the game's data is loaded; an AI ship when a faction is given.
+    static Ship SpawnDesign(string design, Vector3 at = default, FactionInstance ai = null, GenericPaths path = GenericPaths.PlayerShipData, int templateID = 0)
     {
         if (!LoadAssets.Loaded)
             Boot();
@@ -1369,7 +1344,9 @@ public class CombatTests : GameTest
         go.SetActive(false);
         go.transform.position = at;
         var spawn = go.AddComponent<SpawnShip>();
-        spawn.shipNames = new[] { "Carrier" };
+        spawn.path = path;
+        spawn.shipNames = new[] { design };
+        spawn.templateID = templateID;
         spawn.AI = ai != null;
         spawn.faction = ai;
         go.SetActive(true);
@@ -1458,9 +1435,7 @@ public class CombatTests : GameTest
         var pad = Pilot(ship);
         Impacts();
         var launcher = ship.GetComponentInChildren<CruiseMissileLauncher>();
-        var fleets = new GameObject("FleetManager").AddComponent<FleetManager>();
-        fleets.enabled = false;
-        FleetManager.instance = fleets;
+        StoppedFleetManager();
         var ai = SpawnCarrier(new Vector3(0, 0, 200), new FactionInstance { factionID = 3, otherFactionStatus = { new FactionStatus(1) } });
         var room = ai.shipGrid.rooms[0].roomHealth;
         CameraController.lateMousePos = room.transform.position;
