@@ -403,7 +403,7 @@ public class UniverseTests : GameTest
     [Fact]
     public void FlyingIntoTheFrontierGateWarpSavesLoadsTheWarpSceneThenFrontierAndPlacesTheShip()
     {
-        Host.BuildScenes.AddRange(new[] { "Menu", "0", "1", "2", "warpScene" });
+        Host.BuildScenes.AddRange(BootScenes.Scenes);
         AssetsLoaded();
         var player = Player(new Vector3(0, 0, 4000), 1);
         Managers();
@@ -459,7 +459,7 @@ public class UniverseTests : GameTest
     [Fact]
     public void SectorMapMovesTheShipInItsOwnSectorAndWarpsToAnotherWithoutAFleetManager()
     {
-        Host.BuildScenes.AddRange(new[] { "Menu", "0", "1", "2", "warpScene" });
+        Host.BuildScenes.AddRange(BootScenes.Scenes);
         AssetsLoaded();
         var player = Player(new Vector3(0, 0, 0), 1);
         var warp = Warp(player);
