@@ -138,19 +138,19 @@ public class EconomyTests : GameTest
         Button(shop, 101, true).toggle.isOn = true;
         Assert.Equal(4, shop.amountSlider.maxValue);
         shop.amountSlider.value = 3;
-        shop.Buy();
+        Click(shop.buy);
         Assert.Equal(2000 - 3 * 495, PlayerData.Money);
         Assert.Equal(new[] { 101, 101, 101 }, hold.inventory);
         Assert.Equal(2, trader.NpcDataObject.GetTradeItem(101).amount);
 
         Button(shop, 101, false).toggle.isOn = true;
         shop.amountSlider.value = 1;
-        shop.Sell();
+        Click(shop.sell);
         Assert.Equal(2000 - 3 * 495 + 165, PlayerData.Money);
         Assert.Equal(2, hold.inventory.Count);
         Assert.Equal(3, trader.NpcDataObject.GetTradeItem(101).amount);
 
-        shop.CloseShop();
+        Click(shop, "close");
         Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
         Assert.False(shop.gameObject.activeSelf);
     }
@@ -194,7 +194,7 @@ public class EconomyTests : GameTest
         shop.traderSubGroup[Auxiliary].toggles[0].toggle.isOn = true;
         Assert.Equal("Fuel Tank", shop.partStats.partName.text);
         shop.amountSlider.value = 2;
-        shop.Buy();
+        Click(shop.buy);
         Assert.Equal(5000 - 2 * 1500, PlayerData.Money);
         Assert.Equal(2, PlayerData.AmountOfParts(1201));
         Assert.Equal(0, shop.traderSubGroup[Auxiliary].toggles[0].amount);
@@ -203,14 +203,14 @@ public class EconomyTests : GameTest
         shop.inventorySubGroup[Auxiliary].toggles[0].toggle.isOn = true;
         Assert.Equal(2, shop.amountSlider.value);
         shop.amountSlider.value = 1;
-        shop.Sell();
+        Click(shop.sell);
         Assert.Equal(5000 - 2 * 1500 + 500, PlayerData.Money);
         Assert.Equal(1, PlayerData.AmountOfParts(1201));
         Assert.Equal(1, trader.NpcDataObject.GetTradeItem(1201).amount);
 
         Host.Run(70);
         Assert.Equal(2, trader.NpcDataObject.GetTradeItem(1201).amount);
-        shop.CloseShop();
+        Click(shop, "close");
         Assert.False(shop.gameObject.activeSelf);
     }
 
@@ -238,13 +238,13 @@ public class EconomyTests : GameTest
         shop.fuelSlider.value = 40;
         Host.Step();
         Assert.Equal("Refuel cost: 120", shop.refuelCostText.text);
-        shop.refuelShip();
+        Click(shop.refuelButton);
         Assert.Equal(880, PlayerData.Money);
         Assert.Equal(40, tank.fuelAmount);
 
         shop.ammoSlider.value = 50;
         Host.Step();
-        shop.restockShipDefenseAmmo();
+        Click(shop.restockAmmoButton);
         Assert.Equal(780, PlayerData.Money);
         Assert.Equal(50, ship.defenceAmmo);
 
@@ -259,12 +259,13 @@ public class EconomyTests : GameTest
         shop.fuelSlider.value = 25;
         shop.ammoSlider.value = 30;
         Host.Step();
-        Assert.False(shop.refuelButton.interactable);
-        Assert.False(shop.restockAmmoButton.interactable);
+        Click(shop.refuelButton);
+        Click(shop.restockAmmoButton);
+        Assert.Equal(50, PlayerData.Money);
         shop.fuelSlider.value = 16;
         Host.Step();
         Assert.True(shop.refuelButton.interactable);
-        shop.closeShop();
+        Click(shop, "close");
         Assert.False(shop.gameObject.activeSelf);
     }
 
@@ -335,7 +336,7 @@ public class EconomyTests : GameTest
         Assert.Equal(job.reward.ToString(), screen.jobReward.text);
         Assert.Equal("Haven", screen.jobLocationSector.text);
 
-        screen.Accept();
+        Click(screen.acceptButton);
         Assert.Equal(2, board.jobs.Count);
         Assert.Same(job, PlayerData.activeJobs.Single());
         Assert.Same(job.quest, PlayerData.activeQuests[job.persistentID]);
@@ -358,7 +359,7 @@ public class EconomyTests : GameTest
         Assert.Equal(1, PlayerData.AmountOfParts(1201));
         Assert.True(PlayerData.HasTemplate(1));
 
-        screen.Close();
+        Click(screen, "closeButton");
         Assert.False(screen.gameObject.activeSelf);
         station.RestockShops();
         Assert.Equal(3, board.jobs.Count);
@@ -381,10 +382,10 @@ public class EconomyTests : GameTest
 
         shop.traderToggles[Auxiliary].isOn = true;
         shop.traderSubGroup[Auxiliary].toggles[0].toggle.isOn = true;
-        shop.Buy();
+        Click(shop.buy);
         shop.inventoryToggles[Auxiliary].isOn = true;
         shop.inventorySubGroup[Auxiliary].toggles[0].toggle.isOn = true;
-        shop.Sell();
+        Click(shop.sell);
         Assert.Equal(0, PlayerData.AmountOfParts(1201));
         Assert.InRange(PlayerData.Money, 1, 4999);
 
@@ -466,7 +467,7 @@ public class EconomyTests : GameTest
         int money = int.Parse(screen.money.text.Substring(3));
         Assert.InRange(money, 100, 400);
 
-        screen.OnClick();
+        Click(screen, "lootButton");
         Assert.Equal(money, PlayerData.Money);
         Assert.Equal(1, wreck.collectedKeyFragments);
         Assert.False(pilot.triggerCol.enabled);
@@ -491,7 +492,7 @@ public class EconomyTests : GameTest
         cockpit.TriggerWracked(player);
         Assert.Equal(PlayerUIManager.ActiveUI.hackShipUI, ui.currentUI);
         Assert.Equal("5/10", screen.hackingProgressText.text);
-        screen.OnHack();
+        Click(screen.hackButton);
         for (int i = 0; i < 6000 && screen.hack; i++)
         {
             Host.Step();
@@ -500,7 +501,7 @@ public class EconomyTests : GameTest
         Assert.True(screen.hackSucces.activeSelf);
         Assert.True(PlayerData.HasTemplate(1));
         Assert.Equal(1, PlayerData.AmountOfParts(1201));
-        screen.OnClose();
+        Click(screen, "closeButton");
         Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
         Assert.False(cockpit.triggerCol.enabled);
         Assert.Empty(player.character.shipTriggerObjects);
@@ -520,17 +521,16 @@ public class EconomyTests : GameTest
         design.shipGrid = new ShipGrid { templateID = 1 };
         PlayerData.GiveMoney(1000);
 
-        // As the hangar opens the builder, and as the slider's event passes its value on.
+        // The builder's screen shows its repair panel (the builder itself stays off, as no ship is
+        // in it); the slider's event passes its value on.
+        ui.shipBuilderUI.enabled = false;
+        ui.shipBuilderUI.gameObject.SetActive(true);
         screen.currentShip = design;
-        screen.amount.value = 0;
-        screen.OnValueChange(0);
-        Assert.Equal("0", screen.cost.text);
         screen.amount.value = 100;
-        screen.OnValueChange(100);
         Assert.Equal(((200 + 225) / 2).ToString(), screen.cost.text);
         Assert.True(screen.repairButton.interactable);
 
-        screen.RepairShip();
+        Click(screen.repairButton);
         Assert.Equal(1000 - (200 + 225) / 2, PlayerData.Money);
         Assert.Equal(247, scout.shipStats.hpHull);
         Assert.Equal(225, scout.shipStats.hpRooms[0]);
@@ -585,7 +585,7 @@ public class RepairBayTests : GameTest
         // Half of the missing HP: the hull's and the room's halves.
         int cost = (int)((ship.shipHealth.maxHP + room.maxHP) / 2) / 2;
         Assert.Equal(cost.ToString(), screen.cost.text);
-        screen.RepairShip();
+        Click(screen.repairButton);
         Assert.Equal(2000 - cost, PlayerData.Money);
         Assert.Equal(PlayerUIManager.ActiveUI.ShipUI, ui.currentUI);
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -30,6 +31,19 @@ public abstract class GameTest : IDisposable
     }
 
     protected static void NoErrors() => Assert.True(!Host.Log.Exists(l => l.Contains("Exception")), string.Join("\n", Host.Log.FindAll(l => l.Contains("Exception"))));
+
+    /// <summary>
+    /// A left click on a button or toggle in the next frame, as the event system hands it on: one
+    /// that is not active or not interactable ignores it.
+    /// </summary>
+    protected static void Click(Selectable control)
+    {
+        Host.Step();
+        ((IPointerClickHandler)control).OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+    }
+
+    /// <summary>A left click on the control at path under screen.</summary>
+    protected static void Click(Component screen, string path) => Click(screen.transform.Find(path).GetComponent<Selectable>());
 
     /// <summary>A UI object of type T named name under parent.</summary>
     protected static T Ui<T>(string name, Transform parent = null) where T : Component

@@ -177,7 +177,7 @@ public class SaveLoadTests : GameTest
         RunUntilSaved();
         Assert.True(ui.overrideWindow.activeSelf);
         Assert.Equal(0, Read(saves + "Old.save").money);
-        ui.Save(true);
+        Click(ui.overrideWindow.transform, "Yes");
         RunUntilSaved();
         Assert.Equal(50, Read(saves + "Old.save").money);
     }
@@ -186,11 +186,11 @@ public class SaveLoadTests : GameTest
     public void SaveQuitAndSaveMain_SaveUnderATimestampThenLeave()
     {
         var ui = MakeSaveUI();
-        ui.SaveQuit();
+        Click(ui.transform.parent, "SaveQuitButton");
         RunUntilSaved();
         Assert.True(Host.QuitRequested);
         Assert.StartsWith("SaveGame_", Path.GetFileName(Assert.Single(Directory.GetFiles(saves))));
-        ui.SaveMain();
+        Click(ui.transform.parent, "SaveMainButton");
         RunUntilSaved();
         Host.Run(2);
         Assert.Equal("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -223,7 +223,7 @@ public class SaveLoadTests : GameTest
         Assert.False(ui.loadButton.interactable);
         ui.toggles[0].toggle.isOn = true;
         Assert.True(ui.loadButton.interactable);
-        ui.LoadOnDeath();
+        Click(ui.loadButton);
         for (int i = 0; i < 200 && !ui.VersionChekWindow.activeSelf; i++)
             Host.Step();
         Assert.True(SaveLoadGame.loading);
@@ -275,7 +275,7 @@ public class SaveLoadTests : GameTest
 
         var ui = MakeLoadUI();
         ui.toggles[0].toggle.isOn = true;
-        ui.Load();
+        Click(ui.loadButton);
         for (int i = 0; i < 2000 && LoadAssets.somthingIsLoading.Contains("Load"); i++)
             Step();
         Assert.True(!SaveLoadGame.loading, string.Join("\n", Host.Log.Distinct()));

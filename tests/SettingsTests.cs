@@ -318,6 +318,12 @@ public class SettingsTests : GameTest
         Assert.True(rig.menu.root.activeSelf);
         Assert.Equal(0, OpenTab(rig.menu));
         Assert.True(rig.menu.tabButtons[0].isOn);
+        // Each tab's toggle, clicked, shows its page.
+        foreach (int tab in new[] { 1, 2, 3, 4, 0 })
+        {
+            Click(rig.menu.tabButtons[tab]);
+            Assert.Equal(tab, OpenTab(rig.menu));
+        }
 
         Press("OpenMap");
         Assert.Equal(3, OpenTab(rig.menu));
@@ -347,11 +353,11 @@ public class SettingsTests : GameTest
     {
         var rig = MakePlayer();
         new GameObject("MenuController").AddComponent<MenuController>();
-        Host.Step();
-        rig.menu.Quit();
+        Press("Escape");
+        Click(rig.menu, "Pages/Game/QuitButton");
         Assert.True(Host.QuitRequested);
 
-        rig.menu.ToMainMenu();
+        Click(rig.menu, "Pages/Game/MainMenuButton");
         Host.Run(2);
         Assert.Equal("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.True(rig.character == null);
@@ -362,8 +368,8 @@ public class SettingsTests : GameTest
         PlayerSpawner.spawned = false;
         rig = MakePlayer();
         new GameObject("MenuController").AddComponent<MenuController>();
-        Host.Step();
-        rig.menu.ResetDemo();
+        Press("Escape");
+        Click(rig.menu, "Pages/Game/ResetButton");
         Host.Run(2);
         Assert.Equal("0", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.True(rig.character == null);

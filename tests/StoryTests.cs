@@ -161,10 +161,10 @@ public class StoryTests : GameTest
         Assert.Equal(new[] { "Tell me more", "Bye" }, Buttons(ui.dialogUI.currentButtons));
         Assert.True(Cond(530));
         Assert.False(greeter.npcDataObject.Intractable);
-        ui.dialogUI.currentButtons[0].onClick.Invoke();
+        Click(ui.dialogUI.currentButtons[0]);
         Assert.Equal("I pay 50 for a hand.", ui.dialogUI.dialogText.text);
         Assert.Equal(new[] { "Take the job", "Pay 500 (off)", "Hand over electronics (off)", "Back" }, Buttons(ui.dialogUI.currentButtons));
-        ui.dialogUI.currentButtons[0].onClick.Invoke();
+        Click(ui.dialogUI.currentButtons[0]);
         Assert.Equal(50, PlayerData.Money);
         Assert.Equal(50, GameData.intConditions[1].value);
         Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
@@ -179,26 +179,26 @@ public class StoryTests : GameTest
         Npc<NPCShop>(2001).Trigger(player);
         ui.shopUI.inventoryButtons.First(b => b.ID == 101 && b.transform.parent == ui.shopUI.traderContent).toggle.isOn = true;
         ui.shopUI.amountSlider.value = 1;
-        ui.shopUI.Buy();
+        Click(ui.shopUI.buy);
         Assert.Equal(1050 - 495, PlayerData.Money);
-        ui.shopUI.CloseShop();
+        Click(ui.shopUI, "close");
         NPCPartShop parts = Npc<NPCPartShop>(2003);
         Host.Step();
         parts.Trigger(player);
         Assert.Equal(2, ui.partShopUI.traderSubGroup[2].toggles.Find(t => t.id == 1201).amount);
-        ui.partShopUI.CloseShop();
+        Click(ui.partShopUI, "close");
         NPCShop utility = Npc<NPCShop>(2002);
         utility.type = ShopType.utility;
         utility.Trigger(player);
         Host.Step();
         Assert.True(ui.utilityShopUI.gameObject.activeSelf);
-        ui.utilityShopUI.closeShop();
+        Click(ui.utilityShopUI, "close");
         JobBoard board = Npc<JobBoard>(2004);
         board.ResetJobs();
         board.Trigger(player);
         Host.Step();
         Assert.Equal(3, ui.jobBoardUI.jobsContent.childCount);
-        ui.jobBoardUI.Close();
+        Click(ui.jobBoardUI, "closeButton");
 
         ship.shipHealth.hp = ship.shipHealth.maxHP / 2;
         ui.repairUI.currentShip = ship;
@@ -214,22 +214,22 @@ public class StoryTests : GameTest
         pilot.Init(wreck);
         pilot.Trigger(player);
         Assert.Equal(PlayerUIManager.ActiveUI.DeadPilotUI, ui.currentUI);
-        ui.deadPilotUI.OnClick();
+        Click(ui.deadPilotUI, "lootButton");
         CockpitObject cockpit = new GameObject("Cockpit").AddComponent<CockpitObject>();
         cockpit.triggerCol = cockpit.gameObject.AddComponent<BoxCollider>();
         cockpit.parentShip = wreck;
         cockpit.TriggerWracked(player);
         Assert.Equal(PlayerUIManager.ActiveUI.hackShipUI, ui.currentUI);
-        ui.hackShipUI.OnClose();
+        Click(ui.hackShipUI, "closeButton");
 
         PlayerData.UnlockTemplate(1);
         ui.SwitchToUI(PlayerUIManager.ActiveUI.ShipBuilderUI);
         Host.Step();
         Assert.True(ui.saveLoadShip.templates.templateButtons[0].gameObject.activeSelf);
         ui.saveLoadShip.ship = ship;
-        ui.saveLoadShip.SubmitFileName("Mine");
-        ui.saveLoadShip.SaveShipAs();
-        ui.saveLoadShip.LoadShipPathData();
+        ui.saveLoadShip.saveText.text = "Mine";
+        Click(ui.saveLoadShip.saveAs2Button);
+        Click(ui.saveLoadShip, "loadListButton");
         Assert.Contains("Mine", ui.saveLoadShip.contentLoadScreen.GetComponentsInChildren<Text>().Select(t => t.text));
 
         player.SwitchMap(true);
@@ -276,7 +276,7 @@ public class StoryTests : GameTest
         PlayerData.GiveMoney(100);
         ui.OpenMenu(true, 0);
         load.toggles[0].toggle.isOn = true;
-        load.Load();
+        Click(load.loadButton);
         for (int i = 0; i < 2000 && LoadAssets.somthingIsLoading.Contains("Load"); i++)
         {
             System.Threading.Thread.Sleep(1);
@@ -311,7 +311,7 @@ public class StoryTests : GameTest
         Assert.Equal(GameData.GetPilot(1).name, screen.Item2.text);
         Assert.Equal(inShip ? InputObject.ShipMode.Coms : InputObject.ShipMode.Default, player.currentMode);
 
-        screen.Item3[0].onClick.Invoke();
+        Click(screen.Item3[0]);
         Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
     }
 

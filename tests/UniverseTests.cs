@@ -271,7 +271,7 @@ public class UniverseTests : GameTest
 
         Click(ui, 2, PointerEventData.InputButton.Right);
         Assert.True(ui.subMenu.gameObject.activeSelf);
-        ui.setWaypoint();
+        Click(ui.subMenu, "SetWaypoint");
         for (int leg = 0; leg < 3; leg++)
             Routed(leg);
 
@@ -332,7 +332,7 @@ public class UniverseTests : GameTest
         Near(new Vector2(9, -144), map.playerShip.rectTransform.anchoredPosition);
 
         map.mapMenu.anchoredPosition = new Vector2(0, 150);
-        map.SetPath();
+        Click(map.mapMenu, "SetPath");
         Routed(0);
         List<LocalSystemPathfinderCoroutine.Waypoint> path = PlayerData.customDestination.completePath[0].waypoints;
         Assert.Equal(new[] { -4800f, -4000f, 4000f, 5000f }, path.ConvertAll(w => w.position.z));
@@ -352,7 +352,7 @@ public class UniverseTests : GameTest
         Host.Run(2);
         var map = SectorMap(player);
         map.mapMenu.anchoredPosition = new Vector2(0, 150);
-        map.SetPath();
+        Click(map.mapMenu, "SetPath");
         Routed(0);
 
         pad.SetButton("AutoPilot", true);
@@ -381,8 +381,7 @@ public class UniverseTests : GameTest
         // Docked, the map tab's station toggle shows the station map.
         PlayerUIManager ui = PlayerUI(player);
         ui.OpenMenu(true, 3);
-        var map = ui.ingameMenu.tabs[3].GetComponentInChildren<StationMap>(true);
-        map.gameObject.SetActive(true);
+        var map = ui.ingameMenu.tabs[3].GetComponentInChildren<StationMap>();
 
         Assert.Equal("HavenStation", map.sectorName.text);
         // The ship icon sits 50 units east of the station, at zoom 0.75 (scale 0.04).
@@ -390,7 +389,7 @@ public class UniverseTests : GameTest
         Assert.True(map.shipBuilderIcon.image.enabled);
 
         map.mapMenu.anchoredPosition = new Vector2(0.4f, 0.8f);
-        map.SetPath();
+        Click(map.mapMenu, "SetPath");
         Destination dest = PlayerData.customDestination.CurrentDestination;
         Assert.NotNull(dest);
         Assert.True(dest.inStation);
