@@ -538,7 +538,6 @@ public class CombatTests : GameTest
         engineUI.OpenUI(ship);
         Assert.True(engineUI.toggles[1].isOn);
         Assert.False(engineUI.toggles[0].interactable);
-        engineUI.OnToggle();
         Assert.Equal(EngineObject.BoostType.Pulse, ship.boostType);
 
         ship.turboFuel = 50;

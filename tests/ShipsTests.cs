@@ -737,6 +737,59 @@ public class ShipsTests : GameTest
         NoErrors();
     }
 
+    // The walk-through in the hangar, with clicks on the player UI's builder screen only:
+    // a part picked from its tab is placed, rotated and removed; the design is saved under a new
+    // name (not under an empty one), loaded back from the load list, and a template is bought.
+    [Fact]
+    public void HangarBuilderScreen_ClicksPlaceSaveLoadAndBuyATemplate()
+    {
+        new PlayerData().Init();
+        PlayerData.GivePart(1102, 1);
+        PlayerData.GiveMoney(150);
+        PlayerData.UnlockTemplate(1);
+        HangerObject hangar = Hangar(null);
+        hangar.Trigger(PlayerData.player);
+        Ship ship = Await(() => ShipBuilder.currentShip);
+        ShipBuilderMenu menu = hangar.shipBuilder.shipBuilderMenu;
+        SaveLoadShip save = menu.saveLoadShip;
+        Host.Run(2);
+
+        Click(menu.mainToggles[0]);
+        Click(menu.subGroup[0].toggles.Single(t => t.id == 1102).toggle);
+        Host.Run(2);
+        Point(3, 3);
+        Press(KeyCode.E);
+        Click(0);
+        Assert.Equal(90, PartAt(3, 3).rotiation);
+        Assert.Equal(0, PlayerData.AmountOfParts(1102));
+        Assert.False(menu.subGroup[0].toggleGroup.AnyTogglesOn());
+        Click(1);
+        Host.Run(2);
+        Assert.Null(PartAt(3, 3));
+        Assert.Equal(1, PlayerData.AmountOfParts(1102));
+
+        Click(save.saveAsButton);
+        Click(save.saveAs2Button);
+        Assert.DoesNotContain("", SaveLoadShip.LoadShipPathData(GenericPaths.PlayerShipData));
+        save.saveText.text = "Test Design";
+        Click(save.saveAs2Button);
+        Assert.True(File.Exists(GamePath.GetGenericPath(GenericPaths.PlayerShipData, "Test Design")));
+        Assert.True(save.loadButton.interactable);
+
+        Click(save, "loadListButton");
+        Click(save.contentLoadScreen.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<Text>().text == "Test Design"));
+        Click(save.loadButton);
+        Ship loaded = Await(() => ShipBuilder.currentShip != ship ? ShipBuilder.currentShip : null);
+        Assert.Equal("Test Design", loaded.shipGrid.saveName);
+
+        Click(save.templates.templateButtons.Single().toggle);
+        Click(save.templates.buildTemplate);
+        Ship scout = Await(() => ShipBuilder.currentShip != loaded ? ShipBuilder.currentShip : null);
+        Assert.Equal(1, scout.shipGrid.TemplateID);
+        Assert.Equal(50, PlayerData.Money);
+        NoErrors();
+    }
+
     // The order a game load queues: the saved grid becomes the player's flying ship at the checkpoint.
     [Fact]
     public void LoadGameOrder_RebuildsTheSavedGridIntoTheFlyingPlayerShip()
