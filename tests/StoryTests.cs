@@ -131,6 +131,12 @@ public class StoryTests : GameTest
         Assert.Equal("First Steps", journal.titel.text);
         Assert.Equal("Report back.", journal.objectiveDiscription.text);
         Assert.False(journal.trackdQuestButton.interactable);
+
+        // Untracked, the selected quest is tracked again by the journal's Track button.
+        Journal.TrackedQuest = null;
+        Click(journal.trackdQuestButton);
+        Assert.Same(quest, Journal.TrackedQuest);
+        Assert.Equal(1, Journal.trackedObjectiveID);
     }
 
     static T Npc<T>(int id) where T : NPC
