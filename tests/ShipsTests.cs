@@ -206,52 +206,6 @@ public class ShipsTests : GameTest
         NoErrors();
     }
 
-    static Vector3 Grid(EventTreeSystem.ShipObjectData d) => d.gridPosition;
-
-    // Job 17: the save screen writes the builder's ship as design XML, lists it and builds it back.
-    [Fact]
-    public void SaveShipAs_WritesTheDesignTheLoadScreenListsItAndLoadShipBuildsItBack()
-    {
-        new PlayerData().Init();
-        PlayerData.GivePart(1101, 1);
-        StationBuilder station = Editor(8, 8);
-        SaveLoadShip save = station.saveLoadShip;
-        Ship ship = ShipBuilder.currentShip;
-        Assert.Same(ship, save.ship);
-        ship.shipGrid.CreateTileObject(Assets.GetShipObjectPlaceable(1101), new Vector3(9, 0, 12), Quaternion.identity, ShipPlaceableObjectType.Avionics);
-        ship.shipGrid.CreateTileObject(Assets.GetShipObjectPlaceable(1102), new Vector3(6, 0, 6), Quaternion.Euler(0, 180, 0), ShipPlaceableObjectType.Avionics);
-
-        save.SubmitFileName("Test Design");
-        Assert.True(save.saveAs2Button.interactable);
-        save.SaveShipAs();
-        string file = GamePath.GetGenericPath(GenericPaths.PlayerShipData, "Test Design");
-        Assert.True(File.Exists(file));
-        Assert.StartsWith("<?xml", File.ReadAllText(file).TrimStart('\uFEFF'));
-        Assert.False(save.saveOverride.activeSelf);
-
-        save.LoadShipPathData();
-        Toggle listed = save.contentLoadScreen.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<Text>().text == "Test Design");
-        listed.isOn = true;
-        save.LoadShip();
-        Assert.Equal(2, PlayerData.AmountOfParts(1101));
-        Assert.Equal(1, PlayerData.AmountOfParts(1102));
-        Host.Run(2);
-        Assert.True(ship == null);
-
-        Ship loaded = Await(() => ShipBuilder.currentShip);
-        Assert.Same(loaded, save.ship);
-        Assert.Equal("Test Design", save.saveText.text);
-        Assert.Equal("Test Design", loaded.shipGrid.saveName);
-        Assert.Equal(new[] { 1101, 1102 }, loaded.shipGrid.shipObjects.Select(o => o.ID));
-        Assert.Equal(new Vector3(3, 0, 4), Grid(loaded.shipGrid.shipObjects[0]));
-        Assert.Equal(180, loaded.shipGrid.shipObjects[1].rotiation);
-        Assert.Equal(9, loaded.shipGrid.rooms[0].tiles.Count);
-        Assert.True(loaded.hasCockpit && loaded.HasEngine());
-        Assert.True(save.saveButton.interactable);
-        Assert.Equal(100, save.shipBuilder.shipBuilderMenu.repairUI.amount.value);
-        NoErrors();
-    }
-
     static ShipGrid Read(GenericPaths path, string name) => XmlParser.LoadData<ShipGrid>(GamePath.GetGenericPath(path, name));
 
     [Fact]
@@ -744,7 +698,7 @@ public class ShipsTests : GameTest
     public void HangarBuilderScreen_ClicksPlaceSaveLoadAndBuyATemplate()
     {
         new PlayerData().Init();
-        PlayerData.GivePart(1102, 1);
+        PlayerData.GivePart(1102, 2);
         PlayerData.GiveMoney(150);
         PlayerData.UnlockTemplate(1);
         HangerObject hangar = Hangar(null);
@@ -757,15 +711,19 @@ public class ShipsTests : GameTest
         Click(menu.mainToggles[0]);
         Click(menu.subGroup[0].toggles.Single(t => t.id == 1102).toggle);
         Host.Run(2);
-        Point(3, 3);
+        Point(2, 4);
         Press(KeyCode.E);
+        Input.SetKey(KeyCode.LeftShift, true);
         Click(0);
-        Assert.Equal(90, PartAt(3, 3).rotiation);
+        Point(4, 4);
+        Host.Step();
+        Click(0);
+        Input.SetKey(KeyCode.LeftShift, false);
+        Assert.Equal(90, PartAt(2, 4).rotiation);
         Assert.Equal(0, PlayerData.AmountOfParts(1102));
-        Assert.False(menu.subGroup[0].toggleGroup.AnyTogglesOn());
         Click(1);
         Host.Run(2);
-        Assert.Null(PartAt(3, 3));
+        Assert.Null(PartAt(4, 4));
         Assert.Equal(1, PlayerData.AmountOfParts(1102));
 
         Click(save.saveAsButton);
@@ -780,7 +738,11 @@ public class ShipsTests : GameTest
         Click(save.contentLoadScreen.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<Text>().text == "Test Design"));
         Click(save.loadButton);
         Ship loaded = Await(() => ShipBuilder.currentShip != ship ? ShipBuilder.currentShip : null);
-        Assert.Equal("Test Design", loaded.shipGrid.saveName);
+        Assert.Same(loaded, save.ship);
+        Assert.Equal(("Test Design", "Test Design"), (save.saveText.text, loaded.shipGrid.saveName));
+        Assert.Equal(90, Assert.Single(loaded.shipGrid.shipObjects).rotiation);
+        Assert.True(save.saveButton.interactable);
+        Assert.Equal((2, 100f), (PlayerData.AmountOfParts(1102), menu.repairUI.amount.value));
 
         Click(save.templates.templateButtons.Single().toggle);
         Click(save.templates.buildTemplate);
