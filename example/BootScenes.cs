@@ -184,7 +184,6 @@ public static class BootScenes
         Transform t = loader.transform;
         Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController"), t);
         Object.Instantiate(Resources.Load<GameObject>("ShipPool/ShipPool"), t);
-        Ui<SaveLoadGame>("SaveLoadGame", t);
         Ui<FleetManager>("FleetManager", t);
         Ui<EncounterController>("EncounterController", t);
 

@@ -118,10 +118,19 @@ public class HangerObject : CockpitObject {
         else if(ShipBuilder.currentShip == null)
         {
             // if not - spawn new
-            StartCoroutine(shipBuilder.InitShip(shipSize));
+            StartCoroutine(InitNewShip());
             shipBuilder.shipBuilderMenu.ownedShipValue = 0;
-            ShipLoadComplete(ShipBuilder.currentShip);
         }
+    }
+
+    /// <summary>
+    /// InitShip yields while it lays the tiles and sets ShipBuilder.currentShip only at its end, so
+    /// the new ship is handed to the editor once it has finished.
+    /// </summary>
+    IEnumerator InitNewShip()
+    {
+        yield return shipBuilder.InitShip(shipSize);
+        ShipLoadComplete(ShipBuilder.currentShip);
     }
 
     /// <summary>

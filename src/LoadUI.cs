@@ -26,9 +26,6 @@ public class LoadUI : MonoBehaviour
 
     private void OnEnable()
     {
-        // The game's SaveLoadGame sits on the loader, outside the player's UI, so the menu takes it
-        // when it opens.
-        saveLoadGame = SaveLoadGame.instance;
         // Nothing is selected after the list is rebuilt, so loading stays disabled until a toggle
         // is chosen.
         loadButton.interactable = false;

@@ -29,9 +29,6 @@ public class SaveUI : MonoBehaviour
 
     void OnEnable()
     {
-        // The game's SaveLoadGame sits on the loader, outside the player's UI, so the menu takes it
-        // when it opens.
-        saveLoadGame = SaveLoadGame.instance;
         // Rebuilds the list each time the menu opens, so saves made elsewhere appear.
         ReloadSaveData();
         inputField.text = "New SaveGame";

@@ -37,10 +37,7 @@ public class SaveLoadTests : GameTest
         Step();
         FleetManager.Instance.enabled = false;
         PlayerData.SectorID = 0;
-        SpawnPlayer();
-        // Added once the player holds its repair gun: the station spawn's auto save would read
-        // it before the spawner hands it over.
-        saveLoad = loader.AddComponent<SaveLoadGame>();
+        saveLoad = SpawnPlayer().GetComponent<SaveLoadGame>();
         var spawn = new GameObject("ShipSpawn").AddComponent<SpawnShip>();
         spawn.shipNames = new[] { "Starter" };
         spawn.templateID = 1;

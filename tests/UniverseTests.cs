@@ -159,7 +159,7 @@ public class UniverseTests : GameTest
         return ship;
     }
 
-    /// <summary>The warp's objects: WarpSequence with its effects and sounds, the save game and the player's screen.</summary>
+    /// <summary>The warp's objects: WarpSequence with its effects and sounds, and the player's screen with its save game.</summary>
     static WarpSequence Warp(InputPlayer player)
     {
         var go = new GameObject("WarpSequence");
@@ -179,7 +179,6 @@ public class UniverseTests : GameTest
         var assets = loader.AddComponent<LoadAssets>();
         assets.enabled = false;
         typeof(LoadAssets).GetField("loadAssets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, assets);
-        loader.AddComponent<SaveLoadGame>();
         Object.DontDestroyOnLoad(loader);
         // The player's screens are kept across scene loads.
         Object.DontDestroyOnLoad(PlayerUI(player).gameObject);
