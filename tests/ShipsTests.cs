@@ -676,7 +676,8 @@ public class ShipsTests : GameTest
 
         HangerObject hangar = Add<HangerObject>(null, "Hangar");
         hangar.shipBuilder = builder;
-        hangar.shipSize = new Vector2(8, 8);
+        // A new design's 400 tiles take InitShip more than one frame's budget.
+        hangar.shipSize = new Vector2(20, 20);
         hangar.shipSpawnPos = new GameObject("Dry Dock").transform;
         hangar.shipSpawnPos.position = new Vector3(500, 0, 500);
         hangar.tableObject = new GameObject("Table");
@@ -731,9 +732,16 @@ public class ShipsTests : GameTest
         hangar.Trigger(PlayerData.player);
         Ship ship = Await(() => ShipBuilder.currentShip);
         Host.Run(2);
-        Assert.Equal(8, ship.shipSizeX);
+        Assert.Equal(20, ship.shipSizeX);
         Assert.Single(ship.shipGrid.rooms);
         Assert.True(hangar.shipBuilder.enabled);
+        // Leaving the editor drops the design; the console opens a new one again.
+        hangar.shipBuilder.shipBuilderMenu.exitButton.onClick.Invoke();
+        Host.Step();
+        Assert.False(ShipBuilder.inBuilder);
+        hangar.Trigger(PlayerData.player);
+        Assert.Single(Await(() => ShipBuilder.currentShip).shipGrid.rooms);
+        Assert.True(ship == null && hangar.shipBuilder.enabled);
         NoErrors();
     }
 
