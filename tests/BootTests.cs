@@ -19,9 +19,9 @@ public class BootTests : GameTest
     }
 
     /// <summary>Boots from the start until LoadAssets is done; the quest and tree readers run on worker threads.</summary>
-    static MainMenu Boot()
+    static MainMenu Boot(bool start = true)
     {
-        BootScenes.Start();
+        if (start) BootScenes.Start();
         Stopwatch clock = Stopwatch.StartNew();
         do Host.Step(); while (!(LoadAssets.instance != null && LoadAssets.Loaded) && clock.Elapsed.TotalSeconds < 60);
         Host.Step();
@@ -80,16 +80,96 @@ public class BootTests : GameTest
         Assert.True(Condition("Scene 1 - OpenWorldSpawn part1/Female"));
         Assert.False(Condition("Scene 1 - Quick Start/QuickStart"));
 
-        menu = Boot();
+        // The new game's spawn: stepping from the dock into the station writes AutoSave_1, stepping
+        // back aboard moves it to AutoSave_2 and writes a new AutoSave_1.
+        string saves = GamePath.GetGenericPath(GenericPaths.Savegame);
+        int[] money = { Dock(true), Dock(false) };
+        Assert.Equal(new[] { "AutoSave_1.save", "AutoSave_2.save" }, Directory.GetFiles(saves).Select(Path.GetFileName).OrderBy(n => n));
+        Assert.Equal(money.Reverse(), new[] { 1, 2 }.Select(i => SaveLoadTests.Read(saves + "AutoSave_" + i + ".save").money));
+        // The pause menu loads AutoSave_1 back.
+        PlayerUIManager ui = PlayerData.player.playerUIManager;
+        PlayerData.GiveMoney(500);
+        ui.OpenMenu(true, 0);
+        LoadUI load = ui.ingameMenu.tabs[0].GetComponentInChildren<LoadUI>();
+        load.toggles.Single(t => t.text.text == "AutoSave_1").toggle.isOn = true;
+        load.Load();
+        for (int i = 0; i < 2000 && SaveLoadGame.loading; i++) Step();
+        Assert.False(SaveLoadGame.loading);
+        Assert.Equal(money[1], PlayerData.Money);
+        Assert.True(PlayerData.player.ownedShip != null);
+
+        // The pause menu goes to the main menu, which starts a game again; its spawn's dock and
+        // undock each rotate the saves once. (The player's data is cleared while its objects live
+        // out that frame, whose updates log null references; left as the game has it.)
+        NoErrors();
+        ui.ingameMenu.ToMainMenu();
+        Host.Run(2);
+        int menuFrame = Host.Log.Count;
+        Assert.True(ui == null && PlayerData.player == null);
+        menu = Boot(false);
         menu.LoadQuickStart(true);
         menu.LoadOpenWorld();
         Host.Run(300);
         Assert.True(SceneManager.GetSceneByName("1").isLoaded);
         Assert.True(Condition("Scene 1 - Quick Start/QuickStart"));
         Assert.False(Condition("Scene 1 - OpenWorldSpawn part1/OpenWorldSpawn"));
+        money = new[] { money[0], money[1], Dock(true), Dock(false) };
+        Assert.Equal(money.Skip(1).Reverse(), new[] { 1, 2, 3 }.Select(i => SaveLoadTests.Read(saves + "AutoSave_" + i + ".save").money));
+        Assert.DoesNotContain(Host.Log.Skip(menuFrame), l => l.Contains("Exception"));
 
         menu.Quit();
         Assert.True(Host.QuitRequested);
+    }
+
+    /// <summary>
+    /// A new game's spawn on the station's dock, the player's ship spawned beside it; then the player
+    /// walks through the station's portal ahead (dock) or the ship's behind (undock) with more money
+    /// each time, and the auto save it triggers is written. Returns the money it holds.
+    /// </summary>
+    static int Dock(bool dock)
+    {
+        if (PlayerData.player == null)
+        {
+            SpawnPlayer();
+            var spawn = new GameObject("ShipSpawn").AddComponent<SpawnShip>();
+            spawn.transform.position = new Vector3(0, 0, -300);
+            spawn.shipNames = new[] { "Starter" };
+            spawn.templateID = 1;
+            spawn.faction = PlayerData.faction;
+            for (int i = 0; i < 600 && spawn.ship == null; i++) Host.Step();
+            PlayerData.player.ownedShip = spawn.ship;
+            var root = new GameObject("HavenStation").AddComponent<StationSceneObject>();
+            root.sceneObjectData = Resources.Load<SceneObjectData>("UniverseData/HavenStation");
+            var station = new GameObject("Station").AddComponent<Station>();
+            station.transform.SetParent(root.transform);
+            Portal(new Vector3(0, 1, 5)).SetParent(station.transform);
+            Portal(new Vector3(0, 1, -5)).SetParent(spawn.ship.transform);
+            CameraController.cameraController.enabled = false;
+        }
+        PlayerData.GiveMoney(1);
+        Rewired.ReInput.players.GetPlayer(0).SetAxis("Vertical", dock ? 1 : -1);
+        for (int i = 0; i < 300 && PlayerData.player.character.InStation != dock; i++) Host.Step();
+        Rewired.ReInput.players.GetPlayer(0).SetAxis("Vertical", 0);
+        Assert.Equal(dock, PlayerData.player.character.InStation);
+        Host.Run(4);
+        for (int i = 0; i < 500 && LoadAssets.somthingIsLoading.Contains("Save"); i++) Step();
+        return PlayerData.Money;
+    }
+
+    static Transform Portal(Vector3 position)
+    {
+        var box = new GameObject("Portal") { tag = "CharacterPortal" }.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(10, 2, 1);
+        box.transform.position = position;
+        return box.transform;
+    }
+
+    // One frame, with a little real time for the game's worker threads.
+    static void Step()
+    {
+        System.Threading.Thread.Sleep(1);
+        Host.Step();
     }
 
     [Fact]

@@ -72,7 +72,7 @@ public class SaveLoadTests : GameTest
         Assert.True(!LoadAssets.somthingIsLoading.Contains("Save"), string.Join("\n", Host.Log));
     }
 
-    static DataSaveLoad Read(string path)
+    internal static DataSaveLoad Read(string path)
     {
         var job = new LoadGame { path = path };
         job.Start();
@@ -125,21 +125,6 @@ public class SaveLoadTests : GameTest
         Assert.DoesNotContain(507, data.conditions.Select(c => c.persistentID));
         Assert.Equal(new[] { "1:1234", "3:17", "13:30", "14:30" }, data.intCondition.ConvertAll(c => c.persistentID + ":" + c.value));
         Assert.Equal(2, data.version);
-    }
-
-    [Fact]
-    public void AutoSaveOnDockAndUndock_KeepsThreeNewestInOrder()
-    {
-        for (int money = 1; money <= 4; money++)
-        {
-            PlayerData.GiveMoney(1);
-            GameEvents.InvokeGameEvent(money % 2 == 1 ? GameEvents.EventType.OnEnterStation : GameEvents.EventType.OnExitStation);
-            Host.Run(3);
-            RunUntilSaved();
-        }
-        Assert.True(new[] { "AutoSave_1.save", "AutoSave_2.save", "AutoSave_3.save" }.SequenceEqual(
-            System.Array.ConvertAll(Directory.GetFiles(saves), Path.GetFileName).OrderBy(n => n)), string.Join("\n", Host.Log));
-        Assert.Equal(new[] { 4, 3, 2 }, new[] { 1, 2, 3 }.Select(i => Read(saves + "AutoSave_" + i + ".save").money));
     }
 
     // The load menu of the player's pause menu, opened afresh.
