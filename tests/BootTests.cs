@@ -4,11 +4,13 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using EventTreeSystem;
 using Xunit;
 
 /// <summary>
 /// Jobs 1 and 2 through the objects the start creates: the boot scene loads the loader scene,
-/// LoadAssets fills the game's data from Assets/, and the main menu starts the open world.
+/// LoadAssets fills the game's data from Assets/, and the main menu starts the open world; its auto
+/// saves (job 33) hold across a load and a return to the main menu.
 /// </summary>
 public class BootTests : GameTest
 {
@@ -115,6 +117,19 @@ public class BootTests : GameTest
         Assert.False(Condition("Scene 1 - OpenWorldSpawn part1/OpenWorldSpawn"));
         money = new[] { money[0], money[1], Dock(true), Dock(false) };
         Assert.Equal(money.Skip(1).Reverse(), new[] { 1, 2, 3 }.Select(i => SaveLoadTests.Read(saves + "AutoSave_" + i + ".save").money));
+        // A warp from the sector map in the pause menu writes AutoSave_Warp.
+        Wire(new GameObject("WarpSequence").AddComponent<WarpSequence>());
+        PlayerData.GiveMoney(1);
+        Host.Step();
+        PlayerData.player.playerUIManager.OpenMenu(true, 3);
+        LocalMap map = PlayerData.player.playerUIManager.ingameMenu.tabs[3].GetComponentInChildren<LocalMap>();
+        Host.Step();
+        map.SetMapID(0);
+        map.WarpTo();
+        Assert.True(WarpSequence.inWarp);
+        for (int i = 0; i < 500 && LoadAssets.somthingIsLoading.Contains("Save"); i++) Step();
+        DataSaveLoad warped = SaveLoadTests.Read(saves + "AutoSave_Warp.save");
+        Assert.True(warped.warpSave && warped.money == PlayerData.Money);
         Assert.DoesNotContain(Host.Log.Skip(menuFrame), l => l.Contains("Exception"));
 
         menu.Quit();
