@@ -33,9 +33,10 @@ public class SaveLoadTests : GameTest
         // The objects a reset keeps, as the scene's MenuController lists them.
         loader.AddComponent<MenuController>().ignoreDestroy = new[] { "GameLoader", "Asset Pool", "Character", "CamPoint", "Listener", "Player(Clone)", "PlayerUI(Clone)" };
         // AI traffic (job 27) stays out of these tests: the fleet manager keeps its fleets but does
-        // not run them.
+        // not run them, nor add its trade fleets 2 s on (this loader has no ship pool).
         Step();
         FleetManager.Instance.enabled = false;
+        FleetManager.Instance.StopAllCoroutines();
         PlayerData.SectorID = 0;
         saveLoad = SpawnPlayer().GetComponent<SaveLoadGame>();
         var spawn = new GameObject("ShipSpawn").AddComponent<SpawnShip>();
