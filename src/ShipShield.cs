@@ -296,7 +296,6 @@ public class ShipShield : Health
         }
         else
         {
-            // shieldImpacts must be non-empty or picking a clip throws.
             audioSource.clip = shieldImpacts[UnityEngine.Random.Range(0, shieldImpacts.Length)];
             audioSource.Play();
         }

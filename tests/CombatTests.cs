@@ -1070,9 +1070,8 @@ public class CombatTests : GameTest
         Input.SetKey(KeyCode.U, false);
         Assert.Equal(Fighter.FighterState.Takeoff, fighter.state);
         Assert.True(bay.anim.GetBool("Toggle"));
-        // The hangar's lift animation raises the fighter out of the hull.
-        bay.lift.localPosition = new Vector3(0, 5, 0);
-        Host.Run(2);
+        Host.Run(120);
+        Assert.Equal(5, bay.lift.localPosition.y, 3);
         Assert.Equal(Fighter.FighterState.CreateDistance, fighter.state);
         Assert.Null(fighter.transform.parent);
         for (int i = 0; i < 3600 && raider.shipGrid.rooms[0].roomHealth.hp == 500; i++)
@@ -1089,6 +1088,9 @@ public class CombatTests : GameTest
         Assert.Same(bay.lift, fighter.transform.parent);
         Assert.True(fighter.rigid.isKinematic);
         Assert.False(bay.anim.GetBool("Toggle"));
+        Host.Run(120);
+        Assert.Equal(0, bay.lift.localPosition.y, 3);
+        Assert.Equal(0, fighter.transform.localPosition.magnitude, 2);
         NoErrors();
     }
 
@@ -1225,13 +1227,15 @@ public class CombatTests : GameTest
         NoErrors();
     }
 
-    // The Scout that an event tree spawns as an AI ship: turned on the player, its pilot engages with the gun its design holds.
+    // The Scout that an event tree spawns as an AI ship: turned on the player, its pilot engages with the gun its design holds;
+    // each bolt that the Carrier's shield takes costs it HP once.
     [Fact]
     public void Pilot_TheScoutDesignTurnedHostileEngagesThePlayerWithItsGun()
     {
         Impacts();
         StoppedFleetManager();
-        Pilot(Spawned());
+        var ship = SpawnCarrier();
+        Pilot(ship);
         var scout = SpawnDesign("Scout", new Vector3(0, 0, 400), new FactionInstance(3), GenericPaths.AIShipData);
 
         scout.MakeHostileToPlayer();
@@ -1243,6 +1247,7 @@ public class CombatTests : GameTest
         Assert.IsType<PilotBehavior>(((InputAI)scout.input).currentBehavior);
         Assert.True(Assert.Single(scout.shipGrid.weaponGroups).active);
         Assert.NotEmpty(scout.GetComponentInChildren<WeaponObject>().projectiles);
+        Assert.InRange(ship.shield.hp, 1, 299);
         NoErrors();
     }
 

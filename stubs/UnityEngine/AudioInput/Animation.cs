@@ -1,4 +1,4 @@
-// Stand-in for the engine's animation components (UnityEngine): Animator keeps its parameters and layer weights, moves each layer between the states of its controller asset each frame and sends the animation messages; nothing is animated.
+// Stand-in for the engine's animation components (UnityEngine): Animator keeps its parameters and layer weights, moves each layer between the states of its controller asset each frame, plays a state's keyed local position of a transform and sends the animation messages; nothing else is animated.
 using System.Collections.Generic;
 using System.Text;
 
@@ -17,7 +17,9 @@ namespace UnityEngine
 
     // The controller asset as plain data. Per layer (by index) its states, the first the default one. A state
     // leaves by the first of its transitions whose conditions all hold; one with hasExitTime waits until the
-    // state has played for length seconds.
+    // state has played for length seconds. A state with keys moves the transform at path (under the animator's
+    // object, "" the object itself) through their local positions, by time in seconds since the state began,
+    // and holds the last one.
     public class RuntimeAnimatorController : Object
     {
         public List<Layer> layers = new List<Layer>();
@@ -32,6 +34,8 @@ namespace UnityEngine
         {
             public string name;
             public float length;
+            public string path;
+            public List<Key> keys = new List<Key>();
             public List<Transition> transitions = new List<Transition>();
         }
 
@@ -40,6 +44,12 @@ namespace UnityEngine
             public string destination;
             public bool hasExitTime;
             public List<Condition> conditions = new List<Condition>();
+        }
+
+        public class Key
+        {
+            public float time;
+            public Vector3 localPosition;
         }
 
         public enum ConditionMode { If, IfNot, Greater, Less, Equals, NotEqual }
@@ -159,7 +169,23 @@ namespace UnityEngine
                     times[layer] = 0f;
                     break;
                 }
+                Play(states[layer], times[layer]);
             }
+        }
+
+        // The state's keyed local position at time, straight between the keys on either side.
+        void Play(RuntimeAnimatorController.State state, float time)
+        {
+            Transform target = string.IsNullOrEmpty(state?.path) ? transform : transform.Find(state.path);
+            if (state == null || state.keys.Count == 0 || target == null) return;
+            int next = state.keys.FindIndex(k => k.time > time);
+            if (next <= 0)
+            {
+                target.localPosition = state.keys[next < 0 ? state.keys.Count - 1 : 0].localPosition;
+                return;
+            }
+            RuntimeAnimatorController.Key from = state.keys[next - 1], to = state.keys[next];
+            target.localPosition = Vector3.Lerp(from.localPosition, to.localPosition, (time - from.time) / (to.time - from.time));
         }
 
         // The bone is the child transform named after it (e.g. "Hips" or "mixamorig:Hips").
