@@ -878,28 +878,26 @@ public class CombatTests : GameTest
     public void PointDefenceTurret_OfTheDesignShootsAHostileHazardInItsArcWithDefenceAmmo()
     {
         var ship = SpawnCarrier();
-        Pilot(ship);
+        var pad = Pilot(ship);
         Impacts();
-        var turret = ship.GetComponentInChildren<Turret>();
-        Assert.Equal(10, ship.defenceAmmo);
-        var raider = MakeShip(false);
-        raider.faction = new FactionInstance(2);
-        var rocket = new GameObject("Rocket");
-        rocket.transform.position = turret.transform.position + new Vector3(10, 0, 70);
-        rocket.AddComponent<BoxCollider>().size = new Vector3(4, 4, 4);
-        var threat = rocket.AddComponent<Threat>();
-        threat.ship = raider;
-        threat.dangerous = true;
-        var hull = rocket.AddComponent<Health>();
-        hull.maxHP = hull.hp = 100;
-        hull.surfaceType = SurfaceType.Armor;
+        StoppedFleetManager();
+        var ai = SpawnCarrier(new Vector3(0, 0, -300), new FactionInstance { factionID = 3, otherFactionStatus = { new FactionStatus(1) } });
+        var room = ai.shipGrid.rooms[0].roomHealth;
+        CameraController.lateMousePos = room.transform.position;
+        float roomHP = room.hp, shieldHP = ai.shield.hp;
+        Assert.Equal(10, ai.defenceAmmo);
+        ai.MakeHostileToPlayer();
 
-        Host.Run(180);
+        FireOnce(pad);
+        Host.Run(60);
+        var missile = Assert.Single(ship.GetComponentInChildren<CruiseMissileLauncher>().projectiles);
+        for (int i = 0; i < 900 && missile.enabled; i++)
+            Host.Step();
 
-        Assert.Same(threat, Assert.Single(ship.hazards).hazard);
-        Assert.Equal(0, hull.hp);
-        Assert.True(ship.defenceAmmo < 10);
-        Assert.True(Vector3.Angle(turret.gunPivot.forward, new Vector3(10, 0, 70)) < 3);
+        Assert.True(ai.defenceAmmo < 10);
+        Assert.Null(missile.lastHitRoom);
+        Assert.Equal(shieldHP, ai.shield.hp);
+        Assert.Equal(roomHP, room.hp);
         NoErrors();
     }
 
@@ -1446,6 +1444,8 @@ public class CombatTests : GameTest
         CameraController.lateMousePos = room.transform.position;
         float roomHP = room.hp, hullHP = ai.shipHealth.hp;
         Assert.Equal(300, ai.shield.hp);
+        // Its point defence is out of ammo, so no missile is shot down.
+        ai.defenceAmmo = 0;
 
         FireOnce(pad);
         Host.Run(75);
