@@ -9,7 +9,8 @@ using Xunit;
 /// <summary>
 /// Job 27, AI traffic. The data: Assets/Resources/ShipPool/ShipPool.xml lists the ship scenes, "Raider"
 /// (Pirates, level 0), "Guard" (Player, level 0) and the KJL traders "Hauler", "Freighter" and "Bulker"
-/// (levels 2, 5, 9), each built from its design StreamingAssets/AIShips/Faction/level/Name.xml. The game
+/// (levels 2, 5, 9), each built from its design StreamingAssets/AIShips/Faction/level/Name.xml; the Traders
+/// draw on the Guard and KJL scenes at their levels. The game
 /// boots from the start (example/BootScenes.cs), whose host's part makes the GameLoader's managers and,
 /// when the pool loads a ship scene, its ShipSubPool and ships.
 /// </summary>
@@ -124,6 +125,24 @@ public class TrafficTests : GameTest
         }
         Assert.Contains(spawned, s => s.name == "Guard" && s.faction.factionID == 1);
         Assert.Contains(spawned, s => s.name == "Hauler" && s.faction.factionID == 94233);
+        NoErrors();
+    }
+
+    // Job 28: in Frontier, the Pirates' sector, a conflict encounter sets a Pirate fleet against one of
+    // their enemies, the Traders; flying to it spawns both sides from the ship scenes the pool lists.
+    [Fact]
+    public void TheFrontierConflictEncounterSpawnsBothSidesFromThePool()
+    {
+        InputPlayer player = Player(Vector3.zero, 2);
+        GameEvents.InvokeGameEvent(GameEvents.EventType.OnPlayerSpawn);
+        Vector3 at = EncounterController.staticActiveEncounters.First(e => e.type is EncounterSpawnConflictFleets).type.worldPos;
+        List<Fleet> sides = FleetManager.instance.fleets.Where(f => f is EncounterFleet && f.currentPosition == at).ToList();
+        player.character.transform.position = at;
+        for (int i = 0; i < 1200 && sides.Exists(f => f.ships.Count < f.shipStats.Count); i++) Host.Step();
+
+        Assert.Equal(new[] { 2, 3 }, sides.Select(f => f.faction.factionID).OrderBy(id => id));
+        Assert.All(sides, f => Assert.Equal(f.shipStats.Count, f.ships.Count));
+        Assert.All(sides, f => Assert.All(f.ships, s => Assert.Equal(f.faction.factionID, s.faction.factionID)));
         NoErrors();
     }
 
