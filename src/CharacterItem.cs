@@ -164,6 +164,10 @@ public class CharacterItem : MonoBehaviour
         {
             newParentCharacter.itemOnGround = this;
         }
+        else if (newParentCharacter != parentCharacter && !targets.Contains(newParentCharacter))
+        {
+            targets.Add(newParentCharacter);
+        }
 
     }
     

@@ -156,8 +156,8 @@ public class OnFootTests : GameTest
         Impacts();
         Character player = Spawn("SMG");
         var smg = (SMG)player.currentItem;
-        Character target = Crew(new Vector3(4, 0, 12));
-        smg.targets.Add(target);
+        // The crewman stands 20 degrees off the body's facing, inside the SMG's trigger.
+        Character target = Crew(player.transform.position + Quaternion.Euler(0, 20, 0) * player.transform.forward * 10);
         var rewired = Rewired.ReInput.players.GetPlayer(0);
 
         rewired.SetButton("Fire", true);
@@ -177,11 +177,36 @@ public class OnFootTests : GameTest
         Host.Run(60);
         Assert.Equal(30, smg.ammo);
         Assert.False(smg.reloading);
-        // Both rounds of the first clip hit the crewman ahead; the next ones kill him.
+        // Both rounds of the first clip hit the crewman by the hit roll; the next ones kill him.
         Assert.Equal(60, target.health.hp);
         rewired.SetButton("Fire", true);
         Host.Run(60);
         Assert.Equal(0, target.health.hp);
+    }
+
+    [Fact]
+    public void SMGHitsACrewmanInCoverLessOftenThanTheOneInTheOpen()
+    {
+        Impacts();
+        Character player = Spawn("SMG");
+        var smg = (SMG)player.currentItem;
+        Vector3 at = player.transform.position + Quaternion.Euler(0, 20, 0) * player.transform.forward * 10;
+        Character target = Crew(at);
+        // A rail a unit before him at chest height: the hit roll's cover ray meets it, rounds aimed at his feet pass under it.
+        var rail = new GameObject("Rail").AddComponent<BoxCollider>();
+        rail.size = new Vector3(2, 0.4f, 0.2f);
+        rail.transform.rotation = Quaternion.LookRotation(player.transform.position - at);
+        rail.transform.position = at + rail.transform.forward + new Vector3(0, 0.8f, 0);
+        var rewired = Rewired.ReInput.players.GetPlayer(0);
+
+        rewired.SetButton("Fire", true);
+        Host.Run(120);
+        rewired.SetButton("Fire", false);
+        Host.Run(60);
+        float shots = 2 + 30 - smg.ammo, hits = (100 - target.health.hp) / 20;
+        Assert.Contains(target, smg.inCoverTargets);
+        Assert.InRange(hits, 1, shots / 2);
+        NoErrors();
     }
 
     [Fact]
