@@ -1068,6 +1068,7 @@ public class CombatTests : GameTest
         Input.SetKey(KeyCode.U, false);
         Assert.Equal(Fighter.FighterState.Takeoff, fighter.state);
         Assert.True(bay.anim.GetBool("Toggle"));
+        // The hangar's controller raises the lift over 2 s; the fighter leaves it once above 3.8.
         Host.Run(120);
         Assert.Equal(5, bay.lift.localPosition.y, 3);
         Assert.Equal(Fighter.FighterState.CreateDistance, fighter.state);

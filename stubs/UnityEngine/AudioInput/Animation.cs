@@ -176,8 +176,9 @@ namespace UnityEngine
         // The state's keyed local position at time, straight between the keys on either side.
         void Play(RuntimeAnimatorController.State state, float time)
         {
-            Transform target = string.IsNullOrEmpty(state?.path) ? transform : transform.Find(state.path);
-            if (state == null || state.keys.Count == 0 || target == null) return;
+            if (state == null || state.keys.Count == 0) return;
+            Transform target = string.IsNullOrEmpty(state.path) ? transform : transform.Find(state.path);
+            if (target == null) return;
             int next = state.keys.FindIndex(k => k.time > time);
             if (next <= 0)
             {
