@@ -877,28 +877,26 @@ public class CombatTests : GameTest
     public void PointDefenceTurret_OfTheDesignShootsAHostileHazardInItsArcWithDefenceAmmo()
     {
         var ship = SpawnCarrier();
-        Pilot(ship);
+        var pad = Pilot(ship);
         Impacts();
-        var turret = ship.GetComponentInChildren<Turret>();
-        Assert.Equal(10, ship.defenceAmmo);
-        var raider = MakeShip(false);
-        raider.faction = new FactionInstance(2);
-        var rocket = new GameObject("Rocket");
-        rocket.transform.position = turret.transform.position + new Vector3(10, 0, 70);
-        rocket.AddComponent<BoxCollider>().size = new Vector3(4, 4, 4);
-        var threat = rocket.AddComponent<Threat>();
-        threat.ship = raider;
-        threat.dangerous = true;
-        var hull = rocket.AddComponent<Health>();
-        hull.maxHP = hull.hp = 100;
-        hull.surfaceType = SurfaceType.Armor;
+        StoppedFleetManager();
+        var ai = SpawnCarrier(new Vector3(0, 0, -300), new FactionInstance { factionID = 3, otherFactionStatus = { new FactionStatus(1) } });
+        var room = ai.shipGrid.rooms[0].roomHealth;
+        CameraController.lateMousePos = room.transform.position;
+        float roomHP = room.hp, shieldHP = ai.shield.hp;
+        Assert.Equal(10, ai.defenceAmmo);
+        ai.MakeHostileToPlayer();
 
-        Host.Run(180);
+        FireOnce(pad);
+        Host.Run(60);
+        var missile = Assert.Single(ship.GetComponentInChildren<CruiseMissileLauncher>().projectiles);
+        for (int i = 0; i < 900 && missile.enabled; i++)
+            Host.Step();
 
-        Assert.Same(threat, Assert.Single(ship.hazards).hazard);
-        Assert.Equal(0, hull.hp);
-        Assert.True(ship.defenceAmmo < 10);
-        Assert.True(Vector3.Angle(turret.gunPivot.forward, new Vector3(10, 0, 70)) < 3);
+        Assert.True(ai.defenceAmmo < 10);
+        Assert.Null(missile.lastHitRoom);
+        Assert.Equal(shieldHP, ai.shield.hp);
+        Assert.Equal(roomHP, room.hp);
         NoErrors();
     }
 
@@ -1069,9 +1067,9 @@ public class CombatTests : GameTest
         Input.SetKey(KeyCode.U, false);
         Assert.Equal(Fighter.FighterState.Takeoff, fighter.state);
         Assert.True(bay.anim.GetBool("Toggle"));
-        // The hangar's lift animation raises the fighter out of the hull.
-        bay.lift.localPosition = new Vector3(0, 5, 0);
-        Host.Run(2);
+        // The hangar's controller raises the lift over 2 s; the fighter leaves it once above 3.8.
+        Host.Run(120);
+        Assert.Equal(5, bay.lift.localPosition.y, 3);
         Assert.Equal(Fighter.FighterState.CreateDistance, fighter.state);
         Assert.Null(fighter.transform.parent);
         for (int i = 0; i < 3600 && raider.shipGrid.rooms[0].roomHealth.hp == 500; i++)
@@ -1088,6 +1086,9 @@ public class CombatTests : GameTest
         Assert.Same(bay.lift, fighter.transform.parent);
         Assert.True(fighter.rigid.isKinematic);
         Assert.False(bay.anim.GetBool("Toggle"));
+        Host.Run(120);
+        Assert.Equal(0, bay.lift.localPosition.y, 3);
+        Assert.Equal(0, fighter.transform.localPosition.magnitude, 2);
         NoErrors();
     }
 
@@ -1224,13 +1225,15 @@ public class CombatTests : GameTest
         NoErrors();
     }
 
-    // The Scout that an event tree spawns as an AI ship: turned on the player, its pilot engages with the gun its design holds.
+    // The Scout that an event tree spawns as an AI ship: turned on the player, its pilot engages with the gun its design holds;
+    // each bolt that the Carrier's shield takes costs it HP once.
     [Fact]
     public void Pilot_TheScoutDesignTurnedHostileEngagesThePlayerWithItsGun()
     {
         Impacts();
         StoppedFleetManager();
-        Pilot(Spawned());
+        var ship = SpawnCarrier();
+        Pilot(ship);
         var scout = SpawnDesign("Scout", new Vector3(0, 0, 400), new FactionInstance(3), GenericPaths.AIShipData);
 
         scout.MakeHostileToPlayer();
@@ -1242,6 +1245,7 @@ public class CombatTests : GameTest
         Assert.IsType<PilotBehavior>(((InputAI)scout.input).currentBehavior);
         Assert.True(Assert.Single(scout.shipGrid.weaponGroups).active);
         Assert.NotEmpty(scout.GetComponentInChildren<WeaponObject>().projectiles);
+        Assert.InRange(ship.shield.hp, 1, 299);
         NoErrors();
     }
 
@@ -1440,6 +1444,8 @@ public class CombatTests : GameTest
         CameraController.lateMousePos = room.transform.position;
         float roomHP = room.hp, hullHP = ai.shipHealth.hp;
         Assert.Equal(300, ai.shield.hp);
+        // Its point defence is out of ammo, so no missile is shot down.
+        ai.defenceAmmo = 0;
 
         FireOnce(pad);
         Host.Run(75);
