@@ -94,7 +94,7 @@ public class BootTests : GameTest
         ui.OpenMenu(true, 0);
         LoadUI load = ui.ingameMenu.tabs[0].GetComponentInChildren<LoadUI>();
         load.toggles.Single(t => t.text.text == "AutoSave_1").toggle.isOn = true;
-        load.Load();
+        Click(load.loadButton);
         for (int i = 0; i < 2000 && SaveLoadGame.loading; i++) Step();
         Assert.False(SaveLoadGame.loading);
         Assert.Equal(money[1], PlayerData.Money);
@@ -104,7 +104,8 @@ public class BootTests : GameTest
         // undock each rotate the saves once. (The player's data is cleared while its objects live
         // out that frame, whose updates log null references; left as the game has it.)
         NoErrors();
-        ui.ingameMenu.ToMainMenu();
+        ui.OpenMenu(true, 0);
+        Click(ui.ingameMenu, "Pages/Game/MainMenuButton");
         Host.Run(2);
         int menuFrame = Host.Log.Count;
         Assert.True(ui == null && PlayerData.player == null);

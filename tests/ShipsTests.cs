@@ -149,6 +149,22 @@ public class ShipsTests : GameTest
             button.toggle.group = save.templates.toggleGroup;
             save.templates.templateButtons.Add(button);
         }
+        // The editor scene's controls call their screens' handlers.
+        menu.deleteRoomToggle.onValueChanged.AddListener(menu.DeleteRoomTool);
+        menu.hullsDropDown.onValueChanged.AddListener(menu.OnHullSelected);
+        Toggle pointDefence = Add<Toggle>(menu.transform, "PointDefence");
+        pointDefence.SetIsOnWithoutNotify(true);
+        pointDefence.onValueChanged.AddListener(menu.TogglePointDefence);
+        save.saveText.onValueChanged.AddListener(save.SubmitFileName);
+        save.saveAs2Button.onClick.AddListener(save.SaveShipAs);
+        save.saveButton.onClick.AddListener(save.QuickSaveShip);
+        save.loadButton.onClick.AddListener(save.LoadShip);
+        save.templates.buildTemplate.onClick.AddListener(save.LoadTemplate);
+        Add<Button>(save.saveOverride.transform, "Yes").onClick.AddListener(save.SaveShip);
+        Add<Button>(save.transform, "LoadList").onClick.AddListener(save.LoadShipPathData);
+        Dropdown path = Add<Dropdown>(save.transform, "Path");
+        path.AddOptions(new System.Collections.Generic.List<string> { "Player ships", "Stations", "AI ships" });
+        path.onValueChanged.AddListener(save.SwitchPath);
 
         ShipBuilder builder = Add<ShipBuilder>(root.transform, "Builder");
         builder.shipPrefab = Resources.Load<GameObject>("Prefabs/Ships/Ship").transform;
@@ -214,22 +230,22 @@ public class ShipsTests : GameTest
         new PlayerData().Init();
         SaveLoadShip save = Editor(8, 8).saveLoadShip;
         ShipGrid grid = save.ship.shipGrid;
-        save.SubmitFileName("Test Design");
-        save.SaveShipAs();
+        save.saveText.text = "Test Design";
+        Click(save.saveAs2Button);
         grid.CreateTileObject(Assets.GetShipObjectPlaceable(1101), new Vector3(9, 0, 9), Quaternion.identity, ShipPlaceableObjectType.Avionics);
 
-        save.SaveShipAs();
+        Click(save.saveAs2Button);
         Assert.True(save.saveOverride.activeSelf);
         Assert.Empty(Read(GenericPaths.PlayerShipData, "Test Design").shipObjects);
-        save.SaveShip();
+        Click(save.saveOverride.transform, "Yes");
         Assert.Single(Read(GenericPaths.PlayerShipData, "Test Design").shipObjects);
 
         grid.CreateTileObject(Assets.GetShipObjectPlaceable(1103), new Vector3(6, 0, 6), Quaternion.identity, ShipPlaceableObjectType.Avionics);
-        save.QuickSaveShip();
+        Click(save.saveButton);
         Assert.Equal(2, Read(GenericPaths.PlayerShipData, "Test Design").shipObjects.Count);
 
-        save.SwitchPath(1);
-        save.SaveShip();
+        save.GetComponentInChildren<Dropdown>().value = 1;
+        Click(save.saveButton);
         Assert.Contains("Test Design", SaveLoadShip.LoadShipPathData(GenericPaths.StationData));
         Assert.Equal(2, Read(GenericPaths.StationData, "Test Design").shipObjects.Count);
         Assert.Contains("Scout", SaveLoadShip.LoadShipPathData(GenericPaths.AIShipData));
@@ -249,7 +265,7 @@ public class ShipsTests : GameTest
         PlayerData.UnlockTemplate(1);
         templates.UpdateInventoryAmount();
         Assert.True(scout.gameObject.activeSelf);
-        scout.toggle.isOn = true;
+        Click(scout.toggle);
         Host.Step();
         Assert.Equal(1, templates.templateInfo.ID);
         Assert.Equal("Scout", templates.templateInfo.titel.text);
@@ -257,7 +273,7 @@ public class ShipsTests : GameTest
         Assert.Equal("Unlock for: 100", templates.buildTemplateText.text);
 
         Ship empty = save.ship;
-        save.LoadTemplate();
+        Click(templates.buildTemplate);
         Assert.Equal(50, PlayerData.Money);
         Assert.True(PlayerData.GetTempalte(1).build);
         Ship layout = Await(() => save.ship != empty ? save.ship : null);
@@ -265,7 +281,7 @@ public class ShipsTests : GameTest
         Assert.Equal(new[] { 1101 }, layout.shipGrid.shipObjects.Where(o => o.shipObject != null).Select(o => o.ID));
         Assert.Equal(0, PlayerData.AmountOfParts(1101));
 
-        save.LoadTemplate();
+        Click(templates.buildTemplate);
         Ship again = Await(() => save.ship != layout ? save.ship : null);
         Assert.Equal(50, PlayerData.Money);
         Assert.Equal(new[] { 1101 }, again.shipGrid.shipObjects.Where(o => o.shipObject != null).Select(o => o.ID));
@@ -280,15 +296,15 @@ public class ShipsTests : GameTest
         PlayerData.UnlockTemplate(1);
         PlayerData.ToggleTemplateBuild(1, true);
         SaveLoadShip save = Editor(8, 8).saveLoadShip;
-        save.templates.templateInfo.ID = 1;
         Ship empty = save.ship;
-        save.LoadTemplate();
+        Click(save.templates.templateButtons.Single().toggle);
+        Click(save.templates.buildTemplate);
         Ship layout = Await(() => save.ship != empty ? save.ship : null);
         Assert.Equal(1, layout.shipGrid.TemplateID);
 
-        save.LoadShipPathData();
-        save.contentLoadScreen.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<Text>().text == "Starter").isOn = true;
-        save.LoadShip();
+        Click(save, "LoadList");
+        Click(save.contentLoadScreen.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<Text>().text == "Starter"));
+        Click(save.loadButton);
         Ship starter = Await(() => save.ship != layout ? save.ship : null);
         Assert.Equal("Starter", starter.shipGrid.saveName);
         Assert.Equal(0, starter.shipGrid.TemplateID);
@@ -405,8 +421,7 @@ public class ShipsTests : GameTest
         Assert.Null(PartAt(5, 2));
         Assert.Equal(2, PlayerData.AmountOfParts(1202));
 
-        menu.deleteRoomToggle.isOn = true;
-        menu.DeleteRoomTool(true);
+        Click(menu.deleteRoomToggle);
         Assert.Equal(BuildableTypes.Tools, menu.selectedBuildableType);
         Point(3, 2);
         Host.Step();
@@ -478,7 +493,7 @@ public class ShipsTests : GameTest
 
         controller.shipHulls[1].materials[1].SetFloat("_Glossiness", 0.25f);
         controller.shipHulls[1].materials[2].SetFloat("_Glossiness", 0.75f);
-        menu.OnHullSelected(1);
+        menu.hullsDropDown.value = 1;
         Assert.Equal(1, PlayerData.selectedHull);
         Assert.Equal(0.25f, controller.hullMaterials[1].GetFloat("_Glossiness"));
         Assert.Equal(0.75f, controller.hullMaterials[2].GetFloat("_Glossiness"));
@@ -492,7 +507,7 @@ public class ShipsTests : GameTest
         Assert.False(TileAt(3, 3).roof.shipObject.gameObject.activeSelf);
         menu.ToggleRoof(true);
         Assert.True(TileAt(3, 3).roof.shipObject.gameObject.activeSelf);
-        menu.TogglePointDefence(false);
+        Click(menu, "PointDefence");
         Assert.False(ShipBuilderMenu.showPointDefence);
         NoErrors();
     }
@@ -597,13 +612,13 @@ public class ShipsTests : GameTest
         Place(save.ship.shipGrid, 1104, 4, 3, 90);
         Assert.Equal(TileClaim.Claimed, TileAt(5, 3).claim);
         Assert.Equal(TileClaim.Claimed, TileAt(6, 3).claim);
-        save.SubmitFileName("Test Design");
-        save.SaveShipAs();
+        save.saveText.text = "Test Design";
+        Click(save.saveAs2Button);
 
-        save.LoadShipPathData();
-        save.contentLoadScreen.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<Text>().text == "Test Design").isOn = true;
+        Click(save, "LoadList");
+        Click(save.contentLoadScreen.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<Text>().text == "Test Design"));
         Ship old = save.ship;
-        save.LoadShip();
+        Click(save.loadButton);
         Await(() => save.ship != old ? save.ship : null);
         Assert.Equal(new[] { TileClaim.Claimed, TileClaim.Claimed, TileClaim.Empty }, new[] { 5, 6, 2 }.Select(x => TileAt(x, 3).claim));
         Assert.Equal(90, PartAt(4, 3).rotiation);
@@ -719,19 +734,19 @@ public class ShipsTests : GameTest
         Click(menu.mainToggles[0]);
         Click(menu.subGroup[0].toggles.Single(t => t.id == 1102).toggle);
         Host.Run(2);
-        Point(2, 4);
+        Point(8, 10);
         Press(KeyCode.E);
         Input.SetKey(KeyCode.LeftShift, true);
         Click(0);
-        Point(4, 4);
+        Point(10, 10);
         Host.Step();
         Click(0);
         Input.SetKey(KeyCode.LeftShift, false);
-        Assert.Equal(90, PartAt(2, 4).rotiation);
+        Assert.Equal(90, PartAt(8, 10).rotiation);
         Assert.Equal(0, PlayerData.AmountOfParts(1102));
         Click(1);
         Host.Run(2);
-        Assert.Null(PartAt(4, 4));
+        Assert.Null(PartAt(10, 10));
         Assert.Equal(1, PlayerData.AmountOfParts(1102));
 
         Click(save.saveAsButton);
