@@ -106,6 +106,27 @@ public abstract class GameTest : IDisposable
         return PlayerData.player.playerUIManager;
     }
 
+    /// <summary>Holds a Rewired action of the player down for two frames, then lets it go.</summary>
+    protected static void Press(string action)
+    {
+        var rewired = Rewired.ReInput.players.GetPlayer(0);
+        rewired.SetButton(action, true);
+        Host.Run(2);
+        rewired.SetButton(action, false);
+        Host.Step();
+    }
+
+    /// <summary>
+    /// The spawned player steps up to target (a unit in front of it) and, once the 1 s cooldown of
+    /// Use is past, presses Use.
+    /// </summary>
+    protected static void UseAt(Component target)
+    {
+        PlayerData.player.character.transform.position = target.transform.position + Vector3.back;
+        Host.Run(60);
+        Press("Use");
+    }
+
     /// <summary>An engine in room of a hand-built ship, as a flying ship holds it.</summary>
     protected static EngineObject Engine(Ship ship, Room room)
     {

@@ -218,15 +218,6 @@ public class OnFootTests : GameTest
         return box.gameObject.AddComponent<T>();
     }
 
-    static void Press(string action)
-    {
-        var rewired = Rewired.ReInput.players.GetPlayer(0);
-        rewired.SetButton(action, true);
-        Host.Run(2);
-        rewired.SetButton(action, false);
-        Host.Step();
-    }
-
     [Fact]
     public void UseAtADoorButtonShowsAPromptThenOpensTheDoorOnlyOnceWhenToggleOnce()
     {
@@ -362,17 +353,19 @@ public class OnFootTests : GameTest
         Assert.Equal(100, far.hp);
     }
 
+    static ItemDispenser Dispenser(Vector3 position)
+    {
+        var dispenser = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Placeable/Auxiliary/ItemDispenser")).GetComponent<ItemDispenser>();
+        dispenser.transform.position = position;
+        return dispenser;
+    }
+
     [Fact]
     public void DispensedExtinguisherPutsOutARoomFireThenTheStationFireBehindIt()
     {
-        // The player already stands where the dispenser comes in, still empty.
-        Character player = Spawn();
-        var dispenser = Trigger<ItemDispenser>("CharacterTrigger", new Vector3(5, 1, 2));
-        dispenser.triggerCol = dispenser.GetComponent<Collider>();
-        dispenser.prefab = Resources.Load<GameObject>("Prefabs/Characters/Extinguisher");
-        dispenser.pivot = dispenser.transform;
-        dispenser.delay = 1;
-        dispenser.triggerEvent = GameEvents.EventType.OnPickupExtinguisher;
+        // The player, his melee held, already stands where the dispenser comes in, still empty.
+        Character player = Spawn("Melee");
+        var dispenser = Dispenser(new Vector3(5, 0, 2));
         int pickups = 0;
         GameEvents.AddListner(GameEvents.EventType.OnPickupExtinguisher, () => pickups++);
         CameraController.cameraController.enabled = false;
@@ -387,8 +380,8 @@ public class OnFootTests : GameTest
         stationFire.fire = stationFire.gameObject.AddComponent<ParticleSystem>();
         stationFire.fireSrc = stationFire.gameObject.AddComponent<AudioSource>();
         stationFire.FireStart();
-        // The dispenser fills a second after it comes in and offers the item on the next step.
-        Host.Run(62);
+        // The dispenser fills 5 s after it comes in and offers the item on the next step.
+        Host.Run(5 * 60 + 2);
 
         Press("Use");
         var extinguisher = Assert.IsType<Extinguisher>(player.currentItem);
@@ -404,19 +397,18 @@ public class OnFootTests : GameTest
         rewired.SetButton("Fire", false);
         Host.Step();
         Assert.InRange(extinguisher.ammo, 85, 95);
-        // The dispenser hands out a fresh one a second later.
-        Host.Run(60);
+        // The dispenser hands out a fresh one 5 s after the pickup.
+        Host.Run(5 * 60);
         Assert.NotNull(dispenser.slot);
         Assert.NotSame(extinguisher, dispenser.slot);
 
-        // Walking on to a second dispenser, Use takes its item, not the first one's.
-        var second = Trigger<ItemDispenser>("CharacterTrigger", player.transform.position + new Vector3(8, 1, 0));
-        second.triggerCol = second.GetComponent<Collider>();
+        // Walking on to a second dispenser 6 units away, Use takes its item, not the first one's.
+        var second = Dispenser(player.transform.position + new Vector3(6, 0, 0));
         second.prefab = Resources.Load<GameObject>("Prefabs/Characters/RepairGun");
-        second.pivot = second.transform;
+        Host.Run(5 * 60 + 2);
         CameraController.camTransform.rotation = Quaternion.Euler(60, 90, 0);
         rewired.SetAxis("Vertical", 1);
-        Host.Run(84);
+        Host.Run(72);
         rewired.SetAxis("Vertical", 0);
         Press("Use");
         Assert.IsType<RepairGun>(player.currentItem);
@@ -518,27 +510,30 @@ public class OnFootTests : GameTest
         Character player = Spawn("Melee");
         var melee = (Melee)player.currentItem;
         var ship = new GameObject("Ship").AddComponent<Ship>();
-        ship.enabled = false;
         ship.shipGrid = new ShipGrid(3, 3, ship);
         ship.physicsShip = new GameObject("Body").AddComponent<PhysicsShip>();
         ship.physicsShip.enabled = false;
         ship.rigid = ship.physicsShip.gameObject.AddComponent<Rigidbody>();
         ship.sensor = ship.gameObject.AddComponent<Sensors>();
         ship.sensor.enabled = false;
-        var room = new Room { roomObject = new RoomObject { parent = new GameObject("RoomMesh") } };
+        var mesh = new GameObject("RoomMesh");
+        var room = new Room { roomObject = new RoomObject { parent = mesh, light = mesh.AddComponent<Light>() } };
+        room.roomHealth = ship.physicsShip.gameObject.AddComponent<RoomHealth>();
+        ship.shipClass = new ShipClass();
         ship.shipGrid.rooms.Add(room);
-        var cockpit = new GameObject("Cockpit").AddComponent<CockpitObject>();
-        cockpit.transform.SetParent(ship.transform);
+        // The cockpit's exit is where the player stands.
+        var cockpit = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Placeable/Avionics/Cockpit"), ship.transform).GetComponent<CockpitObject>();
+        cockpit.transform.localPosition = new Vector3(4, 0, 3.5f);
         cockpit.parentShip = ship;
         cockpit.parentRoom = room;
-        cockpit.cockpitPath = new List<CockpitObject.CocpitSeat> { new CockpitObject.CocpitSeat { seat = new Vector3(4, 0, 3), exit = new Vector3(4, 0, 2) } };
 
-        cockpit.Trigger(PlayerData.player);
+        Press("Use");
         Assert.Same(ship, PlayerData.player.ship);
-        Host.Run(10);
+        Assert.Equal(PlayerUIManager.ActiveUI.ShipUI, PlayerData.player.playerUIManager.currentUI);
+        Host.Run(60);
         Assert.False(melee.gameObject.activeSelf);
         Assert.False(player.switchingItem);
-        cockpit.Trigger(PlayerData.player);
+        Press("Use");
         Assert.Null(PlayerData.player.ship);
         Press("Tool 1");
         Assert.True(melee.gameObject.activeSelf);
