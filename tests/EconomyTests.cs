@@ -108,9 +108,16 @@ public class EconomyTests : GameTest
         }
     }
 
-    static T Npc<T>(int id) where T : NPC
+    /// <summary>A station NPC of the scene, with its trigger tagged NPC.</summary>
+    static T Npc<T>(int id, Action<T> setup = null) where T : NPC
     {
-        T npc = Make<T>("Npc" + id, null, true, n => n.npcDataObject = GameData.GetNpc(id));
+        T npc = Make<T>("Npc" + id, null, true, n =>
+        {
+            n.npcDataObject = GameData.GetNpc(id);
+            n.tag = "NPC";
+            n.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            setup?.Invoke(n);
+        });
         Host.Step();
         return npc;
     }
@@ -129,7 +136,7 @@ public class EconomyTests : GameTest
         NPCShop trader = Npc<NPCShop>(2001);
         PlayerData.GiveMoney(2000);
 
-        trader.Trigger(player);
+        UseAt(trader);
         ShopUI shop = ui.shopUI;
         Assert.True(shop.gameObject.activeSelf);
         Assert.Same(trader, shop.npcTrader);
@@ -162,10 +169,10 @@ public class EconomyTests : GameTest
         NPCShop second = Npc<NPCShop>(2002);
         PlayerData.GiveMoney(2000);
 
-        first.Trigger(player);
+        UseAt(first);
         Button(ui.shopUI, 101, true).toggle.isOn = true;
         ui.SwitchToUI(PlayerUIManager.ActiveUI.CharacterUI);
-        second.Trigger(player);
+        UseAt(second);
         Host.Step();
 
         Assert.Same(second, ui.shopUI.npcTrader);
@@ -176,16 +183,12 @@ public class EconomyTests : GameTest
     [Fact]
     public void TradePartsAtTheTradersPricesAndRestock()
     {
-        NPCPartShop trader = Make<NPCPartShop>("PartTrader", null, true, n =>
-        {
-            n.npcDataObject = GameData.GetNpc(2003);
-            n.minTimeToEvent = n.maxTimeToEvent = 1;
-        });
+        NPCPartShop trader = Npc<NPCPartShop>(2003, n => n.minTimeToEvent = n.maxTimeToEvent = 1);
         PartShopUI shop = ui.partShopUI;
         Host.Step();
         PlayerData.GiveMoney(5000);
 
-        trader.Trigger(player);
+        UseAt(trader);
         Assert.True(shop.gameObject.activeSelf);
         Assert.Equal(2, shop.traderSubGroup[Auxiliary].toggles[0].amount);
 
@@ -221,15 +224,11 @@ public class EconomyTests : GameTest
         FuelDevice tank = (FuelDevice)UnityEngine.Object.Instantiate(Assets.GetShipObjectPlaceable(1201), ship.transform);
         ship.shipGrid.shipObjects.Add(new EventTreeSystem.ShipObjectData { ID = 1201, shipObject = tank });
         ship.maxDefenceAmmo = 50;
-        NPCShop utility = Make<NPCShop>("Utility", null, true, n =>
-        {
-            n.npcDataObject = GameData.GetNpc(2002);
-            n.type = ShopType.utility;
-        });
+        NPCShop utility = Npc<NPCShop>(2002, n => n.type = ShopType.utility);
         UtilityShopUI shop = ui.utilityShopUI;
         PlayerData.GiveMoney(1000);
 
-        utility.Trigger(player);
+        UseAt(utility);
         Host.Step();
         Assert.Equal(PlayerUIManager.ActiveUI.ShopUtilityUI, ui.currentUI);
         Assert.Equal(100, shop.fuelSlider.maxValue);
@@ -326,7 +325,7 @@ public class EconomyTests : GameTest
         station.RestockShops();
         Assert.Equal(3, board.jobs.Count);
 
-        board.Trigger(player);
+        UseAt(board);
         Host.Step();
         EventTreeSystem.Job job = board.jobs[1];
         screen.jobsContent.GetChild(1).GetComponent<Toggle>().isOn = true;
@@ -368,16 +367,15 @@ public class EconomyTests : GameTest
     [Fact]
     public void APartBoughtSellsBackAtALoss()
     {
-        NPCPartShop trader = Make<NPCPartShop>("PartTrader", null, true, n =>
+        NPCPartShop trader = Npc<NPCPartShop>(2003, n =>
         {
-            n.npcDataObject = GameData.GetNpc(2003);
             n.sellRandom = true;
             n.shopTiers = new[] { 0 };
         });
         PartShopUI shop = ui.partShopUI;
         Host.Step();
         PlayerData.GiveMoney(5000);
-        trader.Trigger(player);
+        UseAt(trader);
 
         shop.traderToggles[Auxiliary].isOn = true;
         shop.traderSubGroup[Auxiliary].toggles[0].toggle.isOn = true;
@@ -398,7 +396,7 @@ public class EconomyTests : GameTest
     {
         NPCShop trader = Npc<NPCShop>(2001);
         PlayerData.GiveMoney(990);
-        trader.Trigger(player);
+        UseAt(trader);
 
         Button(ui.shopUI, 101, true).toggle.isOn = true;
         ui.shopUI.amountSlider.value = 2;
@@ -454,12 +452,12 @@ public class EconomyTests : GameTest
     {
         DeadPilotUI screen = ui.deadPilotUI;
         Ship wreck = Wreck();
-        DeadPilot pilot = Make<DeadPilot>("DeadPilot", wreck.transform, true, p => p.triggerCol = p.gameObject.AddComponent<BoxCollider>());
+        DeadPilot pilot = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Misc/DeadPilots/DeadPilot")).GetComponent<DeadPilot>();
+        pilot.transform.position = new Vector3(0, 0, -6);
         pilot.Init(wreck);
         pilot.hasKeyFragment = true;
-        player.character.shipTriggerObjects.Add(pilot);
 
-        pilot.Trigger(player);
+        UseAt(pilot);
         Assert.Equal(PlayerUIManager.ActiveUI.DeadPilotUI, ui.currentUI);
         Assert.True(screen.fragmentsParent.gameObject.activeSelf);
         // 10 to 40 percent of the money stat at level 1 (1000).

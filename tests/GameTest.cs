@@ -77,6 +77,11 @@ public abstract class GameTest : IDisposable
         deck.transform.SetParent(station.transform);
         deck.center = new Vector3(0, -0.5f, 0);
         deck.size = new Vector3(40, 1, 40);
+        // The deck of its shops, where the Haven NPCs' data stand them.
+        var shops = new GameObject("Shops") { layer = 20 }.AddComponent<BoxCollider>();
+        shops.transform.SetParent(station.transform);
+        shops.center = new Vector3(2000, -0.5f, 15);
+        shops.size = new Vector3(10, 1, 20);
 
         var spawner = new GameObject("PlayerSpawner");
         spawner.SetActive(false);
@@ -117,12 +122,12 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>
-    /// The spawned player steps up to target (a unit in front of it) and, once the 1 s cooldown of
-    /// Use is past, presses Use.
+    /// The spawned player steps up to target (half a unit in front of it) and, once the 1 s
+    /// cooldown of Use is past, presses Use.
     /// </summary>
     protected static void UseAt(Component target)
     {
-        PlayerData.player.character.transform.position = target.transform.position + Vector3.back;
+        PlayerData.player.character.transform.position = target.transform.position + Vector3.back * 0.5f;
         Host.Run(60);
         Press("Use");
     }
