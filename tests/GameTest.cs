@@ -122,13 +122,13 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>
-    /// The spawned player steps up to target (half a unit in front of it) and, once the 1 s
-    /// cooldown of Use is past, presses Use.
+    /// Once the 1 s cooldown of Use is past, the spawned player steps up to target (half a unit in
+    /// front of it) and presses Use.
     /// </summary>
     protected static void UseAt(Component target)
     {
-        PlayerData.player.character.transform.position = target.transform.position + Vector3.back * 0.5f;
         Host.Run(60);
+        PlayerData.player.character.transform.position = target.transform.position + Vector3.back * 0.5f;
         Press("Use");
     }
 

@@ -133,17 +133,19 @@ public class StoryTests : GameTest
         Assert.False(journal.trackdQuestButton.interactable);
     }
 
+    /// <summary>A station NPC of the scene, with its trigger tagged NPC.</summary>
     static T Npc<T>(int id) where T : NPC
     {
-        T npc = new GameObject("Npc" + id).AddComponent<T>();
+        T npc = new GameObject("Npc" + id) { tag = "NPC" }.AddComponent<T>();
+        npc.gameObject.AddComponent<BoxCollider>().isTrigger = true;
         npc.npcDataObject = GameData.GetNpc(id);
         npc.voiceType = NPC.VoiceType.No_voice;
         return npc;
     }
 
     /// <summary>
-    /// The walk-through: a player spawned from the prefabs talks to the greeter, whose
-    /// answer pays, then opens each screen of its UI through the game's handlers.
+    /// The walk-through: a player spawned from the prefabs walks up to the greeter, whose
+    /// answer pays, then opens each screen of its UI with Use beside what offers it.
     /// </summary>
     [Fact]
     public void SpawnedPlayerTalksToTheGreeterAndOpensEveryScreen()
@@ -153,7 +155,7 @@ public class StoryTests : GameTest
         NPC greeter = Npc<NPC>(2005);
         Assert.True(greeter.npcDataObject.Intractable);
 
-        greeter.Trigger(player);
+        UseAt(greeter);
         Assert.Equal(PlayerUIManager.ActiveUI.DialogUI, ui.currentUI);
         Assert.True(ui.dialogUI.gameObject.activeSelf);
         Assert.Equal("Hello, pilot.", ui.dialogUI.dialogText.text);
@@ -176,7 +178,7 @@ public class StoryTests : GameTest
         Ship ship = player.ownedShip;
 
         PlayerData.GiveMoney(1000);
-        Npc<NPCShop>(2001).Trigger(player);
+        UseAt(Npc<NPCShop>(2001));
         ui.shopUI.inventoryButtons.First(b => b.ID == 101 && b.transform.parent == ui.shopUI.traderContent).toggle.isOn = true;
         ui.shopUI.amountSlider.value = 1;
         ui.shopUI.Buy();
@@ -184,21 +186,23 @@ public class StoryTests : GameTest
         ui.shopUI.CloseShop();
         NPCPartShop parts = Npc<NPCPartShop>(2003);
         Host.Step();
-        parts.Trigger(player);
+        UseAt(parts);
         Assert.Equal(2, ui.partShopUI.traderSubGroup[2].toggles.Find(t => t.id == 1201).amount);
         ui.partShopUI.CloseShop();
         NPCShop utility = Npc<NPCShop>(2002);
         utility.type = ShopType.utility;
-        utility.Trigger(player);
+        UseAt(utility);
         Host.Step();
         Assert.True(ui.utilityShopUI.gameObject.activeSelf);
         ui.utilityShopUI.closeShop();
         JobBoard board = Npc<JobBoard>(2004);
         board.ResetJobs();
-        board.Trigger(player);
+        UseAt(board);
         Host.Step();
         Assert.Equal(3, ui.jobBoardUI.jobsContent.childCount);
         ui.jobBoardUI.Close();
+        UseAt(ship.GetComponentInChildren<ContainerClampObject>());
+        Assert.Equal(PlayerUIManager.ActiveUI.InventoryUI, ui.currentUI);
 
         ship.shipHealth.hp = ship.shipHealth.maxHP / 2;
         ui.repairUI.currentShip = ship;
@@ -209,10 +213,10 @@ public class StoryTests : GameTest
         Ship wreck = hull.AddComponent<Ship>();
         wreck.shipGrid = new ShipGrid { templateID = 1 };
         wreck.keyFragments = 1;
-        DeadPilot pilot = new GameObject("Pilot").AddComponent<DeadPilot>();
-        pilot.triggerCol = pilot.gameObject.AddComponent<BoxCollider>();
+        DeadPilot pilot = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Misc/DeadPilots/DeadPilot")).GetComponent<DeadPilot>();
+        pilot.transform.position = new Vector3(0, 0, -6);
         pilot.Init(wreck);
-        pilot.Trigger(player);
+        UseAt(pilot);
         Assert.Equal(PlayerUIManager.ActiveUI.DeadPilotUI, ui.currentUI);
         ui.deadPilotUI.OnClick();
         CockpitObject cockpit = new GameObject("Cockpit").AddComponent<CockpitObject>();
