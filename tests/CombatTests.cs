@@ -831,7 +831,7 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void Cargo_ClickedCratesAreFetchedByTheDesignsDroneIntoTheHoldAndListed()
+    public void Cargo_ClickedCratesAreFetchedByTheDesignsDroneIntoTheHold()
     {
         var pool = MakeCratePool();
         pool.cratePool.Add(new CratePool.CrateGroup(CrateType.Generic, new List<Crate>()));
@@ -840,7 +840,6 @@ public class CombatTests : GameTest
         var clamp = ship.GetComponentInChildren<ContainerClampObject>();
         var drone = ship.GetComponentInChildren<Drone>();
         var pad = Pilot(ship);
-        var ui = PlayerUIManager.playerUIManager;
         var ore = pool.GetFromPool(GameData.itemData.GetItemData(2), new Vector3(40, 0, 30), true, false, true);
         var food = pool.GetFromPool(GameData.itemData.GetItemData(1), new Vector3(-30, 0, 40), false, false, false);
         Host.Run(5);
@@ -861,16 +860,6 @@ public class CombatTests : GameTest
             Host.Step();
         Assert.True(drone.atHome);
         Assert.Equal(drone.clamp.position, drone.transform.position);
-
-        PlayerData.player.SwitchToCharacter(PlayerData.player.character);
-        clamp.Trigger(PlayerData.player);
-        Host.Step();
-        Assert.Equal(PlayerUIManager.ActiveUI.InventoryUI, ui.currentUI);
-        Assert.Same(clamp.container, ui.inventoryUI.currentContainer);
-        var item = Assert.Single(Object.FindObjectsOfType<InventoryButton>(), b => b.ID == 2);
-        Assert.Equal("Ore", item.title.text);
-        Assert.Equal("Raw ore for the smelters.", item.tooltip.DescriptionToShow);
-        Assert.Equal("Quantity: 1", item.amountText.text);
         NoErrors();
     }
 

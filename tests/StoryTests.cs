@@ -203,6 +203,9 @@ public class StoryTests : GameTest
         ui.jobBoardUI.Close();
         UseAt(ship.GetComponentInChildren<ContainerClampObject>());
         Assert.Equal(PlayerUIManager.ActiveUI.InventoryUI, ui.currentUI);
+        InventoryButton bought = Assert.Single(ui.inventoryUI.GetComponentsInChildren<InventoryButton>(), b => b.ID == 101);
+        Assert.Equal("Electronics", bought.title.text);
+        Assert.Equal("Quantity: 1", bought.amountText.text);
 
         ship.shipHealth.hp = ship.shipHealth.maxHP / 2;
         ui.repairUI.currentShip = ship;
