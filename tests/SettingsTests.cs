@@ -296,15 +296,6 @@ public class SettingsTests : GameTest
         return rig;
     }
 
-    static void Press(string action)
-    {
-        var p = Rewired.ReInput.players.GetPlayer(0);
-        p.SetButton(action, true);
-        Host.Step();
-        p.SetButton(action, false);
-        Host.Step();
-    }
-
     static int OpenTab(InGameMenu menu) => menu.tabs.FindIndex(t => t.activeSelf);
 
     [Fact]
