@@ -211,21 +211,22 @@ public class StoryTests : GameTest
         ui.repairUI.currentShip = ship;
         ui.SwitchToUI(PlayerUIManager.ActiveUI.Repair);
         Assert.Equal(((int)(ship.shipHealth.maxHP / 2) / 2).ToString(), ui.repairUI.cost.text);
-        var hull = new GameObject("Wreck");
-        hull.SetActive(false);
-        Ship wreck = hull.AddComponent<Ship>();
-        wreck.shipGrid = new ShipGrid { templateID = 1 };
-        wreck.keyFragments = 1;
-        DeadPilot pilot = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Misc/DeadPilots/DeadPilot")).GetComponent<DeadPilot>();
-        pilot.transform.position = new Vector3(0, 0, -6);
-        pilot.Init(wreck);
-        UseAt(pilot);
+        // A pirate of the Starter design is beaten beside the station and stays a wreck with its
+        // dead pilots, from the pool the sector scene holds.
+        new GameObject("PropPool").AddComponent<PropPool>();
+        Ship wreck = null;
+        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(new FactionInstance(2), true, "Starter", GenericPaths.PlayerShipData, new Vector3(0, 0, -100), Quaternion.identity, s => wreck = s));
+        for (int i = 0; i < 600 && wreck == null; i++) Host.Step();
+        Host.Run(2);
+        wreck.canBeWracked = true;
+        wreck.wrackChance = 100;
+        wreck.shipHealth.ApplyDamage(new Damage(Vector3.zero, 100000, new RaycastHit(), new List<DamageType> { DamageType.Ap }, 0, null));
+        Host.Run(2);
+        Assert.True(wreck.Wracked);
+        UseAt(wreck.shipGrid.rooms[0].roomHealth.deadPilots);
         Assert.Equal(PlayerUIManager.ActiveUI.DeadPilotUI, ui.currentUI);
         ui.deadPilotUI.OnClick();
-        CockpitObject cockpit = new GameObject("Cockpit").AddComponent<CockpitObject>();
-        cockpit.triggerCol = cockpit.gameObject.AddComponent<BoxCollider>();
-        cockpit.parentShip = wreck;
-        cockpit.TriggerWracked(player);
+        UseAt(wreck.GetComponentInChildren<CockpitObject>());
         Assert.Equal(PlayerUIManager.ActiveUI.hackShipUI, ui.currentUI);
         ui.hackShipUI.OnClose();
 
@@ -267,7 +268,9 @@ public class StoryTests : GameTest
         Ship raider = null;
         ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(new FactionInstance(2), false, "Starter", GenericPaths.PlayerShipData, new Vector3(0, 0, 400), Quaternion.identity, s => raider = s));
         for (int i = 0; i < 600 && raider == null; i++) Host.Step();
-        player.SwitchTo(ship);
+        UseAt(ship.GetComponentInChildren<CockpitObject>());
+        Assert.Same(ship, player.ship);
+        Assert.Equal(PlayerUIManager.ActiveUI.ShipUI, ui.currentUI);
         Host.Run(90);
         SignatureGraphic target = Assert.Single(ui.shipUI.activeSensorToggles, t => t.id == raider.persistentID);
         target.toggle.isOn = true;
