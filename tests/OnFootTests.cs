@@ -402,8 +402,8 @@ public class OnFootTests : GameTest
         Assert.NotNull(dispenser.slot);
         Assert.NotSame(extinguisher, dispenser.slot);
 
-        // Walking on to a second dispenser 6 units away, Use takes its item, not the first one's.
-        var second = Dispenser(player.transform.position + new Vector3(6, 0, 0));
+        // Walking on to a second dispenser 6 units past the first, Use takes its item, not the first one's.
+        var second = Dispenser(dispenser.transform.position + new Vector3(6, 0, 0));
         second.prefab = Resources.Load<GameObject>("Prefabs/Characters/RepairGun");
         Host.Run(5 * 60 + 2);
         CameraController.camTransform.rotation = Quaternion.Euler(60, 90, 0);
@@ -509,6 +509,7 @@ public class OnFootTests : GameTest
     {
         Character player = Spawn("Melee");
         var melee = (Melee)player.currentItem;
+        // The ship runs: its Update reads the seated player's input.
         var ship = new GameObject("Ship").AddComponent<Ship>();
         ship.shipGrid = new ShipGrid(3, 3, ship);
         ship.physicsShip = new GameObject("Body").AddComponent<PhysicsShip>();

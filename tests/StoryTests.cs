@@ -144,8 +144,8 @@ public class StoryTests : GameTest
     }
 
     /// <summary>
-    /// The walk-through: a player spawned from the prefabs walks up to the greeter, whose
-    /// answer pays, then opens each screen of its UI with Use beside what offers it.
+    /// The walk-through: a player spawned from the prefabs talks to the greeter, whose
+    /// answer pays, then opens each screen of its UI through the game's handlers.
     /// </summary>
     [Fact]
     public void SpawnedPlayerTalksToTheGreeterAndOpensEveryScreen()
