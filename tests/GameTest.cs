@@ -91,6 +91,11 @@ public abstract class GameTest : IDisposable
         deck.transform.SetParent(station.transform);
         deck.center = new Vector3(0, -0.5f, 0);
         deck.size = new Vector3(40, 1, 40);
+        // The deck of its shops, where the Haven NPCs' data stand them.
+        var shops = new GameObject("Shops") { layer = 20 }.AddComponent<BoxCollider>();
+        shops.transform.SetParent(station.transform);
+        shops.center = new Vector3(2000, -0.5f, 15);
+        shops.size = new Vector3(10, 1, 20);
 
         var spawner = new GameObject("PlayerSpawner");
         spawner.SetActive(false);
@@ -118,6 +123,27 @@ public abstract class GameTest : IDisposable
         // The hand items are equipped 0.3 s after the spawn.
         Host.Run(30);
         return PlayerData.player.playerUIManager;
+    }
+
+    /// <summary>Holds a Rewired action of the player down for two frames, then lets it go.</summary>
+    protected static void Press(string action)
+    {
+        var rewired = Rewired.ReInput.players.GetPlayer(0);
+        rewired.SetButton(action, true);
+        Host.Run(2);
+        rewired.SetButton(action, false);
+        Host.Step();
+    }
+
+    /// <summary>
+    /// Once the 1 s cooldown of Use is past, the spawned player steps up to target (half a unit in
+    /// front of it) and presses Use.
+    /// </summary>
+    protected static void UseAt(Component target)
+    {
+        Host.Run(60);
+        PlayerData.player.character.transform.position = target.transform.position + Vector3.back * 0.5f;
+        Press("Use");
     }
 
     /// <summary>An engine in room of a hand-built ship, as a flying ship holds it.</summary>

@@ -677,7 +677,7 @@ public class ShipsTests : GameTest
         Assert.Equal(PlayerUIManager.ActiveUI.ShipBuilderUI, player.playerUIManager.currentUI);
 
         Place(copy.shipGrid, 1203, 3, 2);
-        hangar.shipBuilder.shipBuilderMenu.buildShipButton.onClick.Invoke();
+        Click(hangar.shipBuilder.shipBuilderMenu.buildShipButton);
         Assert.False(ShipBuilder.inBuilder);
         Assert.Null(player.controllable);
         Ship rebuilt = Await(() => player.ownedShip != owned ? player.ownedShip : null);
@@ -705,7 +705,7 @@ public class ShipsTests : GameTest
         Assert.Single(ship.shipGrid.rooms);
         Assert.True(hangar.shipBuilder.enabled);
         // Leaving the editor drops the design; the console opens a new one again.
-        hangar.shipBuilder.shipBuilderMenu.exitButton.onClick.Invoke();
+        Click(hangar.shipBuilder.shipBuilderMenu.exitButton);
         Host.Step();
         Assert.False(ShipBuilder.inBuilder);
         hangar.Trigger(PlayerData.player);

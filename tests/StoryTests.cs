@@ -139,9 +139,11 @@ public class StoryTests : GameTest
         Assert.Equal(1, Journal.trackedObjectiveID);
     }
 
+    /// <summary>A station NPC of the scene, with its trigger tagged NPC.</summary>
     static T Npc<T>(int id) where T : NPC
     {
-        T npc = new GameObject("Npc" + id).AddComponent<T>();
+        T npc = new GameObject("Npc" + id) { tag = "NPC" }.AddComponent<T>();
+        npc.gameObject.AddComponent<BoxCollider>().isTrigger = true;
         npc.npcDataObject = GameData.GetNpc(id);
         npc.voiceType = NPC.VoiceType.No_voice;
         return npc;
@@ -159,7 +161,7 @@ public class StoryTests : GameTest
         NPC greeter = Npc<NPC>(2005);
         Assert.True(greeter.npcDataObject.Intractable);
 
-        greeter.Trigger(player);
+        UseAt(greeter);
         Assert.Equal(PlayerUIManager.ActiveUI.DialogUI, ui.currentUI);
         Assert.True(ui.dialogUI.gameObject.activeSelf);
         Assert.Equal("Hello, pilot.", ui.dialogUI.dialogText.text);
@@ -182,7 +184,7 @@ public class StoryTests : GameTest
         Ship ship = player.ownedShip;
 
         PlayerData.GiveMoney(1000);
-        Npc<NPCShop>(2001).Trigger(player);
+        UseAt(Npc<NPCShop>(2001));
         ui.shopUI.inventoryButtons.First(b => b.ID == 101 && b.transform.parent == ui.shopUI.traderContent).toggle.isOn = true;
         ui.shopUI.amountSlider.value = 1;
         Click(ui.shopUI.buy);
@@ -190,41 +192,47 @@ public class StoryTests : GameTest
         Click(ui.shopUI, "close");
         NPCPartShop parts = Npc<NPCPartShop>(2003);
         Host.Step();
-        parts.Trigger(player);
+        UseAt(parts);
         Assert.Equal(2, ui.partShopUI.traderSubGroup[2].toggles.Find(t => t.id == 1201).amount);
         Click(ui.partShopUI, "close");
         NPCShop utility = Npc<NPCShop>(2002);
         utility.type = ShopType.utility;
-        utility.Trigger(player);
+        UseAt(utility);
         Host.Step();
         Assert.True(ui.utilityShopUI.gameObject.activeSelf);
         Click(ui.utilityShopUI, "close");
         JobBoard board = Npc<JobBoard>(2004);
         board.ResetJobs();
-        board.Trigger(player);
+        UseAt(board);
         Host.Step();
         Assert.Equal(3, ui.jobBoardUI.jobsContent.childCount);
         Click(ui.jobBoardUI, "closeButton");
+        UseAt(ship.GetComponentInChildren<ContainerClampObject>());
+        Assert.Equal(PlayerUIManager.ActiveUI.InventoryUI, ui.currentUI);
+        InventoryButton bought = Assert.Single(ui.inventoryUI.GetComponentsInChildren<InventoryButton>(), b => b.ID == 101);
+        Assert.Equal("Electronics", bought.title.text);
+        Assert.Equal("Quantity: 1", bought.amountText.text);
 
         ship.shipHealth.hp = ship.shipHealth.maxHP / 2;
         ui.repairUI.currentShip = ship;
         ui.SwitchToUI(PlayerUIManager.ActiveUI.Repair);
         Assert.Equal(((int)(ship.shipHealth.maxHP / 2) / 2).ToString(), ui.repairUI.cost.text);
-        var hull = new GameObject("Wreck");
-        hull.SetActive(false);
-        Ship wreck = hull.AddComponent<Ship>();
-        wreck.shipGrid = new ShipGrid { templateID = 1 };
-        wreck.keyFragments = 1;
-        DeadPilot pilot = new GameObject("Pilot").AddComponent<DeadPilot>();
-        pilot.triggerCol = pilot.gameObject.AddComponent<BoxCollider>();
-        pilot.Init(wreck);
-        pilot.Trigger(player);
+        // A pirate of the Starter design is beaten beside the station and stays a wreck with its
+        // dead pilots, from the pool the sector scene holds.
+        new GameObject("PropPool").AddComponent<PropPool>();
+        Ship wreck = null;
+        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(new FactionInstance(2), true, "Starter", GenericPaths.PlayerShipData, new Vector3(0, 0, -100), Quaternion.identity, s => wreck = s));
+        for (int i = 0; i < 600 && wreck == null; i++) Host.Step();
+        Host.Run(2);
+        wreck.canBeWracked = true;
+        wreck.wrackChance = 100;
+        wreck.shipHealth.ApplyDamage(new Damage(Vector3.zero, 100000, new RaycastHit(), new List<DamageType> { DamageType.Ap }, 0, null));
+        Host.Run(2);
+        Assert.True(wreck.Wracked);
+        UseAt(wreck.shipGrid.rooms[0].roomHealth.deadPilots);
         Assert.Equal(PlayerUIManager.ActiveUI.DeadPilotUI, ui.currentUI);
         Click(ui.deadPilotUI, "lootButton");
-        CockpitObject cockpit = new GameObject("Cockpit").AddComponent<CockpitObject>();
-        cockpit.triggerCol = cockpit.gameObject.AddComponent<BoxCollider>();
-        cockpit.parentShip = wreck;
-        cockpit.TriggerWracked(player);
+        UseAt(wreck.GetComponentInChildren<CockpitObject>());
         Assert.Equal(PlayerUIManager.ActiveUI.hackShipUI, ui.currentUI);
         Click(ui.hackShipUI, "closeButton");
 
@@ -266,7 +274,9 @@ public class StoryTests : GameTest
         Ship raider = null;
         ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(new FactionInstance(2), false, "Starter", GenericPaths.PlayerShipData, new Vector3(0, 0, 400), Quaternion.identity, s => raider = s));
         for (int i = 0; i < 600 && raider == null; i++) Host.Step();
-        player.SwitchTo(ship);
+        UseAt(ship.GetComponentInChildren<CockpitObject>());
+        Assert.Same(ship, player.ship);
+        Assert.Equal(PlayerUIManager.ActiveUI.ShipUI, ui.currentUI);
         Host.Run(90);
         SignatureGraphic target = Assert.Single(ui.shipUI.activeSensorToggles, t => t.id == raider.persistentID);
         target.toggle.isOn = true;
