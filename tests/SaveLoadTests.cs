@@ -210,8 +210,7 @@ public class SaveLoadTests : GameTest
         for (int i = 0; i < 200 && !ui.VersionChekWindow.activeSelf; i++)
             Host.Step();
         Assert.True(SaveLoadGame.loading);
-        ui.Cancel();
-        ui.VersionChekWindow.SetActive(false);
+        Click(ui.VersionChekWindow.transform, "Cancel");
         Host.Run(2);
         Assert.False(SaveLoadGame.loading);
         Assert.DoesNotContain("Load", LoadAssets.somthingIsLoading);
