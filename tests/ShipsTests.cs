@@ -626,24 +626,22 @@ public class ShipsTests : GameTest
 
     // ---- Job 18 in the hangar: the player's ship is copied into the builder and rebuilt ----
 
-    /// <summary>The hangar: the builder scene, the player on foot with its UI prefab, and the hangar cockpit.</summary>
+    /// <summary>
+    /// The hangar: the builder scene, the spawned player on foot with its UI, and the hangar console
+    /// with the trigger a character uses it by, as the station's scene holds it.
+    /// </summary>
     HangerObject Hangar(Ship owned)
     {
         ShipBuilder builder = Builder(8, 8);
-        PlayerUIManager ui = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/PlayerUI")).GetComponent<PlayerUIManager>();
-
-        GameObject body = new GameObject("Player");
-        body.SetActive(false);
-        Character character = body.AddComponent<Character>();
-        character.flashLight = Add<Light>(body.transform, "Flashlight");
-        character.currentItemIndex = -1;
-        InputPlayer player = new InputPlayer { character = character, playerUIManager = ui, ownedShip = owned };
-        // As the character spawner hands its UI to the player.
-        ui.inputplayer = player;
-        ui.characterUI.Init(character);
-        PlayerData.player = player;
+        SpawnPlayer();
+        PlayerData.player.ownedShip = owned;
+        PlayerData.SectorID = 0;
 
         HangerObject hangar = Add<HangerObject>(null, "Hangar");
+        BoxCollider trigger = hangar.gameObject.AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        trigger.tag = "CharacterTrigger";
+        trigger.size = new Vector3(4, 2, 4);
         hangar.shipBuilder = builder;
         // A new design's 400 tiles take InitShip more than one frame's budget.
         hangar.shipSize = new Vector2(20, 20);
@@ -660,13 +658,13 @@ public class ShipsTests : GameTest
         new PlayerData().Init();
         Player();
         Ship owned = null;
-        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(null, false, "Starter", GenericPaths.PlayerShipData, Vector3.zero, Quaternion.identity, s => owned = s));
+        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(new FactionInstance("Player"), false, "Starter", GenericPaths.PlayerShipData, Vector3.zero, Quaternion.identity, s => owned = s));
         Await(() => owned);
         owned.shipGrid.TemplateID = 1;
         HangerObject hangar = Hangar(owned);
         InputPlayer player = PlayerData.player;
 
-        hangar.Trigger(player);
+        UseAt(hangar);
         Assert.True(ShipBuilder.inBuilder);
         Assert.Same(hangar, player.controllable);
         Ship copy = Await(() => ShipBuilder.currentShip);
@@ -698,7 +696,7 @@ public class ShipsTests : GameTest
     {
         new PlayerData().Init();
         HangerObject hangar = Hangar(null);
-        hangar.Trigger(PlayerData.player);
+        UseAt(hangar);
         Ship ship = Await(() => ShipBuilder.currentShip);
         Host.Run(2);
         Assert.Equal(20, ship.shipSizeX);
@@ -708,7 +706,10 @@ public class ShipsTests : GameTest
         Click(hangar.shipBuilder.shipBuilderMenu.exitButton);
         Host.Step();
         Assert.False(ShipBuilder.inBuilder);
-        hangar.Trigger(PlayerData.player);
+        // The player steps away from the console and back before using it again.
+        PlayerData.player.character.transform.position += Vector3.back * 10;
+        Host.Step();
+        UseAt(hangar);
         Assert.Single(Await(() => ShipBuilder.currentShip).shipGrid.rooms);
         Assert.True(ship == null && hangar.shipBuilder.enabled);
         NoErrors();
@@ -721,11 +722,11 @@ public class ShipsTests : GameTest
     public void HangarBuilderScreen_ClicksPlaceSaveLoadAndBuyATemplate()
     {
         new PlayerData().Init();
+        HangerObject hangar = Hangar(null);
         PlayerData.GivePart(1102, 2);
         PlayerData.GiveMoney(150);
         PlayerData.UnlockTemplate(1);
-        HangerObject hangar = Hangar(null);
-        hangar.Trigger(PlayerData.player);
+        UseAt(hangar);
         Ship ship = Await(() => ShipBuilder.currentShip);
         ShipBuilderMenu menu = hangar.shipBuilder.shipBuilderMenu;
         SaveLoadShip save = menu.saveLoadShip;
