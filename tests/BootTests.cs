@@ -91,7 +91,7 @@ public class BootTests : GameTest
         // The pause menu loads AutoSave_1 back.
         PlayerUIManager ui = PlayerData.player.playerUIManager;
         PlayerData.GiveMoney(500);
-        ui.OpenMenu(true, 0);
+        Press("Escape");
         LoadUI load = ui.ingameMenu.tabs[0].GetComponentInChildren<LoadUI>();
         load.toggles.Single(t => t.text.text == "AutoSave_1").toggle.isOn = true;
         Click(load.loadButton);
@@ -104,7 +104,7 @@ public class BootTests : GameTest
         // undock each rotate the saves once. (The player's data is cleared while its objects live
         // out that frame, whose updates log null references; left as the game has it.)
         NoErrors();
-        ui.OpenMenu(true, 0);
+        Press("Escape");
         Click(ui.ingameMenu, "Pages/Game/MainMenuButton");
         Host.Run(2);
         int menuFrame = Host.Log.Count;
@@ -122,7 +122,7 @@ public class BootTests : GameTest
         Wire(new GameObject("WarpSequence").AddComponent<WarpSequence>());
         PlayerData.GiveMoney(1);
         Host.Step();
-        PlayerData.player.playerUIManager.OpenMenu(true, 3);
+        Press("OpenMap");
         LocalMap map = PlayerData.player.playerUIManager.ingameMenu.tabs[3].GetComponentInChildren<LocalMap>();
         Host.Step();
         map.SetMapID(0);
@@ -154,31 +154,12 @@ public class BootTests : GameTest
             spawn.faction = PlayerData.faction;
             for (int i = 0; i < 600 && spawn.ship == null; i++) Host.Step();
             PlayerData.player.ownedShip = spawn.ship;
-            var root = new GameObject("HavenStation").AddComponent<StationSceneObject>();
-            root.sceneObjectData = Resources.Load<SceneObjectData>("UniverseData/HavenStation");
-            var station = new GameObject("Station").AddComponent<Station>();
-            station.transform.SetParent(root.transform);
-            Portal(new Vector3(0, 1, 5)).SetParent(station.transform);
+            Station();
             Portal(new Vector3(0, 1, -5)).SetParent(spawn.ship.transform);
-            CameraController.cameraController.enabled = false;
         }
         PlayerData.GiveMoney(1);
-        Rewired.ReInput.players.GetPlayer(0).SetAxis("Vertical", dock ? 1 : -1);
-        for (int i = 0; i < 300 && PlayerData.player.character.InStation != dock; i++) Host.Step();
-        Rewired.ReInput.players.GetPlayer(0).SetAxis("Vertical", 0);
-        Assert.Equal(dock, PlayerData.player.character.InStation);
-        Host.Run(4);
-        for (int i = 0; i < 500 && LoadAssets.somthingIsLoading.Contains("Save"); i++) Step();
+        Walk(dock);
         return PlayerData.Money;
-    }
-
-    static Transform Portal(Vector3 position)
-    {
-        var box = new GameObject("Portal") { tag = "CharacterPortal" }.AddComponent<BoxCollider>();
-        box.isTrigger = true;
-        box.size = new Vector3(10, 2, 1);
-        box.transform.position = position;
-        return box.transform;
     }
 
     // One frame, with a little real time for the game's worker threads.
@@ -193,13 +174,13 @@ public class BootTests : GameTest
     {
         MainMenu menu = Boot();
         GraphicOptionsMenu graphics = menu.graphicsOptions;
-        void Click(string name) => menu.GetComponentsInChildren<Button>(true).First(b => b.name == name).onClick.Invoke();
+        void Click(string name) => GameTest.Click(menu.GetComponentsInChildren<Button>().First(b => b.name == name));
         // Each click swipes the screens; the outgoing one is hidden when the swipe ends (40 frames).
         Click("Settings");
         Host.Run(60);
         graphics.fps.value = 144;
         graphics.AO.value = 1;
-        graphics.save.onClick.Invoke();
+        GameTest.Click(graphics.save);
         graphics.fps.value = 30;
         Click("Back");
         Host.Run(60);
@@ -219,7 +200,7 @@ public class BootTests : GameTest
         MainMenu menu = Boot();
         MenuMask swipe = menu.GetComponent<MenuMask>();
         GameObject main = swipe._0_mainScreens[0], credits = swipe._4_subCreditsScreens[0];
-        void Click(string name, GameObject parent) => parent.GetComponentsInChildren<Button>(true).First(b => b.name == name).onClick.Invoke();
+        void Click(string name, GameObject parent) => GameTest.Click(parent.GetComponentsInChildren<Button>().First(b => b.name == name));
         Click("Credits", menu.menu);
         Host.Step();
         Assert.True(swipe.menuClickThroughShield.activeSelf);

@@ -146,6 +146,49 @@ public abstract class GameTest : IDisposable
         Press("Use");
     }
 
+    /// <summary>A portal of a station's or ship's hull at position, as their prefabs hold it.</summary>
+    protected static Transform Portal(Vector3 position)
+    {
+        var box = new GameObject("Portal") { tag = "CharacterPortal" }.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(10, 2, 1);
+        box.transform.position = position;
+        return box.transform;
+    }
+
+    /// <summary>
+    /// The HavenStation scene object with its station, whose portal stands 5 units ahead of the
+    /// spawned player.
+    /// </summary>
+    protected static void Station()
+    {
+        var root = new GameObject("HavenStation").AddComponent<StationSceneObject>();
+        root.sceneObjectData = Resources.Load<SceneObjectData>("UniverseData/HavenStation");
+        var station = new GameObject("Station").AddComponent<Station>();
+        station.transform.SetParent(root.transform);
+        Portal(PlayerData.player.character.transform.position + new Vector3(0, 1, 5)).SetParent(station.transform);
+        CameraController.cameraController.enabled = false;
+    }
+
+    /// <summary>
+    /// The player walks (Rewired's Vertical axis) ahead into a station or back out of it until he is
+    /// through its portal; then the auto save this starts is written.
+    /// </summary>
+    protected static void Walk(bool intoStation)
+    {
+        var rewired = Rewired.ReInput.players.GetPlayer(0);
+        rewired.SetAxis("Vertical", intoStation ? 1 : -1);
+        for (int i = 0; i < 300 && PlayerData.player.character.InStation != intoStation; i++) Host.Step();
+        rewired.SetAxis("Vertical", 0);
+        Assert.Equal(intoStation, PlayerData.player.character.InStation);
+        Host.Run(4);
+        for (int i = 0; i < 500 && LoadAssets.somthingIsLoading.Contains("Save"); i++)
+        {
+            System.Threading.Thread.Sleep(1);
+            Host.Step();
+        }
+    }
+
     /// <summary>An engine in room of a hand-built ship, as a flying ship holds it.</summary>
     protected static EngineObject Engine(Ship ship, Room room)
     {
