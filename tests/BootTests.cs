@@ -93,7 +93,7 @@ public class BootTests : GameTest
         PlayerData.GiveMoney(500);
         Press("Escape");
         LoadUI load = ui.ingameMenu.tabs[0].GetComponentInChildren<LoadUI>();
-        load.toggles.Single(t => t.text.text == "AutoSave_1").toggle.isOn = true;
+        Click(load.toggles.Single(t => t.text.text == "AutoSave_1").toggle);
         Click(load.loadButton);
         for (int i = 0; i < 2000 && SaveLoadGame.loading; i++) Step();
         Assert.False(SaveLoadGame.loading);

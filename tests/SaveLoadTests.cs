@@ -84,18 +84,32 @@ public class SaveLoadTests : GameTest
 
     void Cargo(int id) => ship.AddItem(CratePool.instance.GetFromPool(GameData.itemData.GetItemData(id)));
 
-    // The save menu of the player's pause menu, opened afresh so it lists the saves on disk.
-    static SaveUI MakeSaveUI()
+    // A screen of the pause menu's first page, the menu opened afresh with Escape so it lists the
+    // saves on disk.
+    static T Menu<T>() where T : Component
     {
         PlayerUIManager ui = PlayerData.player.playerUIManager;
-        ui.OpenMenu(false);
-        ui.OpenMenu(true, 0);
-        return ui.ingameMenu.tabs[0].GetComponentInChildren<SaveUI>();
+        if (ui.ingameMenu.root.activeSelf)
+            Press("Escape");
+        Press("Escape");
+        return ui.ingameMenu.tabs[0].GetComponentInChildren<T>();
+    }
+
+    // The name typed into the open save menu and its Save button clicked (it works in a station only).
+    void SaveAs(SaveUI ui, string name)
+    {
+        ui.inputField.text = name;
+        Click(ui.transform.parent, "SaveButton");
+        RunUntilSaved();
     }
 
     [Fact]
     public void SaveUISave_WritesMoneyPartsCargoQuestsAndConditions()
     {
+        // The player walks into the station, which writes the auto save AutoSave_1.
+        Station();
+        Walk(true);
+        var ui = Menu<SaveUI>();
         PlayerData.GiveMoney(1234);
         PlayerData.GivePart(1001, 3);
         PlayerData.UnlockTemplate(1);
@@ -109,10 +123,7 @@ public class SaveLoadTests : GameTest
         GameData.conditions[507].conditionValue = false;
         GameData.intConditions[3].value = 17;
 
-        var ui = MakeSaveUI();
-        ui.inputField.text = "Slot";
-        ui.Save(false);
-        RunUntilSaved();
+        SaveAs(ui, "Slot");
 
         var data = Read(saves + "Slot.save");
         Assert.Equal(1234, data.money);
@@ -124,39 +135,25 @@ public class SaveLoadTests : GameTest
         Assert.Equal(new[] { "0:True:False", "1:False:True" }, q.objectives.Select(o => o.ID + ":" + o.completed + ":" + o.isActive));
         Assert.Contains(506, data.conditions.Select(c => c.persistentID));
         Assert.DoesNotContain(507, data.conditions.Select(c => c.persistentID));
-        Assert.Equal(new[] { "1:1234", "3:17", "13:30", "14:30" }, data.intCondition.ConvertAll(c => c.persistentID + ":" + c.value));
+        // The story tree sets int 500 to 5 in the frame of the click, once 506 holds.
+        Assert.Equal(new[] { "500:5", "1:1234", "3:17", "13:30", "14:30" }, data.intCondition.ConvertAll(c => c.persistentID + ":" + c.value));
         Assert.Equal(2, data.version);
-    }
-
-    // The load menu of the player's pause menu, opened afresh.
-    static LoadUI MakeLoadUI()
-    {
-        PlayerUIManager ui = PlayerData.player.playerUIManager;
-        ui.OpenMenu(false);
-        ui.OpenMenu(true, 0);
-        return ui.ingameMenu.tabs[0].GetComponentInChildren<LoadUI>();
-    }
-
-    void SaveAs(string name)
-    {
-        var ui = MakeSaveUI();
-        ui.inputField.text = name;
-        ui.Save(false);
-        RunUntilSaved();
     }
 
     [Fact]
     public void SaveUI_ListsNewestFirstAndAsksBeforeOverwriting()
     {
-        SaveAs("Old");
-        SaveAs("New");
+        Station();
+        Walk(true);
+        SaveAs(Menu<SaveUI>(), "Old");
+        SaveAs(Menu<SaveUI>(), "New");
         File.SetLastWriteTime(saves + "Old.save", System.DateTime.Now.AddDays(-1));
         PlayerData.GiveMoney(50);
-        var ui = MakeSaveUI();
-        Assert.Equal(new[] { "New", "Old" }, ui.toggles.Select(t => t.text.text));
-        ui.toggles[1].toggle.isOn = true;
+        var ui = Menu<SaveUI>();
+        Assert.Equal(new[] { "New", "AutoSave_1", "Old" }, ui.toggles.Select(t => t.text.text));
+        Click(ui.toggles[2].toggle);
         Assert.Equal("Old", ui.inputField.text);
-        ui.Save(false);
+        Click(ui.transform.parent, "SaveButton");
         RunUntilSaved();
         Assert.True(ui.overrideWindow.activeSelf);
         Assert.Equal(0, Read(saves + "Old.save").money);
@@ -168,7 +165,7 @@ public class SaveLoadTests : GameTest
     [Fact]
     public void SaveQuitAndSaveMain_SaveUnderATimestampThenLeave()
     {
-        var ui = MakeSaveUI();
+        var ui = Menu<SaveUI>();
         Click(ui.transform.parent, "SaveQuitButton");
         RunUntilSaved();
         Assert.True(Host.QuitRequested);
@@ -195,7 +192,9 @@ public class SaveLoadTests : GameTest
     [Fact]
     public void LoadOnDeath_OldVersionCancelled_LeavesTheGameAsItWas()
     {
-        SaveAs("Old");
+        Station();
+        Walk(true);
+        SaveAs(Menu<SaveUI>(), "Old");
         File.WriteAllText(saves + "Old.save", File.ReadAllText(saves + "Old.save").Replace("<version>2</version>", "<version>1</version>"));
         PlayerData.GiveMoney(70);
         // The death window's load button shows its load list.
@@ -204,7 +203,7 @@ public class SaveLoadTests : GameTest
         var ui = death.GetComponentInChildren<LoadUI>(true);
         ui.deathLoadPopup.SetActive(true);
         Assert.False(ui.loadButton.interactable);
-        ui.toggles[0].toggle.isOn = true;
+        Click(ui.toggles[0].toggle);
         Assert.True(ui.loadButton.interactable);
         Click(ui.loadButton);
         for (int i = 0; i < 200 && !ui.VersionChekWindow.activeSelf; i++)
@@ -221,21 +220,25 @@ public class SaveLoadTests : GameTest
     [Fact]
     public void AutoSave_AfterARestart_RotatesTheSavesFoundOnDisk()
     {
+        // An earlier run's auto saves, as the game wrote them.
         foreach (int slot in new[] { 3, 2, 1 })
         {
             PlayerData.GiveMoney(1);
-            SaveAs("AutoSave_" + slot);
+            saveLoad.Save("AutoSave_" + slot);
+            RunUntilSaved();
         }
         PlayerData.GiveMoney(1);
-        GameEvents.InvokeGameEvent(GameEvents.EventType.OnEnterStation);
-        Host.Run(3);
-        RunUntilSaved();
+        Station();
+        Walk(true);
         Assert.Equal(new[] { 4, 3, 2 }, new[] { 1, 2, 3 }.Select(i => Read(saves + "AutoSave_" + i + ".save").money));
     }
 
     [Fact]
     public void Load_RestoresMoneyShipCargoQuestsConditionsAndSectorScene()
     {
+        Station();
+        Walk(true);
+        var save = Menu<SaveUI>();
         PlayerData.SectorID = 0;
         PlayerData.GiveMoney(1234);
         PlayerData.GivePart(1001, 3);
@@ -247,16 +250,16 @@ public class SaveLoadTests : GameTest
         PlayerData.activeQuests.Add(500, quest);
         GameData.conditions[506].conditionValue = true;
         GameData.universeData.sectors[1].Visible = true;
+        SaveAs(save, "Slot");
         string active = string.Join(",", GameData.eventTrees.SelectMany(t => t.eventTreeParts.Where(p => p.isActive).Select(p => t.persistentID + ":" + p.persistentID)));
-        SaveAs("Slot");
         PlayerData.SectorID = 1;
         PlayerData.TakeMoney(1000);
         PlayerData.TakePart(1001, 2);
         PlayerData.activeQuests.Clear();
         GameData.conditions[506].conditionValue = false;
 
-        var ui = MakeLoadUI();
-        ui.toggles[0].toggle.isOn = true;
+        var ui = Menu<LoadUI>();
+        Click(ui.toggles[0].toggle);
         Click(ui.loadButton);
         for (int i = 0; i < 2000 && LoadAssets.somthingIsLoading.Contains("Load"); i++)
             Step();
