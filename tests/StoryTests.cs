@@ -110,23 +110,24 @@ public class StoryTests : GameTest
     {
         PlayerUIManager ui = Player().playerUIManager;
         Journal journal = ui.ingameMenu.tabs[4].GetComponent<Journal>();
+        // Another mission is tracked when this one comes in, so its notification's button can
+        // track it (for the first mission it is off: that one is tracked at once).
+        PlayerData.ActivateQuest(1, 1);
         GameData.conditions[520].conditionValue = true;
         GameData.conditions[521].conditionValue = true;
         Host.Run(3);
         Quest quest = PlayerData.activeQuests[500];
+        Assert.Same(PlayerData.activeQuests[1], Journal.TrackedQuest);
         Assert.Equal(-1, Journal.trackedObjectiveID);
         Assert.Empty(PlayerData.questDestination.completePath);
 
-        Journal.TrackedQuest = null;
-        Notifications.instance.GetQuestNotification("newQuest '500'").GetComponentInChildren<Button>().onClick.Invoke();
+        Click(Notifications.instance.GetQuestNotification("newQuest '500'").GetComponentInChildren<Button>());
         Assert.Same(quest, Journal.TrackedQuest);
         Assert.Equal(1, Journal.trackedObjectiveID);
         Assert.Equal(0, PlayerData.questDestination.completePath[0].sector);
 
-        ui.OpenMenu(true, 4);
-        Host.Run(2);
-        QuestToggle entry = journal.quests.GetComponentInChildren<QuestToggle>();
-        Assert.Equal("First Steps", entry.label.text);
+        Press("OpenJournal");
+        QuestToggle entry = Assert.Single(journal.quests.GetComponentsInChildren<QuestToggle>(), t => t.label.text == "First Steps");
         Assert.True(entry.tracking.enabled);
         Assert.Equal("First Steps", journal.titel.text);
         Assert.Equal("Report back.", journal.objectiveDiscription.text);
@@ -217,11 +218,11 @@ public class StoryTests : GameTest
         ui.repairUI.currentShip = ship;
         ui.SwitchToUI(PlayerUIManager.ActiveUI.Repair);
         Assert.Equal(((int)(ship.shipHealth.maxHP / 2) / 2).ToString(), ui.repairUI.cost.text);
-        // A pirate of the Starter design is beaten beside the station and stays a wreck with its
-        // dead pilots, from the pool the sector scene holds.
+        // A pirate Scout is beaten beside the station and stays a wreck with its dead pilots, from
+        // the pool the sector scene holds.
         new GameObject("PropPool").AddComponent<PropPool>();
         Ship wreck = null;
-        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(new FactionInstance(2), true, "Starter", GenericPaths.PlayerShipData, new Vector3(0, 0, -100), Quaternion.identity, s => wreck = s));
+        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(new FactionInstance(2), true, "Scout", GenericPaths.AIShipData, new Vector3(0, 0, -100), Quaternion.identity, s => wreck = s));
         for (int i = 0; i < 600 && wreck == null; i++) Host.Step();
         Host.Run(2);
         wreck.canBeWracked = true;
@@ -232,43 +233,49 @@ public class StoryTests : GameTest
         UseAt(wreck.shipGrid.rooms[0].roomHealth.deadPilots);
         Assert.Equal(PlayerUIManager.ActiveUI.DeadPilotUI, ui.currentUI);
         Click(ui.deadPilotUI, "lootButton");
-        UseAt(wreck.GetComponentInChildren<CockpitObject>());
+        // At the wreck's cockpit, with a hacking chance of 100%, the hack unlocks its template
+        // and gives a part.
+        GameData.intConditions[14].value = 100;
+        CockpitObject cockpit = wreck.GetComponentInChildren<CockpitObject>();
+        UseAt(cockpit);
         Assert.Equal(PlayerUIManager.ActiveUI.hackShipUI, ui.currentUI);
+        Click(ui.hackShipUI.hackButton);
+        for (int i = 0; i < 6000 && ui.hackShipUI.hack; i++) Host.Step();
+        Assert.True(ui.hackShipUI.hackSucces.activeSelf);
+        Assert.True(PlayerData.HasTemplate(1));
         Click(ui.hackShipUI, "closeButton");
+        Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
+        Assert.False(cockpit.triggerCol.enabled);
+        Assert.Empty(player.character.shipTriggerObjects);
+        // The player steps back onto the station's deck.
+        player.character.transform.position = Vector3.zero;
 
-        PlayerData.UnlockTemplate(1);
-        ui.SwitchToUI(PlayerUIManager.ActiveUI.ShipBuilderUI);
-        Host.Step();
-        Assert.True(ui.saveLoadShip.templates.templateButtons[0].gameObject.activeSelf);
-        ui.saveLoadShip.ship = ship;
-        ui.saveLoadShip.saveText.text = "Mine";
-        Click(ui.saveLoadShip.saveAs2Button);
-        Click(ui.saveLoadShip, "loadListButton");
-        Assert.Contains("Mine", ui.saveLoadShip.contentLoadScreen.GetComponentsInChildren<Text>().Select(t => t.text));
-
-        player.SwitchMap(true);
-        ui.SwitchToUI(PlayerUIManager.ActiveUI.Starmap);
-        Host.Run(2);
-        Assert.Equal(3, ui.starmapUI.starInds.Count);
-        player.SwitchMap(false);
-        ui.OpenMenu(true, 3);
-        Host.Step();
+        // The player walks into the station, which writes its auto save. The map key opens the
+        // pause menu's sector map; Dash switches to the star map and back; the menu's Game tab
+        // saves the game.
+        Station();
+        Walk(true);
+        Press("OpenMap");
         Assert.Equal("Haven", ui.ingameMenu.tabs[3].GetComponentInChildren<LocalMap>().sectorName.text);
-        ui.OpenMenu(true, 0);
+        Press("Dash");
+        Assert.Equal(3, ui.starmapUI.starInds.Count);
+        Press("Dash");
+        Click(ui.ingameMenu, "Tabs/Game");
+        Host.Step();
         SaveUI save = ui.ingameMenu.tabs[0].GetComponentInChildren<SaveUI>();
         save.inputField.text = "Slot";
         int money = PlayerData.Money;
-        save.Save(false);
+        Click(save.transform.parent, "SaveButton");
         for (int i = 0; i < 500 && LoadAssets.somthingIsLoading.Contains("Save"); i++)
         {
             System.Threading.Thread.Sleep(1);
             Host.Step();
         }
-        ui.OpenMenu(false);
-        ui.OpenMenu(true, 0);
+        Press("Escape");
+        Press("Escape");
         LoadUI load = ui.ingameMenu.tabs[0].GetComponentInChildren<LoadUI>();
         Assert.Equal("Slot", load.toggles[0].text.text);
-        ui.OpenMenu(false);
+        Press("Escape");
 
         // At the cockpit the ship screen shows; the raider ahead is listed and picked as the target.
         Ship raider = null;
@@ -290,8 +297,8 @@ public class StoryTests : GameTest
         // notifications and pop-ups stay.
         PlayerData.SectorID = 0;
         PlayerData.GiveMoney(100);
-        ui.OpenMenu(true, 0);
-        load.toggles[0].toggle.isOn = true;
+        Press("Escape");
+        Click(load.toggles[0].toggle);
         Click(load.loadButton);
         for (int i = 0; i < 2000 && LoadAssets.somthingIsLoading.Contains("Load"); i++)
         {
@@ -312,7 +319,14 @@ public class StoryTests : GameTest
     {
         InputPlayer player = Player();
         PlayerUIManager ui = player.playerUIManager;
-        if (inShip) ui.SwitchToUI(PlayerUIManager.ActiveUI.ShipUI);
+        if (inShip)
+        {
+            // The player takes the controls of his ship, built from its design beside the station.
+            ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(PlayerData.faction, false, "Starter", GenericPaths.PlayerShipData, new Vector3(0, 0, 100), Quaternion.identity, s => player.ownedShip = s));
+            for (int i = 0; i < 600 && player.ownedShip == null; i++) Host.Step();
+            UseAt(player.ownedShip.GetComponentInChildren<CockpitObject>());
+            Assert.Equal(PlayerUIManager.ActiveUI.ShipUI, ui.currentUI);
+        }
 
         GameData.conditions[531].conditionValue = true;
         Host.Run(2);
@@ -328,7 +342,7 @@ public class StoryTests : GameTest
         Assert.Equal(inShip ? InputObject.ShipMode.Coms : InputObject.ShipMode.Default, player.currentMode);
 
         Click(screen.Item3[0]);
-        Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
+        Assert.Equal(inShip ? PlayerUIManager.ActiveUI.ShipUI : PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
     }
 
     [Fact]
