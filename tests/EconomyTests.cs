@@ -7,9 +7,10 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 9 to 15: trade goods and parts, the utility shop, the job board, repair, hacking wrecks and
-/// looting pilots, and the debug console. The player is spawned on the station with its UI, as the
-/// game spawns it; the crate pool and the audio controller stand as the station scene holds them.
+/// Jobs 9 to 15: trade goods and parts, the utility shop, the job board, repair, looting pilots and
+/// the debug console (hacking a wreck is in the story walk-through). The player is spawned on the
+/// station with its UI, as the game spawns it; the crate pool and the audio controller stand as the
+/// station scene holds them.
 /// </summary>
 public class EconomyTests : GameTest
 {
@@ -171,7 +172,7 @@ public class EconomyTests : GameTest
 
         UseAt(first);
         Button(ui.shopUI, 101, true).toggle.isOn = true;
-        ui.SwitchToUI(PlayerUIManager.ActiveUI.CharacterUI);
+        Click(ui.shopUI, "close");
         UseAt(second);
         Host.Step();
 
@@ -471,38 +472,6 @@ public class EconomyTests : GameTest
         Assert.False(pilot.triggerCol.enabled);
         Assert.Empty(player.character.shipTriggerObjects);
         Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
-    }
-
-    [Fact]
-    public void HackingAWreckUnlocksItsTemplateAndGivesAPart()
-    {
-        HackShipUI screen = ui.hackShipUI;
-        Ship wreck = Wreck();
-        wreck.collectedKeyFragments = 1;
-        CockpitObject cockpit = Make<CockpitObject>("Cockpit", wreck.transform, true, c =>
-        {
-            c.triggerCol = c.gameObject.AddComponent<BoxCollider>();
-            c.parentShip = wreck;
-        });
-        player.character.shipTriggerObjects.Add(cockpit);
-        GameData.intConditions[14].value = 100;
-
-        cockpit.TriggerWracked(player);
-        Assert.Equal(PlayerUIManager.ActiveUI.hackShipUI, ui.currentUI);
-        Assert.Equal("5/10", screen.hackingProgressText.text);
-        Click(screen.hackButton);
-        for (int i = 0; i < 6000 && screen.hack; i++)
-        {
-            Host.Step();
-        }
-
-        Assert.True(screen.hackSucces.activeSelf);
-        Assert.True(PlayerData.HasTemplate(1));
-        Assert.Equal(1, PlayerData.AmountOfParts(1201));
-        Click(screen, "closeButton");
-        Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
-        Assert.False(cockpit.triggerCol.enabled);
-        Assert.Empty(player.character.shipTriggerObjects);
     }
 
     [Fact]
