@@ -66,11 +66,14 @@ public class BootTests : GameTest
     public void MainMenuStartsTheOpenWorldOrTheQuickStartAndQuits()
     {
         MainMenu menu = Boot();
-        menu.ToggleFemale(false);
+        // A click on the main menu's control of that name.
+        void Choose(string name) => Click(MainMenu.instance.GetComponentsInChildren<Selectable>().First(b => b.name == name));
+        Choose("Female");
+        Choose("Female");
         Assert.False(PlayerData.isFemale);
-        menu.ToggleFemale(true);
-        menu.ToggleTutorial(true);
-        menu.LoadOpenWorld();
+        Choose("Female");
+        Choose("Tutorial");
+        Choose("Play");
         Host.Run(300);
 
         Assert.True(SceneManager.GetSceneByName("1").isLoaded);
@@ -110,8 +113,8 @@ public class BootTests : GameTest
         int menuFrame = Host.Log.Count;
         Assert.True(ui == null && PlayerData.player == null);
         menu = Boot(false);
-        menu.LoadQuickStart(true);
-        menu.LoadOpenWorld();
+        Choose("Quick Start");
+        Choose("Play");
         Host.Run(300);
         Assert.True(SceneManager.GetSceneByName("1").isLoaded);
         Assert.True(Condition("Scene 1 - Quick Start/QuickStart"));
@@ -133,7 +136,9 @@ public class BootTests : GameTest
         Assert.True(warped.warpSave && warped.money == PlayerData.Money);
         Assert.DoesNotContain(Host.Log.Skip(menuFrame), l => l.Contains("Exception"));
 
-        menu.Quit();
+        // The pause menu quits.
+        Press("Escape");
+        Click(PlayerData.player.playerUIManager.ingameMenu, "Pages/Game/QuitButton");
         Assert.True(Host.QuitRequested);
     }
 
