@@ -186,7 +186,7 @@ public class StoryTests : GameTest
 
         PlayerData.GiveMoney(1000);
         UseAt(Npc<NPCShop>(2001));
-        ui.shopUI.inventoryButtons.First(b => b.ID == 101 && b.transform.parent == ui.shopUI.traderContent).toggle.isOn = true;
+        Click(ui.shopUI.inventoryButtons.First(b => b.ID == 101 && b.transform.parent == ui.shopUI.traderContent).toggle);
         ui.shopUI.amountSlider.value = 1;
         Click(ui.shopUI.buy);
         Assert.Equal(1050 - 495, PlayerData.Money);
@@ -286,7 +286,7 @@ public class StoryTests : GameTest
         Assert.Equal(PlayerUIManager.ActiveUI.ShipUI, ui.currentUI);
         Host.Run(90);
         SignatureGraphic target = Assert.Single(ui.shipUI.activeSensorToggles, t => t.id == raider.persistentID);
-        target.toggle.isOn = true;
+        Click(target.toggle);
         Host.Run(30);
         Assert.Equal(raider.shipName, ui.shipUI.targetShipLayout.shipName.text);
         ui.SwitchToUI(PlayerUIManager.ActiveUI.InventoryUI);
