@@ -129,7 +129,7 @@ public class BootTests : GameTest
         LocalMap map = PlayerData.player.playerUIManager.ingameMenu.tabs[3].GetComponentInChildren<LocalMap>();
         Host.Step();
         map.SetMapID(0);
-        map.WarpTo();
+        Click(map.mapMenu, "WarpTo");
         Assert.True(WarpSequence.inWarp);
         for (int i = 0; i < 500 && LoadAssets.somthingIsLoading.Contains("Save"); i++) Step();
         DataSaveLoad warped = SaveLoadTests.Read(saves + "AutoSave_Warp.save");

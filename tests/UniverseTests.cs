@@ -469,14 +469,14 @@ public class UniverseTests : GameTest
         Host.Step();
 
         map.mapMenu.anchoredPosition = new Vector2(30, 0);
-        map.WarpTo();
+        Click(map.mapMenu, "WarpTo");
         Near(new Vector3(1000, 0, 0), ship.physicsShip.transform.position);
         Assert.False(WarpSequence.inWarp);
 
         // The star map's sub menu opens the Outskirts' sector map.
         map.SetMapID(0);
         map.mapMenu.anchoredPosition = new Vector2(0, -60);
-        map.WarpTo();
+        Click(map.mapMenu, "WarpTo");
         Assert.True(WarpSequence.inWarp);
         for (int i = 0; i < 2000 && WarpSequence.inWarp; i++) Host.Step();
         Assert.False(WarpSequence.inWarp);
