@@ -247,7 +247,9 @@ public class StoryTests : GameTest
         Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
         Assert.False(cockpit.triggerCol.enabled);
         Assert.Empty(player.character.shipTriggerObjects);
-        // The player steps back onto the station's deck.
+        // UseAt set the player down on the wreck without boarding it through a portal, so its floor
+        // stays off (Ship.ToggleRoof) and the drifting wreck does not carry him: he would fall. He
+        // steps back onto the station's deck.
         player.character.transform.position = Vector3.zero;
 
         // The player walks into the station, which writes its auto save. The map key opens the
