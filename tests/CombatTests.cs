@@ -822,7 +822,7 @@ public class CombatTests : GameTest
         Assert.Contains(Object.FindObjectsOfType<RadarArrow>(), a => a.child.gameObject.activeSelf && Vector3.Angle(a.transform.forward, Vector3.right) < 10);
         Assert.True(notes.notificationList[notes.GetNotificationIndex("combatmode")].activated);
 
-        sig.toggle.isOn = true;
+        Click(sig.toggle);
         Host.Run(30);
         Assert.Equal("Raider", hud.targetShipLayout.shipName.text);
         Assert.True(hud.targetShipLayout.hostileIcon.activeSelf);

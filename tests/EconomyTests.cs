@@ -143,7 +143,7 @@ public class EconomyTests : GameTest
         Assert.Same(trader, shop.npcTrader);
 
         // Electronics: base value 330, the trader sells at 1.5 and buys at 0.5.
-        Button(shop, 101, true).toggle.isOn = true;
+        Click(Button(shop, 101, true).toggle);
         Assert.Equal(4, shop.amountSlider.maxValue);
         shop.amountSlider.value = 3;
         Click(shop.buy);
@@ -151,7 +151,7 @@ public class EconomyTests : GameTest
         Assert.Equal(new[] { 101, 101, 101 }, hold.inventory);
         Assert.Equal(2, trader.NpcDataObject.GetTradeItem(101).amount);
 
-        Button(shop, 101, false).toggle.isOn = true;
+        Click(Button(shop, 101, false).toggle);
         shop.amountSlider.value = 1;
         Click(shop.sell);
         Assert.Equal(2000 - 3 * 495 + 165, PlayerData.Money);
@@ -171,7 +171,7 @@ public class EconomyTests : GameTest
         PlayerData.GiveMoney(2000);
 
         UseAt(first);
-        Button(ui.shopUI, 101, true).toggle.isOn = true;
+        Click(Button(ui.shopUI, 101, true).toggle);
         Click(ui.shopUI, "close");
         UseAt(second);
         Host.Step();
@@ -194,8 +194,8 @@ public class EconomyTests : GameTest
         Assert.Equal(2, shop.traderSubGroup[Auxiliary].toggles[0].amount);
 
         // The fuel tank costs 1000; the trader sells at 1.5 and buys at 0.5.
-        shop.traderToggles[Auxiliary].isOn = true;
-        shop.traderSubGroup[Auxiliary].toggles[0].toggle.isOn = true;
+        Click(shop.traderToggles[Auxiliary]);
+        Click(shop.traderSubGroup[Auxiliary].toggles[0].toggle);
         Assert.Equal("Fuel Tank", shop.partStats.partName.text);
         shop.amountSlider.value = 2;
         Click(shop.buy);
@@ -203,8 +203,8 @@ public class EconomyTests : GameTest
         Assert.Equal(2, PlayerData.AmountOfParts(1201));
         Assert.Equal(0, shop.traderSubGroup[Auxiliary].toggles[0].amount);
 
-        shop.inventoryToggles[Auxiliary].isOn = true;
-        shop.inventorySubGroup[Auxiliary].toggles[0].toggle.isOn = true;
+        Click(shop.inventoryToggles[Auxiliary]);
+        Click(shop.inventorySubGroup[Auxiliary].toggles[0].toggle);
         Assert.Equal(2, shop.amountSlider.value);
         shop.amountSlider.value = 1;
         Click(shop.sell);
@@ -330,7 +330,7 @@ public class EconomyTests : GameTest
         UseAt(board);
         Host.Step();
         EventTreeSystem.Job job = board.jobs[1];
-        screen.jobsContent.GetChild(1).GetComponent<Toggle>().isOn = true;
+        Click(screen.jobsContent.GetChild(1).GetComponent<Toggle>());
         Host.Step();
         Assert.Equal("Bounty: Pirate Fleet", screen.jobName.text);
         Assert.Equal(job.reward.ToString(), screen.jobReward.text);
@@ -379,11 +379,11 @@ public class EconomyTests : GameTest
         PlayerData.GiveMoney(5000);
         UseAt(trader);
 
-        shop.traderToggles[Auxiliary].isOn = true;
-        shop.traderSubGroup[Auxiliary].toggles[0].toggle.isOn = true;
+        Click(shop.traderToggles[Auxiliary]);
+        Click(shop.traderSubGroup[Auxiliary].toggles[0].toggle);
         Click(shop.buy);
-        shop.inventoryToggles[Auxiliary].isOn = true;
-        shop.inventorySubGroup[Auxiliary].toggles[0].toggle.isOn = true;
+        Click(shop.inventoryToggles[Auxiliary]);
+        Click(shop.inventorySubGroup[Auxiliary].toggles[0].toggle);
         Click(shop.sell);
         Assert.Equal(0, PlayerData.AmountOfParts(1201));
         Assert.InRange(PlayerData.Money, 1, 4999);
@@ -400,7 +400,7 @@ public class EconomyTests : GameTest
         PlayerData.GiveMoney(990);
         UseAt(trader);
 
-        Button(ui.shopUI, 101, true).toggle.isOn = true;
+        Click(Button(ui.shopUI, 101, true).toggle);
         ui.shopUI.amountSlider.value = 2;
         Host.Step();
         Assert.True(ui.shopUI.buy.interactable);
@@ -412,7 +412,7 @@ public class EconomyTests : GameTest
         // A full hold leaves nothing to buy.
         hold.inventorySize = 0;
         Button(ui.shopUI, 101, true).toggle.isOn = false;
-        Button(ui.shopUI, 101, true).toggle.isOn = true;
+        Click(Button(ui.shopUI, 101, true).toggle);
         Assert.True(ui.shopUI.cargoFull.activeSelf);
         Assert.Equal(0, ui.shopUI.amountSlider.maxValue);
     }

@@ -330,9 +330,9 @@ public class ShipsTests : GameTest
 
     static void Pick(ShipBuilderMenu menu, int tab, Func<PartButtonBuilder, bool> which)
     {
-        menu.mainToggles[tab].isOn = true;
-        Host.Step();
-        menu.subGroup[tab].toggles.First(which).toggle.isOn = true;
+        if (!menu.mainToggles[tab].isOn)
+            Click(menu.mainToggles[tab]);
+        Click(menu.subGroup[tab].toggles.First(which).toggle);
         Host.Run(2);
     }
 
