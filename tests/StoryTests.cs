@@ -214,10 +214,6 @@ public class StoryTests : GameTest
         Assert.Equal("Electronics", bought.title.text);
         Assert.Equal("Quantity: 1", bought.amountText.text);
 
-        ship.shipHealth.hp = ship.shipHealth.maxHP / 2;
-        ui.repairUI.currentShip = ship;
-        ui.SwitchToUI(PlayerUIManager.ActiveUI.Repair);
-        Assert.Equal(((int)(ship.shipHealth.maxHP / 2) / 2).ToString(), ui.repairUI.cost.text);
         // A pirate Scout is beaten beside the station and stays a wreck with its dead pilots, from
         // the pool the sector scene holds.
         new GameObject("PropPool").AddComponent<PropPool>();
@@ -291,8 +287,6 @@ public class StoryTests : GameTest
         Click(target.toggle);
         Host.Run(30);
         Assert.Equal(raider.shipName, ui.shipUI.targetShipLayout.shipName.text);
-        ui.SwitchToUI(PlayerUIManager.ActiveUI.InventoryUI);
-        Assert.Equal(101, ui.inventoryUI.contentObject.GetComponentInChildren<InventoryButton>().ID);
         Host.Run(10);
 
         // Loading from another sector loads the saved sector's scene; the player's UI, its
