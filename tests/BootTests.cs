@@ -131,7 +131,7 @@ public class BootTests : GameTest
         map.SetMapID(0);
         Click(map.mapMenu, "WarpTo");
         Assert.True(WarpSequence.inWarp);
-        for (int i = 0; i < 500 && LoadAssets.somthingIsLoading.Contains("Save"); i++) Step();
+        AwaitSave();
         DataSaveLoad warped = SaveLoadTests.Read(saves + "AutoSave_Warp.save");
         Assert.True(warped.warpSave && warped.money == PlayerData.Money);
         Assert.DoesNotContain(Host.Log.Skip(menuFrame), l => l.Contains("Exception"));
@@ -165,13 +165,6 @@ public class BootTests : GameTest
         PlayerData.GiveMoney(1);
         Walk(dock);
         return PlayerData.Money;
-    }
-
-    // One frame, with a little real time for the game's worker threads.
-    static void Step()
-    {
-        System.Threading.Thread.Sleep(1);
-        Host.Step();
     }
 
     [Fact]

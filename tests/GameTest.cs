@@ -182,11 +182,21 @@ public abstract class GameTest : IDisposable
         rewired.SetAxis("Vertical", 0);
         Assert.Equal(intoStation, PlayerData.player.character.InStation);
         Host.Run(4);
+        AwaitSave();
+    }
+
+    /// <summary>One frame, with a little real time for the game's worker threads.</summary>
+    protected static void Step()
+    {
+        System.Threading.Thread.Sleep(1);
+        Host.Step();
+    }
+
+    /// <summary>Runs frames until the save the game's worker thread writes is done.</summary>
+    protected static void AwaitSave()
+    {
         for (int i = 0; i < 500 && LoadAssets.somthingIsLoading.Contains("Save"); i++)
-        {
-            System.Threading.Thread.Sleep(1);
-            Host.Step();
-        }
+            Step();
     }
 
     /// <summary>An engine in room of a hand-built ship, as a flying ship holds it.</summary>

@@ -58,18 +58,10 @@ public class SaveLoadTests : GameTest
         return go.AddComponent<T>();
     }
 
-    // One frame, with a little real time for the game's worker threads.
-    static void Step()
-    {
-        System.Threading.Thread.Sleep(1);
-        Host.Step();
-    }
-
     void RunUntilSaved()
     {
         Host.Step();
-        for (int i = 0; i < 500 && LoadAssets.somthingIsLoading.Contains("Save"); i++)
-            Step();
+        AwaitSave();
         Assert.True(!LoadAssets.somthingIsLoading.Contains("Save"), string.Join("\n", Host.Log));
     }
 

@@ -336,6 +336,19 @@ public class ShipsTests : GameTest
         Host.Run(2);
     }
 
+    /// <summary>With Shift held, the picked part turned once (E) is placed at (x1, z), then at (x2, z).</summary>
+    static void PlaceTurned(int x1, int x2, int z)
+    {
+        Point(x1, z);
+        Press(KeyCode.E);
+        Input.SetKey(KeyCode.LeftShift, true);
+        Click(0);
+        Point(x2, z);
+        Host.Step();
+        Click(0);
+        Input.SetKey(KeyCode.LeftShift, false);
+    }
+
     static Tile TileAt(int x, int z) => ShipBuilder.currentShip.shipGrid.tiles[x, z];
 
     static EventTreeSystem.ShipObjectData PartAt(int x, int z) => TileAt(x, z).ShipObjects.SingleOrDefault();
@@ -360,14 +373,7 @@ public class ShipsTests : GameTest
         Assert.True(menu.checks[0]);
 
         Pick(menu, 0, t => t.id == 1102);
-        Point(2, 4);
-        Press(KeyCode.E);
-        Input.SetKey(KeyCode.LeftShift, true);
-        Click(0);
-        Point(4, 4);
-        Host.Step();
-        Click(0);
-        Input.SetKey(KeyCode.LeftShift, false);
+        PlaceTurned(2, 4, 4);
         Assert.Equal(90, PartAt(2, 4).rotiation);
         Assert.Equal(90, PartAt(4, 4).rotiation);
         Assert.Equal(1, PlayerData.AmountOfParts(1102));
@@ -732,17 +738,8 @@ public class ShipsTests : GameTest
         SaveLoadShip save = menu.saveLoadShip;
         Host.Run(2);
 
-        Click(menu.mainToggles[0]);
-        Click(menu.subGroup[0].toggles.Single(t => t.id == 1102).toggle);
-        Host.Run(2);
-        Point(8, 10);
-        Press(KeyCode.E);
-        Input.SetKey(KeyCode.LeftShift, true);
-        Click(0);
-        Point(10, 10);
-        Host.Step();
-        Click(0);
-        Input.SetKey(KeyCode.LeftShift, false);
+        Pick(menu, 0, t => t.id == 1102);
+        PlaceTurned(8, 10, 10);
         Assert.Equal(90, PartAt(8, 10).rotiation);
         Assert.Equal(0, PlayerData.AmountOfParts(1102));
         Click(1);

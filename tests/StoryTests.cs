@@ -264,11 +264,7 @@ public class StoryTests : GameTest
         save.inputField.text = "Slot";
         int money = PlayerData.Money;
         Click(save.transform.parent, "SaveButton");
-        for (int i = 0; i < 500 && LoadAssets.somthingIsLoading.Contains("Save"); i++)
-        {
-            System.Threading.Thread.Sleep(1);
-            Host.Step();
-        }
+        AwaitSave();
         Press("Escape");
         Press("Escape");
         LoadUI load = ui.ingameMenu.tabs[0].GetComponentInChildren<LoadUI>();
