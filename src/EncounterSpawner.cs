@@ -89,7 +89,7 @@ public class EncounterSpawnConflictFleets : EncounterSpawner
 
         int rand = Random.Range(GameData.universeData.sectors[PlayerData.SectorID].chalangeRatingFrom, GameData.universeData.sectors[PlayerData.SectorID].chalangeRatingTo);
         // The sector's own faction is spawned against a random enemy faction at the same spot.
-        FleetManager.Instance.fleets.Add(new EncounterFleet(worldPos, PlayerData.SectorID, GameData.universeData.sectors[PlayerData.SectorID].faction, rand, Random.Range(1, 3)));
+        FleetManager.Instance.fleets.Add(new EncounterFleet(worldPos, PlayerData.SectorID, new FactionInstance(GameData.universeData.sectors[PlayerData.SectorID].faction.factionID), rand, Random.Range(1, 3)));
 
         rand = Random.Range(GameData.universeData.sectors[PlayerData.SectorID].chalangeRatingFrom, GameData.universeData.sectors[PlayerData.SectorID].chalangeRatingTo);
         FleetManager.Instance.fleets.Add(new EncounterFleet(worldPos, PlayerData.SectorID, GameData.universeData.sectors[PlayerData.SectorID].faction.GetRandomEnemyFaction(), rand, Random.Range(1, 3)));

@@ -601,9 +601,12 @@ public class UniverseTests : GameTest
     {
         var traders = new FactionInstance("Traders");
         var pirates = new FactionInstance("Pirates");
-        // Traders call Pirates hostile, Pirates list no Traders (neutral): hostile wins either way.
+        // Traders and Pirates call each other hostile.
+        Assert.Equal(Faction.Status.Hostile, pirates.GetFactionStatusCompared(traders));
+        // Pirates that call Traders neutral disagree with them: hostile wins either way.
+        pirates.SetFactionStatus(3, Faction.Status.Neutral);
         Assert.Equal(Faction.Status.Hostile, traders.GetFactionStatusCompared(pirates));
-        Assert.Equal(Faction.Status.Neutral, pirates.GetFactionStatusCompared(traders));
+        Assert.Equal(Faction.Status.Hostile, pirates.GetFactionStatusCompared(traders));
         Assert.Equal(Faction.Status.Hostile, GameData.factions.GetFaction(3).GetFactionStatusCompared(pirates));
 
         var ship = new GameObject("Ship").AddComponent<ShipBasic>();
