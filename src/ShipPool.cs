@@ -98,6 +98,14 @@ public class ShipPool : MonoBehaviour
         }
 
         Sensors.allShipsInScene.Remove(ship);
+        // A ship that no sub pool holds (one a plain ShipBuildOrder built, named by its prefab) is
+        // destroyed instead.
+        if (GetShipSubPool(lvl, ship.name) == null)
+        {
+            Destroy(ship.physicsShip.gameObject);
+            Destroy(ship.gameObject);
+            return;
+        }
         // pool it
         GetShipSubPool(lvl, ship.name).shipSubPool.AddToShips(lvl, ship);
         ship.gameObject.SetActive(false);
