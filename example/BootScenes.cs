@@ -192,6 +192,7 @@ public static class BootScenes
         crates.cratePool.Add(new CratePool.CrateGroup(CrateType.Generic, new List<Crate>()));
         crates.containerPrefab = Resources.Load<GameObject>("Prefabs/Crates/Container").GetComponent<EjectableContainer>();
         crates.containerMaterials = crates.containerPrefab.ren.sharedMaterials;
+        Ui<PropPool>("PropPool", t);
 
         // One effect per ImpactTypes entry, in its order, waiting in a hidden holder as prefabs do;
         // ship explosions play as they appear, impacts when the projectile calls them.
