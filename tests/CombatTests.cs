@@ -978,8 +978,6 @@ public class CombatTests : GameTest
         Loader();
         Impacts();
         GameData.universeData.sectors[0].chalangeRatingTo = 2;
-        GameData.shipClasses.turretBaseHP = 100;
-        GameData.shipClasses.turretHPMod = 1;
         var player = MakeShip(true);
         var deck = player.shipGrid.rooms[0].roomHealth;
         deck.transform.SetParent(player.transform, false);
@@ -1020,21 +1018,35 @@ public class CombatTests : GameTest
         go.SetActive(true);
 
         Host.Run(240);
-        Assert.Equal(200, health.maxHP);
+        // The ship classes give a platform the same HP at every level, the sectors' level 0 too.
+        Assert.Equal(1000, health.maxHP);
         Assert.Contains(platform.targets, t => t.inUse && t.ship == player);
         Assert.Null(gun.target);
         Assert.Empty(gun.projectiles);
 
-        var hit = Hit(40, PlayerData.faction);
+        // One hit of 10 stays below 15% of its HP.
+        var hit = Hit(10, PlayerData.faction);
         hit.fromObjectID = player.persistentID;
         health.ApplyDamage(hit);
-        Assert.Equal(160, health.hp);
+        Host.Run(60);
+        Assert.Equal(990, health.hp);
+        Assert.Equal(Faction.Status.Neutral, platform.faction.GetFactionStatus(1));
+        Assert.Null(gun.target);
+
+        hit = Hit(150, PlayerData.faction);
+        hit.fromObjectID = player.persistentID;
+        health.ApplyDamage(hit);
+        Assert.Equal(840, health.hp);
         Assert.Equal(Faction.Status.Hostile, platform.faction.GetFactionStatus(1));
         Host.Run(60);
-
         Assert.Same(player, gun.target.ship);
         Assert.NotEmpty(gun.projectiles);
         Assert.True(deck.hp < 500);
+        // The player flies off out of its range; a minute on, it is neutral again.
+        player.transform.position = player.rigid.transform.position = new Vector3(0, 0, -2000);
+        Host.Run(60 * 60);
+        Assert.True(go.activeSelf);
+        Assert.Equal(Faction.Status.Neutral, platform.faction.GetFactionStatus(1));
         NoErrors();
     }
 
@@ -1254,11 +1266,25 @@ public class CombatTests : GameTest
         crate.indicateCrate.type = IndicatorManager.IndicatorType.Crate;
         crate.transform.position = new Vector3(10, 0, 10);
 
+        // Beside it a second crate and three containers as their prefabs hold them, five on screen.
+        var second = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Crates/Crate")).GetComponent<Crate>();
+        second.ID = 1;
+        second.transform.position = new Vector3(-10, 0, 10);
+        var containers = new List<IndicatorContainer>();
+        for (int i = 0; i < 3; i++)
+        {
+            var container = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Crates/Container"), new Vector3(-20 + 10 * i, 0, -10), Quaternion.identity);
+            containers.Add(container.GetComponent<IndicatorContainer>());
+        }
+
         Host.Run(2);
         Indicator marker = crate.indicateCrate.currentIndicator;
         Assert.Contains(marker, PlayerUIManager.playerUIManager.indicatorManager.GetComponentsInChildren<Indicator>());
         Assert.Equal(GameData.itemData.GetItemData(1).bracketColor, marker.border.color);
         Assert.True(marker.gameObject.activeSelf);
+        Assert.StartsWith("Crate", second.indicateCrate.currentIndicator.name);
+        Assert.All(containers, c => Assert.StartsWith("Container", c.currentIndicator.name));
+        Assert.Equal(3, containers.Select(c => c.currentIndicator).Distinct().Count());
         crate.transform.position = new Vector3(5000, 0, 0);
         Host.Run(2);
         Assert.Null(crate.indicateCrate.currentIndicator);
@@ -1458,6 +1484,40 @@ public class CombatTests : GameTest
         Assert.Equal(2, launcher.projectiles.Count);
         Assert.Equal(Mathf.Max(0, roomHP - 1.3f * launcher.Damage), room.hp, 1);
         Assert.True(ai.shipHealth.hp < hullHP);
+        NoErrors();
+    }
+
+    // A pirate Raider that a SpawnShip builds, so that no ship scene of the pool holds it: beaten by the
+    // player's missiles it explodes and then is gone, with no sub pool to take it.
+    [Fact]
+    public void CruiseMissile_ARaiderThatSpawnShipBuiltAndTheyDestroyIsGoneOnceItHasExploded()
+    {
+        var ship = SpawnCarrier();
+        var pad = Pilot(ship);
+        Impacts();
+        StoppedFleetManager();
+        Object.Instantiate(Resources.Load<GameObject>("ShipPool/ShipPool"));
+        MakeCratePool();
+        GameData.lootTable = Resources.Load<LootTable>("LootTable/LootTable");
+        GameData.itemData = Resources.Load<GameObject>("ItemData/ItemData").GetComponent<TradeItemData>();
+        var raider = SpawnDesign("Pirates/0/Raider", new Vector3(0, 0, 200), new FactionInstance(2), GenericPaths.AIShipData);
+        var body = raider.physicsShip;
+        Assert.Null(ShipPool.instance.GetShipSubPool(raider.lvl, raider.name));
+        CameraController.lateMousePos = raider.shipGrid.rooms[0].roomHealth.transform.position;
+        raider.defenceAmmo = 0;
+
+        FireOnce(pad);
+        for (int i = 0; i < 3600 && !raider.shipHealth.dead; i++)
+        {
+            Host.Step();
+            pad.SetButton("ShipFireAll", i % 60 == 0);
+        }
+        Assert.True(raider.shipHealth.dead);
+        Assert.DoesNotContain(raider, Sensors.allShipsInScene);
+        Host.Run(6 * 60);
+
+        Assert.True(raider == null);
+        Assert.True(body == null);
         NoErrors();
     }
 

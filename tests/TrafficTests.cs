@@ -125,11 +125,24 @@ public class TrafficTests : GameTest
         }
         Assert.Contains(spawned, s => s.name == "Guard" && s.faction.factionID == 1);
         Assert.Contains(spawned, s => s.name == "Hauler" && s.faction.factionID == 94233);
+
+        // A pirate fleet and a Traders' Hauler come up beside them: the Guard and the Traders' Hauler
+        // turn their guns on the pirates, and the pirates, later in the AI list, fire back, for a minute.
+        Fleet pirates = CreateFleet(PlayerData.player, 2, 1, 2, 1);
+        Fleet traders = CreateFleet(PlayerData.player, 1, 1, 3, 3);
+        for (int i = 0; i < 1200 && (pirates.ships.Count < 2 || traders.ships.Count < 1); i++) Host.Step();
+        Assert.Equal("Hauler", traders.ships.Single().name);
+        Ship guard = spawned.First(s => s.name == "Guard");
+        List<WeaponObject> guns = pirates.ships.Concat(traders.ships).Append(guard).SelectMany(s => s.GetComponentsInChildren<WeaponObject>()).ToList();
+        Assert.Equal(4, guns.Count);
+        Host.Run(3600);
+        Assert.All(guns, g => Assert.NotEmpty(g.projectiles));
         NoErrors();
     }
 
     // Job 28: in Frontier, the Pirates' sector, a conflict encounter sets a Pirate fleet against one of
-    // their enemies, the Traders; flying to it spawns both sides from the ship scenes the pool lists.
+    // their enemies, the Traders; flying to it spawns both sides from the ship scenes the pool lists,
+    // and each side, with its faction's statuses, turns its guns on the other.
     [Fact]
     public void TheFrontierConflictEncounterSpawnsBothSidesFromThePool()
     {
@@ -137,18 +150,29 @@ public class TrafficTests : GameTest
         GameEvents.InvokeGameEvent(GameEvents.EventType.OnPlayerSpawn);
         Vector3 at = EncounterController.staticActiveEncounters.First(e => e.type is EncounterSpawnConflictFleets).type.worldPos;
         List<Fleet> sides = FleetManager.instance.fleets.Where(f => f is EncounterFleet && f.currentPosition == at).ToList();
-        player.character.transform.position = at;
+        // He stands 4000 units off it, where no other encounter cell is within the fleets' 5000 spawn range.
+        player.character.transform.position = at + new Vector3(-4000, 0, 0);
         for (int i = 0; i < 1200 && sides.Exists(f => f.ships.Count < f.shipStats.Count); i++) Host.Step();
 
         Assert.Equal(new[] { 2, 3 }, sides.Select(f => f.faction.factionID).OrderBy(id => id));
         Assert.All(sides, f => Assert.Equal(f.shipStats.Count, f.ships.Count));
         Assert.All(sides, f => Assert.All(f.ships, s => Assert.Equal(f.faction.factionID, s.faction.factionID)));
+
+        // Each side's pilots turn on the other side and fire their guns at it.
+        List<(int side, WeaponObject gun)> guns = sides.SelectMany(f => f.ships.SelectMany(s => s.GetComponentsInChildren<WeaponObject>()).Select(g => (f.faction.factionID, g))).ToList();
+        HashSet<int> firing = new HashSet<int>();
+        for (int i = 0; i < 3600 && firing.Count < 2; i++)
+        {
+            Host.Step();
+            firing.UnionWith(guns.Where(g => g.gun.projectiles.Count > 0).Select(g => g.side));
+        }
+        Assert.Equal(new[] { 2, 3 }, firing.OrderBy(id => id));
         NoErrors();
     }
 
-    static Fleet CreateFleet(InputPlayer player, int ships)
+    static Fleet CreateFleet(InputPlayer player, int ships, int sector = 2, int faction = 2, int level = 1)
     {
-        var node = new CreateFleet { eventTree = new EventTree(), spawnNearPlayer = true, sectorID = 2, factionID = 2, shipLevel = 1 };
+        var node = new CreateFleet { eventTree = new EventTree(), spawnNearPlayer = true, sectorID = sector, factionID = faction, shipLevel = level };
         for (int i = 0; i < ships; i++) node.selection.Add(new CreateFleet.ShipSelection());
         node.Trigger(player);
         return node.fleet;
