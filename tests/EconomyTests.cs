@@ -507,7 +507,8 @@ public class EconomyTests : GameTest
 
 /// <summary>
 /// Job 13 at a station: the loader reads the data and prefabs, the ShipBuildController builds the
-/// player's ship into fly mode, and the station's repair bay heals it once hailed and paid.
+/// player's ship into fly mode, and the station's repair bay heals it once it has flown in, hailed
+/// the station from its sensors and paid.
 /// </summary>
 public class RepairBayTests : GameTest
 {
@@ -522,12 +523,23 @@ public class RepairBayTests : GameTest
         Stopwatch clock = Stopwatch.StartNew();
         do Host.Step(); while (!LoadAssets.Loaded && clock.Elapsed.TotalSeconds < 60);
 
+        PlayerData.SectorID = 1;
         PlayerUIManager ui = SpawnPlayer();
         RepairUI screen = ui.repairUI;
+        // Haven's repair bay stands at the station; the damaged ship waits 500 units short of it.
+        SceneObjectData station = GameData.universeData.sectors[1].GetSceneObject(SceneObject.Types.Stations)[0];
+        EconomyTests.Make<RepairBay>("Repair Bay", null, true, bay =>
+        {
+            bay.gameObject.AddComponent<SceneObject>().sceneObjectData = station;
+            bay.bounds = new Vector3(400, 50, 400);
+            bay.transform.position = station.position;
+        });
         SpawnShip spawn = EconomyTests.Make<SpawnShip>("Spawn", null, true, s =>
         {
             s.shipNames = new[] { "Starter" };
             s.templateID = 1;
+            s.faction = PlayerData.faction;
+            s.transform.position = station.position + new Vector3(0, 0, -500);
         });
         for (int i = 0; i < 600 && spawn.ship == null; i++) Host.Step();
         Ship ship = PlayerData.player.ownedShip = spawn.ship;
@@ -535,18 +547,23 @@ public class RepairBayTests : GameTest
         room.hp = room.maxHP / 2;
         ship.shipHealth.hp = ship.shipHealth.maxHP / 2;
         PlayerData.GiveMoney(2000);
+        UseAt(ship.GetComponentInChildren<CockpitObject>());
+        Assert.Equal(PlayerUIManager.ActiveUI.ShipUI, ui.currentUI);
+        Assert.False(station.canBeHailed);
 
-        SceneObjectData station = GameData.universeData.sectors[1].GetSceneObject(SceneObject.Types.Stations)[0];
-        EconomyTests.Make<RepairBay>("Repair Bay", null, true, bay =>
-        {
-            bay.gameObject.AddComponent<SceneObject>().sceneObjectData = station;
-            bay.bounds = new Vector3(400, 50, 400);
-            bay.transform.position = ship.rigid.transform.position;
-        });
-        Host.Step();
-        Assert.True(station.canBeHailed);
+        // The player flies into the bay and stops there.
+        var pad = Rewired.ReInput.players.GetPlayer(0);
+        pad.SetAxis("Throttle", 1);
+        for (int i = 0; i < 600 && !station.canBeHailed; i++) Host.Step();
+        pad.SetAxis("Throttle", 0);
+        Host.Run(120);
 
-        station.OnHail();
+        // The station is listed in the sensors; picked, its hail button opens the repair screen.
+        SignatureGraphic target = Assert.Single(ui.shipUI.activeSensorToggles, t => t.label.text == station.name);
+        Click(target.toggle);
+        Host.Run(30);
+        Assert.Equal(station.name, ui.shipUI.targetShipLayout.shipName.text);
+        Click(ui.shipUI.targetShipLayout.hailButton);
         Assert.Equal(PlayerUIManager.ActiveUI.Repair, ui.currentUI);
         Assert.Same(ship, screen.currentShip);
         // Half of the missing HP: the hull's and the room's halves.
@@ -560,5 +577,6 @@ public class RepairBayTests : GameTest
         Assert.Equal(room.maxHP, room.hp);
         Assert.Equal(ship.shipHealth.maxHP, ship.shipHealth.hp);
         Assert.False(RepairBay.canRepair);
+        NoErrors();
     }
 }

@@ -418,8 +418,10 @@ public class StoryTests : GameTest
         ShipTarget scout = ship.targets.Find(t => t.ship != null && t.ship.shipName == "Scout");
         Assert.Equal((3, false, true), (scout.ship.faction.factionID, scout.ship.shipHealth.isPlayerShip, scout.canBeHailed));
 
-        // The ship screen's hail button calls the target that the player's sensors list.
-        scout.OnHail();
+        // The player picks the scout in his sensors and clicks the ship screen's hail button.
+        Click(Assert.Single(ui.shipUI.activeSensorToggles, t => t.label.text == scout.name).toggle);
+        Host.Run(30);
+        Click(ui.shipUI.targetShipLayout.hailButton);
         Assert.Same(scout.ship, ShipDialogUI.hailedShip);
         Assert.Equal("Scout here. State your business.", ui.shipDialogUI.dialogText.text);
         Assert.Equal(InputObject.ShipMode.Coms, player.currentMode);
