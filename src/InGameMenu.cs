@@ -81,6 +81,7 @@ public class InGameMenu : MonoBehaviour
 
 	public void SelectTab(int value)
 	{
+		openTab = value;
 		for (int a = 0; a < tabs.Count; a++)
 		{
 			tabs[a].SetActive(false);

@@ -44,7 +44,7 @@ public class Room
     public Sprite roomSprite;
 
     [XmlIgnore]
-    public RoomObject roomObject;
+    public RoomObject roomObject = new RoomObject();
 
     /// <summary>
     /// Never read or written by the code shown here.

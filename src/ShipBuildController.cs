@@ -360,6 +360,8 @@ public class ShipBuildController : MonoBehaviour
 
             newShip.gameObject.SetActive(true);
 
+            o.ChangeHullMaterials(newShip, PlayerData.selectedHull);
+
             shipOrder.buildShipComplete(newShip);
 
             complete = true;

@@ -327,6 +327,11 @@ public class SettingsTests : GameTest
         Assert.True(rig.menu.root.activeSelf);
         Assert.Equal(4, OpenTab(rig.menu));
         Assert.Equal(4, rig.menu.openTab);
+        // After a click on the Design tab, the journal's key switches back to the journal.
+        Click(rig.menu.tabButtons[2]);
+        Press("OpenJournal");
+        Assert.True(rig.menu.root.activeSelf);
+        Assert.Equal(4, OpenTab(rig.menu));
 
         // Escape closes an open popup first, then the menu.
         GameObject popup = rig.ui.popupWindows[0];

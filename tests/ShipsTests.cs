@@ -754,6 +754,12 @@ public class ShipsTests : GameTest
         Click(save.saveAs2Button);
         Assert.True(File.Exists(GamePath.GetGenericPath(GenericPaths.PlayerShipData, "Test Design")));
         Assert.True(save.loadButton.interactable);
+        // Saved as the same name again, the overwrite prompt's No gives the buttons back.
+        Click(save.saveAsButton);
+        Click(save.saveAs2Button);
+        Click(save.saveOverride.transform, "No");
+        Assert.False(save.saveOverride.activeSelf);
+        Assert.True(save.saveAsButton.interactable && save.loadButton.interactable);
 
         Click(save, "loadListButton");
         Click(save.contentLoadScreen.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<Text>().text == "Test Design"));

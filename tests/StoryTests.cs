@@ -133,11 +133,17 @@ public class StoryTests : GameTest
         Assert.Equal("Report back.", journal.objectiveDiscription.text);
         Assert.False(journal.trackdQuestButton.interactable);
 
-        // Untracked, the selected quest is tracked again by the journal's Track button.
-        Journal.TrackedQuest = null;
+        // The other mission is picked and tracked; then this one is picked again and the journal's
+        // Track button tracks its next objective and plots its route.
+        QuestToggle other = Assert.Single(journal.GetComponentsInChildren<QuestToggle>(), t => t.questID == 1 && t != entry);
+        Click(other.toggle);
+        Click(journal.trackdQuestButton);
+        Assert.Same(PlayerData.activeQuests[1], Journal.TrackedQuest);
+        Click(entry.toggle);
         Click(journal.trackdQuestButton);
         Assert.Same(quest, Journal.TrackedQuest);
         Assert.Equal(1, Journal.trackedObjectiveID);
+        Assert.Equal(0, PlayerData.questDestination.completePath[0].sector);
     }
 
     /// <summary>A station NPC of the scene, with its trigger tagged NPC.</summary>
