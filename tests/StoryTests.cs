@@ -153,6 +153,8 @@ public class StoryTests : GameTest
         npc.gameObject.AddComponent<BoxCollider>().isTrigger = true;
         npc.npcDataObject = GameData.GetNpc(id);
         npc.voiceType = NPC.VoiceType.No_voice;
+        // The scene's serializer leaves a string field empty, not null.
+        npc.speech = string.Empty;
         return npc;
     }
 
@@ -168,6 +170,10 @@ public class StoryTests : GameTest
         NPC greeter = Npc<NPC>(2005);
         Assert.True(greeter.npcDataObject.Intractable);
 
+        // Coming up to him, the player is seen by the greeter, who greets him in a balloon.
+        player.character.transform.position = greeter.npcDataObject.Pos + Vector3.back * 3;
+        Host.Run(2);
+        Assert.Contains(WorldPopUp.instance.GetComponentsInChildren<Text>(), t => t.text == "Welcome to Haven.");
         UseAt(greeter);
         Assert.Equal(PlayerUIManager.ActiveUI.DialogUI, ui.currentUI);
         Assert.True(ui.dialogUI.gameObject.activeSelf);
