@@ -129,6 +129,9 @@ public class BootTests : GameTest
         LocalMap map = PlayerData.player.playerUIManager.ingameMenu.tabs[3].GetComponentInChildren<LocalMap>();
         Host.Step();
         map.SetMapID(0);
+        // The menu's Warp button shows in debug mode only (the debug console's password).
+        DebugConsole.debugMode = true;
+        RightClick(map.mapImage, Vector2.zero);
         Click(map.mapMenu, "WarpTo");
         Assert.True(WarpSequence.inWarp);
         AwaitSave();

@@ -45,6 +45,24 @@ public abstract class GameTest : IDisposable
     /// <summary>A left click on the control at path under screen.</summary>
     protected static void Click(Component screen, string path) => Click(screen.transform.Find(path).GetComponent<Selectable>());
 
+    /// <summary>
+    /// A right click in the next frame with the pointer at point (screen pixels, the UI's world
+    /// units) on the UI object target, as the event system hands it to the object's click handlers
+    /// while it is active.
+    /// </summary>
+    protected static void RightClick(Component target, Vector2 point)
+    {
+        Host.Step();
+        Input.SetMousePosition(point);
+        if (target.gameObject.activeInHierarchy)
+        {
+            foreach (IPointerClickHandler handler in target.GetComponents<IPointerClickHandler>())
+            {
+                handler.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Right });
+            }
+        }
+    }
+
     /// <summary>A UI object of type T named name under parent.</summary>
     protected static T Ui<T>(string name, Transform parent = null) where T : Component
     {

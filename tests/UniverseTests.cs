@@ -330,7 +330,7 @@ public class UniverseTests : GameTest
         Near(new Vector2(0, -120), map.locations.Find(l => l.toolTip.DescriptionToShow == "HavenLaneSouth").image.rectTransform.anchoredPosition);
         Near(new Vector2(9, -144), map.playerShip.rectTransform.anchoredPosition);
 
-        map.mapMenu.anchoredPosition = new Vector2(0, 150);
+        RightClick(map.mapImage, new Vector2(0, 150));
         Click(map.mapMenu, "SetPath");
         Routed(0);
         List<LocalSystemPathfinderCoroutine.Waypoint> path = PlayerData.customDestination.completePath[0].waypoints;
@@ -350,7 +350,7 @@ public class UniverseTests : GameTest
         ship.physicsShip.transform.rotation = Quaternion.Euler(0, 90, 0);
         Host.Run(2);
         var map = SectorMap(player);
-        map.mapMenu.anchoredPosition = new Vector2(0, 150);
+        RightClick(map.mapImage, new Vector2(0, 150));
         Click(map.mapMenu, "SetPath");
         Routed(0);
 
@@ -387,7 +387,7 @@ public class UniverseTests : GameTest
         Near(new Vector2(2, 0), map.shipIcon.image.rectTransform.anchoredPosition);
         Assert.True(map.shipBuilderIcon.image.enabled);
 
-        map.mapMenu.anchoredPosition = new Vector2(0.4f, 0.8f);
+        RightClick(map.mapImage, new Vector2(0.4f, 0.8f));
         Click(map.mapMenu, "SetPath");
         Destination dest = PlayerData.customDestination.CurrentDestination;
         Assert.NotNull(dest);
@@ -467,15 +467,17 @@ public class UniverseTests : GameTest
         Ship ship = PilotedShip(player, Vector3.zero);
         var map = SectorMap(player);
         Host.Step();
+        // The menu's Warp button shows in debug mode only (the debug console's password).
+        DebugConsole.debugMode = true;
 
-        map.mapMenu.anchoredPosition = new Vector2(30, 0);
+        RightClick(map.mapImage, new Vector2(30, 0));
         Click(map.mapMenu, "WarpTo");
         Near(new Vector3(1000, 0, 0), ship.physicsShip.transform.position);
         Assert.False(WarpSequence.inWarp);
 
         // The star map's sub menu opens the Outskirts' sector map.
         map.SetMapID(0);
-        map.mapMenu.anchoredPosition = new Vector2(0, -60);
+        RightClick(map.mapImage, new Vector2(0, -60));
         Click(map.mapMenu, "WarpTo");
         Assert.True(WarpSequence.inWarp);
         for (int i = 0; i < 2000 && WarpSequence.inWarp; i++) Host.Step();
