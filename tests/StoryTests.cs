@@ -133,11 +133,17 @@ public class StoryTests : GameTest
         Assert.Equal("Report back.", journal.objectiveDiscription.text);
         Assert.False(journal.trackdQuestButton.interactable);
 
-        // Untracked, the selected quest is tracked again by the journal's Track button.
-        Journal.TrackedQuest = null;
+        // The other mission is picked and tracked; then this one is picked again and the journal's
+        // Track button tracks its next objective and plots its route.
+        QuestToggle other = Assert.Single(journal.GetComponentsInChildren<QuestToggle>(), t => t.questID == 1 && t != entry);
+        Click(other.toggle);
+        Click(journal.trackdQuestButton);
+        Assert.Same(PlayerData.activeQuests[1], Journal.TrackedQuest);
+        Click(entry.toggle);
         Click(journal.trackdQuestButton);
         Assert.Same(quest, Journal.TrackedQuest);
         Assert.Equal(1, Journal.trackedObjectiveID);
+        Assert.Equal(0, PlayerData.questDestination.completePath[0].sector);
     }
 
     /// <summary>A station NPC of the scene, with its trigger tagged NPC.</summary>
@@ -147,6 +153,8 @@ public class StoryTests : GameTest
         npc.gameObject.AddComponent<BoxCollider>().isTrigger = true;
         npc.npcDataObject = GameData.GetNpc(id);
         npc.voiceType = NPC.VoiceType.No_voice;
+        // The scene's serializer leaves a string field empty, not null.
+        npc.speech = string.Empty;
         return npc;
     }
 
@@ -162,6 +170,10 @@ public class StoryTests : GameTest
         NPC greeter = Npc<NPC>(2005);
         Assert.True(greeter.npcDataObject.Intractable);
 
+        // Coming up to him, the player is seen by the greeter, who greets him in a balloon.
+        player.character.transform.position = greeter.npcDataObject.Pos + Vector3.back * 3;
+        Host.Run(2);
+        Assert.Contains(WorldPopUp.instance.GetComponentsInChildren<Text>(), t => t.text == "Welcome to Haven.");
         UseAt(greeter);
         Assert.Equal(PlayerUIManager.ActiveUI.DialogUI, ui.currentUI);
         Assert.True(ui.dialogUI.gameObject.activeSelf);
@@ -418,8 +430,10 @@ public class StoryTests : GameTest
         ShipTarget scout = ship.targets.Find(t => t.ship != null && t.ship.shipName == "Scout");
         Assert.Equal((3, false, true), (scout.ship.faction.factionID, scout.ship.shipHealth.isPlayerShip, scout.canBeHailed));
 
-        // The ship screen's hail button calls the target that the player's sensors list.
-        scout.OnHail();
+        // The player picks the scout in his sensors and clicks the ship screen's hail button.
+        Click(Assert.Single(ui.shipUI.activeSensorToggles, t => t.label.text == scout.name).toggle);
+        Host.Run(30);
+        Click(ui.shipUI.targetShipLayout.hailButton);
         Assert.Same(scout.ship, ShipDialogUI.hailedShip);
         Assert.Equal("Scout here. State your business.", ui.shipDialogUI.dialogText.text);
         Assert.Equal(InputObject.ShipMode.Coms, player.currentMode);
