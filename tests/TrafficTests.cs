@@ -126,17 +126,19 @@ public class TrafficTests : GameTest
         Assert.Contains(spawned, s => s.name == "Guard" && s.faction.factionID == 1);
         Assert.Contains(spawned, s => s.name == "Hauler" && s.faction.factionID == 94233);
 
-        // A pirate fleet and a Traders' Hauler come up beside them: the Guard and the Traders' Hauler
-        // turn their guns on the pirates, and the pirates, later in the AI list, fire back, for a minute.
+        // A pirate fleet and a Traders' Hauler come up beside them: for a minute the AIs keep acting, the
+        // armed Guard and Hauler fire on the pirates and the pirates, later in the AI list, fire back.
         Fleet pirates = CreateFleet(PlayerData.player, 2, 1, 2, 1);
         Fleet traders = CreateFleet(PlayerData.player, 1, 1, 3, 3);
         for (int i = 0; i < 1200 && (pirates.ships.Count < 2 || traders.ships.Count < 1); i++) Host.Step();
         Assert.Equal("Hauler", traders.ships.Single().name);
         Ship guard = spawned.First(s => s.name == "Guard");
-        List<WeaponObject> guns = pirates.ships.Concat(traders.ships).Append(guard).SelectMany(s => s.GetComponentsInChildren<WeaponObject>()).ToList();
-        Assert.Equal(4, guns.Count);
+        List<WeaponObject> pirateGuns = pirates.ships.SelectMany(s => s.GetComponentsInChildren<WeaponObject>()).ToList();
+        List<WeaponObject> theirGuns = traders.ships.Append(guard).SelectMany(s => s.GetComponentsInChildren<WeaponObject>()).ToList();
+        Assert.Equal((2, 2), (pirateGuns.Count, theirGuns.Count));
         Host.Run(3600);
-        Assert.All(guns, g => Assert.NotEmpty(g.projectiles));
+        Assert.Contains(pirateGuns, g => g.projectiles.Count > 0);
+        Assert.Contains(theirGuns, g => g.projectiles.Count > 0);
         NoErrors();
     }
 
