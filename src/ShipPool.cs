@@ -100,19 +100,20 @@ public class ShipPool : MonoBehaviour
         Sensors.allShipsInScene.Remove(ship);
         // A ship that no sub pool holds (one a plain ShipBuildOrder built, named by its prefab) is
         // destroyed instead.
-        if (GetShipSubPool(lvl, ship.name) == null)
+        ShipSubPoolmanifest.shipScene subPool = GetShipSubPool(lvl, ship.name);
+        if (subPool == null)
         {
             Destroy(ship.physicsShip.gameObject);
             Destroy(ship.gameObject);
             return;
         }
         // pool it
-        GetShipSubPool(lvl, ship.name).shipSubPool.AddToShips(lvl, ship);
+        subPool.shipSubPool.AddToShips(lvl, ship);
         ship.gameObject.SetActive(false);
         ship.physicsShip.gameObject.SetActive(false);
         // The physics ship is parented under the ship so both sit at the sub pool origin.
         ship.physicsShip.transform.SetParent(ship.transform);
-        ship.transform.SetParent(GetShipSubPool(lvl, ship.name).shipSubPool.transform);
+        ship.transform.SetParent(subPool.shipSubPool.transform);
 
         // Frees the id so RandomID can hand it out again; 0 marks a pooled ship.
         RandomID.RemoveID(ship.persistentID);
