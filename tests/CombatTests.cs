@@ -116,11 +116,11 @@ public class CombatTests : GameTest
 
         ai.shield.ApplyDamage(Hit(100, PlayerData.faction));
         Assert.Equal(300 - 130, ai.shield.hp, 3);
-        ai.shield.ApplyDamage(Hit(100, new FactionInstance(2)));
+        ai.shield.ApplyDamage(Hit(100, new FactionInstance(19372)));
         Assert.Equal(70, ai.shield.hp, 3);
         Assert.True(ai.shield.hasHP);
 
-        ai.shield.ApplyDamage(Hit(100, new FactionInstance(2)));
+        ai.shield.ApplyDamage(Hit(100, new FactionInstance(19372)));
         Assert.False(ai.shield.hasHP);
         Assert.False(ai.shield.isActive);
     }
@@ -179,7 +179,7 @@ public class CombatTests : GameTest
         fire.col.enabled = false;
         room.fires.Add(fire);
 
-        room.ApplyDamage(Hit(100, new FactionInstance(2)));
+        room.ApplyDamage(Hit(100, new FactionInstance(19372)));
         Assert.Equal(900, ai.shipHealth.hp, 3);
         Assert.True(room.onFire);
         Host.Step();
@@ -388,7 +388,7 @@ public class CombatTests : GameTest
         sensors.range = 1000;
         sensors.hazardDetectionRange = 500;
         var raider = MakeShip(false);
-        raider.faction = new FactionInstance(2);
+        raider.faction = new FactionInstance(19372);
         raider.shipName = "Raider";
         raider.transform.position = new Vector3(300, 0, 0);
         var far = MakeShip(false);
@@ -807,7 +807,7 @@ public class CombatTests : GameTest
         var hud = PlayerUIManager.playerUIManager.shipUI;
         var notes = Notifications.instance;
         var raider = MakeShip(false);
-        raider.faction = new FactionInstance(2);
+        raider.faction = new FactionInstance(19372);
         raider.shipName = "Raider";
         raider.transform.position = new Vector3(400, 0, 0);
         Sensors.allShipsInScene.AddRange(new ShipBasic[] { ship, raider });
@@ -1059,7 +1059,7 @@ public class CombatTests : GameTest
         var bay = ship.GetComponentInChildren<ShipHangerObject>();
         var fighter = bay.fighter;
         var raider = Target(300);
-        raider.faction = new FactionInstance(2);
+        raider.faction = new FactionInstance(19372);
         Sensors.allShipsInScene.Add(raider);
         Host.Run(5);
 
@@ -1122,7 +1122,7 @@ public class CombatTests : GameTest
         var player = MakeShip(true);
         player.transform.position = player.rigid.transform.position = new Vector3(0, 0, 250);
         var ai = MakeShip(false);
-        ai.faction = new FactionInstance(2);
+        ai.faction = new FactionInstance(19372);
         Fly(ai);
         Gun(ai, Round<APRound>());
         ai.shipGrid.pilotType = PilotBehavior.PilotType.Brawler;
@@ -1299,7 +1299,7 @@ public class CombatTests : GameTest
         var go = new GameObject("InteriorTurret");
         go.SetActive(false);
         var turret = go.AddComponent<InteriorTurret>();
-        turret.faction = new FactionInstance(2);
+        turret.faction = new FactionInstance(19372);
         turret.turretPivot = new GameObject("Pivot").transform;
         turret.turretPivot.SetParent(go.transform, false);
         turret.linePivot = turret.turretPivot;
@@ -1500,7 +1500,7 @@ public class CombatTests : GameTest
         MakeCratePool();
         GameData.lootTable = Resources.Load<LootTable>("LootTable/LootTable");
         GameData.itemData = Resources.Load<GameObject>("ItemData/ItemData").GetComponent<TradeItemData>();
-        var raider = SpawnDesign("Pirates/0/Raider", new Vector3(0, 0, 200), new FactionInstance(2), GenericPaths.AIShipData);
+        var raider = SpawnDesign("Pirates/0/Raider", new Vector3(0, 0, 200), new FactionInstance(19372), GenericPaths.AIShipData);
         var body = raider.physicsShip;
         Assert.Null(ShipPool.instance.GetShipSubPool(raider.lvl, raider.name));
         CameraController.lateMousePos = raider.shipGrid.rooms[0].roomHealth.transform.position;

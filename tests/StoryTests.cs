@@ -230,7 +230,7 @@ public class StoryTests : GameTest
         // the pool the sector scene holds.
         new GameObject("PropPool").AddComponent<PropPool>();
         Ship wreck = null;
-        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(new FactionInstance(2), true, "Scout", GenericPaths.AIShipData, new Vector3(0, 0, -100), Quaternion.identity, s => wreck = s));
+        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(new FactionInstance(19372), true, "Scout", GenericPaths.AIShipData, new Vector3(0, 0, -100), Quaternion.identity, s => wreck = s));
         for (int i = 0; i < 600 && wreck == null; i++) Host.Step();
         Host.Run(2);
         wreck.canBeWracked = true;
@@ -285,7 +285,7 @@ public class StoryTests : GameTest
 
         // At the cockpit the ship screen shows; the raider ahead is listed and picked as the target.
         Ship raider = null;
-        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(new FactionInstance(2), false, "Starter", GenericPaths.PlayerShipData, new Vector3(0, 0, 400), Quaternion.identity, s => raider = s));
+        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(new FactionInstance(19372), false, "Starter", GenericPaths.PlayerShipData, new Vector3(0, 0, 400), Quaternion.identity, s => raider = s));
         for (int i = 0; i < 600 && raider == null; i++) Host.Step();
         UseAt(ship.GetComponentInChildren<CockpitObject>());
         Assert.Same(ship, player.ship);

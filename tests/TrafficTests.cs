@@ -43,7 +43,7 @@ public class TrafficTests : GameTest
     {
         Vector3 home = new Vector3(30000, 0, 30000);
         InputPlayer player = Player(home, 2);
-        var node = new CreateFleet { eventTree = new EventTree(), spawnNearPlayer = true, sectorID = 2, factionID = 2, shipLevel = 1 };
+        var node = new CreateFleet { eventTree = new EventTree(), spawnNearPlayer = true, sectorID = 2, factionID = 19372, shipLevel = 1 };
         node.selection.Add(new CreateFleet.ShipSelection());
         node.selection.Add(new CreateFleet.ShipSelection());
         node.Trigger(player);
@@ -61,7 +61,7 @@ public class TrafficTests : GameTest
             Assert.True(ship.gameObject.activeSelf && ship.physicsShip.gameObject.activeSelf);
             Assert.Null(ship.transform.parent);
             Assert.Equal("Lvl 1 Pirates", ship.shipName);
-            Assert.Equal(2, ship.faction.factionID);
+            Assert.Equal(19372, ship.faction.factionID);
             Assert.Same(ship, ((InputAI)ship.input).ship);
             Assert.Contains(ship, Sensors.allShipsInScene);
             Assert.NotEqual(0, ship.persistentID);
@@ -83,7 +83,7 @@ public class TrafficTests : GameTest
         InputPlayer player = Player(home, 2);
         // The player's ship, parked at his position.
         ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(PlayerData.faction, false, "Starter", GenericPaths.PlayerShipData, home, Quaternion.identity, s => { }));
-        var node = new CreateFleet { eventTree = new EventTree(), spawnNearPlayer = true, sectorID = 2, factionID = 2, shipLevel = 1 };
+        var node = new CreateFleet { eventTree = new EventTree(), spawnNearPlayer = true, sectorID = 2, factionID = 19372, shipLevel = 1 };
         node.selection.Add(new CreateFleet.ShipSelection());
         node.Trigger(player);
         Fleet fleet = node.fleet;
@@ -128,7 +128,7 @@ public class TrafficTests : GameTest
 
         // A pirate fleet and a Traders' Hauler come up beside them: for a minute the AIs keep acting, the
         // armed Guard and Hauler fire on the pirates and the pirates, later in the AI list, fire back.
-        Fleet pirates = CreateFleet(PlayerData.player, 2, 1, 2, 1);
+        Fleet pirates = CreateFleet(PlayerData.player, 2, 1, 19372, 1);
         Fleet traders = CreateFleet(PlayerData.player, 1, 1, 3, 3);
         for (int i = 0; i < 1200 && (pirates.ships.Count < 2 || traders.ships.Count < 1); i++) Host.Step();
         Assert.Equal("Hauler", traders.ships.Single().name);
@@ -156,7 +156,7 @@ public class TrafficTests : GameTest
         player.character.transform.position = at + new Vector3(-4000, 0, 0);
         for (int i = 0; i < 1200 && sides.Exists(f => f.ships.Count < f.shipStats.Count); i++) Host.Step();
 
-        Assert.Equal(new[] { 2, 3 }, sides.Select(f => f.faction.factionID).OrderBy(id => id));
+        Assert.Equal(new[] { 3, 19372 }, sides.Select(f => f.faction.factionID).OrderBy(id => id));
         Assert.All(sides, f => Assert.Equal(f.shipStats.Count, f.ships.Count));
         Assert.All(sides, f => Assert.All(f.ships, s => Assert.Equal(f.faction.factionID, s.faction.factionID)));
 
@@ -168,11 +168,11 @@ public class TrafficTests : GameTest
             Host.Step();
             firing.UnionWith(guns.Where(g => g.gun.projectiles.Count > 0).Select(g => g.side));
         }
-        Assert.Equal(new[] { 2, 3 }, firing.OrderBy(id => id));
+        Assert.Equal(new[] { 3, 19372 }, firing.OrderBy(id => id));
         NoErrors();
     }
 
-    static Fleet CreateFleet(InputPlayer player, int ships, int sector = 2, int faction = 2, int level = 1)
+    static Fleet CreateFleet(InputPlayer player, int ships, int sector = 2, int faction = 19372, int level = 1)
     {
         var node = new CreateFleet { eventTree = new EventTree(), spawnNearPlayer = true, sectorID = sector, factionID = faction, shipLevel = level };
         for (int i = 0; i < ships; i++) node.selection.Add(new CreateFleet.ShipSelection());

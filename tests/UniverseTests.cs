@@ -7,7 +7,7 @@ using Xunit;
 /// <summary>
 /// Jobs 24 to 29 on Assets/Resources/UniverseData (Outskirts 0 - Haven 1 - Frontier 2, one gate
 /// each way, two transport lanes and a station in Haven, a trade hub and a waypoint at each end,
-/// encounter cells in Frontier) and FactionManager (Player 1, Pirates 2, Traders 3, KJL 94233).
+/// encounter cells in Frontier) and FactionManager (Player 1, Pirates 19372, Traders 3, KJL 94233).
 /// </summary>
 public class UniverseTests : GameTest
 {
@@ -559,7 +559,7 @@ public class UniverseTests : GameTest
         Host.Step();
         Encounter pirates = EncounterController.instance.dynamicActiveEncounters[0];
         Assert.Equal(new Vector3(0, 0, free), pirates.pos);
-        Assert.Contains(FleetManager.Instance.fleets, f => f is EncounterFleet && f.faction.factionID == 2 && f.currentPosition == CellToWorld(pirates.pos));
+        Assert.Contains(FleetManager.Instance.fleets, f => f is EncounterFleet && f.faction.factionID == 19372 && f.currentPosition == CellToWorld(pirates.pos));
         Assert.Equal(200, EncounterController.cooldown);
 
         GameEvents.InvokeGameEvent(GameEvents.EventType.OnWarpEnter);
