@@ -1266,14 +1266,15 @@ public class CombatTests : GameTest
         crate.indicateCrate.type = IndicatorManager.IndicatorType.Crate;
         crate.transform.position = new Vector3(10, 0, 10);
 
-        // Beside it a second crate and three containers as their prefabs hold them, five on screen.
+        // Beside it a second crate and six containers as their prefabs hold them, more containers
+        // on screen than the player's UI once held markers for (four of a type).
         var second = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Crates/Crate")).GetComponent<Crate>();
         second.ID = 1;
         second.transform.position = new Vector3(-10, 0, 10);
         var containers = new List<IndicatorContainer>();
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < 6; i++)
         {
-            var container = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Crates/Container"), new Vector3(-20 + 10 * i, 0, -10), Quaternion.identity);
+            var container = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Crates/Container"), new Vector3(-30 + 10 * i, 0, -10), Quaternion.identity);
             containers.Add(container.GetComponent<IndicatorContainer>());
         }
 
@@ -1284,7 +1285,7 @@ public class CombatTests : GameTest
         Assert.True(marker.gameObject.activeSelf);
         Assert.StartsWith("Crate", second.indicateCrate.currentIndicator.name);
         Assert.All(containers, c => Assert.StartsWith("Container", c.currentIndicator.name));
-        Assert.Equal(3, containers.Select(c => c.currentIndicator).Distinct().Count());
+        Assert.Equal(6, containers.Select(c => c.currentIndicator).Distinct().Count());
         crate.transform.position = new Vector3(5000, 0, 0);
         Host.Run(2);
         Assert.Null(crate.indicateCrate.currentIndicator);
@@ -1518,6 +1519,50 @@ public class CombatTests : GameTest
 
         Assert.True(raider == null);
         Assert.True(body == null);
+        NoErrors();
+    }
+
+    // Job 20: a pirate Raider that a fleet takes from the ship pool flies about; each of the
+    // player's missiles that reaches it damages it, whichever of its colliders lies nearest.
+    [Fact]
+    public void CruiseMissile_EveryMissileThatReachesAPooledRaiderDamagesIt()
+    {
+        BootScenes.Start();
+        for (int i = 0; i < 3600 && !(LoadAssets.instance != null && LoadAssets.Loaded); i++)
+            Host.Step();
+        var body = new GameObject("Character");
+        body.SetActive(false);
+        PlayerData.player = new InputPlayer { character = body.AddComponent<Character>() };
+        var ship = SpawnCarrier();
+        var pad = Pilot(ship);
+        Impacts();
+        var node = new EventTreeSystem.CreateFleet { eventTree = new EventTreeSystem.EventTree(), spawnNearPlayer = true, sectorID = 0, factionID = 2, shipLevel = 1 };
+        node.selection.Add(new EventTreeSystem.CreateFleet.ShipSelection());
+        node.Trigger(PlayerData.player);
+        for (int i = 0; i < 1200 && node.fleet.ships.Count == 0; i++)
+            Host.Step();
+        Ship raider = node.fleet.ships.Single();
+        var launcher = ship.GetComponentInChildren<CruiseMissileLauncher>();
+        var flying = new HashSet<Projectile>();
+        int hits = 0;
+        raider.defenceAmmo = 0;
+
+        FireOnce(pad);
+        for (int i = 0; i < 3600 && hits < 5 && !raider.shipHealth.dead; i++)
+        {
+            CameraController.lateMousePos = raider.transform.position;
+            Host.Step();
+            pad.SetButton("ShipFireAll", i % 60 == 0);
+            foreach (var missile in launcher.projectiles)
+                if (missile.enabled)
+                    flying.Add(missile);
+                else if (flying.Remove(missile) && missile.currentLifeTime < missile.lifeTime)
+                {
+                    hits++;
+                    Assert.NotNull(missile.lastHitRoom);
+                }
+        }
+        Assert.True(hits > 0);
         NoErrors();
     }
 
