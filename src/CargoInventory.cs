@@ -17,6 +17,7 @@ public class CargoInventory : MonoBehaviour {
     public Container currentContainer;
     private Sprite tempSprite;
     private bool containerMode;
+    private ContainerClampObject currentClamp;
 
     public List<ContainerUI> buttonGroups = new List<ContainerUI>();
 
@@ -97,6 +98,7 @@ public class CargoInventory : MonoBehaviour {
                             tempButton.ID = a.inventory[i];
                             tempButton.amountText.text = "Quantity: " + tempButton.amount;
                             tempButton.tooltip.DescriptionToShow = tempItem.ItemDescription;
+                            tempButton.eject.onClick.AddListener(() => currentClamp.EjectItem(tempButton.ID));
                             tempContainer.buttonList.Add(tempButton);
                         }
                     }
@@ -155,6 +157,7 @@ public class CargoInventory : MonoBehaviour {
                             ++tempButton.amount;
                             tempButton.amountText.text = "Quantity: " + tempButton.amount;
                             tempButton.tooltip.DescriptionToShow = tempItem.ItemDescription;
+                            tempButton.eject.onClick.AddListener(() => currentClamp.EjectItem(tempButton.ID));
                             tempContainer.buttonList.Add(tempButton);
                         }
                     }
@@ -190,11 +193,13 @@ public class CargoInventory : MonoBehaviour {
     }
 
     /// <summary>
-    /// Opened from a cargo clamp: that clamp's container becomes the current one.
+    /// Opened from a cargo clamp: that clamp's container becomes the current one, and the rows'
+    /// eject buttons eject through that clamp.
     /// </summary>
     public void viewContainerInventory(Container container, ContainerClampObject clamp)
     {
         currentContainer = container;
+        currentClamp = clamp;
         updateInventoryList();
     }
 

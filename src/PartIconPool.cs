@@ -62,7 +62,7 @@ public class PartIconPool : MonoBehaviour
     }
 
     /// <summary>
-    /// Linear search by id; returns null if none matches.
+    /// Linear search by id; a part with no icon yet gets one built from its asset.
     /// </summary>
     public PartButtonBuilder GetPart(int id)
     {
@@ -75,7 +75,8 @@ public class PartIconPool : MonoBehaviour
             }
         }
 
-        return null;
+        parts.Add(CreatePartIcon(Assets.GetShipObjectPlaceable(id)));
+        return parts[parts.Count - 1];
     }
 
     /// <summary>
@@ -87,6 +88,9 @@ public class PartIconPool : MonoBehaviour
     }
 
 
+    /// <summary>
+    /// Linear search by id; a template with no icon yet gets one built under templateRoot.
+    /// </summary>
     public TemplateButton GetTemplate(int id)
     {
         for (int i = 0; i < templates.Count; i++)
@@ -98,7 +102,13 @@ public class PartIconPool : MonoBehaviour
             }
         }
 
-        return null;
+        TemplateButton templateButton = Instantiate(templatePrefab).GetComponent<TemplateButton>();
+        templateButton.transform.SetParent(templateRoot);
+        templateButton.id = id;
+        templateButton.icon.sprite = Assets.shipTemplates[id].smallIcon;
+        templateButton.toolTip.partID = id;
+        templates.Add(templateButton);
+        return templateButton;
     }
 
     public void SetTemplate(TemplateButton template)

@@ -335,8 +335,14 @@ public class EconomyTests : GameTest
         Assert.Equal("Bounty: Pirate Fleet", screen.jobName.text);
         Assert.Equal(job.reward.ToString(), screen.jobReward.text);
         Assert.Equal("Haven", screen.jobLocationSector.text);
+        // The picked job's reward part and template show as the pool's icons; accepting it picks
+        // the next job, whose rewards take their place.
+        Func<(int, int)> rewards = () => (Assert.Single(screen.partReward.GetComponentsInChildren<PartButtonBuilder>()).id, Assert.Single(screen.templateReward.GetComponentsInChildren<TemplateButton>()).id);
+        Assert.Equal((job.partReward, job.templateReward), rewards());
 
         Click(screen.acceptButton);
+        Host.Step();
+        Assert.Equal((board.jobs[screen.selectedJob].partReward, board.jobs[screen.selectedJob].templateReward), rewards());
         Assert.Equal(2, board.jobs.Count);
         Assert.Same(job, PlayerData.activeJobs.Single());
         Assert.Same(job.quest, PlayerData.activeQuests[job.persistentID]);

@@ -225,6 +225,14 @@ public class StoryTests : GameTest
         InventoryButton bought = Assert.Single(ui.inventoryUI.GetComponentsInChildren<InventoryButton>(), b => b.ID == 101);
         Assert.Equal("Electronics", bought.title.text);
         Assert.Equal("Quantity: 1", bought.amountText.text);
+        // Its row's Eject sends the crate out through the clamp: it leaves the hold and the list.
+        Crate crate = ship.containers.SelectMany(c => c.crateInventory).Single(c => c.ID == 101);
+        int rows = ui.inventoryUI.GetComponentsInChildren<InventoryButton>().Length;
+        Click(bought.eject);
+        Host.Step();
+        Assert.False(crate.transform.IsChildOf(ship.transform));
+        Assert.DoesNotContain(101, ship.containers.SelectMany(c => c.inventory));
+        Assert.Equal(rows - 1, ui.inventoryUI.GetComponentsInChildren<InventoryButton>().Length);
 
         // A pirate Scout is beaten beside the station and stays a wreck with its dead pilots, from
         // the pool the sector scene holds.
@@ -251,7 +259,13 @@ public class StoryTests : GameTest
         for (int i = 0; i < 6000 && ui.hackShipUI.hack; i++) Host.Step();
         Assert.True(ui.hackShipUI.hackSucces.activeSelf);
         Assert.True(PlayerData.HasTemplate(1));
+        // Its reward shows the template and the part the hack gave, whose icons go back on close.
+        PartButtonBuilder part = Assert.Single(ui.hackShipUI.reward.GetComponentsInChildren<PartButtonBuilder>());
+        TemplateButton template = Assert.Single(ui.hackShipUI.reward.GetComponentsInChildren<TemplateButton>());
+        Assert.Equal((1, 1), (PlayerData.AmountOfParts(part.id), template.id));
         Click(ui.hackShipUI, "closeButton");
+        Assert.Same(ui.partIconPool.transform, part.transform.parent);
+        Assert.Same(ui.partIconPool.transform, template.transform.parent);
         Assert.Equal(PlayerUIManager.ActiveUI.CharacterUI, ui.currentUI);
         Assert.False(cockpit.triggerCol.enabled);
         Assert.Empty(player.character.shipTriggerObjects);
