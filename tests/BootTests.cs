@@ -91,6 +91,20 @@ public class BootTests : GameTest
         int[] money = { Dock(true), Dock(false) };
         Assert.Equal(new[] { "AutoSave_1.save", "AutoSave_2.save" }, Directory.GetFiles(saves).Select(Path.GetFileName).OrderBy(n => n));
         Assert.Equal(money.Reverse(), new[] { 1, 2 }.Select(i => SaveLoadTests.Read(saves + "AutoSave_" + i + ".save").money));
+        // Aboard through the ship's docking port, he takes the cockpit, which undocks the ship, and
+        // flies 1,000 units on the throttle: the ship carries him.
+        Ship ship = PlayerData.player.ownedShip;
+        Transform character = PlayerData.player.character.transform;
+        Assert.Null(PlayerData.currentStation);
+        Assert.Same(ship.transform, character.parent);
+        UseAt(ship.GetComponentInChildren<CockpitObject>());
+        Assert.False(ship.docked);
+        Vector3 start = ship.transform.position;
+        Rewired.ReInput.players.GetPlayer(0).SetAxis("Throttle", 1);
+        for (int i = 0; i < 1500 && Vector3.Distance(start, ship.transform.position) < 1000; i++) Host.Step();
+        Rewired.ReInput.players.GetPlayer(0).SetAxis("Throttle", 0);
+        Assert.True(Vector3.Distance(start, ship.transform.position) >= 1000);
+        Assert.True(Vector3.Distance(ship.transform.position, character.position) < 5);
         // The pause menu loads AutoSave_1 back.
         PlayerUIManager ui = PlayerData.player.playerUIManager;
         PlayerData.GiveMoney(500);
@@ -102,10 +116,11 @@ public class BootTests : GameTest
         Assert.False(SaveLoadGame.loading);
         Assert.Equal(money[1], PlayerData.Money);
         Assert.True(PlayerData.player.ownedShip != null);
+        Assert.Same(PlayerData.player.ownedShip.transform, PlayerData.player.character.transform.parent);
 
-        // The pause menu goes to the main menu, which starts a game again; its spawn's dock and
-        // undock each rotate the saves once. (The player's data is cleared while its objects live
-        // out that frame, whose updates log null references; left as the game has it.)
+        // The pause menu goes to the main menu, which starts a game again; its spawn's dock, undock
+        // and dock again each rotate the saves once. (The player's data is cleared while its
+        // objects live out that frame, whose updates log null references; left as the game has it.)
         NoErrors();
         Press("Escape");
         Click(ui.ingameMenu, "Pages/Game/MainMenuButton");
@@ -119,8 +134,8 @@ public class BootTests : GameTest
         Assert.True(SceneManager.GetSceneByName("1").isLoaded);
         Assert.True(Condition("Scene 1 - Quick Start/QuickStart"));
         Assert.False(Condition("Scene 1 - OpenWorldSpawn part1/OpenWorldSpawn"));
-        money = new[] { money[0], money[1], Dock(true), Dock(false) };
-        Assert.Equal(money.Skip(1).Reverse(), new[] { 1, 2, 3 }.Select(i => SaveLoadTests.Read(saves + "AutoSave_" + i + ".save").money));
+        money = new[] { money[0], money[1], Dock(true), Dock(false), Dock(true) };
+        Assert.Equal(money.Skip(2).Reverse(), new[] { 1, 2, 3 }.Select(i => SaveLoadTests.Read(saves + "AutoSave_" + i + ".save").money));
         // A warp from the sector map in the pause menu writes AutoSave_Warp.
         Wire(new GameObject("WarpSequence").AddComponent<WarpSequence>());
         PlayerData.GiveMoney(1);
@@ -146,24 +161,30 @@ public class BootTests : GameTest
     }
 
     /// <summary>
-    /// A new game's spawn on the station's dock, the player's ship spawned beside it; then the player
-    /// walks through the station's portal ahead (dock) or the ship's behind (undock) with more money
-    /// each time, and the auto save it triggers is written. Returns the money it holds.
+    /// A new game's spawn on the station's dock, the player's ship spawned docked behind it; then the
+    /// player walks through the station's portal ahead (dock) or the ship's docking port behind
+    /// (undock) with more money each time, and the auto save it triggers is written. Returns the
+    /// money it holds.
     /// </summary>
     static int Dock(bool dock)
     {
         if (PlayerData.player == null)
         {
             SpawnPlayer();
+            // The station's docking port at the deck's edge behind the player; the Starter spawns
+            // docked to it.
+            Transform port = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Placeable/Avionics/DockingPort"), Station()).transform;
+            port.position = new Vector3(3, 0, -18);
+            port.eulerAngles = new Vector3(0, 180, 0);
             var spawn = new GameObject("ShipSpawn").AddComponent<SpawnShip>();
-            spawn.transform.position = new Vector3(0, 0, -300);
+            spawn.transform.position = new Vector3(1.5f, 0, -28);
+            spawn.transform.eulerAngles = new Vector3(0, 90, 0);
+            spawn.dockWithHanger = true;
             spawn.shipNames = new[] { "Starter" };
             spawn.templateID = 1;
             spawn.faction = PlayerData.faction;
             for (int i = 0; i < 600 && spawn.ship == null; i++) Host.Step();
             PlayerData.player.ownedShip = spawn.ship;
-            Station();
-            Portal(new Vector3(0, 1, -5)).SetParent(spawn.ship.transform);
         }
         PlayerData.GiveMoney(1);
         Walk(dock);

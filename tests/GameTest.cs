@@ -164,7 +164,7 @@ public abstract class GameTest : IDisposable
         Press("Use");
     }
 
-    /// <summary>A portal of a station's or ship's hull at position, as their prefabs hold it.</summary>
+    /// <summary>A portal of a station's hull at position, as its scene holds it.</summary>
     protected static Transform Portal(Vector3 position)
     {
         var box = new GameObject("Portal") { tag = "CharacterPortal" }.AddComponent<BoxCollider>();
@@ -176,9 +176,9 @@ public abstract class GameTest : IDisposable
 
     /// <summary>
     /// The HavenStation scene object with its station, whose portal stands 5 units ahead of the
-    /// spawned player.
+    /// spawned player. Returns the station.
     /// </summary>
-    protected static void Station()
+    protected static Transform Station()
     {
         var root = new GameObject("HavenStation").AddComponent<StationSceneObject>();
         root.sceneObjectData = Resources.Load<SceneObjectData>("UniverseData/HavenStation");
@@ -186,6 +186,7 @@ public abstract class GameTest : IDisposable
         station.transform.SetParent(root.transform);
         Portal(PlayerData.player.character.transform.position + new Vector3(0, 1, 5)).SetParent(station.transform);
         CameraController.cameraController.enabled = false;
+        return station.transform;
     }
 
     /// <summary>
