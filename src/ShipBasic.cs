@@ -231,7 +231,7 @@ public class ShipBasic : ShipBase
         // Resetting to the original faction first means only the player's faction differs from the
         // defaults.
         faction.ResetStatusToOriginalFaction();
-        faction.SetFactionStatus(PlayerData.player.ship.faction.factionID, Faction.Status.Hostile);
+        faction.SetFactionStatus(PlayerData.faction.factionID, Faction.Status.Hostile);
         shipHealth.surrendered = false;
         if (onHostile != null)
         {

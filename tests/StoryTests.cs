@@ -253,7 +253,12 @@ public class StoryTests : GameTest
         // and gives a part.
         GameData.intConditions[14].value = 100;
         CockpitObject cockpit = wreck.GetComponentInChildren<CockpitObject>();
-        UseAt(cockpit);
+        // The wreck drifts and turns, so a spot half a unit south of the cockpit may lie within
+        // reach of the engine beside it, whose trigger then takes the Use; he stands at the
+        // cockpit itself, a unit clear of the engine however the wreck has turned.
+        Host.Run(60);
+        player.character.transform.position = cockpit.transform.position;
+        Press("Use");
         Assert.Equal(PlayerUIManager.ActiveUI.hackShipUI, ui.currentUI);
         Click(ui.hackShipUI.hackButton);
         for (int i = 0; i < 6000 && ui.hackShipUI.hack; i++) Host.Step();
