@@ -1536,7 +1536,7 @@ public class CombatTests : GameTest
         var ship = SpawnCarrier();
         var pad = Pilot(ship);
         Impacts();
-        var node = new EventTreeSystem.CreateFleet { eventTree = new EventTreeSystem.EventTree(), spawnNearPlayer = true, sectorID = 0, factionID = 2, shipLevel = 1 };
+        var node = new EventTreeSystem.CreateFleet { eventTree = new EventTreeSystem.EventTree(), spawnNearPlayer = true, sectorID = 0, factionID = 19372, shipLevel = 1 };
         node.selection.Add(new EventTreeSystem.CreateFleet.ShipSelection());
         node.Trigger(PlayerData.player);
         for (int i = 0; i < 1200 && node.fleet.ships.Count == 0; i++)

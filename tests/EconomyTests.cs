@@ -316,7 +316,7 @@ public class EconomyTests : GameTest
     }
 
     [Fact]
-    public void JobBoardOffersBountiesAndTheFleetPaysWhenDestroyed()
+    public void JobBoardOffersBountiesAndAcceptingOneSendsItsFleet()
     {
         PlayerData.SectorID = 1;
         FleetManager.instance = Make<FleetManager>("FleetManager", null, false);
@@ -346,24 +346,7 @@ public class EconomyTests : GameTest
         Assert.Equal(2, board.jobs.Count);
         Assert.Same(job, PlayerData.activeJobs.Single());
         Assert.Same(job.quest, PlayerData.activeQuests[job.persistentID]);
-        BountyFleet fleet = job.fleet;
-        Assert.Same(fleet, FleetManager.instance.fleets.Single());
-
-        // The pool's ships join the fleet as they spawn; each reports its destruction to it.
-        foreach (ShipPool.AIshipStats stats in fleet.shipStats)
-        {
-            fleet.ships.Add(Make<Ship>("Pirate", null, false));
-        }
-        foreach (Ship pirate in fleet.ships.ToArray())
-        {
-            fleet.OnShipDestroyed(pirate);
-        }
-        Assert.Equal(job.reward, PlayerData.Money);
-        Assert.True(job.completed && fleet.destroy);
-        Assert.True(job.quest.objectives[0].completed);
-        Assert.Equal(1, GameData.intConditions[2].value);
-        Assert.Equal(1, PlayerData.AmountOfParts(1201));
-        Assert.True(PlayerData.HasTemplate(1));
+        Assert.Same(job.fleet, FleetManager.instance.fleets.Single());
 
         Click(screen, "closeButton");
         Assert.False(screen.gameObject.activeSelf);

@@ -507,5 +507,68 @@ public class StoryTests : GameTest
         Assert.Null(Journal.TrackedQuest);
         Assert.False(GameData.quests[500].objectives[1].completed);
     }
+
+    // Job 12: a bounty taken at Haven's job board waits at A1, the one mission square of Haven. The
+    // player warps his ship there from the sector map; the fleet's Raiders come out of their pool
+    // around him; his missiles, fired at each Raider as it closes in, destroy them, and the job pays.
+    [Fact]
+    public void ABountyFromTheBoardSpawnsItsRaidersAtItsSquareAndPaysWhenHisMissilesDestroyThem()
+    {
+        InputPlayer player = Player(1);
+        PlayerUIManager ui = player.playerUIManager;
+        ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrder(PlayerData.faction, false, "Carrier", GenericPaths.PlayerShipData, new Vector3(0, 0, 100), Quaternion.identity, s => player.ownedShip = s));
+        for (int i = 0; i < 600 && player.ownedShip == null; i++) Host.Step();
+        Ship ship = player.ownedShip;
+        JobBoard board = Npc<JobBoard>(2004);
+        board.ResetJobs();
+        UseAt(board);
+        Click(ui.jobBoardUI.jobsContent.GetChild(0).GetComponent<Toggle>());
+        Click(ui.jobBoardUI.acceptButton);
+        Click(ui.jobBoardUI, "closeButton");
+        Job job = PlayerData.activeJobs.Single();
+        Assert.Equal("A1", job.gridLocation);
+        (int money, int parts) = (PlayerData.Money, PlayerData.AmountOfParts(job.partReward));
+
+        // At the helm, the Warp of the sector map's menu (debug mode) takes the ship to A1, 19500
+        // units west and north.
+        UseAt(ship.GetComponentInChildren<CockpitObject>());
+        DebugConsole.debugMode = true;
+        Press("OpenMap");
+        LocalMap map = ui.ingameMenu.tabs[3].GetComponentInChildren<LocalMap>();
+        RightClick(map.mapImage, new Vector2(-585, 585));
+        Click(map.mapMenu, "WarpTo");
+        Press("OpenMap");
+        BountyFleet fleet = job.fleet;
+        for (int i = 0; i < 1200 && fleet.ships.Count < fleet.shipStats.Count; i++) Host.Step();
+        List<Ship> raiders = fleet.ships.ToList();
+        Assert.InRange(raiders.Count, 2, 3);
+        Assert.All(raiders, r => Assert.True(r.name == "Raider" && r.faction.factionID == 19372 && Vector3.Distance(r.physicsShip.transform.position, ship.physicsShip.transform.position) < 750));
+
+        // In combat mode he keeps the mouse on the nearest Raider and fires as it closes in from 750
+        // to 850 units, so that the missile has dived to its height when they meet.
+        Rewired.Player pad = Rewired.ReInput.players.GetPlayer(0);
+        Press("CombatMode");
+        Ship target = null;
+        for (int i = 0; i < 14400 && !job.completed; i++)
+        {
+            if (!fleet.ships.Contains(target)) target = fleet.ships.OrderBy(r => Vector3.Distance(r.physicsShip.transform.position, ship.physicsShip.transform.position)).First();
+            Vector3 to = ship.physicsShip.transform.position - target.physicsShip.transform.position;
+            CameraController.lateMousePos = target.shipGrid.rooms[0].roomHealth.transform.position;
+            pad.SetButton("ShipFireAll", Vector3.Dot(target.rigid.velocity, to) > 0 && to.magnitude > 750 && to.magnitude < 850);
+            Host.Step();
+        }
+        pad.SetButton("ShipFireAll", false);
+        Assert.True(job.completed && fleet.destroy);
+        Assert.Equal(money + job.reward, PlayerData.Money);
+        Assert.Equal(parts + 1, PlayerData.AmountOfParts(job.partReward));
+        Assert.True(PlayerData.HasTemplate(job.templateReward));
+        Assert.True(job.quest.objectives[0].completed);
+        Assert.Equal((1, 1), (GameData.intConditions[2].value, GameData.intConditions[3].value));
+        // Each Raider goes back to its pool once it has exploded, unless it stays as a wreck.
+        Host.Run(6 * 60);
+        ShipSubPool pool = ShipPool.instance.GetShipSubPool(0, "Raider").shipSubPool;
+        Assert.All(raiders, r => Assert.True(r.Wracked || r.transform.parent == pool.transform && !r.gameObject.activeSelf));
+        NoErrors();
+    }
 }
 
