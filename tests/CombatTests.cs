@@ -1346,6 +1346,12 @@ public class CombatTests : GameTest
         Object.Instantiate(Resources.Load<GameObject>("Prefabs/Ships/ShipBuildController"));
         var clock = System.Diagnostics.Stopwatch.StartNew();
         do Host.Step(); while (!LoadAssets.Loaded && clock.Elapsed.TotalSeconds < 60);
+        OnFoot();
+    }
+
+    // The player's character, on foot and not yet spawned.
+    static void OnFoot()
+    {
         var body = new GameObject("Character");
         body.SetActive(false);
         PlayerData.player = new InputPlayer { character = body.AddComponent<Character>() };
@@ -1530,18 +1536,14 @@ public class CombatTests : GameTest
         BootScenes.Start();
         for (int i = 0; i < 3600 && !(LoadAssets.instance != null && LoadAssets.Loaded); i++)
             Host.Step();
-        var body = new GameObject("Character");
-        body.SetActive(false);
-        PlayerData.player = new InputPlayer { character = body.AddComponent<Character>() };
+        OnFoot();
         var ship = SpawnCarrier();
         var pad = Pilot(ship);
         Impacts();
-        var node = new EventTreeSystem.CreateFleet { eventTree = new EventTreeSystem.EventTree(), spawnNearPlayer = true, sectorID = 0, factionID = 19372, shipLevel = 1 };
-        node.selection.Add(new EventTreeSystem.CreateFleet.ShipSelection());
-        node.Trigger(PlayerData.player);
-        for (int i = 0; i < 1200 && node.fleet.ships.Count == 0; i++)
+        Fleet fleet = TrafficTests.CreateFleet(PlayerData.player, 1, sector: 0);
+        for (int i = 0; i < 1200 && fleet.ships.Count == 0; i++)
             Host.Step();
-        Ship raider = node.fleet.ships.Single();
+        Ship raider = fleet.ships.Single();
         var launcher = ship.GetComponentInChildren<CruiseMissileLauncher>();
         var flying = new HashSet<Projectile>();
         int hits = 0;

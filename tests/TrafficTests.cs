@@ -172,7 +172,7 @@ public class TrafficTests : GameTest
         NoErrors();
     }
 
-    static Fleet CreateFleet(InputPlayer player, int ships, int sector = 2, int faction = 19372, int level = 1)
+    internal static Fleet CreateFleet(InputPlayer player, int ships, int sector = 2, int faction = 19372, int level = 1)
     {
         var node = new CreateFleet { eventTree = new EventTree(), spawnNearPlayer = true, sectorID = sector, factionID = faction, shipLevel = level };
         for (int i = 0; i < ships; i++) node.selection.Add(new CreateFleet.ShipSelection());
