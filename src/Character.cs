@@ -989,7 +989,7 @@ public class Character : MonoBehaviour
                 PlayerData.currentStation = ((Station)otherShip).rootStation.sceneObjectData;
             }
         }
-        else
+        else if (otherShip != null)
         {
             if (otherShip.GetType() == currentShip.GetType() && otherShip.GetInstanceID() != currentShip.GetInstanceID())
             {

@@ -157,7 +157,7 @@ public class SaveLoadGame : MonoBehaviour
       data.shipCheckpoint = (SerializableVector3) (PlayerData.player.ownedShip.transform.position - WarpSequence.lastGateDir * 400f);
       data.shipCheckpointRot = PlayerData.player.ownedShip.transform.eulerAngles.y;
     }
-    else
+    else if ((UnityEngine.Object) PlayerData.player.ownedShip != (UnityEngine.Object) null)
     {
       data.shipCheckpoint = (SerializableVector3) PlayerData.player.ownedShip.transform.position;
       data.shipCheckpointRot = PlayerData.player.ownedShip.transform.eulerAngles.y;

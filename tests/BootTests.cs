@@ -91,13 +91,30 @@ public class BootTests : GameTest
         int[] money = { Dock(true), Dock(false) };
         Assert.Equal(new[] { "AutoSave_1.save", "AutoSave_2.save" }, Directory.GetFiles(saves).Select(Path.GetFileName).OrderBy(n => n));
         Assert.Equal(money.Reverse(), new[] { 1, 2 }.Select(i => SaveLoadTests.Read(saves + "AutoSave_" + i + ".save").money));
-        // Aboard through the ship's docking port, he takes the cockpit, which undocks the ship, and
-        // flies 1,000 units on the throttle: the ship carries him.
-        Ship ship = PlayerData.player.ownedShip;
+        // Aboard the Starter through its docking port, a ship not his yet, he takes the cockpit: the
+        // ship becomes his and undocks. He docks by flight 25 units from the station, walks the ramp
+        // into the station and back aboard, whose auto save now holds the ship; at the cockpit he
+        // undocks, docks again, undocks and flies 1,000 units on the throttle: the ship carries him.
+        Ship ship = starter;
         Transform character = PlayerData.player.character.transform;
         Assert.Null(PlayerData.currentStation);
         Assert.Same(ship.transform, character.parent);
-        UseAt(ship.GetComponentInChildren<CockpitObject>());
+        Assert.Null(PlayerData.player.ownedShip);
+        CockpitObject cockpit = ship.GetComponentInChildren<CockpitObject>();
+        UseAt(cockpit);
+        Assert.Same(ship, PlayerData.player.ownedShip);
+        Assert.False(ship.docked);
+        DockByFlight(25);
+        Press("Use");
+        float hp = PlayerData.player.character.health.hp;
+        Dock(true);
+        Assert.Equal(hp, PlayerData.player.character.health.hp);
+        int aboard = Dock(false);
+        Assert.Equal(ship.transform.position, (Vector3)SaveLoadTests.Read(saves + "AutoSave_1.save").shipCheckpoint);
+        UseAt(cockpit);
+        Assert.False(ship.docked);
+        DockByFlight(25);
+        Press("DockingMode");
         Assert.False(ship.docked);
         Vector3 start = ship.transform.position;
         Rewired.ReInput.players.GetPlayer(0).SetAxis("Throttle", 1);
@@ -114,7 +131,7 @@ public class BootTests : GameTest
         Click(load.loadButton);
         for (int i = 0; i < 2000 && SaveLoadGame.loading; i++) Step();
         Assert.False(SaveLoadGame.loading);
-        Assert.Equal(money[1], PlayerData.Money);
+        Assert.Equal(aboard, PlayerData.Money);
         Assert.True(PlayerData.player.ownedShip != null);
         Assert.Same(PlayerData.player.ownedShip.transform, PlayerData.player.character.transform.parent);
 
@@ -134,8 +151,14 @@ public class BootTests : GameTest
         Assert.True(SceneManager.GetSceneByName("1").isLoaded);
         Assert.True(Condition("Scene 1 - Quick Start/QuickStart"));
         Assert.False(Condition("Scene 1 - OpenWorldSpawn part1/OpenWorldSpawn"));
-        money = new[] { money[0], money[1], Dock(true), Dock(false), Dock(true) };
-        Assert.Equal(money.Skip(2).Reverse(), new[] { 1, 2, 3 }.Select(i => SaveLoadTests.Read(saves + "AutoSave_" + i + ".save").money));
+        // Aboard, he takes the cockpit, docks by flight again where the ship spawned, 10 units out,
+        // and walks the ramp into the station.
+        money = new[] { Dock(true), Dock(false), 0 };
+        UseAt(starter.GetComponentInChildren<CockpitObject>());
+        DockByFlight(10);
+        Press("Use");
+        money[2] = Dock(true);
+        Assert.Equal(money.Reverse(), new[] { 1, 2, 3 }.Select(i => SaveLoadTests.Read(saves + "AutoSave_" + i + ".save").money));
         // A warp from the sector map in the pause menu writes AutoSave_Warp.
         Wire(new GameObject("WarpSequence").AddComponent<WarpSequence>());
         PlayerData.GiveMoney(1);
@@ -160,9 +183,12 @@ public class BootTests : GameTest
         Assert.True(Host.QuitRequested);
     }
 
+    /// <summary>The Starter that the last new game's spawn docked at the station.</summary>
+    static Ship starter;
+
     /// <summary>
-    /// A new game's spawn on the station's dock, the player's ship spawned docked behind it; then the
-    /// player walks through the station's portal ahead (dock) or the ship's docking port behind
+    /// A new game's spawn on the station's dock, the Starter spawned docked behind it, not his; then
+    /// the player walks through the station's portal ahead (dock) or the ship's docking port behind
     /// (undock) with more money each time, and the auto save it triggers is written. Returns the
     /// money it holds.
     /// </summary>
@@ -171,24 +197,50 @@ public class BootTests : GameTest
         if (PlayerData.player == null)
         {
             SpawnPlayer();
-            // The station's docking port at the deck's edge behind the player; the Starter spawns
-            // docked to it.
+            // The station's docking port at the deck's edge behind the player, its doorway in his
+            // path; the Starter spawns docked to it, its own port 10 units away.
             Transform port = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Placeable/Avionics/DockingPort"), Station()).transform;
-            port.position = new Vector3(3, 0, -18);
+            port.position = new Vector3(1.5f, 0, -18);
             port.eulerAngles = new Vector3(0, 180, 0);
             var spawn = new GameObject("ShipSpawn").AddComponent<SpawnShip>();
-            spawn.transform.position = new Vector3(1.5f, 0, -28);
+            spawn.transform.position = new Vector3(-1.5f, 0, -34);
             spawn.transform.eulerAngles = new Vector3(0, 90, 0);
             spawn.dockWithHanger = true;
             spawn.shipNames = new[] { "Starter" };
             spawn.templateID = 1;
             spawn.faction = PlayerData.faction;
             for (int i = 0; i < 600 && spawn.ship == null; i++) Host.Step();
-            PlayerData.player.ownedShip = spawn.ship;
+            starter = spawn.ship;
         }
         PlayerData.GiveMoney(1);
+        // He steps across to the doorways' line (Rewired's Horizontal axis), then walks.
+        var rewired = Rewired.ReInput.players.GetPlayer(0);
+        rewired.SetAxis("Horizontal", 1);
+        for (int i = 0; i < 300 && PlayerData.player.character.transform.position.x < 0; i++) Host.Step();
+        rewired.SetAxis("Horizontal", 0);
         Walk(dock);
+        Assert.Equal(dock, PlayerData.currentStation != null);
         return PlayerData.Money;
+    }
+
+    /// <summary>
+    /// At the cockpit of his undocked Starter, the player strafes until its docking port is distance
+    /// from the station's, and docks by DockingMode: the ship aligns, its ramp runs out and both
+    /// doors open.
+    /// </summary>
+    static void DockByFlight(float distance)
+    {
+        DockingPortObject port = starter.GetComponentInChildren<DockingPortObject>(), station = port.targetDockingPort;
+        var rewired = Rewired.ReInput.players.GetPlayer(0);
+        rewired.SetAxis("Strafe", 1);
+        for (int i = 0; i < 600 && Vector3.Distance(port.transform.position, station.transform.position) < distance; i++) Host.Step();
+        rewired.SetAxis("Strafe", 0);
+        Press("DockingMode");
+        for (int i = 0; i < 1500 && !(port.door.isOpen && station.door.isOpen); i++) Host.Step();
+        Assert.True(starter.docked && port.door.isOpen && station.door.isOpen);
+        Assert.InRange(port.distance, distance, distance + 3);
+        // Use's 1 s cooldown from taking the cockpit passes.
+        Host.Run(60);
     }
 
     [Fact]

@@ -730,6 +730,7 @@ public class ShipsTests : GameTest
         new PlayerData().Init();
         HangerObject hangar = Hangar(null);
         PlayerData.GivePart(1102, 2);
+        PlayerData.GivePart(1104, 1);
         PlayerData.GiveMoney(150);
         PlayerData.UnlockTemplate(1);
         UseAt(hangar);
@@ -738,7 +739,18 @@ public class ShipsTests : GameTest
         SaveLoadShip save = menu.saveLoadShip;
         Host.Run(2);
 
+        // The picked docking port's preview, with its portal, passes over the player at the console.
+        Transform character = PlayerData.player.character.transform, parent = character.parent;
+        SceneObjectData station = PlayerData.currentStation;
+        Pick(menu, 0, t => t.id == 1104);
+        Point(0, 0);
+        Host.Run(2);
+        Assert.Same(parent, character.parent);
+        Assert.Same(station, PlayerData.currentStation);
+
+        // The engine's preview takes the port's place a frame after the port's is gone.
         Pick(menu, 0, t => t.id == 1102);
+        Host.Step();
         PlaceTurned(8, 10, 10);
         Assert.Equal(90, PartAt(8, 10).rotiation);
         Assert.Equal(0, PlayerData.AmountOfParts(1102));

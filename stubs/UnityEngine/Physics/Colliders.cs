@@ -201,7 +201,7 @@ namespace UnityEngine
         }
 
         // Distance along the (unit) direction to where the ray, or a sphere of radius grow swept along it,
-        // first touches the shape. A ray that starts inside (or touching, for a swept sphere) finds nothing.
+        // first touches the shape. A ray that starts inside or on it (or touching, for a swept sphere) finds nothing.
         public bool Cast(Vector3 origin, Vector3 dir, float grow, out float distance, out Vector3 normal)
         {
             distance = 0f;
@@ -236,7 +236,7 @@ namespace UnityEngine
                 if (t2 < tMax) tMax = t2;
                 if (tMin > tMax) return false;
             }
-            if (entryAxis < 0 || tMin < 0f) return false;
+            if (entryAxis < 0 || tMin <= 0f) return false;
             Vector3 n = Vector3.zero;
             n[entryAxis] = d[entryAxis] > 0f ? -1f : 1f;
             normal = rotation * n;
