@@ -153,11 +153,11 @@ public class BootTests : GameTest
         Assert.False(Condition("Scene 1 - OpenWorldSpawn part1/OpenWorldSpawn"));
         // Aboard, he takes the cockpit, docks by flight again where the ship spawned, 10 units out,
         // and walks the ramp into the station.
-        money = new[] { Dock(true), Dock(false), 0 };
+        money = new[] { Dock(true), Dock(false) };
         UseAt(starter.GetComponentInChildren<CockpitObject>());
         DockByFlight(10);
         Press("Use");
-        money[2] = Dock(true);
+        money = new[] { money[0], money[1], Dock(true) };
         Assert.Equal(money.Reverse(), new[] { 1, 2, 3 }.Select(i => SaveLoadTests.Read(saves + "AutoSave_" + i + ".save").money));
         // A warp from the sector map in the pause menu writes AutoSave_Warp.
         Wire(new GameObject("WarpSequence").AddComponent<WarpSequence>());
