@@ -126,8 +126,10 @@ public class TrafficTests : GameTest
         Assert.Contains(spawned, s => s.name == "Guard" && s.faction.factionID == 1);
         Assert.Contains(spawned, s => s.name == "Hauler" && s.faction.factionID == 94233);
 
-        // A pirate fleet and a Traders' Hauler come up beside them: for a minute the AIs keep acting, the
-        // armed Guard and Hauler fire on the pirates and the pirates, later in the AI list, fire back.
+        // A pirate fleet and a Traders' Hauler come up beside them: for a minute at least the AIs keep acting,
+        // the armed Guard and Hauler fire on the pirates and the pirates, later in the AI list, fire back. The
+        // fleets spawn in random directions, so a Hauler far from the pirates may take more than a minute to
+        // meet them, and the Guard may fall before it fires: each side counts once any of its guns has fired.
         Fleet pirates = CreateFleet(PlayerData.player, 2, 1, 19372, 1);
         Fleet traders = CreateFleet(PlayerData.player, 1, 1, 3, 3);
         for (int i = 0; i < 1200 && (pirates.ships.Count < 2 || traders.ships.Count < 1); i++) Host.Step();
@@ -136,9 +138,15 @@ public class TrafficTests : GameTest
         List<WeaponObject> pirateGuns = pirates.ships.SelectMany(s => s.GetComponentsInChildren<WeaponObject>()).ToList();
         List<WeaponObject> theirGuns = traders.ships.Append(guard).SelectMany(s => s.GetComponentsInChildren<WeaponObject>()).ToList();
         Assert.Equal((2, 2), (pirateGuns.Count, theirGuns.Count));
-        Host.Run(3600);
-        Assert.Contains(pirateGuns, g => g.projectiles.Count > 0);
-        Assert.Contains(theirGuns, g => g.projectiles.Count > 0);
+        bool piratesFired = false, theyFired = false;
+        for (int i = 0; i < 10800 && (i < 3600 || !(piratesFired && theyFired)); i++)
+        {
+            Host.Step();
+            piratesFired |= pirateGuns.Exists(g => g.projectiles.Count > 0);
+            theyFired |= theirGuns.Exists(g => g.projectiles.Count > 0);
+        }
+        Assert.True(piratesFired);
+        Assert.True(theyFired);
         NoErrors();
     }
 
