@@ -196,6 +196,9 @@ public class BootTests : GameTest
     {
         if (PlayerData.player == null)
         {
+            // As the scene's own load does, a load entry holds the patrols back until the Starter
+            // has docked, so that none spawns across its docking ray.
+            LoadAssets.somthingIsLoading.Add("Starter");
             SpawnPlayer();
             // The station's docking port at the deck's edge behind the player, its doorway in his
             // path; the Starter spawns docked to it, its own port 10 units away.
@@ -209,7 +212,8 @@ public class BootTests : GameTest
             spawn.shipNames = new[] { "Starter" };
             spawn.templateID = 1;
             spawn.faction = PlayerData.faction;
-            for (int i = 0; i < 600 && spawn.ship == null; i++) Host.Step();
+            for (int i = 0; i < 3000 && !(spawn.ship != null && spawn.ship.docked); i++) Host.Step();
+            LoadAssets.somthingIsLoading.Remove("Starter");
             starter = spawn.ship;
         }
         PlayerData.GiveMoney(1);
