@@ -49,7 +49,9 @@ public class LocalSystemPathfinder : ThreadedJob {
 	private List<Waypoint> calculatedWaypoints = new List<Waypoint>();		
 	
 	public LocalSystemPathfinder (List<SceneObjectData> newData) {
-		this.data = newData;
+		// A copy: the sector hands every caller one buffer, which it clears and refills on each
+		// call, while this search reads it on its thread.
+		this.data = new List<SceneObjectData>(newData);
 		InitializeSearchStarNodes();
 	}
 
