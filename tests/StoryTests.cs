@@ -545,19 +545,23 @@ public class StoryTests : GameTest
         Assert.All(raiders, r => Assert.True(r.name == "Raider" && r.faction.factionID == 19372 && Vector3.Distance(r.physicsShip.transform.position, ship.physicsShip.transform.position) < 750));
 
         // In combat mode he keeps the mouse on the nearest Raider and fires as it closes in from 750
-        // to 850 units, so that the missile has dived to its height when they meet.
+        // to 850 units, so that the missile has dived to its height when they meet. He presses
+        // Shield Boost (debug mode) while his shield is below full, else the Raiders may destroy
+        // his Carrier first.
         Rewired.Player pad = Rewired.ReInput.players.GetPlayer(0);
         Press("CombatMode");
         Ship target = null;
-        for (int i = 0; i < 14400 && !job.completed; i++)
+        for (int i = 0; i < 21600 && !job.completed; i++)
         {
             if (!fleet.ships.Contains(target)) target = fleet.ships.OrderBy(r => Vector3.Distance(r.physicsShip.transform.position, ship.physicsShip.transform.position)).First();
             Vector3 to = ship.physicsShip.transform.position - target.physicsShip.transform.position;
             CameraController.lateMousePos = target.shipGrid.rooms[0].roomHealth.transform.position;
             pad.SetButton("ShipFireAll", Vector3.Dot(target.rigid.velocity, to) > 0 && to.magnitude > 750 && to.magnitude < 850);
+            pad.SetButton("ShieldBoost", i % 2 == 0 && ship.shield.hp < ship.shield.currentMaxHP);
             Host.Step();
         }
         pad.SetButton("ShipFireAll", false);
+        pad.SetButton("ShieldBoost", false);
         Assert.True(job.completed && fleet.destroy);
         Assert.Equal(money + job.reward, PlayerData.Money);
         Assert.Equal(parts + 1, PlayerData.AmountOfParts(job.partReward));
