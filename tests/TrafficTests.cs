@@ -128,8 +128,9 @@ public class TrafficTests : GameTest
 
         // A pirate fleet and a Traders' Hauler come up beside them: for a minute at least the AIs keep acting,
         // the armed Guard and Hauler fire on the pirates and the pirates, later in the AI list, fire back. The
-        // fleets spawn in random directions, so a Hauler far from the pirates may take more than a minute to
-        // meet them, and the Guard may fall before it fires: each side counts once any of its guns has fired.
+        // fleets spawn in random directions, the Guard may fall before it fires, and the Hauler fights only
+        // within 1000 units, which the pirates, breaking off between passes, may keep clear of for minutes:
+        // each side counts once any of its guns has fired, within ten minutes.
         Fleet pirates = CreateFleet(PlayerData.player, 2, 1, 19372, 1);
         Fleet traders = CreateFleet(PlayerData.player, 1, 1, 3, 3);
         for (int i = 0; i < 1200 && (pirates.ships.Count < 2 || traders.ships.Count < 1); i++) Host.Step();
@@ -139,7 +140,7 @@ public class TrafficTests : GameTest
         List<WeaponObject> theirGuns = traders.ships.Append(guard).SelectMany(s => s.GetComponentsInChildren<WeaponObject>()).ToList();
         Assert.Equal((2, 2), (pirateGuns.Count, theirGuns.Count));
         bool piratesFired = false, theyFired = false;
-        for (int i = 0; i < 10800 && (i < 3600 || !(piratesFired && theyFired)); i++)
+        for (int i = 0; i < 36000 && (i < 3600 || !(piratesFired && theyFired)); i++)
         {
             Host.Step();
             piratesFired |= pirateGuns.Exists(g => g.projectiles.Count > 0);
