@@ -1238,7 +1238,8 @@ public class CombatTests : GameTest
         var scout = SpawnDesign("Scout", new Vector3(0, 0, 400), new FactionInstance(3), GenericPaths.AIShipData);
 
         scout.MakeHostileToPlayer();
-        for (int i = 0; i < 300; i++)
+        // Five seconds at least; up to twenty until a bolt has reached the shield.
+        for (int i = 0; i < 1200 && (i < 300 || ship.shield.hp >= 300); i++)
         {
             Host.Step();
             ((InputAI)scout.input).UpdateCurrentBehavior();

@@ -126,21 +126,21 @@ public class TrafficTests : GameTest
         Assert.Contains(spawned, s => s.name == "Guard" && s.faction.factionID == 1);
         Assert.Contains(spawned, s => s.name == "Hauler" && s.faction.factionID == 94233);
 
-        // A pirate fleet and a Traders' Hauler come up beside them: for a minute at least the AIs keep acting,
-        // the armed Guard and Hauler fire on the pirates and the pirates, later in the AI list, fire back. The
-        // fleets spawn in random directions, the Guard may fall before it fires, and the Hauler fights only
-        // within 1000 units, which the pirates, breaking off between passes, may keep clear of for minutes:
-        // each side counts once any of its guns has fired, within ten minutes.
-        Fleet pirates = CreateFleet(PlayerData.player, 2, 1, 19372, 1);
+        // A pirate Raider and a Traders' Hauler come up beside them: for a minute at least the AIs keep acting,
+        // the armed Guard and Hauler fire on the pirate and the pirate, later in the AI list, fires back. The
+        // fleets spawn in random directions, and the Guard and Hauler fight only within 1000 units; two Raiders
+        // could destroy the Guard before it fired and keep clear of the Hauler, so one comes. Each side counts
+        // once any of its guns has fired.
+        Fleet pirates = CreateFleet(PlayerData.player, 1, 1, 19372, 1);
         Fleet traders = CreateFleet(PlayerData.player, 1, 1, 3, 3);
-        for (int i = 0; i < 1200 && (pirates.ships.Count < 2 || traders.ships.Count < 1); i++) Host.Step();
+        for (int i = 0; i < 1200 && (pirates.ships.Count < 1 || traders.ships.Count < 1); i++) Host.Step();
         Assert.Equal("Hauler", traders.ships.Single().name);
         Ship guard = spawned.First(s => s.name == "Guard");
         List<WeaponObject> pirateGuns = pirates.ships.SelectMany(s => s.GetComponentsInChildren<WeaponObject>()).ToList();
         List<WeaponObject> theirGuns = traders.ships.Append(guard).SelectMany(s => s.GetComponentsInChildren<WeaponObject>()).ToList();
-        Assert.Equal((2, 2), (pirateGuns.Count, theirGuns.Count));
+        Assert.Equal((1, 2), (pirateGuns.Count, theirGuns.Count));
         bool piratesFired = false, theyFired = false;
-        for (int i = 0; i < 36000 && (i < 3600 || !(piratesFired && theyFired)); i++)
+        for (int i = 0; i < 10800 && (i < 3600 || !(piratesFired && theyFired)); i++)
         {
             Host.Step();
             piratesFired |= pirateGuns.Exists(g => g.projectiles.Count > 0);
