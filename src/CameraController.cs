@@ -279,7 +279,10 @@ public class CameraController : MonoBehaviour
 
 		// zoomDist is a 0..1 lerp factor from startZoom to endZoom, not a distance; 0.5 puts the
 		// camera at (0, 250, -91.5) local.
-		transform.localPosition = Vector3.Lerp(startZoom, endZoom, zoomDist);
+		if(camControleMode != CameraControleMode.LockToTarget)
+		{
+			transform.localPosition = Vector3.Lerp(startZoom, endZoom, zoomDist);
+		}
 		camLerpPos = zoomDist;
 
 		lateMousePos = GetRayMouseToWorld();
