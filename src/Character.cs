@@ -191,6 +191,7 @@ public class Character : MonoBehaviour
     private AnimatorStateInfo stateInfo;
     private IEnumerator switchItemCoroutine;
     private bool holsterd;
+    private int switchFromIndex;
 
     public BipedIK bipedIK;
     public Transform backPack;
@@ -215,6 +216,7 @@ public class Character : MonoBehaviour
             if (characters[i] == null)
             {
                 characterPosIndex = i;
+                characters[i] = this;
                 break;
             }
         }
@@ -465,15 +467,22 @@ public class Character : MonoBehaviour
         {
             return;
         }
+        int fromIndex = currentItemIndex;
+        if (switchingItem && !holsterd && switchItemCoroutine != null)
+        {
+            fromIndex = switchFromIndex;
+        }
         switchingItem = true;
         if (switchItemCoroutine != null)
         {
             StopCoroutine(switchItemCoroutine);
         }
+        holsterd = false;
+        switchFromIndex = fromIndex;
         // StartCoroutine runs the coroutine synchronously up to its first yield, so currentItem
         // inside it still returns the old item until the index is updated here. The old index is
         // also passed in, because the field changes before the coroutine resumes.
-        switchItemCoroutine = SwitchItem(currentItemIndex, index);
+        switchItemCoroutine = SwitchItem(fromIndex, index);
         StartCoroutine(switchItemCoroutine);
         currentItemIndex = index;
         
@@ -1360,7 +1369,8 @@ public class Character : MonoBehaviour
 
     /// <summary>
     /// With waitForFalse false it reports true as soon as a crate with this ID exists. With it
-    /// true, nothing is reported while the crate exists, and false is reported once it is gone.
+    /// true and wait set, nothing is reported while the crate exists, and false is reported once
+    /// it is gone; without wait it reports whether the crate exists.
     /// </summary>
     public IEnumerator CheckInventory(int id, CheckShipStatsDelegate dele, Action<bool> callback, bool wait, bool waitForFalse)
     {
@@ -1399,7 +1409,7 @@ public class Character : MonoBehaviour
             // callback.
             if (!wait || (wait && waitForFalse && !exists))
             {
-                callback(false);
+                callback(exists);
                 dele();
                 yield break;
             }
