@@ -72,8 +72,8 @@ public class CharacterSpawner : MonoBehaviour {
                     i = new InputAI();
                     break;
             }
-            // Assumes the UI belongs to a player: the cast to InputPlayer throws if inputType is
-            // InputAI.
+            // Assumes the UI belongs to a player: if inputType is InputAI no player input is
+            // linked to it.
             if(uiPrefab != null)
             {
                
@@ -83,7 +83,7 @@ public class CharacterSpawner : MonoBehaviour {
                 // character owns the shared UI.
                 PlayerUIManager.playerUIManager = i.playerUIManager;
                 i.playerUIManager.characterUI.Init(c);
-                i.playerUIManager.inputplayer = (InputPlayer)i;
+                i.playerUIManager.inputplayer = i as InputPlayer;
                 CameraController.cam.enabled = true;
                 uiManager = i.playerUIManager;
             }
