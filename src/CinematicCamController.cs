@@ -65,6 +65,9 @@ public class CinematicCamController : MonoBehaviour
 		
 		transform.position = CameraController.cam.transform.position;
 		transform.rotation = CameraController.cam.transform.rotation;
+		Vector3 startAngles = transform.localEulerAngles;
+		rotationX = startAngles.y;
+		rotationY = -Mathf.DeltaAngle(0f, startAngles.x);
 		
 		CameraController.cam.gameObject.SetActive(!value);
 
