@@ -269,7 +269,10 @@ public class CratePool : MonoBehaviour
             instance = this;
             DontDestroyOnLoad(this.gameObject);
         }
-        StartCoroutine(DelayedStart());
+        // Only the persistent instance registers for events, so a duplicate pool from a reloaded
+        // scene never receives them.
+        if (instance == this)
+            StartCoroutine(DelayedStart());
     }
 
     /// <summary>
