@@ -42,7 +42,7 @@ public class DeadPilot : ShipObject
 	/// </summary>
 	public override void Trigger(InputObject input)
 	{
-		if(input.playerUIManager.currentUI != PlayerUIManager.ActiveUI.DeadPilotUI)
+		if(this.input == null || input.playerUIManager.currentUI != PlayerUIManager.ActiveUI.DeadPilotUI)
 		{
 			this.input = input;
 			this.input.playerUIManager.deadPilotUI.SetInfo(this, money, hasKeyFragment);
