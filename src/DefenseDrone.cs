@@ -16,6 +16,7 @@ public class DefenseDrone : Drone {
 	public Laser laser;
 
 	List<ShipTarget> targets = new List<ShipTarget>();
+	bool returningHome;
 	Vector3 randomPos;
     Ship shipToDefend;
 
@@ -42,8 +43,11 @@ public class DefenseDrone : Drone {
                     targetRotationPosition.y = 1.5f;
                 }
                 else {
-                    // Starts a new ReturnHome coroutine each frame while there are no targets.
-                    StartCoroutine(ReturnHome());
+                    // Starts ReturnHome once while there are no targets.
+                    if (!returningHome) {
+                        returningHome = true;
+                        StartCoroutine(ReturnHome());
+                    }
                 }
 				targetPosition = shipToDefend.transform.position + Vector3.up * 5 + randomPos;
             }
@@ -66,7 +70,8 @@ public class DefenseDrone : Drone {
 			currentCharge -= consumption;
 			yield return new WaitForSeconds (TimeBetweenFire);
 		}
-        if (!droneHealth.broken) {
+        if (!droneHealth.broken && !returningHome) {
+            returningHome = true;
             StartCoroutine(ReturnHome());
         }
 	}
@@ -90,7 +95,13 @@ public class DefenseDrone : Drone {
 		deployed = false;
 	}
 
+	// Deactivating stops ReturnHome, so Update may start it again.
+	void OnDisable() {
+		returningHome = false;
+	}
+
 	public override IEnumerator Deploy (DroneMission mission) {
+		returningHome = false;
 		StartCoroutine (base.Deploy (mission));
 		// The one-second wait gives the base deploy time to launch before defending starts.
 		yield return new WaitForSeconds (1);
