@@ -162,13 +162,14 @@ public class DialogUI : MonoBehaviour
         this.ClearUI();
         // get the selected dialog via the index 
         EventTreeSystem.Dialog nextDialog = (EventTreeSystem.Dialog)this.currentEventTree.GetPart((int)value.x);
-        // update the action in this case it will load the next dialog
-        nextDialog.dialogButtons[(int)value.y].SelectedAction.Update(currentEventTree);
+        EventTreeSystem.ButtonAction clickedAction = nextDialog.dialogButtons[(int)value.y].SelectedAction;
         // clear all selcted actions
         for (int i = 0; i < nextDialog.dialogButtons.Count; i++)
         {
-            // Clearing after Update makes the next visit to this dialog roll its chances again.
+            // Clearing before Update makes the next visit to this dialog roll its chances again.
             nextDialog.dialogButtons[i].SelectedAction = null;
         }
+        // update the action in this case it will load the next dialog
+        clickedAction.Update(currentEventTree);
     }
 }

@@ -227,20 +227,21 @@ public class ShipDialogUI : MonoBehaviour
     }
 
     /// <summary>
-    /// The same order as DialogUI: clear, then Update, which may load the next dialog, then drop
-    /// the stored picks so they are rolled again.
+    /// The same order as DialogUI: clear, drop the stored picks so they are rolled again, then
+    /// Update, which may load the next dialog.
     /// </summary>
     void OnButtonClick(Vector2 value)
     {
         this.ClearUI();
         // get the selected dialog via the index 
         EventTreeSystem.Dialog nextDialog = (EventTreeSystem.Dialog)this.currentEventTree.GetPart((int)value.x);
-        // update the action in this case it will load the next dialog
-        nextDialog.dialogButtons[(int)value.y].SelectedAction.Update(currentEventTree);
+        EventTreeSystem.ButtonAction clickedAction = nextDialog.dialogButtons[(int)value.y].SelectedAction;
         // clear all selcted actions
         for (int i = 0; i < nextDialog.dialogButtons.Count; i++)
         {
             nextDialog.dialogButtons[i].SelectedAction = null;
         }
+        // update the action in this case it will load the next dialog
+        clickedAction.Update(currentEventTree);
     }
 }
