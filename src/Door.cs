@@ -154,10 +154,10 @@ public class Door : MonoBehaviour {
 
 	public void OnEnable()
 	{
-		// Toggles to the opposite of the stored state when re-enabled, once the ship is set.
+		// Restores the stored state when re-enabled, once the ship is set.
 		if(ship)
 		{
-			ToggleDoor(!isOpen);
+			ToggleDoor(isOpen);
 		}
 	}
 }
