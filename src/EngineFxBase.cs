@@ -159,7 +159,7 @@ public class EngineFxBase : MonoBehaviour {
 		if (engineLights.Length > 0) {
 			for (int i = 0; i < engineLights.Length; i++) {
 				// Below the thrust threshold the lights end at intensity 0.
-				engineLights[i].intensity = currentEngThrust;
+				if (currentEngThrust <= 0f) { engineLights[i].intensity = 0f; }
 				if (currentEngThrust > 0f) {
 					if (i == 0) {
 						float newIntesity = Mathf.Lerp(engineLights[i].intensity, minLightIntensity + currentEngThrust * range, Time.deltaTime * lerpSpeed);
@@ -206,7 +206,7 @@ public class EngineFxBase : MonoBehaviour {
 		range = maxLightIntensity - minLightIntensity;
 		if (sideEngineLights.Length > 0) {
 			for (int i = 0; i < sideEngineLights.Length; i++) {
-				sideEngineLights[i].intensity = currentEngSideThrust;
+				if (currentEngSideThrust <= 0f) { sideEngineLights[i].intensity = 0f; }
 				if (currentEngSideThrust > 0f) {
 					if (i == 0) {
 						float newIntesity = Mathf.Lerp(sideEngineLights[i].intensity, minLightIntensity + currentEngSideThrust * range, Time.deltaTime * lerpSpeed);
@@ -237,7 +237,7 @@ public class EngineFxBase : MonoBehaviour {
 		range = maxLightIntensity - minLightIntensity;
 		if (reverseEngineLights.Length > 0) {
 			for (int i = 0; i < reverseEngineLights.Length; i++) {
-				reverseEngineLights[i].intensity = currentEngReverseThrust;
+				if (currentEngReverseThrust <= 0f) { reverseEngineLights[i].intensity = 0f; }
 				if (currentEngReverseThrust > 0f) {
 					if (i == 0) {
 						float newIntesity = Mathf.Lerp(reverseEngineLights[i].intensity, minLightIntensity + currentEngReverseThrust * range, Time.deltaTime * lerpSpeed);
