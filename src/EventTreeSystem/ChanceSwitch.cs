@@ -67,6 +67,11 @@ namespace EventTreeSystem
                 
             }
 
+            if (j >= connectionsList.Count)
+            {
+                return;
+            }
+
             eventTree.ActiveTrigger(connectionsList[j].connection);
 
         }
