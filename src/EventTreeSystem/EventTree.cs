@@ -171,9 +171,14 @@ namespace EventTreeSystem
                 }
             }
 
-            // A bare file name gives an empty directory, which GetFiles rejects with an exception.
+            // A bare file name gives an empty directory, which stands for the current one; a missing
+            // directory counts as not found.
             var directory = System.IO.Path.GetDirectoryName(file);
             var filename = System.IO.Path.GetFileName(file);
+            if (string.IsNullOrEmpty(directory))
+                directory = ".";
+            if (!System.IO.Directory.Exists(directory))
+                return false;
             // The name is used as a search pattern, so wildcards in it can match other files; the
             // name comparison below rejects those.
             var files = System.IO.Directory.GetFiles(directory, filename, SearchOption.TopDirectoryOnly);
@@ -187,10 +192,12 @@ namespace EventTreeSystem
 
         /// <summary>
         /// Same exact-name rule as FileExists, for a folder named file directly inside path.
-        /// GetDirectories throws if path does not exist.
+        /// A missing path counts as not found.
         /// </summary>
         public static bool FolderExists(string path, string file)
         {
+            if (!System.IO.Directory.Exists(path))
+                return false;
             var dir = System.IO.Directory.GetDirectories(path, file, SearchOption.TopDirectoryOnly);
             if (dir.Length > 0)
             {
