@@ -92,7 +92,12 @@ public class EncounterSpawnConflictFleets : EncounterSpawner
         FleetManager.Instance.fleets.Add(new EncounterFleet(worldPos, PlayerData.SectorID, new FactionInstance(GameData.universeData.sectors[PlayerData.SectorID].faction.factionID), rand, Random.Range(1, 3)));
 
         rand = Random.Range(GameData.universeData.sectors[PlayerData.SectorID].chalangeRatingFrom, GameData.universeData.sectors[PlayerData.SectorID].chalangeRatingTo);
-        FleetManager.Instance.fleets.Add(new EncounterFleet(worldPos, PlayerData.SectorID, GameData.universeData.sectors[PlayerData.SectorID].faction.GetRandomEnemyFaction(), rand, Random.Range(1, 3)));
+        // Without a hostile faction only the sector's own fleet is spawned.
+        FactionInstance enemy = GameData.universeData.sectors[PlayerData.SectorID].faction.GetRandomEnemyFaction();
+        if (enemy != null)
+        {
+            FleetManager.Instance.fleets.Add(new EncounterFleet(worldPos, PlayerData.SectorID, enemy, rand, Random.Range(1, 3)));
+        }
     }
 }
 

@@ -105,7 +105,10 @@ public class FactionInstance{
                 }
             }
         }
-        // If no faction is hostile, the list is empty and indexing it throws.
+        // If no faction is hostile, the list is empty and null is returned.
+        if (hostileFactions.Count == 0) {
+            return null;
+        }
         return new FactionInstance(hostileFactions[Random.Range(0,hostileFactions.Count)]);
     }
 }
