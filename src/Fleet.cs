@@ -482,9 +482,8 @@ public class Fleet
             // there are no more paths. the destination has been reached.
             if (localPath.Count == 0)
             {
-                // An empty path counts as arrival only for gate travel. Local destinations report
-                // arrival through the check after this block.
-                return toGate;
+                // An empty path counts as arrival for both gate travel and local destinations.
+                return true;
             }
 
             currentState = FleetState.Moving;
