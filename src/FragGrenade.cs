@@ -81,13 +81,12 @@ public class FragGrenade : Projectile
             if (Physics.Linecast(this.transform.position + Vector3.up, raycastHit.transform.position + Vector3.up, out raycastHit2))
             {
                 float num = Vector3.Distance(this.transform.position, raycastHit.transform.position);
-                float num2 = radius - num;
+                float num2 = Mathf.Max(0f, radius - num);
                 // Damage scales with (radius - distance)/3. With radius 3 and a target 1 unit
                 // away, 8 damage becomes (int)(8*0.667) = 5.
                 num2 /= 3f;
                 raycastHit2.collider.transform.SendMessage("ApplyDamage", new Damage(raycastHit2.point, (int)((float)damage * num2), raycastHit2, damageType, impactScale, this), SendMessageOptions.DontRequireReceiver);
-                // The break means only the first target with a line of sight takes damage.
-                break;
+                // Every target with a line of sight takes damage.
             }
         }
     }
