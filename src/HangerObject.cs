@@ -259,7 +259,10 @@ public class HangerObject : CockpitObject {
             // The old ship is docked and the editor closed before the build order is queued. The
             // building flag blocks both a second build and reopening the editor until
             // BuildShipComplete.
-            PlayerData.player.ownedShip.Dock(0);
+            if (PlayerData.player.ownedShip != null)
+            {
+                PlayerData.player.ownedShip.Dock(0);
+            }
             building = true;
             Trigger(input);
             CameraController.highlightFX.enabled = false;
@@ -287,16 +290,15 @@ public class HangerObject : CockpitObject {
         ShipBuilder.currentShip.hangerObject = this;
         ShipBuilder.currentShip.ToggleRoof(Station.StationOclusionState.CharacterInside);
 
-        // copy cargo
-        List<Crate> cargo = inputPlayer.ownedShip.getInventory();
-        for (int i = 0; i < cargo.Count; i++)
-        {
-            ShipBuilder.currentShip.AddItem(cargo[i]);
-        }
-
-        // destroy old ship
+        // copy cargo, then destroy old ship
         if (inputPlayer.ownedShip != null)
         {
+            List<Crate> cargo = inputPlayer.ownedShip.getInventory();
+            for (int i = 0; i < cargo.Count; i++)
+            {
+                ShipBuilder.currentShip.AddItem(cargo[i]);
+            }
+
             Destroy(inputPlayer.ownedShip.physicsShip.gameObject);
             Destroy(inputPlayer.ownedShip.gameObject);
         }
