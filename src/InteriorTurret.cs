@@ -160,9 +160,9 @@ public class InteriorTurret : MonoBehaviour
         {
             if (Sensors.characters[i].inUse && Sensors.characters[i].targetable && faction.GetFactionStatusCompared(Sensors.characters[i].faction) == Faction.Status.Hostile)
             {
-                if (Physics.Raycast(muzzlePoints[0].transform.position, (Sensors.characters[i].position + Vector3.up * muzzlePoints[0].transform.position.y - muzzlePoints[0].transform.position).normalized, out RaycastHit hit, 50))
+                if (Physics.Raycast(muzzlePoints[0].transform.position, (Sensors.characters[i].position + Vector3.up * (muzzlePoints[0].transform.position.y - Sensors.characters[i].position.y) - muzzlePoints[0].transform.position).normalized, out RaycastHit hit, 50))
                 {
-                    Debug.DrawRay(muzzlePoints[0].transform.position, (Sensors.characters[i].position + Vector3.up * muzzlePoints[0].transform.position.y - muzzlePoints[0].transform.position).normalized * hit.distance);
+                    Debug.DrawRay(muzzlePoints[0].transform.position, (Sensors.characters[i].position + Vector3.up * (muzzlePoints[0].transform.position.y - Sensors.characters[i].position.y) - muzzlePoints[0].transform.position).normalized * hit.distance);
                     if (hit.transform.gameObject.GetInstanceID() == Sensors.characters[i].persistentID)
                     {
                         target = Sensors.characters[i];
