@@ -186,6 +186,7 @@ public class JobBoardUI : MonoBehaviour
 			jobReward.text = string.Empty;
 			acceptButton.interactable = false;
 			jobImage.enabled = false;
+			lastID = -1;
     }
   }
 }
