@@ -201,7 +201,7 @@ public class Journal : MonoBehaviour {
             KeyValuePair<int, Quest> currentSelection = PlayerData.activeQuests.ElementAt(i);
             // lastSelection stops re-selecting the same index each frame. Its start value of 10
             // and its reset to -1 make the first selection register.
-            if (questToggles[quest].toggle.isOn && lastSelection != quest) {
+            if (questToggles[quest].toggle.isOn && (lastSelection != quest || selectedQuest != currentSelection.Value)) {
                 selectedQuest = currentSelection.Value;
                 lastSelection = quest;
                 for (int ii = 0; ii < objectiveToggles.Count; ii++) {
@@ -260,6 +260,13 @@ public class Journal : MonoBehaviour {
             }
 
             quest++;
+        }
+
+        for (int i = PlayerData.activeQuests.Count; i < questToggles.Count; i++) {
+            if (questToggles[i].toggle.transform.parent.gameObject.activeSelf) {
+                questToggles[i].toggle.transform.parent.gameObject.SetActive(false);
+                questToggles[i].toggle.isOn = false;
+            }
         }
 
         // With nothing selected, the order of preference is the tracked quest, then the first
