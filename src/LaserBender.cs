@@ -115,11 +115,10 @@ public class LaserBender : ShipObjectPlaceable
     {
         base.OnPlace(parentShip);
         // assumes that the tile it is on has the correct direction
-        if (data.recieveLaserDirection != Vector2.zero)
+        if (data.recieveLaserDirection == Vector2.zero)
         {
-            return;
+            data.recieveLaserDirection = parentShip.shipGrid.tiles[(int)shipObjectData.gridPosition.x, (int)shipObjectData.gridPosition.z].laserDir;
         }
-        data.recieveLaserDirection = parentShip.shipGrid.tiles[(int)shipObjectData.gridPosition.x, (int)shipObjectData.gridPosition.z].laserDir;
         data.setDirection = data.recieveLaserDirection;
 
         // determine laser destination by looking at where the laser connects to = recieveLaserGirection
