@@ -161,7 +161,7 @@ public class LocalMap : MonoBehaviour {
     /// a warp, and the menu closes.
     /// </summary>
     public void WarpTo() {
-        if (currentSector == PlayerData.SectorID) {
+        if (currentSector == PlayerData.SectorID && PlayerData.player.ownedShip != null) {
             PlayerData.player.ownedShip.physicsShip.transform.position = new Vector3(mapMenu.anchoredPosition.x / uiScale / scaleMod, 0, mapMenu.anchoredPosition.y / uiScale / scaleMod);
         } else if (PlayerData.player.ownedShip != null) {
             // The warp call is passed currentSector + 1, so it uses a different sector numbering
