@@ -169,12 +169,10 @@ public class MeshCombiner {
                     case "Wall": {
                             roomObject.wall.Add(meshObject);
                             roomObject.wallMesh.Add(meshFilter.sharedMesh);
-                            // No Collider has been added yet at this point, so this stores
-                            // whatever GetComponent returns before the MeshCollider is added
-                            // below.
-                            roomObject.wallCollider.Add(meshObject.GetComponent<Collider>());
                             roomObject.wallMeshRenderer.Add(meshObject.GetComponent<MeshRenderer>());
                             meshObject.AddComponent<MeshCollider>();
+                            // Stores the MeshCollider added just above.
+                            roomObject.wallCollider.Add(meshObject.GetComponent<Collider>());
                             if (i == 0) {
                                 meshObject.transform.SetParent(combinedMeshes.transform);
                             }
@@ -433,6 +431,7 @@ public class MeshCombiner {
             tempMesh.CombineMeshes(finalMeshes[i].ToArray());
             //Set the combined mesh's submeshes with the combined corrisponding submesh
             finalMesh.SetTriangles(tempMesh.triangles, i);
+            Object.Destroy(tempMesh);
         }
 
         return finalMesh;
