@@ -32,6 +32,21 @@ public class ParentScaler : MonoBehaviour
 
     }
 
+    void OnDisable ()
+    {
+        if (start && parentToScale != null)
+        {
+            if (addWidth)
+            {
+                parentToScale.SetWidth(pWidth);
+            }
+            if (addHeight)
+            {
+                parentToScale.SetHeight(pHeight);
+            }
+        }
+    }
+
     public void updateParent()
     {
         // The parent's base size is read once per enable so its growth is not added again every
