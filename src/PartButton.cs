@@ -103,7 +103,7 @@ public class PartButton : MonoBehaviour
 	/// </summary>
 	public virtual void SetColor()
 	{
-		// Without a toggle, colors keeps its last copy, yet toggle.colors is still assigned below.
+		// Without a toggle, colors keeps its last copy and nothing is assigned back below.
 		if (toggle != null) {
 			colors = toggle.colors;
 		}
@@ -121,14 +121,18 @@ public class PartButton : MonoBehaviour
 			colors.normalColor = GameData.uiColor.disabled;
 
 			background.color = GameData.uiColor.disabled;
-			toggle.colors = colors;
+			if (toggle != null) {
+				toggle.colors = colors;
+			}
 		} else {
 			icon.color = Color.white;
 			background.color = Color.white;
 
 			colors.normalColor = Color.white;
 
-			toggle.colors = colors;
+			if (toggle != null) {
+				toggle.colors = colors;
+			}
 			layoutIcon.color = Color.white;
 			// A rarity outside Common, Rare and Epic leaves the border unchanged.
 			switch (partRarity) {
