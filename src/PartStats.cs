@@ -186,6 +186,12 @@ public class PartStats : MonoBehaviour {
 		}
 
 		statSlider[5].SetStats(Language.Get("COMBAT_SLOTS","TOOLTIPS"),0, 10f, part.level);
+
+		for(int i = 6; i < statSlider.Count; i++){
+			statSlider[i].slider.gameObject.SetActive(false);
+			statSlider[i].number.gameObject.SetActive(false);
+			statSlider[i].name.gameObject.SetActive(false);
+		}
 	}
 	public void Set(LaserCaster part){
 		SetColor(part.Power, part.fuel,0, 0, part);
