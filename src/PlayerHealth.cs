@@ -30,9 +30,12 @@ public class PlayerHealth : Health
     /// </summary>
     public float percentage = 10f;
     CharacterTarget characterTarget = new CharacterTarget();
+    bool dead;
 
     public void OnEnable()
     {
+        // Deactivating stops TimedRespawn, so a character enabled again can die again.
+        dead = false;
         character = GetComponent<Character>();
         // Faction is set here because sensors read it through characterTarget from the moment it
         // is registered.
@@ -89,7 +92,7 @@ public class PlayerHealth : Health
 
         character.CharacterInput.playerUIManager.StartBloodPulse();
 
-        if (hp <= 0)
+        if (hp <= 0 && !dead)
         {
             Die();
         }
@@ -138,6 +141,7 @@ public class PlayerHealth : Health
 
     private void Die()
     {
+        dead = true;
         toggleRagdoll = true;
         character.enabled = false;
         // Clears damage-zone membership so the respawned player does not take zone damage straight
@@ -157,12 +161,16 @@ public class PlayerHealth : Health
         // waits only 5.
         yield return new WaitForSeconds(time - 5);
 
-        if(hp < 0)
+        if(dead)
         {
-            yield return null;
+            yield break;
         }
 
         yield return new WaitForSeconds(5);
+        if(dead)
+        {
+            yield break;
+        }
         // The animation layer weight is faded from 1 to 0 over about one second before the
         // stand-up.
         float timer = 1;
@@ -217,6 +225,7 @@ public class PlayerHealth : Health
         WorldPopUp.instance.ClearAllPopUPs();
         yield return new WaitForSeconds(1);
         character.enabled = true;
+        dead = false;
         PlayerUIManager.playerUIManager.Fade(false, string.Empty);
     }
 
