@@ -12,14 +12,17 @@ public class PopUpDialogUI : MonoBehaviour
 
     public int amountOfPopups = 0;
 
+    private Vector2 baseSize;
+    private bool baseSizeStored = false;
+
 	void Start ()
     {
         
 	}
 	
     /// <summary>
-    /// Resets the counter, so coroutines still waiting only run their callbacks and no longer hide
-    /// the panel.
+    /// Hides the panel and resets the counter. Hiding stops the coroutines still waiting, so their
+    /// callbacks are dropped; a load activates the pop-ups that were still open again.
     /// </summary>
     public void Close()
     {
@@ -56,8 +59,13 @@ public class PopUpDialogUI : MonoBehaviour
             delay();
         }
 
-        // Grows the panel by the text size on every call, so repeated pop-ups keep widening it.
-        this.rectTransfrom.sizeDelta = this.rectTransfrom.sizeDelta + this.dialogText.rectTransform.sizeDelta;
+        // Sizes the panel as its original size plus the text size.
+        if (!baseSizeStored)
+        {
+            baseSize = this.rectTransfrom.sizeDelta;
+            baseSizeStored = true;
+        }
+        this.rectTransfrom.sizeDelta = baseSize + this.dialogText.rectTransform.sizeDelta;
     }
 
     /// <summary>
