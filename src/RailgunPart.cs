@@ -179,7 +179,7 @@ public class RailgunPart : WeaponObject
 		this.endMesh.transform.localPosition = this.p;
 		// The end sits (1 + extentions) tiles behind the head, 3 units per tile; with 2 extensions
 		// that is 9 units back.
-		this.endMesh.transform.localPosition = -base.transform.forward * (float)(1 + this.extentions) * 3f;
+		this.endMesh.transform.localPosition = Vector3.back * (float)(1 + this.extentions) * 3f;
 		// The claim only moves when the end tile changes, so roofs are not rebuilt every builder
 		// update.
 		if (this.claimed != this.shipObjectData.gridPosition - base.transform.forward * (float)(1 + this.extentions))
