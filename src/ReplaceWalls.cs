@@ -20,6 +20,10 @@ public class ReplaceWalls : MonoBehaviour, ISerializationCallbackReceiver
 
 	public void OnBeforeSerialize()
 	{
+		if (this.tiles == null)
+		{
+			this.ResizeTiles();
+		}
 		int rows = this.tiles.GetLength(0);
 		int columns = this.tiles.GetLength(1);
 		int count = rows * columns;
