@@ -129,6 +129,8 @@ public class Room
 
             }
         }
+        engines.Clear();
+        weapons.Clear();
     }
 
     /// <summary>
@@ -144,6 +146,8 @@ public class Room
                 roomShipObjects[i].shipObjects.RemoveAll(item => item == null);
             }
         }
+        engines.Clear();
+        weapons.Clear();
     }
 
     public bool TypeOfShipObjectExists(shipObjectType type)
