@@ -277,6 +277,7 @@ public class SaveLoadShip : MonoBehaviour
         ship.shipGrid.ReInit();
         yield return ship.shipGrid.ReloadTiles();
         yield return ship.shipGrid.ReloadShipObjects(takeParts);        
+        shipOut.Invoke(ship);
     }
 
     /// <summary>
