@@ -123,6 +123,7 @@ public class SaveUI : MonoBehaviour
     /// expected to call back with true.
     /// </summary>
     public void Save(bool overrideSave) {
+        inputField.text = GetSafeFilename(inputField.text);
         if (File.Exists(GamePath.GetGenericPath(GenericPaths.Savegame) + inputField.text + ".save") && overrideSave == false){
           //Ask for confermation
           overrideWindow.SetActive(true);
