@@ -151,7 +151,11 @@ public class SceneObjectData : ScriptableObject {
 		// Picks the lane whose first entrance point is closest to pos, then returns entrance then
 		// exit points.
 		distance = float.MaxValue;
-		// With no lanes, the index from the last call is reused.
+		// With no lanes, an empty path is returned.
+		if(dockLanes.Count == 0)
+		{
+			return new List<LocalSystemPathfinder.Waypoint>();
+		}
 		for(int i = 0; i < dockLanes.Count; i++)
 		{
 			if(Vector3.Distance(dockLanes[i].laneEntrance[0],pos) < distance)

@@ -34,10 +34,13 @@ public class TradeFleet : Fleet
         int r = Random.Range(0, GameData.universeData.TradeHubs.Count);
         currentStar = GameData.universeData.TradeHubs[r].starID;
         currentPosition = GameData.universeData.TradeHubs[r].position;
-        // Only the first dock lane of the hub is used; a hub with no dock lanes would throw here.
-        for (int i = 0; i < GameData.universeData.TradeHubs[r].dockLanes[0].laneExit.Count; i++)
+        // Only the first dock lane of the hub is used; a hub with no dock lanes gives no path.
+        if (GameData.universeData.TradeHubs[r].dockLanes.Count > 0)
         {
-            localPath.Add(new LocalSystemPathfinder.Waypoint(GameData.universeData.TradeHubs[r].dockLanes[0].laneExit[i], SceneObject.Types.TradeHub));
+            for (int i = 0; i < GameData.universeData.TradeHubs[r].dockLanes[0].laneExit.Count; i++)
+            {
+                localPath.Add(new LocalSystemPathfinder.Waypoint(GameData.universeData.TradeHubs[r].dockLanes[0].laneExit[i], SceneObject.Types.TradeHub));
+            }
         }
     }
 
