@@ -108,7 +108,7 @@ public class SectorGrid: ISerializationCallbackReceiver {
 
 	#region missionSpawnPoints
 	/// <summary>
-	/// Cached free mission tiles, built once; blocking changes after that are not seen.
+	/// Cached free mission tiles, rebuilt after blocking changes.
 	/// </summary>
 	List<Vector3> missionSpawnPoints;
 	#endregion
@@ -182,6 +182,7 @@ public class SectorGrid: ISerializationCallbackReceiver {
 	
 	public void ResetBlocked()
 	{
+		missionSpawnPoints = null;
 		for(int x = 0; x < tiles.GetLength(0); x++)
 		{
 			for(int z = 0; z < tiles.GetLength(1); z++)
@@ -194,6 +195,7 @@ public class SectorGrid: ISerializationCallbackReceiver {
 	public void SetBlock(Vector3 pos, bool value)
 	{
 		// Marks tiles within a circle of radius 3 tiles; positions off the grid are skipped.
+		missionSpawnPoints = null;
 		int radius = 3;
 		for(int x = -radius; x <= radius; x++)
 		{
