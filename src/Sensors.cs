@@ -237,6 +237,7 @@ public class Sensors : MonoBehaviour
                             if (newTarget == true)
                             {
                                 ship.targets.Add(customTargets[i]);
+                                customTargets[i].inUse = true;
                             }
                         }
                         // One frame passes per custom target, spreading the work across frames.
