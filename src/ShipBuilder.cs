@@ -304,6 +304,7 @@ public class ShipBuilder : MonoBehaviour
 			CameraController.highlightFX.objectRenderer.Clear ();
 		if (CameraController.MouseIsOverUI)
 			return;
+		selectedObjects = new List<EventTreeSystem.ShipObjectData> ();
 		RaycastHit hit;
 
 		if (Physics.Raycast (ray, out hit, 100000f, 1 << 14)) {
