@@ -56,8 +56,10 @@ public class ShipExplode : MonoBehaviour {
         }
         // Pitch jitter of plus or minus audioPitchRand: with 0.1 the pitch lands between 0.9 and
         // 1.1.
-        audioSource.pitch = 1f + Random.Range(-audioPitchRand, audioPitchRand);
-        audioSource.Play();
+        if (audioSource != null) {
+            audioSource.pitch = 1f + Random.Range(-audioPitchRand, audioPitchRand);
+            audioSource.Play();
+        }
         if (impactLightSource != null) {
             StartCoroutine(lightBlink(impactLightTime));
         }
