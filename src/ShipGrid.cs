@@ -694,9 +694,9 @@ public class ShipGrid : ISerializationCallbackReceiver
 				sw.Start();
 				yield return null;
 			}
-			// An ID of 0 is dropped when it has no index entry. Otherwise the tile's object list
-			// is cleared, or a notice is shown when parts are taken.
-			if (shipObjects[i].ID == 0)
+			// An entry is dropped when its ID has no index entry. For an ID of 0 that has one, the
+			// tile's object list is cleared, or a notice is shown when parts are taken.
+			if (shipObjects[i].ID == 0 || !Assets.shipPlacebleObjectsIndex.ContainsKey(shipObjects[i].ID))
 			{
 				if (!Assets.shipPlacebleObjectsIndex.ContainsKey(shipObjects[i].ID)) 
 				{
@@ -711,7 +711,7 @@ public class ShipGrid : ISerializationCallbackReceiver
 					else
 					{
 						if(Notifications.instance!=null)
-						Notifications.instance.CreateNewNotification(shipObjects[i].ID.ToString(),null, "You do not have part " + shipObjects[i].shipObject.name,3f);
+						Notifications.instance.CreateNewNotification(shipObjects[i].ID.ToString(),null, "You do not have part " + Assets.GetShipObjectPlaceable(shipObjects[i].ID).partName,3f);
 					}
 				}
 			}
@@ -773,6 +773,10 @@ public class ShipGrid : ISerializationCallbackReceiver
 				// and leaves the grid untouched, although the instantiated object stays in the
 				// scene.
 				Vector3 newP = new Vector3(s.gridPosition.x + dir.x * i, 0, s.gridPosition.z + dir.z * k);
+				if (!TileIsInBounds(Mathf.Round(newP.x), Mathf.Round(newP.z)))
+				{
+					return null;
+				}
 				if (con.needsRotateFlip)
 				{
 					if ((int)con.transform.eulerAngles.y == 90)
