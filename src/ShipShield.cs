@@ -276,7 +276,7 @@ public class ShipShield : Health
                     // An AI ship turns hostile once the player's faction has dealt over 15% of its
                     // hull max HP through this shield, unless already hostile or the damage came
                     // from a space mine.
-                    if (parentShip.targets[i].threat > parentShip.shipHealth.maxHP * 0.15f && parentShip.faction.GetFactionStatusCompared(damage.faction, null) != Faction.Status.Hostile && damage.projectile.GetType() != typeof(SpaceMine) && damage.faction.factionID == PlayerData.faction.factionID)
+                    if (parentShip.targets[i].threat > parentShip.shipHealth.maxHP * 0.15f && damage.faction != null && parentShip.faction.GetFactionStatusCompared(damage.faction, null) != Faction.Status.Hostile && damage.projectile.GetType() != typeof(SpaceMine) && damage.faction.factionID == PlayerData.faction.factionID)
                     {
                         parentShip.MakeHostileToPlayer();
                         StartCoroutine(parentShip.faction.ResetStatusOverTime());

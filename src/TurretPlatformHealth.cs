@@ -67,7 +67,7 @@ public class TurretPlatformHealth : ShipHealth
                 // becomes hostile, with the status reset over time afterwards.
                 if (turretPlatform.targets[i].threat > maxHP * 0.15f)
                 {
-                    if (turretPlatform.faction.GetFactionStatusCompared(damage.faction, null) != Faction.Status.Hostile)
+                    if (damage.faction != null && turretPlatform.faction.GetFactionStatusCompared(damage.faction, null) != Faction.Status.Hostile)
                     {
                         if (damage.faction.factionID == PlayerData.faction.factionID)
                         {
