@@ -995,7 +995,7 @@ public class Character : MonoBehaviour
             {
                 GameEvents.InvokeGameEvent(GameEvents.EventType.OnEnterStation);
                 inStation = true;
-                PlayerData.currentStation = ((Station)otherShip).rootStation.sceneObjectData;
+                PlayerData.currentStation = ((Station)otherShip).rootStation != null ? ((Station)otherShip).rootStation.sceneObjectData : null;
             }
         }
         else if (otherShip != null)

@@ -63,10 +63,10 @@ public class Station : ShipBase
 		this.shipInsideInvComponents.Clear();
 		this.roofComponents.Clear();
 		this.hullComponents.Clear();
-		// In play mode the root station object joins the character-inside group, so it is hidden
-		// until the character enters. Each call adds it again, so repeated calls append it once
-		// more to the list.
-		if (Application.isPlaying)
+		// In play mode the root station object, when there is one, joins the character-inside
+		// group, so it is hidden until the character enters. Each call adds it again, so repeated
+		// calls append it once more to the list.
+		if (Application.isPlaying && this.rootStation != null)
 		{
 			this.characterInside.Add(this.rootStation.gameObject);
 		}
