@@ -172,6 +172,7 @@ public class StationMap : MonoBehaviour {
 
                     lineRenderer.Points[i] = (pos + selectedStation.stationMapOffset) * uiScale * scaleMod;
                 }
+                lineRenderer.SetAllDirty();
             }
         }
         else
