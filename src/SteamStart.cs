@@ -5,6 +5,7 @@ using UnityEngine.SceneManagement;
 public class SteamStart : MonoBehaviour
 {
 	private bool toggleInfo = false;
+	private bool ownsClient = false;
 	public static bool running = false;
 
 	private ServerList.Request serverRequest;
@@ -20,6 +21,7 @@ public class SteamStart : MonoBehaviour
 			transform.parent = null;
 			DontDestroyOnLoad(gameObject);
 			running = true;
+			ownsClient = true;
 		} else
 		{
 			gameObject.SetActive (false);
@@ -40,7 +42,7 @@ public class SteamStart : MonoBehaviour
 
 	void OnDestroy()
 	{
-		if (Client.Instance != null)
+		if (ownsClient && Client.Instance != null)
 		{
 			Client.Instance.Dispose ();
 		}
