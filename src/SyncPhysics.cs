@@ -19,7 +19,7 @@ public class SyncPhysics : NetworkBehaviour
     {
         if (isServer)
         {
-            CmdProvideRotation(transform.rotation);
+            rotation = transform.rotation;
         }
         else
         {
