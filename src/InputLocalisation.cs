@@ -16,6 +16,7 @@ public class InputLocalisation : TextUILocalistion {
         {
             text = GetComponent<Text>();
         }
+        languageCode = Language.CurrentLanguage();
         originalText = text.text;
 
         // Single-character labels are left untranslated.

@@ -91,6 +91,7 @@ public class MouseOverTooltip : MonoBehaviour, IPointerEnterHandler, IPointerExi
         {
             DescriptionToShow = Language.Get(keyName, tabName);
         }
+        languageCode = Language.CurrentLanguage();
     }
 
 

@@ -54,5 +54,6 @@ public class TextUILocalistion : MonoBehaviour
         }
 
         text.text = Language.Get(keyName, tabName);
+        languageCode = Language.CurrentLanguage();
     }
 }
