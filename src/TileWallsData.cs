@@ -78,7 +78,7 @@ public class TileWallsData
 
 	/// <summary>
 	/// A mirror swaps sides 1 and 3 and leaves 0 and 2. Corners swap 0 with 1 and 2 with 3.
-	/// wallsClaim is not swapped.
+	/// wallsClaim swaps sides 1 and 3 along with walls.
 	/// </summary>
 	public void FlipHorizontal()
 	{
@@ -88,6 +88,9 @@ public class TileWallsData
 		bool flag2 = this.outerWall[3];
 		this.outerWall[3] = this.outerWall[1];
 		this.outerWall[1] = flag2;
+		bool flag4 = this.wallsClaim[3];
+		this.wallsClaim[3] = this.wallsClaim[1];
+		this.wallsClaim[1] = flag4;
 		bool flag3 = this.corners[1];
 		this.corners[1] = this.corners[0];
 		this.corners[0] = flag3;
