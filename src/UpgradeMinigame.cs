@@ -43,9 +43,9 @@ public class UpgradeMinigame : MonoBehaviour {
             if (deck[i] == random) {
                 cardsRemoved++;
 
-                // Caps each value at deckSize / cardRange copies, e.g. 40 / 10 gives four of each
-                // value 1 to 10.
-                if (cardsRemoved == deckSize / cardRange) {
+                // Caps each value at deckSize / cardRange copies, rounded up so the deck can always
+                // be filled, e.g. 40 / 10 gives four of each value 1 to 10.
+                if (cardsRemoved == (deckSize + cardRange - 1) / cardRange) {
                     return 0;
                 }
             }
