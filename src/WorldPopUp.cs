@@ -163,13 +163,37 @@ public class WorldPopUp : MonoBehaviour
 
     void LateUpdate()
     {
-        // Balloons whose anchor transform was destroyed are dropped without returning to the pool.
+        // Balloons whose anchor transform was destroyed are hidden and returned to the pool.
         currentTextBalloons.RemoveAll(item => item == null);
-        currentTextBalloons.RemoveAll(item => item.pos == null);
+        for (int i = currentTextBalloons.Count - 1; i >= 0; i--)
+        {
+            if (currentTextBalloons[i].pos == null)
+            {
+                TextBalloon temp = currentTextBalloons[i];
+
+                currentTextBalloons.RemoveAt(i);
+                poolTextBalloons.Add(temp);
+
+                temp.rect.gameObject.SetActive(false);
+            }
+        }
 
         Vector2 pos = Vector2.zero;
         for (int i = 0; i < currentPopUps.Count; i++)
         {
+            // Pop-ups whose anchor transform was destroyed are hidden and returned to the pool.
+            if (currentPopUps[i].pos == null)
+            {
+                PopUp temp = currentPopUps[i];
+
+                currentPopUps.RemoveAt(i);
+                poolPopUps.Add(temp);
+
+                temp.rect.gameObject.SetActive(false);
+                i--;
+                continue;
+            }
+
             // Pop-ups sit 2.5 units above their anchor and balloons 3.5 units, so both can show at
             // once.
             pos = RectTransformUtility.WorldToScreenPoint(CameraController.cam, currentPopUps[i].pos.position + Vector3.up * 2.5f);
