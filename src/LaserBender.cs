@@ -21,7 +21,7 @@ public class LaserBender : ShipObjectPlaceable
         get
         {
             data.ID = ID;
-            data.rotiation = (int)transform.eulerAngles.y;
+            data.rotiation = Mathf.RoundToInt(transform.eulerAngles.y) % 360;
             data.shipObject = this;
             return data;
         }

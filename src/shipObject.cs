@@ -105,7 +105,7 @@ public class ShipObject : MonoBehaviour
 		get
 		{
 			this._shipObjectData.ID = this.ID;
-			this._shipObjectData.rotiation = (int)base.transform.eulerAngles.y;
+			this._shipObjectData.rotiation = Mathf.RoundToInt(base.transform.eulerAngles.y) % 360;
 			this._shipObjectData.shipObject = this;
 			return this._shipObjectData;
 		}
