@@ -92,6 +92,10 @@ public class OnFootTests : GameTest
         Host.Step();
         Assert.True(ragdoll.isRagdoll);
         Assert.False(player.characterController.enabled);
+        // A second hit on the body starts no second death.
+        health.ApplyDamage(Hit(250));
+        Host.Step();
+        Assert.True(ragdoll.isRagdoll);
         Host.Run(60 * 4 + 10);
         Assert.Equal(new Vector3(10, 0, 0), player.transform.position);
         Assert.False(ragdoll.isRagdoll);
@@ -262,6 +266,11 @@ public class OnFootTests : GameTest
         Assert.True(door.isOpen);
         Assert.False(blocker.enabled);
         Assert.Empty(WorldPopUp.instance.GetComponentsInChildren<PopUp>());
+        // Disabled and enabled again, as a station does when it hides and shows its doors, the
+        // door stays open.
+        door.enabled = false;
+        door.enabled = true;
+        Assert.True(door.isOpen);
         // The button is locked now: a later press (past the 1 s Use cooldown) leaves the door open.
         Host.Run(60);
         Press("Use");
@@ -369,12 +378,17 @@ public class OnFootTests : GameTest
         Assert.True(frag.enabled);
         // The crewman walks in while it flies; it bursts after the last bounce, past the aim point.
         Health near = Crewman(new Vector3(4, 0, 14));
+        Health beside = Crewman(new Vector3(6, 0, 14));
         Health far = Crewman(new Vector3(4, 0, 6));
         Host.Run(120);
         Assert.False(frag.enabled);
         Assert.True(frag.transform.position.z > 12);
-        float d = Vector3.Distance(frag.transform.position, near.transform.position);
-        Assert.Equal(100 - (int)(90 * (3 - d) / 3), near.hp);
+        // Every crewman in the blast radius is hurt by his distance from the burst.
+        foreach (Health crewman in new[] { near, beside })
+        {
+            float d = Vector3.Distance(frag.transform.position, crewman.transform.position);
+            Assert.Equal(100 - (int)(90 * (3 - d) / 3), crewman.hp);
+        }
         Assert.Equal(100, far.hp);
     }
 

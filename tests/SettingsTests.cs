@@ -588,6 +588,7 @@ public class SettingsTests : GameTest
         Assert.Same(arcade.game, rig.input.currentMachine);
         Assert.Equal(CameraControleMode.LockToTarget, CameraController.CamControleMode);
         Assert.True(Quaternion.Angle(arcade.camPos.rotation, cam.transform.rotation) < 0.01f);
+        Assert.True(Vector3.Distance(arcade.camPos.position, cam.transform.position) < 0.01f);
 
         var p = Rewired.ReInput.players.GetPlayer(0);
         Vector3 standing = rig.character.transform.position;

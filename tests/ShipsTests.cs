@@ -716,8 +716,18 @@ public class ShipsTests : GameTest
         PlayerData.player.character.transform.position += Vector3.back * 10;
         Host.Step();
         UseAt(hangar);
-        Assert.Single(Await(() => ShipBuilder.currentShip).shipGrid.rooms);
+        Ship design = Await(() => ShipBuilder.currentShip);
+        Assert.Single(design.shipGrid.rooms);
         Assert.True(ship == null && hangar.shipBuilder.enabled);
+        // The saved starter design, loaded and built, becomes the player's first ship.
+        SaveLoadShip save = hangar.shipBuilder.shipBuilderMenu.saveLoadShip;
+        Click(save, "loadListButton");
+        Click(save.contentLoadScreen.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<Text>().text == "Starter"));
+        Click(save.loadButton);
+        Ship starter = Await(() => ShipBuilder.currentShip != design ? ShipBuilder.currentShip : null);
+        Host.Run(2);
+        Click(hangar.shipBuilder.shipBuilderMenu.buildShipButton);
+        Assert.Same(starter, Await(() => PlayerData.player.ownedShip));
         NoErrors();
     }
 
