@@ -131,8 +131,8 @@ public class EngineObject : ShipObjectPlaceable
 
     public void UpdateEngine()
     {
-        // Effects update only while the ship is culled.
-        if (FX != null && ((Ship)parentShip).Culled)
+        // Effects update only while the ship is visible.
+        if (FX != null && ((Ship)parentShip).Visible)
         {
             FX.FXUpdate();
         }

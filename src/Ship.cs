@@ -1387,8 +1387,7 @@ public class Ship : ShipBasic
         if(CameraController.camPoint != null)
         {
             playerPos = CameraController.camPoint.transform.position;
-            // The culled field actually holds visibility. Visible means within cullRange of the
-            // camera point.
+            // Visible means within cullRange of the camera point.
             OnCullChange(Vector3.Distance(playerPos, this.transform.position) < cullRange);
         }
 
@@ -1462,23 +1461,23 @@ public class Ship : ShipBasic
 
     ShipObjectPlaceable device; FuelDevice fuelDevice;
     EngineObject engine;
-    bool culled = true;
+    bool visible = true;
     Vector3 playerPos;
     Vector3 offset = Vector3.zero;
 
     public int cullRange;
 
-    public bool Culled
+    public bool Visible
     {
-        get { return culled; }
+        get { return visible; }
     }
 
     public void OnCullChange(bool isVisible)
     {
         // Starts true, so the first out of range check hides the rooms.
-        if (isVisible != culled) // only act on changes
+        if (isVisible != visible) // only act on changes
         {
-            culled = isVisible;
+            visible = isVisible;
 
             for (int i = 0; i < shipGrid.rooms.Count; i++)
             {
