@@ -8,9 +8,9 @@ using EventTreeSystem;
 using Xunit;
 
 /// <summary>
-/// Jobs 1 and 2 through the objects the start creates: the boot scene loads the loader scene,
+/// Boot and the main menu through the objects the start creates: the boot scene loads the loader scene,
 /// LoadAssets fills the game's data from Assets/, and the main menu starts the open world; its auto
-/// saves (job 33) hold across a load and a return to the main menu.
+/// saves hold across a load and a return to the main menu.
 /// </summary>
 public class BootTests : GameTest
 {

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 19 to 23 (flight, weapons and damage, sensors, cargo, fighters) and the damage and
+/// Flight, weapons and damage, sensors, cargo and fighters, and the damage and
 /// targeting rules they rest on.
 /// </summary>
 public class CombatTests : GameTest
@@ -1529,7 +1529,7 @@ public class CombatTests : GameTest
         NoErrors();
     }
 
-    // Job 20: a pirate Raider that a fleet takes from the ship pool flies about; each of the
+    // A pirate Raider that a fleet takes from the ship pool flies about; each of the
     // player's missiles that reaches it damages it, whichever of its colliders lies nearest.
     [Fact]
     public void CruiseMissile_EveryMissileThatReachesAPooledRaiderDamagesIt()

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 9 to 15: trade goods and parts, the utility shop, the job board, repair, looting pilots and
+/// Trade goods and parts, the utility shop, the job board, repair, looting pilots and
 /// the debug console (hacking a wreck is in the story walk-through). The player is spawned on the
 /// station with its UI, as the game spawns it; the crate pool and the audio controller stand as the
 /// station scene holds them.
@@ -495,7 +495,7 @@ public class EconomyTests : GameTest
 }
 
 /// <summary>
-/// Job 13 at a station: the loader reads the data and prefabs, the ShipBuildController builds the
+/// Repair at a station: the loader reads the data and prefabs, the ShipBuildController builds the
 /// player's ship into fly mode, and the station's repair bay heals it once it has flown in, hailed
 /// the station from its sensors and paid.
 /// </summary>

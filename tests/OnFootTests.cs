@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 30 to 32 (on foot, hand items, life and death) through the spawners and the player's
+/// On foot, hand items, life and death through the spawners and the player's
 /// Rewired input, and the damage, regeneration and respawn rules they rest on.
 /// </summary>
 public class OnFootTests : GameTest

@@ -32,7 +32,7 @@ public class SaveLoadTests : GameTest
         loader.AddComponent<FleetManager>();
         // The objects a reset keeps, as the scene's MenuController lists them.
         loader.AddComponent<MenuController>().ignoreDestroy = new[] { "GameLoader", "Asset Pool", "Character", "CamPoint", "Listener", "Player(Clone)", "PlayerUI(Clone)" };
-        // AI traffic (job 27) stays out of these tests: the fleet manager keeps its fleets but does
+        // AI traffic stays out of these tests: the fleet manager keeps its fleets but does
         // not run them, nor add its trade fleets 2 s on (this loader has no ship pool).
         Step();
         FleetManager.Instance.enabled = false;

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 16 to 18: design a ship in the builder, save and load designs, build a ship into fly mode.
+/// Design a ship in the builder, save and load designs, build a ship into fly mode.
 /// The loader's LoadAssets reads the hull, room and part prefabs; the ShipBuildController is the
 /// scene object from Prefabs/Ships/ShipBuildController.
 /// </summary>
@@ -183,7 +183,7 @@ public class ShipsTests : GameTest
         return built();
     }
 
-    // Job 18: a scene's SpawnShip queues its design on Start; the controller builds it into fly mode.
+    // A scene's SpawnShip queues its design on Start; the controller builds it into fly mode.
     [Fact]
     public void SpawnShip_BuildsTheDesignIntoAFlyingShip()
     {
@@ -310,7 +310,7 @@ public class ShipsTests : GameTest
         Assert.Equal(0, starter.shipGrid.TemplateID);
     }
 
-    // ---- Job 16: the builder, driven by the mouse and keys over the build plane ----
+    // ---- The builder, driven by the mouse and keys over the build plane ----
 
     static void Point(int x, int z) => Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(x * 3, 0, z * 3)));
 
@@ -630,7 +630,7 @@ public class ShipsTests : GameTest
         Assert.Equal(90, PartAt(4, 3).rotiation);
     }
 
-    // ---- Job 18 in the hangar: the player's ship is copied into the builder and rebuilt ----
+    // ---- The hangar: the player's ship is copied into the builder and rebuilt ----
 
     /// <summary>
     /// The hangar: the builder scene, the spawned player on foot with its UI, and the hangar console
@@ -731,7 +731,7 @@ public class ShipsTests : GameTest
         NoErrors();
     }
 
-    // The walk-through in the hangar, with clicks on the player UI's builder screen only:
+    // A walk-through in the hangar, with clicks on the player UI's builder screen only:
     // a part picked from its tab is placed, rotated and removed; the design is saved under a new
     // name (not under an empty one), loaded back from the load list, and a template is bought.
     [Fact]

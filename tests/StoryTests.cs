@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 5 to 8: event trees read from Assets/StreamingAssets/EventTrees run their parts.
+/// Event trees read from Assets/StreamingAssets/EventTrees run their parts.
 /// </summary>
 public class StoryTests : GameTest
 {
@@ -35,7 +35,7 @@ public class StoryTests : GameTest
     {
         new PlayerData().Init();
         PlayerData.SectorID = sector;
-        // Patrol traffic (job 27) stays out of the story: the fleet manager turns it on a frame
+        // Patrol traffic stays out of the story: the fleet manager turns it on a frame
         // after loading.
         Host.Step();
         FleetManager.Instance.spawnPatrollShips = false;
@@ -159,7 +159,7 @@ public class StoryTests : GameTest
     }
 
     /// <summary>
-    /// The walk-through: a player spawned from the prefabs talks to the greeter, whose
+    /// A walk-through: a player spawned from the prefabs talks to the greeter, whose
     /// answer pays, then opens each screen of its UI through the game's handlers.
     /// </summary>
     [Fact]
@@ -508,7 +508,7 @@ public class StoryTests : GameTest
         Assert.False(GameData.quests[500].objectives[1].completed);
     }
 
-    // Job 12: a bounty taken at Haven's job board waits at A1, the one mission square of Haven. The
+    // A bounty taken at Haven's job board waits at A1, the one mission square of Haven. The
     // player warps his ship there from the sector map; the fleet's Raiders come out of their pool
     // around him; his missiles, fired at each Raider as it closes in, destroy them, and the job pays.
     [Fact]

@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// Job 27, AI traffic. The data: Assets/Resources/ShipPool/ShipPool.xml lists the ship scenes, "Raider"
+/// AI traffic. The data: Assets/Resources/ShipPool/ShipPool.xml lists the ship scenes, "Raider"
 /// (Pirates, level 0), "Guard" (Player, level 0) and the KJL traders "Hauler", "Freighter" and "Bulker"
 /// (levels 2, 5, 9), each built from its design StreamingAssets/AIShips/Faction/level/Name.xml; the Traders
 /// draw on the Guard and KJL scenes at their levels. The game
@@ -36,7 +36,7 @@ public class TrafficTests : GameTest
         return PlayerData.player;
     }
 
-    // Job 27: an event's CreateFleet puts a pirate fleet 1000 units from the player; the FleetManager
+    // An event's CreateFleet puts a pirate fleet 1000 units from the player; the FleetManager
     // finds it near him, loads its ship scene and takes the built ships from the pool around it.
     [Fact]
     public void AFleetNearThePlayerSpawnsItsPooledShipsAroundHim()
@@ -74,7 +74,7 @@ public class TrafficTests : GameTest
         NoErrors();
     }
 
-    // Job 27: a pirate Raider (a Brawler with a laser turret ahead) sees the player's ship with its
+    // A pirate Raider (a Brawler with a laser turret ahead) sees the player's ship with its
     // sensors; its pilot turns on it, closes in and fires the weapon group AIShipModules picks.
     [Fact]
     public void AHostileRaiderTurnsOnThePlayersShipClosesInAndFires()
@@ -109,7 +109,7 @@ public class TrafficTests : GameTest
         NoErrors();
     }
 
-    // Job 27: once the player spawns in Haven the FleetManager's own fleets near him, a patrol of
+    // Once the player spawns in Haven the FleetManager's own fleets near him, a patrol of
     // the sector's faction and a trader between the hubs, take their ships from the ship scenes the
     // pool lists for their faction and level.
     [Fact]
@@ -151,7 +151,7 @@ public class TrafficTests : GameTest
         NoErrors();
     }
 
-    // Job 28: in Frontier, the Pirates' sector, a conflict encounter sets a Pirate fleet against one of
+    // Encounters: in Frontier, the Pirates' sector, a conflict encounter sets a Pirate fleet against one of
     // their enemies, the Traders; flying to it spawns both sides from the ship scenes the pool lists,
     // and each side, with its faction's statuses, turns its guns on the other.
     [Fact]

@@ -5,7 +5,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 24 to 29 on Assets/Resources/UniverseData (Outskirts 0 - Haven 1 - Frontier 2, one gate
+/// The star map, sector maps, warp, traffic, encounters and factions on
+/// Assets/Resources/UniverseData (Outskirts 0 - Haven 1 - Frontier 2, one gate
 /// each way, two transport lanes and a station in Haven, a trade hub and a waypoint at each end,
 /// encounter cells in Frontier) and FactionManager (Player 1, Pirates 19372, Traders 3, KJL 94233).
 /// </summary>
