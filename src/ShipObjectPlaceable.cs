@@ -110,105 +110,105 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 	/// </summary>
 	public virtual bool CanPlace(out List<Renderer> overlaps, ShipGrid grid)
 	{
-		Vector3 vector = base.transform.position;
+		Vector3 origin = base.transform.position;
 		// Parts that need a flip are offset along z when turned to 90 degrees, so the footprint
 		// starts at the same tile as the mirrored model. With size.x = 2 the shift is 2 / 2 * 3 =
 		// 3 units, which is one tile.
 		if (needsRotateFlip && (int)base.transform.eulerAngles.y == 90 && size.x > 1f)
 		{
-			vector.z += size.x / 2f * 3f;
+			origin.z += size.x / 2f * 3f;
 		}
 		Vector3 dir = ShipGrid.AngleToDir((int)base.transform.eulerAngles.y);
 		// Works on a deep copy so that setting outer walls and rotating never touch the stored
 		// layout.
-		TileWallsData[,] array = GenericCopier<TileWallsData[,]>.DeepCopy(replaceWallsData);
-		for (int i = 0; i < array.GetLength(0); i++)
+		TileWallsData[,] layout = GenericCopier<TileWallsData[,]>.DeepCopy(replaceWallsData);
+		for (int i = 0; i < layout.GetLength(0); i++)
 		{
-			for (int j = 0; j < array.GetLength(1); j++)
+			for (int j = 0; j < layout.GetLength(1); j++)
 			{
-				array[i, j].outerWall[0] = false;
-				array[i, j].outerWall[1] = false;
-				array[i, j].outerWall[2] = false;
-				array[i, j].outerWall[3] = false;
+				layout[i, j].outerWall[0] = false;
+				layout[i, j].outerWall[1] = false;
+				layout[i, j].outerWall[2] = false;
+				layout[i, j].outerWall[3] = false;
 				// Only cells on the border of the layout get outer walls: index 3 on the first
 				// row, 1 on the last row, 0 on the first column and 2 on the last column. A 1x1
 				// part gets all four.
 				if (i == 0)
 				{
-					array[i, j].outerWall[3] = true;
+					layout[i, j].outerWall[3] = true;
 				}
 				if (j == 0)
 				{
-					array[i, j].outerWall[0] = true;
+					layout[i, j].outerWall[0] = true;
 				}
-				if (i == array.GetLength(0) - 1)
+				if (i == layout.GetLength(0) - 1)
 				{
-					array[i, j].outerWall[1] = true;
+					layout[i, j].outerWall[1] = true;
 				}
-				if (j == array.GetLength(1) - 1)
+				if (j == layout.GetLength(1) - 1)
 				{
-					array[i, j].outerWall[2] = true;
+					layout[i, j].outerWall[2] = true;
 				}
 			}
 		}
-		array = RotateMatrixCounterClockwise(array, (int)base.transform.eulerAngles.y);
-		// list maps each visit, in order, to a cell of the rotated array; num advances once per
-		// visited tile, so it has to stay in step with the k/l loops.
-		List<Vector3> list = grid.AngleToDir((int)base.transform.eulerAngles.y, array.GetLength(0), array.GetLength(1));
-		List<Renderer> list2 = new List<Renderer>();
-		bool flag = true;
-		int num = 0;
-		for (int k = 0; k < array.GetLength(0); k++)
+		layout = RotateMatrixCounterClockwise(layout, (int)base.transform.eulerAngles.y);
+		// cellOrder maps each visit, in order, to a cell of the rotated layout; cellIndex advances
+		// once per visited tile, so it has to stay in step with the k/l loops.
+		List<Vector3> cellOrder = grid.AngleToDir((int)base.transform.eulerAngles.y, layout.GetLength(0), layout.GetLength(1));
+		List<Renderer> overlapRenderers = new List<Renderer>();
+		bool canPlace = true;
+		int cellIndex = 0;
+		for (int k = 0; k < layout.GetLength(0); k++)
 		{
-			for (int l = 0; l < array.GetLength(1); l++)
+			for (int l = 0; l < layout.GetLength(1); l++)
 			{
 				// World units are three per tile. The position is scaled down and rounded to get
 				// the tile index, and dir gives the sign of each axis for the current rotation.
-				Vector3 vector2 = new Vector3(vector.x + dir.x * (float)(k * 3), 0f, vector.z + dir.z * (float)(l * 3));
-				vector2 /= 3f;
-				if (grid.TileIsInBounds((int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)))
+				Vector3 tilePos = new Vector3(origin.x + dir.x * (k * 3), 0f, origin.z + dir.z * (l * 3));
+				tilePos /= 3f;
+				if (grid.TileIsInBounds((int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)))
 				{
 					// Inside cells need a tile that is not yet in a room, while cells marked
 					// outside need a tile that already belongs to one. Both also need a compatible
 					// claim and walls that can be placed.
-					if (!array[(int)list[num].x, (int)list[num].z].outside)
+					if (!layout[(int)cellOrder[cellIndex].x, (int)cellOrder[cellIndex].z].outside)
 					{
-						if (!grid.GetClaimedCondition(grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].claim, array[(int)list[num].x, (int)list[num].z].claim) || !grid.CanPlaceWall(array[(int)list[num].x, (int)list[num].z], grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)]) || grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].roomNumber != 0)
+						if (!grid.GetClaimedCondition(grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].claim, layout[(int)cellOrder[cellIndex].x, (int)cellOrder[cellIndex].z].claim) || !grid.CanPlaceWall(layout[(int)cellOrder[cellIndex].x, (int)cellOrder[cellIndex].z], grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)]) || grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].roomNumber != 0)
 						{
-							flag = false;
+							canPlace = false;
 						}
 					}
-					else if (!grid.GetClaimedCondition(grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].claim, array[(int)list[num].x, (int)list[num].z].claim) || !grid.CanPlaceWall(array[(int)list[num].x, (int)list[num].z], grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)]) || grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].roomNumber == 0)
+					else if (!grid.GetClaimedCondition(grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].claim, layout[(int)cellOrder[cellIndex].x, (int)cellOrder[cellIndex].z].claim) || !grid.CanPlaceWall(layout[(int)cellOrder[cellIndex].x, (int)cellOrder[cellIndex].z], grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)]) || grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].roomNumber == 0)
 					{
-						flag = false;
+						canPlace = false;
 					}
-					if (!flag)
+					if (!canPlace)
 					{
-						if (grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].ShipObjects.Count > 0)
+						if (grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].ShipObjects.Count > 0)
 						{
-							for (int m = 0; m < grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].ShipObjects.Count; m++)
+							for (int m = 0; m < grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].ShipObjects.Count; m++)
 							{
-								for (int n = 0; n < grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].ShipObjects[m].shipObject.renderes.Count; n++)
+								for (int n = 0; n < grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].ShipObjects[m].shipObject.renderes.Count; n++)
 								{
 									// Hidden renderers and renderers tagged Pointer are left out,
 									// so only visible geometry is reported as overlapping.
-									if (grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].ShipObjects[m].shipObject.renderes[n].enabled && grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].ShipObjects[m].shipObject.renderes[n].gameObject.activeSelf && grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].ShipObjects[m].shipObject.renderes[n].gameObject.tag != "Pointer")
+									if (grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].ShipObjects[m].shipObject.renderes[n].enabled && grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].ShipObjects[m].shipObject.renderes[n].gameObject.activeSelf && grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].ShipObjects[m].shipObject.renderes[n].gameObject.tag != "Pointer")
 									{
-										list2.Add(grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].ShipObjects[m].shipObject.renderes[n]);
+										overlapRenderers.Add(grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].ShipObjects[m].shipObject.renderes[n]);
 									}
 								}
 							}
 						}
-						if (grid.TileIsInBounds((int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)) && (grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].roomNumber != 0 || grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].hasWalls))
+						if (grid.TileIsInBounds((int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)) && (grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].roomNumber != 0 || grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].hasWalls))
 						{
-							for (int num2 = 0; num2 < grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].Walls.Length; num2++)
+							for (int w = 0; w < grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].Walls.Length; w++)
 							{
-								EventTreeSystem.ShipObjectData shipObjectData = grid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].Walls[num2];
+								EventTreeSystem.ShipObjectData shipObjectData = grid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].Walls[w];
 								if (shipObjectData != null)
 								{
-									for (int num3 = 0; num3 < shipObjectData.shipObject.renderes.Count; num3++)
+									for (int r = 0; r < shipObjectData.shipObject.renderes.Count; r++)
 									{
-										list2.Add(shipObjectData.shipObject.renderes[num3]);
+										overlapRenderers.Add(shipObjectData.shipObject.renderes[r]);
 									}
 								}
 							}
@@ -218,52 +218,52 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 				else
 				{
 					// Any tile outside the grid makes placement fail.
-					flag = false;
+					canPlace = false;
 				}
-				num++;
+				cellIndex++;
 			}
 		}
 		// Checks a strip 150 tiles long in front of the part, starting right after its footprint.
 		// Any room or wall there blocks placement. Tiles that fall outside the grid are skipped
 		// instead of failing.
-		if (BlockBuildebleForward && flag)
+		if (BlockBuildebleForward && canPlace)
 		{
-			Vector2 vector3 = new Vector2(array.GetLength(0), array.GetLength(1));
+			Vector2 stripSize = new Vector2(layout.GetLength(0), layout.GetLength(1));
 			switch ((int)base.transform.eulerAngles.y)
 			{
 			case 0:
 			case 180:
-				vector3.y += 150f;
-				vector += base.transform.forward * (float)(array.GetLength(1) * 3);
+				stripSize.y += 150f;
+				origin += base.transform.forward * (layout.GetLength(1) * 3);
 				break;
 			case 90:
 			case 270:
-				vector3.x += 150f;
-				vector += base.transform.forward * (float)(array.GetLength(0) * 3);
+				stripSize.x += 150f;
+				origin += base.transform.forward * (layout.GetLength(0) * 3);
 				break;
 			}
-			for (int num4 = 0; (float)num4 < vector3.x; num4++)
+			for (int stripX = 0; stripX < stripSize.x; stripX++)
 			{
-				for (int num5 = 0; (float)num5 < vector3.y; num5++)
+				for (int stripY = 0; stripY < stripSize.y; stripY++)
 				{
-					Vector3 vector4 = new Vector3(vector.x + dir.x * (float)(num4 * 3), 0f, vector.z + dir.z * (float)(num5 * 3));
-					vector4 /= 3f;
-					Debug.DrawRay(vector4 * 3f, Vector3.up * 2f, Color.blue);
-					if (!grid.TileIsInBounds((int)Mathf.Round(vector4.x), (int)Mathf.Round(vector4.z)))
+					Vector3 stripTile = new Vector3(origin.x + dir.x * (stripX * 3), 0f, origin.z + dir.z * (stripY * 3));
+					stripTile /= 3f;
+					Debug.DrawRay(stripTile * 3f, Vector3.up * 2f, Color.blue);
+					if (!grid.TileIsInBounds((int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)))
 					{
 						continue;
 					}
-					if (grid.tiles[(int)Mathf.Round(vector4.x), (int)Mathf.Round(vector4.z)].roomNumber != 0 || grid.tiles[(int)Mathf.Round(vector4.x), (int)Mathf.Round(vector4.z)].hasWalls)
+					if (grid.tiles[(int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)].roomNumber != 0 || grid.tiles[(int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)].hasWalls)
 					{
-						flag = false;
-						for (int num6 = 0; num6 < grid.tiles[(int)Mathf.Round(vector4.x), (int)Mathf.Round(vector4.z)].Walls.Length; num6++)
+						canPlace = false;
+						for (int w = 0; w < grid.tiles[(int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)].Walls.Length; w++)
 						{
-							EventTreeSystem.ShipObjectData shipObjectData2 = grid.tiles[(int)Mathf.Round(vector4.x), (int)Mathf.Round(vector4.z)].Walls[num6];
+							EventTreeSystem.ShipObjectData shipObjectData2 = grid.tiles[(int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)].Walls[w];
 							if (shipObjectData2 != null)
 							{
-								for (int num7 = 0; num7 < shipObjectData2.shipObject.renderes.Count; num7++)
+								for (int r = 0; r < shipObjectData2.shipObject.renderes.Count; r++)
 								{
-									list2.Add(shipObjectData2.shipObject.renderes[num7]);
+									overlapRenderers.Add(shipObjectData2.shipObject.renderes[r]);
 								}
 							}
 						}
@@ -271,8 +271,8 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 				}
 			}
 		}
-		overlaps = list2;
-		return flag;
+		overlaps = overlapRenderers;
+		return canPlace;
 	}
 
 	public override void Start()
@@ -336,18 +336,18 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 	/// </summary>
 	public TileWallsData[,] FlipHorizontal(TileWallsData[,] matrix)
 	{
-		TileWallsData[,] array = new TileWallsData[matrix.GetLength(0), matrix.GetLength(1)];
+		TileWallsData[,] flipped = new TileWallsData[matrix.GetLength(0), matrix.GetLength(1)];
 		int length = matrix.GetLength(0);
-		for (int i = 0; i < array.GetLength(0); i++)
+		for (int i = 0; i < flipped.GetLength(0); i++)
 		{
-			for (int j = 0; j < array.GetLength(1); j++)
+			for (int j = 0; j < flipped.GetLength(1); j++)
 			{
-				array[i, j] = matrix[length - i - 1, j];
-				array[length - i - 1, j] = matrix[i, j];
-				array[i, j].FlipHorizontal();
+				flipped[i, j] = matrix[length - i - 1, j];
+				flipped[length - i - 1, j] = matrix[i, j];
+				flipped[i, j].FlipHorizontal();
 			}
 		}
-		return array;
+		return flipped;
 	}
 
 	public TileWallsData[,] RotateMatrixCounterClockwise(TileWallsData[,] matrix, int rot)
@@ -372,84 +372,84 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 	/// </summary>
 	public TileWallsData[,] RotateMatrixCounterClockwise(TileWallsData[,] oldMatrix)
 	{
-		TileWallsData[,] array = new TileWallsData[oldMatrix.GetLength(1), oldMatrix.GetLength(0)];
-		int num = 0;
-		for (int num2 = oldMatrix.GetLength(1) - 1; num2 >= 0; num2--)
+		TileWallsData[,] rotated = new TileWallsData[oldMatrix.GetLength(1), oldMatrix.GetLength(0)];
+		int destRow = 0;
+		for (int srcCol = oldMatrix.GetLength(1) - 1; srcCol >= 0; srcCol--)
 		{
-			int num3 = 0;
+			int destCol = 0;
 			for (int i = 0; i < oldMatrix.GetLength(0); i++)
 			{
-				array[num, num3] = oldMatrix[i, num2];
-				num3++;
+				rotated[destRow, destCol] = oldMatrix[i, srcCol];
+				destCol++;
 			}
-			num++;
+			destRow++;
 		}
-		for (int j = 0; j < array.GetLength(0); j++)
+		for (int j = 0; j < rotated.GetLength(0); j++)
 		{
-			for (int k = 0; k < array.GetLength(1); k++)
+			for (int k = 0; k < rotated.GetLength(1); k++)
 			{
-				array[j, k].walls.Insert(0, array[j, k].walls[3]);
-				array[j, k].walls.RemoveAt(4);
-				array[j, k].corners.Insert(0, array[j, k].corners[3]);
-				array[j, k].corners.RemoveAt(4);
-				array[j, k].wallsClaim.Insert(0, array[j, k].wallsClaim[3]);
-				array[j, k].wallsClaim.RemoveAt(4);
-				array[j, k].outerWall.Insert(0, array[j, k].outerWall[3]);
-				array[j, k].outerWall.RemoveAt(4);
+				rotated[j, k].walls.Insert(0, rotated[j, k].walls[3]);
+				rotated[j, k].walls.RemoveAt(4);
+				rotated[j, k].corners.Insert(0, rotated[j, k].corners[3]);
+				rotated[j, k].corners.RemoveAt(4);
+				rotated[j, k].wallsClaim.Insert(0, rotated[j, k].wallsClaim[3]);
+				rotated[j, k].wallsClaim.RemoveAt(4);
+				rotated[j, k].outerWall.Insert(0, rotated[j, k].outerWall[3]);
+				rotated[j, k].outerWall.RemoveAt(4);
 			}
 		}
-		return array;
+		return rotated;
 	}
 
 	public void OnBeforeSerialize()
 	{
-		int length = replaceWallsData.GetLength(0);
-		int length2 = replaceWallsData.GetLength(1);
-		int num = length * length2;
-		m_FlattendMapLayout = new TileWallsData[num];
-		m_FlattendMapLayoutRows = length;
-		for (int i = 0; i < num; i++)
+		int rowCount = replaceWallsData.GetLength(0);
+		int columnCount = replaceWallsData.GetLength(1);
+		int cellCount = rowCount * columnCount;
+		m_FlattendMapLayout = new TileWallsData[cellCount];
+		m_FlattendMapLayoutRows = rowCount;
+		for (int i = 0; i < cellCount; i++)
 		{
-			m_FlattendMapLayout[i] = replaceWallsData[i % length, i / length];
+			m_FlattendMapLayout[i] = replaceWallsData[i % rowCount, i / rowCount];
 		}
-		length = partIconLayout.GetLength(0);
-		length2 = partIconLayout.GetLength(1);
-		num = length * length2;
-		flattendMapLayout = new int[num];
-		flattendMapLayoutRows = length;
-		for (int j = 0; j < num; j++)
+		rowCount = partIconLayout.GetLength(0);
+		columnCount = partIconLayout.GetLength(1);
+		cellCount = rowCount * columnCount;
+		flattendMapLayout = new int[cellCount];
+		flattendMapLayoutRows = rowCount;
+		for (int j = 0; j < cellCount; j++)
 		{
-			flattendMapLayout[j] = partIconLayout[j % length, j / length];
+			flattendMapLayout[j] = partIconLayout[j % rowCount, j / rowCount];
 		}
 	}
 
 	public void OnAfterDeserialize()
 	{
-		// Rebuilds the arrays with num2 rows and num / num2 columns. The same rows/columns
+		// Rebuilds the arrays with rowCount rows and cellCount / rowCount columns. The same rows/columns
 		// convention as OnBeforeSerialize must be kept.
-		int num = m_FlattendMapLayout.Length;
-		int num2 = m_FlattendMapLayoutRows;
-		int num3 = num / num2;
-		replaceWallsData = new TileWallsData[num2, num3];
-		for (int i = 0; i < num; i++)
+		int cellCount = m_FlattendMapLayout.Length;
+		int rowCount = m_FlattendMapLayoutRows;
+		int columnCount = cellCount / rowCount;
+		replaceWallsData = new TileWallsData[rowCount, columnCount];
+		for (int i = 0; i < cellCount; i++)
 		{
-			replaceWallsData[i % num2, i / num2] = m_FlattendMapLayout[i];
+			replaceWallsData[i % rowCount, i / rowCount] = m_FlattendMapLayout[i];
 		}
-		num = flattendMapLayout.Length;
-		num2 = flattendMapLayoutRows;
-		// A row count of zero throws on division and is swallowed here, which leaves num3 at the
+		cellCount = flattendMapLayout.Length;
+		rowCount = flattendMapLayoutRows;
+		// A row count of zero throws on division and is swallowed here, which leaves columnCount at the
 		// value it had from the wall layout.
 		try
 		{
-			num3 = num / num2;
+			columnCount = cellCount / rowCount;
 		}
 		catch
 		{
 		}
-		partIconLayout = new int[num2, num3];
-		for (int j = 0; j < num; j++)
+		partIconLayout = new int[rowCount, columnCount];
+		for (int j = 0; j < cellCount; j++)
 		{
-			partIconLayout[j % num2, j / num2] = flattendMapLayout[j];
+			partIconLayout[j % rowCount, j / rowCount] = flattendMapLayout[j];
 		}
 	}
 
@@ -563,112 +563,112 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 		{
 			((Ship)parentShip).usedCombatSlots -= (int)level;
 		}
-		Vector3 vector = (Vector3)shipObjectData.gridPosition * 3;
-		TileWallsData[,] array = GenericCopier<TileWallsData[,]>.DeepCopy(replaceWallsData);
-		int num = (int)base.transform.eulerAngles.y;
+		Vector3 origin = (Vector3)shipObjectData.gridPosition * 3;
+		TileWallsData[,] layout = GenericCopier<TileWallsData[,]>.DeepCopy(replaceWallsData);
+		int angle = (int)base.transform.eulerAngles.y;
 		// Flipped parts at 0 or 180 degrees are turned into a mirrored 270 or 90, matching the
 		// orientation used when they were placed, so the footprint removed is the one that was
 		// claimed.
 		if (needsRotateFlip)
 		{
-			switch (num)
+			switch (angle)
 			{
 			case 0:
 				base.transform.localEulerAngles = new Vector3(0f, 270f, 0f);
 				base.transform.localScale = new Vector3(-1f, 1f, 1f);
-				num = 270;
-				array = FlipHorizontal(array);
-				array = RotateMatrixCounterClockwise(array, num);
+				angle = 270;
+				layout = FlipHorizontal(layout);
+				layout = RotateMatrixCounterClockwise(layout, angle);
 				break;
 			case 180:
 				base.transform.localEulerAngles = new Vector3(0f, 90f, 0f);
 				base.transform.localScale = new Vector3(-1f, 1f, 1f);
-				num = 90;
-				array = FlipHorizontal(array);
-				array = RotateMatrixCounterClockwise(array, num);
+				angle = 90;
+				layout = FlipHorizontal(layout);
+				layout = RotateMatrixCounterClockwise(layout, angle);
 				break;
 			case 90:
 			case 270:
-				array = RotateMatrixCounterClockwise(array, num);
+				layout = RotateMatrixCounterClockwise(layout, angle);
 				break;
 			}
 		}
 		else
 		{
-			array = RotateMatrixCounterClockwise(array, num);
+			layout = RotateMatrixCounterClockwise(layout, angle);
 		}
-		Vector3 dir = Tile.AngleToGridDir(num);
-		int num2 = 0;
-		for (int i = 0; i < array.GetLength(0); i++)
+		Vector3 dir = Tile.AngleToGridDir(angle);
+		int cellIndex = 0;
+		for (int i = 0; i < layout.GetLength(0); i++)
 		{
-			for (int j = 0; j < array.GetLength(1); j++)
+			for (int j = 0; j < layout.GetLength(1); j++)
 			{
-				Vector3 vector2 = new Vector3(vector.x + dir.x * (float)(i * 3), 0f, vector.z + dir.z * (float)(j * 3));
-				vector2 /= 3f;
-				Debug.DrawRay(vector2 * 3f, Vector3.up * 3f, Color.green, 20f);
+				Vector3 tilePos = new Vector3(origin.x + dir.x * (i * 3), 0f, origin.z + dir.z * (j * 3));
+				tilePos /= 3f;
+				Debug.DrawRay(tilePos * 3f, Vector3.up * 3f, Color.green, 20f);
 				// If this part's entry is not found, index 0 is removed.
-				int num3 = 0;
-				for (int k = 0; k < shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].ShipObjects.Count; k++)
+				int entryIndex = 0;
+				for (int k = 0; k < shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].ShipObjects.Count; k++)
 				{
-					if (shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].ShipObjects[k] == shipObjectData)
+					if (shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].ShipObjects[k] == shipObjectData)
 					{
-						num3 = k;
+						entryIndex = k;
 					}
 				}
-				bool floorData = shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].floorData;
-				bool roofData = shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].roofData;
-				if (num3 >= shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].tileWallsDatas.Count)
+				bool floorData = shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].floorData;
+				bool roofData = shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].roofData;
+				if (entryIndex >= shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].tileWallsDatas.Count)
 				{
-					Debug.Log("error " + num3);
+					Debug.Log("error " + entryIndex);
 				}
 				else
 				{
-					shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].tileWallsDatas.RemoveAt(num3);
+					shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].tileWallsDatas.RemoveAt(entryIndex);
 				}
 				if (updateWalls)
 				{
-					shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].UpdateWalls();
+					shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].UpdateWalls();
 				}
 				if (floorData)
 				{
-					shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].UpdateFloor();
+					shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].UpdateFloor();
 				}
 				if (roofData)
 				{
-					shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].UpdateRoof();
+					shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].UpdateRoof();
 				}
-				num2++;
+				cellIndex++;
 			}
 		}
-		Vector3 vector3 = base.transform.position;
+		Vector3 stripOrigin = base.transform.position;
 		// Releases the forward strip that was blocked on placement, but skips outer tiles.
 		if (BlockBuildebleForward)
 		{
-			Vector2 vector4 = new Vector2(array.GetLength(0), array.GetLength(1));
-			switch (num)
+			Vector2 stripSize = new Vector2(layout.GetLength(0), layout.GetLength(1));
+			switch (angle)
 			{
 			case 0:
 			case 180:
-				vector4.y += 150f;
-				vector3 += base.transform.forward * (float)(array.GetLength(1) * 3);
+				stripSize.y += 150f;
+				stripOrigin += base.transform.forward * (layout.GetLength(1) * 3);
 				break;
 			case 90:
 			case 270:
-				vector4.x += 150f;
-				vector3 += base.transform.forward * (float)(array.GetLength(0) * 3);
+				stripSize.x += 150f;
+				stripOrigin += base.transform.forward * (layout.GetLength(0) * 3);
 				break;
 			}
-			for (int l = 0; (float)l < vector4.x; l++)
+			for (int l = 0; l < stripSize.x; l++)
 			{
-				for (int m = 0; (float)m < vector4.y; m++)
+				for (int m = 0; m < stripSize.y; m++)
 				{
-					Vector3 vector5 = new Vector3(vector3.x + dir.x * (float)(l * 3), 0f, vector3.z + dir.z * (float)(m * 3));
-					vector5 /= 3f;
-					if (shipGrid.TileIsInBounds((int)Mathf.Round(vector5.x), (int)Mathf.Round(vector5.z)) && !shipGrid.IsOuterTile((int)Mathf.Round(vector5.x), (int)Mathf.Round(vector5.z)))
+					Vector3 stripTile = new Vector3(stripOrigin.x + dir.x * (l * 3), 0f, stripOrigin.z + dir.z * (m * 3));
+					stripTile /= 3f;
+					if (shipGrid.TileIsInBounds((int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)) && !shipGrid.IsOuterTile((int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)))
 					{
-						Debug.DrawRay(vector5 * 3f, Vector3.up * 2f, Color.blue, 20f);
-						shipGrid.tiles[(int)Mathf.Round(vector5.x), (int)Mathf.Round(vector5.z)].tileWallsData.claim = TileClaim.Empty;
-						shipGrid.tiles[(int)Mathf.Round(vector5.x), (int)Mathf.Round(vector5.z)].ResetWalls();
+						Debug.DrawRay(stripTile * 3f, Vector3.up * 2f, Color.blue, 20f);
+						shipGrid.tiles[(int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)].tileWallsData.claim = TileClaim.Empty;
+						shipGrid.tiles[(int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)].ResetWalls();
 					}
 				}
 			}
