@@ -32,37 +32,37 @@ public class RailgunPart : WeaponObject
 	public override bool CanPlace(out List<Renderer> overlaps, ShipGrid grid)
 	{
 		// A local list is used so overlaps is only assigned once all checks have added to it.
-		List<Renderer> list = new List<Renderer>();
-		bool flag = base.CanPlace(out list, grid);
-		bool flag2 = true;
-		Vector3 vector = base.transform.position;
+		List<Renderer> blocking = new List<Renderer>();
+		bool baseAllows = base.CanPlace(out blocking, grid);
+		bool tilesFree = true;
+		Vector3 headPos = base.transform.position;
 		// World units are 3 per tile, so a rotated part wider than one tile is shifted back by
 		// half its width in tiles; for size.x 2 that is 3 units.
 		if (this.needsRotateFlip && (int)base.transform.eulerAngles.y == 90 && this.size.x > 1f)
 		{
-			vector.z -= this.size.x / 2f * 3f;
+			headPos.z -= this.size.x / 2f * 3f;
 		}
-		Vector3 vector2 = new Vector3(vector.x, 0f, vector.z);
-		vector2 /= 3f;
+		Vector3 tilePos = new Vector3(headPos.x, 0f, headPos.z);
+		tilePos /= 3f;
 		// Walls[2] is the wall slot checked on the head's own tile; any wall there blocks
 		// placement.
-		if (ShipBuilder.currentShip.shipGrid.TileIsInBounds((float)((int)Mathf.Round(vector2.x)), (float)((int)Mathf.Round(vector2.z))) && ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].Walls[2] != null)
+		if (ShipBuilder.currentShip.shipGrid.TileIsInBounds((int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)) && ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].Walls[2] != null)
 		{
-			list.AddRange(ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].Walls[2].shipObject.renderes);
-			flag2 = false;
+			blocking.AddRange(ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].Walls[2].shipObject.renderes);
+			tilesFree = false;
 		}
 		// The tile directly behind the head must be free, since the end mesh claims it.
-		vector2 -= base.transform.forward;
-		if (ShipBuilder.currentShip.shipGrid.TileIsInBounds((float)((int)Mathf.Round(vector2.x)), (float)((int)Mathf.Round(vector2.z))) && ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].claim != TileClaim.Empty)
+		tilePos -= base.transform.forward;
+		if (ShipBuilder.currentShip.shipGrid.TileIsInBounds((int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)) && ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].claim != TileClaim.Empty)
 		{
-			for (int i = 0; i < ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].ShipObjects.Count; i++)
+			for (int i = 0; i < ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].ShipObjects.Count; i++)
 			{
-				list.AddRange(ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(vector2.x), (int)Mathf.Round(vector2.z)].ShipObjects[i].shipObject.renderes);
+				blocking.AddRange(ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].ShipObjects[i].shipObject.renderes);
 			}
-			flag2 = false;
+			tilesFree = false;
 		}
-		overlaps = list;
-		return flag && flag2;
+		overlaps = blocking;
+		return baseAllows && tilesFree;
 	}
 
 	public override void DestroyObject(ref ShipGrid shipGrid, bool updateWalls, bool givePart)
