@@ -82,20 +82,20 @@ public class TileWallsData
 	/// </summary>
 	public void FlipHorizontal()
 	{
-		bool flag = this.walls[3];
+		bool wall = this.walls[3];
 		this.walls[3] = this.walls[1];
-		this.walls[1] = flag;
-		bool flag2 = this.outerWall[3];
+		this.walls[1] = wall;
+		bool outer = this.outerWall[3];
 		this.outerWall[3] = this.outerWall[1];
-		this.outerWall[1] = flag2;
-		bool flag4 = this.wallsClaim[3];
+		this.outerWall[1] = outer;
+		bool wallClaim = this.wallsClaim[3];
 		this.wallsClaim[3] = this.wallsClaim[1];
-		this.wallsClaim[1] = flag4;
-		bool flag3 = this.corners[1];
+		this.wallsClaim[1] = wallClaim;
+		bool corner = this.corners[1];
 		this.corners[1] = this.corners[0];
-		this.corners[0] = flag3;
-		flag3 = this.corners[2];
+		this.corners[0] = corner;
+		corner = this.corners[2];
 		this.corners[2] = this.corners[3];
-		this.corners[3] = flag3;
+		this.corners[3] = corner;
 	}
 }
