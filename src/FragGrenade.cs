@@ -68,24 +68,24 @@ public class FragGrenade : Projectile
             raycastHit.rigidbody.AddExplosionForce(raycastHit.rigidbody.mass * 2000f, this.transform.position, this.radius);
         }
         hits = Physics.SphereCastAll(ray, this.radius, this.radius, (int)(1 << 11));
-        foreach (RaycastHit raycastHit2 in hits)
+        foreach (RaycastHit raycastHit in hits)
         {
-            raycastHit2.rigidbody.AddExplosionForce(raycastHit2.rigidbody.mass * 200f, this.transform.position, this.radius);
+            raycastHit.rigidbody.AddExplosionForce(raycastHit.rigidbody.mass * 200f, this.transform.position, this.radius);
         }
         hits = Physics.SphereCastAll(ray, this.radius, this.radius, (int)(1 << 10));
         foreach (RaycastHit raycastHit in hits)
         {
             Debug.Log(raycastHit.transform.name);
             Debug.DrawLine(this.transform.position + Vector3.up, raycastHit.transform.position + Vector3.up, Color.red, 3f);
-            RaycastHit raycastHit2;
-            if (Physics.Linecast(this.transform.position + Vector3.up, raycastHit.transform.position + Vector3.up, out raycastHit2))
+            RaycastHit lineHit;
+            if (Physics.Linecast(this.transform.position + Vector3.up, raycastHit.transform.position + Vector3.up, out lineHit))
             {
-                float num = Vector3.Distance(this.transform.position, raycastHit.transform.position);
-                float num2 = Mathf.Max(0f, radius - num);
+                float distance = Vector3.Distance(this.transform.position, raycastHit.transform.position);
+                float falloff = Mathf.Max(0f, radius - distance);
                 // Damage scales with (radius - distance)/3. With radius 3 and a target 1 unit
                 // away, 8 damage becomes (int)(8*0.667) = 5.
-                num2 /= 3f;
-                raycastHit2.collider.transform.SendMessage("ApplyDamage", new Damage(raycastHit2.point, (int)((float)damage * num2), raycastHit2, damageType, impactScale, this), SendMessageOptions.DontRequireReceiver);
+                falloff /= 3f;
+                lineHit.collider.transform.SendMessage("ApplyDamage", new Damage(lineHit.point, (int)(damage * falloff), lineHit, damageType, impactScale, this), SendMessageOptions.DontRequireReceiver);
                 // Every target with a line of sight takes damage.
             }
         }
