@@ -99,22 +99,22 @@ public class IndicatorShip : IndicateObject
 		{
 			return;
 		}
-		Vector3 vector3 = base.transform.forward;
-		Vector3 vector31 = base.transform.right;
-		Vector3 vector32 = base.transform.position;
+		Vector3 forward = base.transform.forward;
+		Vector3 right = base.transform.right;
+		Vector3 shipPos = base.transform.position;
 		// Corners of the ship footprint in world space, three units per size step: half of
 		// shipSizeZ*3 along forward and half of shipSizeX*3 along right. Dividing by the canvas
 		// scaleFactor turns screen pixels into canvas units.
-		Vector2 vector2 = CameraController.cam.WorldToScreenPoint(vector32 + vector3 * ((float)(this.ship.shipSizeZ * 3) * 0.5f) + -vector31 * ((float)(this.ship.shipSizeX * 3) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
-		Vector2 vector21 = CameraController.cam.WorldToScreenPoint(vector32 + -vector3 * ((float)(this.ship.shipSizeZ * 3) * 0.5f) + vector31 * ((float)(this.ship.shipSizeX * 3) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
-		Vector2 vector22 = CameraController.cam.WorldToScreenPoint(vector32 + vector3 * ((float)(this.ship.shipSizeZ * 3) * 0.5f) + vector31 * ((float)(this.ship.shipSizeX * 3) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
-		Vector2 vector23 = CameraController.cam.WorldToScreenPoint(vector32 + -vector3 * ((float)(this.ship.shipSizeZ * 3) * 0.5f) + -vector31 * ((float)(this.ship.shipSizeX * 3) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
+		Vector2 frontLeft = CameraController.cam.WorldToScreenPoint(shipPos + forward * ((this.ship.shipSizeZ * 3) * 0.5f) + -right * ((this.ship.shipSizeX * 3) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
+		Vector2 backRight = CameraController.cam.WorldToScreenPoint(shipPos + -forward * ((this.ship.shipSizeZ * 3) * 0.5f) + right * ((this.ship.shipSizeX * 3) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
+		Vector2 frontRight = CameraController.cam.WorldToScreenPoint(shipPos + forward * ((this.ship.shipSizeZ * 3) * 0.5f) + right * ((this.ship.shipSizeX * 3) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
+		Vector2 backLeft = CameraController.cam.WorldToScreenPoint(shipPos + -forward * ((this.ship.shipSizeZ * 3) * 0.5f) + -right * ((this.ship.shipSizeX * 3) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
 		// Centre is the mean of the four projected corners; it decides both visibility and where
 		// the box is anchored.
-		Vector2 vector24 = (vector2 + vector21 + vector22 + vector23) / 4f;
+		Vector2 centre = (frontLeft + backRight + frontRight + backLeft) / 4f;
 		// The centre, in canvas units, is compared with Screen.width and Screen.height in pixels,
 		// so with a scaleFactor other than 1 the edges are not matched exactly.
-		if (vector24.x <= 0f || vector24.x >= (float)Screen.width || vector24.y <= 0f || vector24.y >= (float)Screen.height)
+		if (centre.x <= 0f || centre.x >= Screen.width || centre.y <= 0f || centre.y >= Screen.height)
 		{
 			if (this.currentIndicator != null)
 			{
@@ -126,15 +126,15 @@ public class IndicatorShip : IndicateObject
 		{
 			// Box size is the screen-space bounding rectangle of the four corners, so it grows as
 			// the ship turns diagonally to the camera.
-			float single = Mathf.Max(Mathf.Max(Mathf.Max(vector2.x, vector21.x), vector22.x), vector23.x);
-			float single1 = Mathf.Min(Mathf.Min(Mathf.Min(vector2.x, vector21.x), vector22.x), vector23.x);
-			float single2 = Mathf.Max(Mathf.Max(Mathf.Max(vector2.y, vector21.y), vector22.y), vector23.y);
-			float single3 = Mathf.Min(Mathf.Min(Mathf.Min(vector2.y, vector21.y), vector22.y), vector23.y);
-			Vector2 zero = Vector2.zero;
-			zero.x = Mathf.Abs(single - single1);
-			zero.y = Mathf.Abs(single2 - single3);
-			this.currentIndicator.rectTransform.sizeDelta = zero;
-			this.currentIndicator.rectTransform.anchoredPosition = vector24;
+			float maxX = Mathf.Max(Mathf.Max(Mathf.Max(frontLeft.x, backRight.x), frontRight.x), backLeft.x);
+			float minX = Mathf.Min(Mathf.Min(Mathf.Min(frontLeft.x, backRight.x), frontRight.x), backLeft.x);
+			float maxY = Mathf.Max(Mathf.Max(Mathf.Max(frontLeft.y, backRight.y), frontRight.y), backLeft.y);
+			float minY = Mathf.Min(Mathf.Min(Mathf.Min(frontLeft.y, backRight.y), frontRight.y), backLeft.y);
+			Vector2 boxSize = Vector2.zero;
+			boxSize.x = Mathf.Abs(maxX - minX);
+			boxSize.y = Mathf.Abs(maxY - minY);
+			this.currentIndicator.rectTransform.sizeDelta = boxSize;
+			this.currentIndicator.rectTransform.anchoredPosition = centre;
 		}
 		else
 		{
