@@ -90,11 +90,11 @@ public class ShipShield : Health
                 for (int j = 0; j < parentShip.shipGrid.rooms[i].GetFromShipObjects(Room.shipObjectType.Shields).Count; j++)
                 {
                     shieldObjectAmount++;
-                    ShieldObject obj = (parentShip.shipGrid.rooms[i].GetFromShipObjects(Room.shipObjectType.Shields)[j] as ShieldObject);
-                    maxHP += obj.addedHP;
-                    rechargeSpeed += obj.rechargeSpeed;
-                    shieldBoostHeatGeneration += obj.regenerationBoostHeatCost;
-                    shieldBoostEffect += obj.regenerationBoostEffect;
+                    ShieldObject shieldPart = (parentShip.shipGrid.rooms[i].GetFromShipObjects(Room.shipObjectType.Shields)[j] as ShieldObject);
+                    maxHP += shieldPart.addedHP;
+                    rechargeSpeed += shieldPart.rechargeSpeed;
+                    shieldBoostHeatGeneration += shieldPart.regenerationBoostHeatCost;
+                    shieldBoostEffect += shieldPart.regenerationBoostEffect;
                 }
             }
         }
@@ -173,10 +173,10 @@ public class ShipShield : Health
             {
                 for (int j = 0; j < parentShip.shipGrid.rooms[i].GetFromShipObjects(Room.shipObjectType.Shields).Count; j++)
                 {
-                    ShieldObject obj = (parentShip.shipGrid.rooms[i].GetFromShipObjects(Room.shipObjectType.Shields)[j] as ShieldObject);
-                    targetMaxHP += obj.addedHP;
-                    rechargeSpeed += obj.rechargeSpeed;
-                    hitDelay += obj.hitDelay;
+                    ShieldObject shieldPart = (parentShip.shipGrid.rooms[i].GetFromShipObjects(Room.shipObjectType.Shields)[j] as ShieldObject);
+                    targetMaxHP += shieldPart.addedHP;
+                    rechargeSpeed += shieldPart.rechargeSpeed;
+                    hitDelay += shieldPart.hitDelay;
                 }
             }
         }
