@@ -64,7 +64,7 @@ public class Damage
     /// </summary>
     public float CalculateDamage(SurfaceType surfaceType, Health health)
     {
-        float num = 0f;
+        float total = 0f;
 
         if (projectile != null)
         {
@@ -75,31 +75,31 @@ public class Damage
             switch (this.types[i])
             {
                 case DamageType.Ap:
-                    num += this.ApDamage(surfaceType);
+                    total += this.ApDamage(surfaceType);
                     break;
                 case DamageType.Frag:
-                    num += this.FragDamage(surfaceType);
+                    total += this.FragDamage(surfaceType);
                     break;
                 case DamageType.Plasma:
-                    num += this.PlasmaDamage(surfaceType);
+                    total += this.PlasmaDamage(surfaceType);
                     break;
                 case DamageType.StunShort:
-                    num += (float)this.Stun(surfaceType, health, 1f);
+                    total += this.Stun(surfaceType, health, 1f);
                     break;
                 case DamageType.StunMedium:
-                    num += (float)this.Stun(surfaceType, health, 5f);
+                    total += this.Stun(surfaceType, health, 5f);
                     break;
                 case DamageType.StunLong:
-                    num += (float)this.Stun(surfaceType, health, 10f);
+                    total += this.Stun(surfaceType, health, 10f);
                     break;
                 case DamageType.Percentage:
                     // Percentage treats amount as a percent of the target's max HP. For example,
                     // amount 5 on a target with maxHP 400 gives 20. If health is null this throws.
-                    num += health.maxHP * (this.amount * 0.01f);
+                    total += health.maxHP * (this.amount * 0.01f);
                     break;
             }
         }
-        return num;
+        return total;
     }
 
     /// <summary>
