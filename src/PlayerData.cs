@@ -414,50 +414,50 @@ public class PlayerData
 
         if (activeQuests.ContainsKey(questID))
         {
-            EventTreeSystem.Quest.QuestObjective obj = activeQuests[questID].GetObjective(objectiveID);
-            if (obj != null)
+            EventTreeSystem.Quest.QuestObjective objective = activeQuests[questID].GetObjective(objectiveID);
+            if (objective != null)
             {
                 switch (type)
                 {
                     case EventTreeSystem.Quest.ModifyObjective.Active:
-                    obj.isActive = true;
-                        Notifications.instance.CreateNewNotification("nextObjective '" + activeQuests[questID].name + "'", null, "New Objective: " + obj.Name, 10f);
+                    objective.isActive = true;
+                        Notifications.instance.CreateNewNotification("nextObjective '" + activeQuests[questID].name + "'", null, "New Objective: " + objective.Name, 10f);
                     break;
                     case EventTreeSystem.Quest.ModifyObjective.Complete:
                         // Completion and failure are mutually exclusive. Whichever is recorded
                         // first wins.
-                        if (!obj.failed)
+                        if (!objective.failed)
                         {
-                            obj.isActive = true;
-                            obj.completed = true;
-                            if (obj.destiantion != null)
+                            objective.isActive = true;
+                            objective.completed = true;
+                            if (objective.destiantion != null)
                             {
-                                if (obj.destiantion.unload != null)
+                                if (objective.destiantion.unload != null)
                                 {
-                                    obj.destiantion.unload.Invoke();
-                                    obj.destiantion = null;
+                                    objective.destiantion.unload.Invoke();
+                                    objective.destiantion = null;
                                 }
                             }
 
-                            Notifications.instance.CreateNewNotification("objectiveComplete '" + activeQuests[questID].name + "'", null, "Objective complete: " + obj.Name, 10f);
+                            Notifications.instance.CreateNewNotification("objectiveComplete '" + activeQuests[questID].name + "'", null, "Objective complete: " + objective.Name, 10f);
 
                         }
                     break;
                     case EventTreeSystem.Quest.ModifyObjective.Failed:
-                        if (!obj.completed)
+                        if (!objective.completed)
                         {
-                            obj.isActive = true;
-                            obj.failed = true;
-                            if (obj.destiantion != null)
+                            objective.isActive = true;
+                            objective.failed = true;
+                            if (objective.destiantion != null)
                             {
-                                if (obj.destiantion.unload != null)
+                                if (objective.destiantion.unload != null)
                                 {
-                                    obj.destiantion.unload.Invoke();
-                                    obj.destiantion = null;
+                                    objective.destiantion.unload.Invoke();
+                                    objective.destiantion = null;
                                 }
                             }
 
-                            Notifications.instance.CreateNewNotification("objectiveFailed '" + activeQuests[questID].name + "'", null, "Objective failed: " + obj.Name, 10f);
+                            Notifications.instance.CreateNewNotification("objectiveFailed '" + activeQuests[questID].name + "'", null, "Objective failed: " + objective.Name, 10f);
                         }
                     break;
                 }
