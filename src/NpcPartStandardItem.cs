@@ -13,10 +13,10 @@ public class NpcPartStandardItem : NpcStandardItem
     {
         get
         {
-            ShipObjectPlaceable obj = Assets.GetShipObjectPlaceable(itemID);
-            if (obj != null)
+            ShipObjectPlaceable part = Assets.GetShipObjectPlaceable(itemID);
+            if (part != null)
             {
-                return obj.cost;
+                return part.cost;
             }
             return 0;
         }
