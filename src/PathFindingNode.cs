@@ -136,17 +136,17 @@ public class StarMapPathFinder
     /// </summary>
     protected SearchStarNode FindBestNode()
     {
-        SearchStarNode searchStarNode = openList[0];
-        float num = float.MaxValue;
+        SearchStarNode best = openList[0];
+        float bestScore = float.MaxValue;
         for (int i = 0; i < openList.Count; i++)
         {
-            if (openList[i].distanceToGoal < num)
+            if (openList[i].distanceToGoal < bestScore)
             {
-                searchStarNode = openList[i];
-                num = searchStarNode.distanceToGoal;
+                best = openList[i];
+                bestScore = best.distanceToGoal;
             }
         }
-        return searchStarNode;
+        return best;
     }
 
     /// <summary>
