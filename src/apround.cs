@@ -48,8 +48,8 @@ public class APRound : Projectile {
         trail.widthMultiplier = trailWith * (1+CameraController.camLerpPos);
 
         transform.position += (baseVelocity + forward * speed) * Time.deltaTime;
-        Vector3 vector3 = transform.position - previousPosition;
-        float sqrMagnitude = vector3.sqrMagnitude;
+        Vector3 rayDirection = transform.position - previousPosition;
+        float sqrMagnitude = rayDirection.sqrMagnitude;
         // Two units are added to the step length so the ray reaches slightly past the new
         // position.
         float distance = Mathf.Sqrt(sqrMagnitude) + 2;
@@ -60,14 +60,14 @@ public class APRound : Projectile {
             Debug.Log("test");
             // The parent's movement since last frame is added to the ray direction only.
             Vector3 parentToMove = parentTransform.position - lastParentPosition;
-            vector3 += parentToMove;
+            rayDirection += parentToMove;
         }
 
 
 
         // Starts the ray one unit behind the previous position.
         previousPosition -= forward;
-        if (Physics.Raycast(previousPosition, vector3, out RaycastHit hit, distance, layer.value))
+        if (Physics.Raycast(previousPosition, rayDirection, out RaycastHit hit, distance, layer.value))
         {
             // Only hits on the firing ship are skipped.
             if (fromShip == null || hit.collider.transform.root != fromShip.transform)
