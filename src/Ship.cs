@@ -602,10 +602,10 @@ public class Ship : ShipBasic
 
                 infCounter++;
 
-                int num = UnityEngine.Random.Range(0, shipGrid.rooms.Count);
-                if (shipGrid.rooms[num].roomHealth.deadPilots != null && shipGrid.rooms[num].roomHealth.deadPilots.hasKeyFragment == false)
+                int roomIndex = UnityEngine.Random.Range(0, shipGrid.rooms.Count);
+                if (shipGrid.rooms[roomIndex].roomHealth.deadPilots != null && shipGrid.rooms[roomIndex].roomHealth.deadPilots.hasKeyFragment == false)
                 {
-                    shipGrid.rooms[num].roomHealth.deadPilots.hasKeyFragment = true;
+                    shipGrid.rooms[roomIndex].roomHealth.deadPilots.hasKeyFragment = true;
                     holdCount++;
 
                 }
