@@ -551,8 +551,8 @@ public class WeaponObject : ShipObjectPlaceable {
 
     private void NewBullet()
     {
-        var obj = Instantiate(projectilePrefab);
-        projectileScript = obj.GetComponent<Projectile>();
+        var projectileObject = Instantiate(projectilePrefab);
+        projectileScript = projectileObject.GetComponent<Projectile>();
         projectiles.Add(projectileScript);
     }
 }
