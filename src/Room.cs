@@ -74,9 +74,9 @@ public class Room
     public Room() { }
 
     //constructor for creating new rooms
-    public Room(int num)
+    public Room(int number)
     {
-        roomNumber = num;
+        roomNumber = number;
     }
 
     /// <summary>
