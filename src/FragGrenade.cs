@@ -59,20 +59,20 @@ public class FragGrenade : Projectile
     {
         Ray ray = new Ray(this.transform.position + Vector3.up * 0.3f, Vector3.up);
         // This result is overwritten at once by the next cast.
-        RaycastHit[] hits = Physics.SphereCastAll(ray, this.radius, this.radius, (int)(1 << 17));
-        hits = Physics.SphereCastAll(ray, this.radius, this.radius, (int)(1 << 12));
+        RaycastHit[] hits = Physics.SphereCastAll(ray, this.radius, this.radius, 1 << 17);
+        hits = Physics.SphereCastAll(ray, this.radius, this.radius, 1 << 12);
         foreach (RaycastHit raycastHit in hits)
         {
             // Bodies in layer 12 get 2000 times their mass as force, and layer 11 bodies get 200
             // times. Both need a Rigidbody or this throws.
             raycastHit.rigidbody.AddExplosionForce(raycastHit.rigidbody.mass * 2000f, this.transform.position, this.radius);
         }
-        hits = Physics.SphereCastAll(ray, this.radius, this.radius, (int)(1 << 11));
+        hits = Physics.SphereCastAll(ray, this.radius, this.radius, 1 << 11);
         foreach (RaycastHit raycastHit in hits)
         {
             raycastHit.rigidbody.AddExplosionForce(raycastHit.rigidbody.mass * 200f, this.transform.position, this.radius);
         }
-        hits = Physics.SphereCastAll(ray, this.radius, this.radius, (int)(1 << 10));
+        hits = Physics.SphereCastAll(ray, this.radius, this.radius, 1 << 10);
         foreach (RaycastHit raycastHit in hits)
         {
             Debug.Log(raycastHit.transform.name);

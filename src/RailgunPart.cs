@@ -179,17 +179,17 @@ public class RailgunPart : WeaponObject
 		this.endMesh.transform.localPosition = this.p;
 		// The end sits (1 + extentions) tiles behind the head, 3 units per tile; with 2 extensions
 		// that is 9 units back.
-		this.endMesh.transform.localPosition = Vector3.back * (float)(1 + this.extentions) * 3f;
+		this.endMesh.transform.localPosition = Vector3.back * (1 + this.extentions) * 3f;
 		// The claim only moves when the end tile changes, so roofs are not rebuilt every builder
 		// update.
-		if (this.claimed != this.shipObjectData.gridPosition - base.transform.forward * (float)(1 + this.extentions))
+		if (this.claimed != this.shipObjectData.gridPosition - base.transform.forward * (1 + this.extentions))
 		{
 			if (this.claimed != Vector3.zero)
 			{
 				((Ship)this.parentShip).shipGrid.tiles[(int)this.claimed.x, (int)this.claimed.z].tileWallsDatas.Remove(this.endPartClaim);
 				((Ship)this.parentShip).shipGrid.tiles[(int)this.claimed.x, (int)this.claimed.z].UpdateRoof();
 			}
-			this.claimed = this.shipObjectData.gridPosition - base.transform.forward * (float)(1 + this.extentions);
+			this.claimed = this.shipObjectData.gridPosition - base.transform.forward * (1 + this.extentions);
 			((Ship)this.parentShip).shipGrid.tiles[(int)this.claimed.x, (int)this.claimed.z].AddShipObject(null, this.endPartClaim);
 		}
 	}
