@@ -37,9 +37,9 @@ public class SaveLoadGame : MonoBehaviour
   {
     // Waits three frames before saving, so listeners of the docking or undocking event can act
     // first.
-    yield return (object) null;
-    yield return (object) null;
-    yield return (object) null;
+    yield return null;
+    yield return null;
+    yield return null;
     string[] files = Directory.GetFiles(GamePath.GetGenericPath(GenericPaths.Savegame));
     // The save folder is scanned only on the first call. After that, autoSaveFiles is the only
     // record of which auto saves exist.
@@ -110,7 +110,7 @@ public class SaveLoadGame : MonoBehaviour
   /// </summary>
   public IEnumerator ISave(string fileName, SaveLoadGame.SaveComplete saveComplete)
   {
-    yield return (object) this.ISave(fileName);
+    yield return this.ISave(fileName);
     saveComplete();
   }
 
@@ -123,8 +123,8 @@ public class SaveLoadGame : MonoBehaviour
     EventTreeSystem.DataSaveLoad data = new EventTreeSystem.DataSaveLoad();
     GameEvents.InvokeGameEvent(GameEvents.EventType.OnPreGameSave);
     data.version = 2;
-    data.persitentCrates = new List<PersistenCrate>((IEnumerable<PersistenCrate>) CratePool.instance.persitentCrates);
-    data.persitentContainers = new List<PersistenContainer>((IEnumerable<PersistenContainer>) CratePool.instance.persitentContainers);
+    data.persitentCrates = new List<PersistenCrate>(CratePool.instance.persitentCrates);
+    data.persitentContainers = new List<PersistenContainer>(CratePool.instance.persitentContainers);
     data.sectorID = PlayerData.SectorID;
     data.isFemale = PlayerData.isFemale;
     data.warpSave = warp;
@@ -157,16 +157,16 @@ public class SaveLoadGame : MonoBehaviour
       data.shipCheckpoint = (SerializableVector3) (PlayerData.player.ownedShip.transform.position - WarpSequence.lastGateDir * 400f);
       data.shipCheckpointRot = PlayerData.player.ownedShip.transform.eulerAngles.y;
     }
-    else if ((UnityEngine.Object) PlayerData.player.ownedShip != (UnityEngine.Object) null)
+    else if (PlayerData.player.ownedShip != null)
     {
       data.shipCheckpoint = (SerializableVector3) PlayerData.player.ownedShip.transform.position;
       data.shipCheckpointRot = PlayerData.player.ownedShip.transform.eulerAngles.y;
     }
     data.money = PlayerData.Money;
-    data.activeJobs = new List<EventTreeSystem.Job>((IEnumerable<EventTreeSystem.Job>) PlayerData.activeJobs);
+    data.activeJobs = new List<EventTreeSystem.Job>(PlayerData.activeJobs);
     // Ship layout and ship stats are written only when a ship exists. On load, a null ownedShip
     // skips the ship rebuild.
-    if ((UnityEngine.Object) PlayerData.player.ownedShip != (UnityEngine.Object) null)
+    if (PlayerData.player.ownedShip != null)
     {
       data.ownedShip = PlayerData.player.ownedShip.shipGrid;
       data.ownedShip.CleanShipData();
@@ -176,7 +176,7 @@ public class SaveLoadGame : MonoBehaviour
     save.path = GamePath.GetGenericPath(GenericPaths.Savegame, fileName);
     save.Start();
     // Save.Update is polled each frame, and the coroutine resumes once it returns true.
-    yield return (object) new WaitWhile((Func<bool>) (() => !save.Update()));
+    yield return new WaitWhile(() => !save.Update());
     GameEvents.InvokeGameEvent(GameEvents.EventType.OnGameSave);
     // Removing this key matches the Add above. It must happen on every path, or the "something is
     // loading" state stays set.
@@ -195,7 +195,7 @@ public class SaveLoadGame : MonoBehaviour
     LoadGame loadGame = new LoadGame();
     loadGame.path = GamePath.GetGenericPath(GenericPaths.Savegame, fileName);
     loadGame.Start();
-    yield return (object) new WaitWhile((Func<bool>) (() => !loadGame.Update()));
+    yield return new WaitWhile(() => !loadGame.Update());
     // Saves older than version 2 need the player to confirm in the version window. Cancelling
     // undoes the fade, the loading key and the loading flag, then stops before any game state is
     // reset.
@@ -203,7 +203,7 @@ public class SaveLoadGame : MonoBehaviour
     {
       loadui.VersionChekWindow.SetActive(true);
       while (loadui.VersionChekWindow.activeSelf)
-        yield return (object) null;
+        yield return null;
       if (loadui.cancel)
       {
         loadui.cancel = false;
@@ -218,14 +218,14 @@ public class SaveLoadGame : MonoBehaviour
     // it was.
     loadui.Continue();
     GameEvents.InvokeGameEvent(GameEvents.EventType.onGameReset);
-    yield return (object) this.ResetGameData();
+    yield return this.ResetGameData();
     PlayerData.isFemale = loadGame.data.isFemale;
     // The scene is reloaded only when the saved sector differs from the current one. In the same
     // sector, the current scene is reused after the reset.
     if (loadGame.data.sectorID != PlayerData.SectorID)
     {
       PlayerData.SectorID = loadGame.data.sectorID;
-      this.loadScene = (AsyncOperation) null;
+      this.loadScene = null;
       this.loadScene = SceneManager.LoadSceneAsync(loadGame.data.sectorID.ToString(), LoadSceneMode.Single);
       this.loadScene.allowSceneActivation = true;
       while (!this.loadScene.isDone)
@@ -234,7 +234,7 @@ public class SaveLoadGame : MonoBehaviour
         // gives 10, and warpProgress runs from 1 upward.
         LoadAssets.progress = (int) Mathf.Round(this.loadScene.progress * 25f);
         WarpSequence.warpProgress = this.loadScene.progress + 1f;
-        yield return (object) null;
+        yield return null;
       }
     }
     // If no player survived the reset, a spawner prefab is created, and the loop below waits until
@@ -242,12 +242,12 @@ public class SaveLoadGame : MonoBehaviour
     if (PlayerData.player == null)
       UnityEngine.Object.Instantiate<GameObject>(Assets.editorPrefabs["PlayerSpawner_Load"], this.transform.position, Quaternion.identity);
     while (PlayerData.player == null)
-      yield return (object) null;
+      yield return null;
     PlayerData.boostType = loadGame.data.boostType;
     // The character is hidden and unparented while the ship is rebuilt, so it is not carried by or
     // stuck inside the new ship.
     PlayerData.player.character.gameObject.SetActive(false);
-    PlayerData.player.character.transform.SetParent((Transform) null);
+    PlayerData.player.character.transform.SetParent(null);
     PlayerData.selectedHull = loadGame.data.shipHull;
     // The flag is read by BuildShipComplete, which runs during the wait below.
     this.warpSave = loadGame.data.warpSave;
@@ -256,9 +256,9 @@ public class SaveLoadGame : MonoBehaviour
       this.shipComplete = false;
       // The ship is built asynchronously by ShipBuildController, and BuildShipComplete sets
       // shipComplete when it finishes.
-      ShipBuildController.buildOrders.Add((ShipBuildController.ShipBuildOrder) new ShipBuildController.ShipBuildOrderLoadGame(loadGame.data.ownedShip, new FactionInstance("Player"), (Vector3) loadGame.data.shipCheckpoint, Quaternion.Euler(0.0f, loadGame.data.shipCheckpointRot, 0.0f), new ShipBuildController.BuildShipComplete(this.BuildShipComplete)));
+      ShipBuildController.buildOrders.Add(new ShipBuildController.ShipBuildOrderLoadGame(loadGame.data.ownedShip, new FactionInstance("Player"), (Vector3) loadGame.data.shipCheckpoint, Quaternion.Euler(0.0f, loadGame.data.shipCheckpointRot, 0.0f), new ShipBuildController.BuildShipComplete(this.BuildShipComplete)));
       while (!this.shipComplete)
-        yield return (object) null;
+        yield return null;
       // Stats can be applied only after the ship exists, because room health and cargo are written
       // into its rooms and containers.
       this.DeSerializeShipStats(loadGame.data);
@@ -369,14 +369,14 @@ public class SaveLoadGame : MonoBehaviour
       for (int index2 = 0; index2 < GameData.eventTrees[index1].eventTreeParts.Count; ++index2)
         GameData.eventTrees[index1].eventTreeParts[index2].Unload();
     }
-    yield return (object) null;
+    yield return null;
     FleetManager.Instance.enabled = false;
     FleetManager.Instance.ReturnAllShipsToPool();
     // Ships still spawning cannot be returned yet, so returning is repeated each frame until no
     // fleet is spawning.
     while (FleetManager.Instance.fleetsSpawning())
     {
-      yield return (object) null;
+      yield return null;
       FleetManager.Instance.ReturnAllShipsToPool();
     }
     PatrollFleet.amount = 0;
@@ -384,7 +384,7 @@ public class SaveLoadGame : MonoBehaviour
     {
       // Crates and clamped containers go back to the pool before the ship is destroyed, so pooled
       // objects are not destroyed with it.
-      if ((UnityEngine.Object) PlayerData.player.ownedShip != (UnityEngine.Object) null && (UnityEngine.Object) CratePool.instance != (UnityEngine.Object) null)
+      if (PlayerData.player.ownedShip != null && CratePool.instance != null)
       {
         for (int index3 = 0; index3 < PlayerData.player.ownedShip.containers.Count; ++index3)
         {
@@ -395,9 +395,9 @@ public class SaveLoadGame : MonoBehaviour
         for (int index5 = 0; index5 < PlayerData.player.ownedShip.containerClamps.Count; ++index5)
         {
           CratePool.instance.setInPool((EjectableContainer) PlayerData.player.ownedShip.containerClamps[index5].container, true);
-          PlayerData.player.ownedShip.containerClamps[index5].container = (Container) null;
+          PlayerData.player.ownedShip.containerClamps[index5].container = null;
         }
-        PlayerData.player.ownedShip.containers.RemoveAll((Predicate<Container>) (item => (UnityEngine.Object) item == (UnityEngine.Object) null));
+        PlayerData.player.ownedShip.containers.RemoveAll(item => item == null);
       }
       for (int index = 0; index < GameData.universeData.sectors.Count; ++index)
         GameData.universeData.sectors[index].sectorGrid.ResetBlocked();
@@ -405,19 +405,19 @@ public class SaveLoadGame : MonoBehaviour
       // hidden.
       if (PlayerData.player.character.CharacterInput == null)
         PlayerData.player.character.UseObject(PlayerData.player);
-      yield return (object) null;
+      yield return null;
       PlayerData.player.playerUIManager.popUpDialogUI.Close();
       PlayerData.player.character.gameObject.SetActive(false);
-      PlayerData.player.character.gameObject.transform.SetParent((Transform) null);
+      PlayerData.player.character.gameObject.transform.SetParent(null);
       // Kept across the scene load. ILoad reactivates this same character instead of spawning a
       // new one.
-      UnityEngine.Object.DontDestroyOnLoad((UnityEngine.Object) PlayerData.player.character.gameObject);
+      UnityEngine.Object.DontDestroyOnLoad(PlayerData.player.character.gameObject);
       CameraController.CamControleMode = CameraControleMode.Disable;
       PlayerData.player.character.npcTriggerObjects.Clear();
       PlayerData.player.character.shipTriggerObjects.Clear();
       WorldPopUp.instance.ClearAllPopUPs();
-      yield return (object) null;
-      UnityEngine.Object.DontDestroyOnLoad((UnityEngine.Object) CameraController.camPoint);
+      yield return null;
+      UnityEngine.Object.DontDestroyOnLoad(CameraController.camPoint);
       MenuController.DestroyAllObjects(true);
       PlayerData.activeJobs.Clear();
       PlayerData.activeQuests.Clear();
@@ -726,7 +726,7 @@ public class SaveLoadGame : MonoBehaviour
         PlayerData.activeQuests.Add(quest.persistentID, quest);
       }
       else
-        Debug.Log((object) ("Cant find Quest with ID: " + data.quests[index1].ID));
+        Debug.Log("Cant find Quest with ID: " + data.quests[index1].ID);
     }
   }
 
