@@ -364,10 +364,10 @@ public class SaveLoadGame : MonoBehaviour
   /// </summary>
   public IEnumerator ResetGameData()
   {
-    for (int index1 = 0; index1 < GameData.eventTrees.Count; ++index1)
+    for (int tree = 0; tree < GameData.eventTrees.Count; ++tree)
     {
-      for (int index2 = 0; index2 < GameData.eventTrees[index1].eventTreeParts.Count; ++index2)
-        GameData.eventTrees[index1].eventTreeParts[index2].Unload();
+      for (int part = 0; part < GameData.eventTrees[tree].eventTreeParts.Count; ++part)
+        GameData.eventTrees[tree].eventTreeParts[part].Unload();
     }
     yield return null;
     FleetManager.Instance.enabled = false;
@@ -386,16 +386,16 @@ public class SaveLoadGame : MonoBehaviour
       // objects are not destroyed with it.
       if (PlayerData.player.ownedShip != null && CratePool.instance != null)
       {
-        for (int index3 = 0; index3 < PlayerData.player.ownedShip.containers.Count; ++index3)
+        for (int container = 0; container < PlayerData.player.ownedShip.containers.Count; ++container)
         {
-          for (int index4 = 0; index4 < PlayerData.player.ownedShip.containers[index3].crateInventory.Count; ++index4)
-            CratePool.instance.AddToPool(PlayerData.player.ownedShip.containers[index3].crateInventory[index4], true);
-          PlayerData.player.ownedShip.containers[index3].crateInventory.Clear();
+          for (int crate = 0; crate < PlayerData.player.ownedShip.containers[container].crateInventory.Count; ++crate)
+            CratePool.instance.AddToPool(PlayerData.player.ownedShip.containers[container].crateInventory[crate], true);
+          PlayerData.player.ownedShip.containers[container].crateInventory.Clear();
         }
-        for (int index5 = 0; index5 < PlayerData.player.ownedShip.containerClamps.Count; ++index5)
+        for (int clamp = 0; clamp < PlayerData.player.ownedShip.containerClamps.Count; ++clamp)
         {
-          CratePool.instance.setInPool((EjectableContainer) PlayerData.player.ownedShip.containerClamps[index5].container, true);
-          PlayerData.player.ownedShip.containerClamps[index5].container = null;
+          CratePool.instance.setInPool((EjectableContainer) PlayerData.player.ownedShip.containerClamps[clamp].container, true);
+          PlayerData.player.ownedShip.containerClamps[clamp].container = null;
         }
         PlayerData.player.ownedShip.containers.RemoveAll(item => item == null);
       }
@@ -493,18 +493,18 @@ public class SaveLoadGame : MonoBehaviour
 
   private void DeSerializeSceneObjects(EventTreeSystem.DataSaveLoad data)
   {
-    for (int index1 = 0; index1 < data.sceneObjects.Count; ++index1)
+    for (int savedObject = 0; savedObject < data.sceneObjects.Count; ++savedObject)
     {
-      List<SceneObjectData> sceneObject = GameData.universeData.sectors[data.sceneObjects[index1].sectorID].GetSceneObject(SceneObject.Types.All);
-      for (int index2 = 0; index2 < sceneObject.Count; ++index2)
+      List<SceneObjectData> sceneObject = GameData.universeData.sectors[data.sceneObjects[savedObject].sectorID].GetSceneObject(SceneObject.Types.All);
+      for (int sectorObject = 0; sectorObject < sceneObject.Count; ++sectorObject)
       {
         // Objects are matched by persistent ID within the saved sector. An ID with no match is
         // ignored.
-        if (sceneObject[index2].persistentID == data.sceneObjects[index1].persistantID)
+        if (sceneObject[sectorObject].persistentID == data.sceneObjects[savedObject].persistantID)
         {
-          if (sceneObject[index2].type == SceneObject.Types.Gates)
-            sceneObject[index2].GateState = data.sceneObjects[index1].state;
-          sceneObject[index2].Visible = data.sceneObjects[index1].visible;
+          if (sceneObject[sectorObject].type == SceneObject.Types.Gates)
+            sceneObject[sectorObject].GateState = data.sceneObjects[savedObject].state;
+          sceneObject[sectorObject].Visible = data.sceneObjects[savedObject].visible;
         }
       }
     }
@@ -519,13 +519,13 @@ public class SaveLoadGame : MonoBehaviour
     List<Crate> inventory = PlayerData.player.ownedShip.getInventory();
     for (int index = 0; index < inventory.Count; ++index)
       data.shipStats.cargo.Add(inventory[index].ID);
-    for (int index1 = 0; index1 < PlayerData.player.ownedShip.shipGrid.rooms.Count; ++index1)
+    for (int room = 0; room < PlayerData.player.ownedShip.shipGrid.rooms.Count; ++room)
     {
-      if (PlayerData.player.ownedShip.shipGrid.rooms[index1].TypeOfShipObjectExists(Room.shipObjectType.Weapons))
+      if (PlayerData.player.ownedShip.shipGrid.rooms[room].TypeOfShipObjectExists(Room.shipObjectType.Weapons))
       {
-        for (int index2 = 0; index2 < PlayerData.player.ownedShip.shipGrid.rooms[index1].GetFromShipObjects(Room.shipObjectType.Weapons).Count; ++index2)
+        for (int weapon = 0; weapon < PlayerData.player.ownedShip.shipGrid.rooms[room].GetFromShipObjects(Room.shipObjectType.Weapons).Count; ++weapon)
         {
-          WeaponObject shipObject = PlayerData.player.ownedShip.shipGrid.rooms[index1].GetFromShipObjects(Room.shipObjectType.Weapons)[index2] as WeaponObject;
+          WeaponObject shipObject = PlayerData.player.ownedShip.shipGrid.rooms[room].GetFromShipObjects(Room.shipObjectType.Weapons)[weapon] as WeaponObject;
           // Only ammo-type weapons are saved, keyed by weapon ID.
           if (shipObject.weapontype == WeaponType.Ammo)
             data.shipStats.ammo.Add(new EventTreeSystem.ShipStats.AmmoSave(shipObject.ammo, shipObject.ID));
@@ -542,19 +542,19 @@ public class SaveLoadGame : MonoBehaviour
       PlayerData.player.ownedShip.shipGrid.rooms[index].roomHealth.hp = data.shipStats.hpRooms[index];
     for (int index = 0; index < data.shipStats.cargo.Count; ++index)
       PlayerData.player.ownedShip.AddItem(CratePool.instance.GetFromPool(GameData.itemData.GetItemData(data.shipStats.cargo[index])));
-    for (int index1 = 0; index1 < data.shipStats.ammo.Count; ++index1)
+    for (int savedAmmo = 0; savedAmmo < data.shipStats.ammo.Count; ++savedAmmo)
     {
-      for (int index2 = 0; index2 < PlayerData.player.ownedShip.shipGrid.rooms.Count; ++index2)
+      for (int room = 0; room < PlayerData.player.ownedShip.shipGrid.rooms.Count; ++room)
       {
-        if (PlayerData.player.ownedShip.shipGrid.rooms[index2].TypeOfShipObjectExists(Room.shipObjectType.Weapons))
+        if (PlayerData.player.ownedShip.shipGrid.rooms[room].TypeOfShipObjectExists(Room.shipObjectType.Weapons))
         {
-          for (int index3 = 0; index3 < PlayerData.player.ownedShip.shipGrid.rooms[index2].GetFromShipObjects(Room.shipObjectType.Weapons).Count; ++index3)
+          for (int weapon = 0; weapon < PlayerData.player.ownedShip.shipGrid.rooms[room].GetFromShipObjects(Room.shipObjectType.Weapons).Count; ++weapon)
           {
-            WeaponObject shipObject = PlayerData.player.ownedShip.shipGrid.rooms[index2].GetFromShipObjects(Room.shipObjectType.Weapons)[index3] as WeaponObject;
+            WeaponObject shipObject = PlayerData.player.ownedShip.shipGrid.rooms[room].GetFromShipObjects(Room.shipObjectType.Weapons)[weapon] as WeaponObject;
             // Only weapons still at max ammo are overwritten. Once set below max, a weapon no
             // longer takes later entries with the same ID.
-            if (shipObject.weapontype == WeaponType.Ammo && shipObject.ID == data.shipStats.ammo[index1].ID && shipObject.ammo == shipObject.maxAmmo)
-              shipObject.ammo = data.shipStats.ammo[index1].amount;
+            if (shipObject.weapontype == WeaponType.Ammo && shipObject.ID == data.shipStats.ammo[savedAmmo].ID && shipObject.ammo == shipObject.maxAmmo)
+              shipObject.ammo = data.shipStats.ammo[savedAmmo].amount;
           }
         }
       }
@@ -563,16 +563,16 @@ public class SaveLoadGame : MonoBehaviour
 
   private void SerializeEventTrees(EventTreeSystem.DataSaveLoad data)
   {
-    for (int index1 = 0; index1 < GameData.eventTrees.Count; ++index1)
+    for (int tree = 0; tree < GameData.eventTrees.Count; ++tree)
     {
       EventTreeSystem.EventTreeSave eventTreeSave = new EventTreeSystem.EventTreeSave();
-      eventTreeSave.ID = GameData.eventTrees[index1].persistentID;
-      for (int index2 = 0; index2 < GameData.eventTrees[index1].eventTreeParts.Count; ++index2)
+      eventTreeSave.ID = GameData.eventTrees[tree].persistentID;
+      for (int part = 0; part < GameData.eventTrees[tree].eventTreeParts.Count; ++part)
       {
         // Only active parts are stored. On load, every part of a matched tree is set inactive
         // first, and then these are reactivated.
-        if (GameData.eventTrees[index1].eventTreeParts[index2].isActive)
-          eventTreeSave.currentActive.Add(GameData.eventTrees[index1].eventTreeParts[index2].Serialize());
+        if (GameData.eventTrees[tree].eventTreeParts[part].isActive)
+          eventTreeSave.currentActive.Add(GameData.eventTrees[tree].eventTreeParts[part].Serialize());
       }
       data.eventTrees.Add(eventTreeSave);
     }
@@ -580,20 +580,20 @@ public class SaveLoadGame : MonoBehaviour
 
   private void DeSerializeEventTrees(EventTreeSystem.DataSaveLoad data)
   {
-    for (int index1 = 0; index1 < data.eventTrees.Count; ++index1)
+    for (int savedTree = 0; savedTree < data.eventTrees.Count; ++savedTree)
     {
-      for (int index2 = 0; index2 < GameData.eventTrees.Count; ++index2)
+      for (int tree = 0; tree < GameData.eventTrees.Count; ++tree)
       {
-        if (data.eventTrees[index1].ID == GameData.eventTrees[index2].persistentID)
+        if (data.eventTrees[savedTree].ID == GameData.eventTrees[tree].persistentID)
         {
-          for (int index3 = 0; index3 < GameData.eventTrees[index2].eventTreeParts.Count; ++index3)
-            GameData.eventTrees[index2].eventTreeParts[index3].isActive = false;
-          for (int index4 = 0; index4 < data.eventTrees[index1].currentActive.Count; ++index4)
+          for (int treePart = 0; treePart < GameData.eventTrees[tree].eventTreeParts.Count; ++treePart)
+            GameData.eventTrees[tree].eventTreeParts[treePart].isActive = false;
+          for (int activePart = 0; activePart < data.eventTrees[savedTree].currentActive.Count; ++activePart)
           {
-            EventTreeSystem.EventTreePart part = GameData.eventTrees[index2].GetPart(data.eventTrees[index1].currentActive[index4].ID);
+            EventTreeSystem.EventTreePart part = GameData.eventTrees[tree].GetPart(data.eventTrees[savedTree].currentActive[activePart].ID);
             // Parts whose ID no longer exists in the tree are skipped.
             if (part != null)
-              part.Deserialize(data.eventTrees[index1].currentActive[index4]);
+              part.Deserialize(data.eventTrees[savedTree].currentActive[activePart]);
           }
         }
       }
@@ -621,12 +621,12 @@ public class SaveLoadGame : MonoBehaviour
       for (int id = 0; id < PlayerData.partsInventory.Count; ++id)
         PlayerData.partsInventory[id].amount = 0;
     }
-    for (int index1 = 0; index1 < data.partsInventory.Count; ++index1)
+    for (int savedPart = 0; savedPart < data.partsInventory.Count; ++savedPart)
     {
-      for (int index2 = 0; index2 < PlayerData.partsInventory.Count; ++index2)
+      for (int part = 0; part < PlayerData.partsInventory.Count; ++part)
       {
-        if (data.partsInventory[index1].ID == PlayerData.partsInventory[index2].ID)
-          PlayerData.partsInventory[index2].amount = data.partsInventory[index1].amount;
+        if (data.partsInventory[savedPart].ID == PlayerData.partsInventory[part].ID)
+          PlayerData.partsInventory[part].amount = data.partsInventory[savedPart].amount;
       }
     }
   }
@@ -653,15 +653,15 @@ public class SaveLoadGame : MonoBehaviour
         PlayerData.templatesInventory[id].build = false;
       }
     }
-    for (int index1 = 0; index1 < data.templatesInventory.Count; ++index1)
+    for (int savedTemplate = 0; savedTemplate < data.templatesInventory.Count; ++savedTemplate)
     {
-      for (int index2 = 0; index2 < PlayerData.templatesInventory.Count; ++index2)
+      for (int template = 0; template < PlayerData.templatesInventory.Count; ++template)
       {
-        if (data.templatesInventory[index1].ID == PlayerData.templatesInventory[index2].ID)
+        if (data.templatesInventory[savedTemplate].ID == PlayerData.templatesInventory[template].ID)
         {
-          PlayerData.templatesInventory[index2].unlocked = data.templatesInventory[index1].unlocked;
-          PlayerData.templatesInventory[index2].build = data.templatesInventory[index1].build;
-          PlayerData.templatesInventory[index2].shipStats = data.templatesInventory[index1].shipStats;
+          PlayerData.templatesInventory[template].unlocked = data.templatesInventory[savedTemplate].unlocked;
+          PlayerData.templatesInventory[template].build = data.templatesInventory[savedTemplate].build;
+          PlayerData.templatesInventory[template].shipStats = data.templatesInventory[savedTemplate].shipStats;
         }
       }
     }
@@ -701,23 +701,23 @@ public class SaveLoadGame : MonoBehaviour
     // Each restored quest is a fresh clone of the GameData quest with the saved flags applied.
     // Saved quest IDs that no longer exist are logged and dropped.
     PlayerData.activeQuests.Clear();
-    for (int index1 = 0; index1 < data.quests.Count; ++index1)
+    for (int savedQuest = 0; savedQuest < data.quests.Count; ++savedQuest)
     {
-      if (GameData.quests.ContainsKey(data.quests[index1].ID))
+      if (GameData.quests.ContainsKey(data.quests[savedQuest].ID))
       {
-        EventTreeSystem.Quest quest = GameData.quests[data.quests[index1].ID].Clone();
-        quest.completed = data.quests[index1].completed;
-        quest.failed = data.quests[index1].failed;
-        quest.isMainQuest = data.quests[index1].isMainQuest;
-        for (int index2 = 0; index2 < data.quests[index1].objectives.Count; ++index2)
+        EventTreeSystem.Quest quest = GameData.quests[data.quests[savedQuest].ID].Clone();
+        quest.completed = data.quests[savedQuest].completed;
+        quest.failed = data.quests[savedQuest].failed;
+        quest.isMainQuest = data.quests[savedQuest].isMainQuest;
+        for (int savedObjective = 0; savedObjective < data.quests[savedQuest].objectives.Count; ++savedObjective)
         {
-          for (int index3 = 0; index3 < quest.objectives.Count; ++index3)
+          for (int objective = 0; objective < quest.objectives.Count; ++objective)
           {
-            if (data.quests[index1].objectives[index2].ID == quest.objectives[index3].persistentID)
+            if (data.quests[savedQuest].objectives[savedObjective].ID == quest.objectives[objective].persistentID)
             {
-              quest.objectives[index3].completed = data.quests[index1].objectives[index2].completed;
-              quest.objectives[index3].failed = data.quests[index1].objectives[index2].failed;
-              quest.objectives[index3].isActive = data.quests[index1].objectives[index2].isActive;
+              quest.objectives[objective].completed = data.quests[savedQuest].objectives[savedObjective].completed;
+              quest.objectives[objective].failed = data.quests[savedQuest].objectives[savedObjective].failed;
+              quest.objectives[objective].isActive = data.quests[savedQuest].objectives[savedObjective].isActive;
             }
           }
         }
@@ -726,7 +726,7 @@ public class SaveLoadGame : MonoBehaviour
         PlayerData.activeQuests.Add(quest.persistentID, quest);
       }
       else
-        Debug.Log("Cant find Quest with ID: " + data.quests[index1].ID);
+        Debug.Log("Cant find Quest with ID: " + data.quests[savedQuest].ID);
     }
   }
 
