@@ -122,7 +122,7 @@ public class SaveLoadGame : MonoBehaviour
     SaveGame save = new SaveGame();
     EventTreeSystem.DataSaveLoad data = new EventTreeSystem.DataSaveLoad();
     GameEvents.InvokeGameEvent(GameEvents.EventType.OnPreGameSave);
-    data.version = 2;
+    data.version = saveVersion;
     data.persitentCrates = new List<PersistenCrate>(CratePool.instance.persitentCrates);
     data.persitentContainers = new List<PersistenContainer>(CratePool.instance.persitentContainers);
     data.sectorID = PlayerData.SectorID;
@@ -199,7 +199,7 @@ public class SaveLoadGame : MonoBehaviour
     // Saves older than version 2 need the player to confirm in the version window. Cancelling
     // undoes the fade, the loading key and the loading flag, then stops before any game state is
     // reset.
-    if (loadGame.data.version < 2)
+    if (loadGame.data.version < saveVersion)
     {
       loadui.VersionChekWindow.SetActive(true);
       while (loadui.VersionChekWindow.activeSelf)
