@@ -109,14 +109,14 @@ public class Character : MonoBehaviour
     {
         get
         {
-            return (int)Mathf.Round(currentShip.shipSizeX / 2 + transform.localPosition.x / 3);
+            return (int)Mathf.Round(currentShip.shipSizeX / 2 + transform.localPosition.x / GlobalGrid.tileSize);
         }
     }
     public int GetGridPosZ
     {
         get
         {
-            return (int)Mathf.Round(currentShip.shipSizeZ / 2 + transform.localPosition.z / 3);
+            return (int)Mathf.Round(currentShip.shipSizeZ / 2 + transform.localPosition.z / GlobalGrid.tileSize);
         }
     }
     public void SetCurrentRoom()
