@@ -103,7 +103,7 @@ public class HangerObject : CockpitObject {
         {
             // Grid tiles are 3 units wide, so size*3/2 is the ship's centre in world units; a 10x8
             // ship gives (15, 0, 12). Integer division drops the half for odd sizes.
-            CameraController.camPoint.position = new Vector3(inputPlayer.ownedShip.shipSizeX * 3 / 2, 0, inputPlayer.ownedShip.shipSizeZ * 3 / 2);
+            CameraController.camPoint.position = new Vector3(inputPlayer.ownedShip.shipSizeX * GlobalGrid.tileSize / 2, 0, inputPlayer.ownedShip.shipSizeZ * GlobalGrid.tileSize / 2);
             // Damage is written into the template before the grid is cloned, so the rebuilt ship
             // can read it back in GetShipStats.
             SetShipStats(inputPlayer.ownedShip.shipGrid.TemplateID);
@@ -227,7 +227,7 @@ public class HangerObject : CockpitObject {
         shipBuilder.shipBuilderMenu.exitButton.onClick.AddListener(ExitBuilder);
 
         // position table
-        tableObject.transform.position = new Vector3(ship.shipSizeX * 3 / 2, 0, ship.shipSizeZ * 3 / 2);
+        tableObject.transform.position = new Vector3(ship.shipSizeX * GlobalGrid.tileSize / 2, 0, ship.shipSizeZ * GlobalGrid.tileSize / 2);
         tableObject.transform.localEulerAngles = new Vector3(0, 90, 0);
         tableObject.SetActive(true);
         shipBuilder.enabled = true;
