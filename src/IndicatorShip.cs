@@ -105,10 +105,10 @@ public class IndicatorShip : IndicateObject
 		// Corners of the ship footprint in world space, three units per size step: half of
 		// shipSizeZ*3 along forward and half of shipSizeX*3 along right. Dividing by the canvas
 		// scaleFactor turns screen pixels into canvas units.
-		Vector2 frontLeft = CameraController.cam.WorldToScreenPoint(shipPos + forward * ((this.ship.shipSizeZ * 3) * 0.5f) + -right * ((this.ship.shipSizeX * 3) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
-		Vector2 backRight = CameraController.cam.WorldToScreenPoint(shipPos + -forward * ((this.ship.shipSizeZ * 3) * 0.5f) + right * ((this.ship.shipSizeX * 3) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
-		Vector2 frontRight = CameraController.cam.WorldToScreenPoint(shipPos + forward * ((this.ship.shipSizeZ * 3) * 0.5f) + right * ((this.ship.shipSizeX * 3) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
-		Vector2 backLeft = CameraController.cam.WorldToScreenPoint(shipPos + -forward * ((this.ship.shipSizeZ * 3) * 0.5f) + -right * ((this.ship.shipSizeX * 3) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
+		Vector2 frontLeft = CameraController.cam.WorldToScreenPoint(shipPos + forward * ((this.ship.shipSizeZ * GlobalGrid.tileSize) * 0.5f) + -right * ((this.ship.shipSizeX * GlobalGrid.tileSize) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
+		Vector2 backRight = CameraController.cam.WorldToScreenPoint(shipPos + -forward * ((this.ship.shipSizeZ * GlobalGrid.tileSize) * 0.5f) + right * ((this.ship.shipSizeX * GlobalGrid.tileSize) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
+		Vector2 frontRight = CameraController.cam.WorldToScreenPoint(shipPos + forward * ((this.ship.shipSizeZ * GlobalGrid.tileSize) * 0.5f) + right * ((this.ship.shipSizeX * GlobalGrid.tileSize) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
+		Vector2 backLeft = CameraController.cam.WorldToScreenPoint(shipPos + -forward * ((this.ship.shipSizeZ * GlobalGrid.tileSize) * 0.5f) + -right * ((this.ship.shipSizeX * GlobalGrid.tileSize) * 0.5f)) / PlayerUIManager.playerUIManager.scale.scaleFactor;
 		// Centre is the mean of the four projected corners; it decides both visibility and where
 		// the box is anchored.
 		Vector2 centre = (frontLeft + backRight + frontRight + backLeft) / 4f;
