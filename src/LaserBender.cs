@@ -77,12 +77,12 @@ public class LaserBender : ShipObjectPlaceable
         {
             if ((int)transform.eulerAngles.y == 90 && size.x > 1)
             {
-                pos.z -= (size.x / 2) * 3;
+                pos.z -= (size.x / 2) * GlobalGrid.tileSize;
             }
         }
 
         Vector3 buildingpos = new Vector3(pos.x, 0, pos.z);
-        buildingpos /= 3;
+        buildingpos /= GlobalGrid.tileSize;
 
         if (ShipBuilder.currentShip.shipGrid.TileIsInBounds((int)Mathf.Round(buildingpos.x), (int)Mathf.Round(buildingpos.z)))
         {
