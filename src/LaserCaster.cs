@@ -108,10 +108,10 @@ public class LaserCaster : WeaponObject
             {
                 points[i].renderer.positionCount = points[i].checkedPoints.Count + 1;
                 points[i].renderer.enabled = true;
-                points[i].renderer.SetPosition(0, new Vector3(shipObjectData.gridPosition.x, height, shipObjectData.gridPosition.z) * 3);
+                points[i].renderer.SetPosition(0, new Vector3(shipObjectData.gridPosition.x, height, shipObjectData.gridPosition.z) * GlobalGrid.tileSize);
                 for (int j = 0; j < points[i].checkedPoints.Count; j++)
                 {
-                    points[i].renderer.SetPosition(j + 1, new Vector3(points[i].checkedPoints[j].x, height, points[i].checkedPoints[j].y) * 3);
+                    points[i].renderer.SetPosition(j + 1, new Vector3(points[i].checkedPoints[j].x, height, points[i].checkedPoints[j].y) * GlobalGrid.tileSize);
                 }
             }
         }
