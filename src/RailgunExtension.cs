@@ -15,10 +15,10 @@ public class RailgunExtension : ShipObjectPlaceable
 		Vector3 position = base.transform.position;
 		if (this.needsRotateFlip && (int)base.transform.eulerAngles.y == 90 && this.size.x > 1f)
 		{
-			position.z -= this.size.x / 2f * 3f;
+			position.z -= this.size.x / 2f * GlobalGrid.tileSize;
 		}
 		Vector3 gridPos = new Vector3(position.x, 0f, position.z);
-		gridPos /= 3f;
+		gridPos /= GlobalGrid.tileSize;
 		ShipGrid shipGrid = ShipBuilder.currentShip.shipGrid;
 
 		int x = (int)Mathf.Round(gridPos.x);
