@@ -40,10 +40,10 @@ public class RailgunPart : WeaponObject
 		// half its width in tiles; for size.x 2 that is 3 units.
 		if (this.needsRotateFlip && (int)base.transform.eulerAngles.y == 90 && this.size.x > 1f)
 		{
-			headPos.z -= this.size.x / 2f * 3f;
+			headPos.z -= this.size.x / 2f * GlobalGrid.tileSize;
 		}
 		Vector3 tilePos = new Vector3(headPos.x, 0f, headPos.z);
-		tilePos /= 3f;
+		tilePos /= GlobalGrid.tileSize;
 		// Walls[2] is the wall slot checked on the head's own tile; any wall there blocks
 		// placement.
 		if (ShipBuilder.currentShip.shipGrid.TileIsInBounds((int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)) && ShipBuilder.currentShip.shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].Walls[2] != null)
@@ -179,7 +179,7 @@ public class RailgunPart : WeaponObject
 		this.endMesh.transform.localPosition = this.p;
 		// The end sits (1 + extentions) tiles behind the head, 3 units per tile; with 2 extensions
 		// that is 9 units back.
-		this.endMesh.transform.localPosition = Vector3.back * (1 + this.extentions) * 3f;
+		this.endMesh.transform.localPosition = Vector3.back * (1 + this.extentions) * GlobalGrid.tileSize;
 		// The claim only moves when the end tile changes, so roofs are not rebuilt every builder
 		// update.
 		if (this.claimed != this.shipObjectData.gridPosition - base.transform.forward * (1 + this.extentions))
