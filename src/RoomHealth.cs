@@ -40,10 +40,10 @@ public class RoomHealth : Health
             {
                 for (int y = -1; y < 1; y++)
                 {
-                    pos = (Vector3)room.tiles[i].GridPos * 3;
+                    pos = (Vector3)room.tiles[i].GridPos * GlobalGrid.tileSize;
                     // Centres the grid on the ship, then subtracts the room's offset from the ship
                     // root to get a room-local position.
-                    pos -= new Vector3(shipSize.x, 0, shipSize.y) * 3 / 2;
+                    pos -= new Vector3(shipSize.x, 0, shipSize.y) * GlobalGrid.tileSize / 2;
                     pos.x += x;
                     pos.z += y;
 
@@ -69,8 +69,8 @@ public class RoomHealth : Health
             {
                 for (int y = -1; y < 1; y++)
                 {
-                    pos = (Vector3)room.tiles[i].GridPos * 3;
-                    pos -= new Vector3(shipSize.x, 0, shipSize.y) * 3 / 2;
+                    pos = (Vector3)room.tiles[i].GridPos * GlobalGrid.tileSize;
+                    pos -= new Vector3(shipSize.x, 0, shipSize.y) * GlobalGrid.tileSize / 2;
                     pos.x += x;
                     pos.z += y;
 
@@ -114,8 +114,8 @@ public class RoomHealth : Health
             {
                 GameObject ShipDeadPilotGO = PropPool.GetFromPool(MiscPrefabs.DeadPilots);
                 ShipDeadPilotGO.transform.SetParent(transform);
-                pos = (Vector3)room.tiles[t].GridPos * 3;
-                pos -= new Vector3(shipSize.x, 0, shipSize.y) * 3 / 2;
+                pos = (Vector3)room.tiles[t].GridPos * GlobalGrid.tileSize;
+                pos -= new Vector3(shipSize.x, 0, shipSize.y) * GlobalGrid.tileSize / 2;
                 pos -= transform.position - transform.root.position;
                 pos.x += Random.Range(-0.3f, 0.3f);
                 pos.z += Random.Range(-0.3f, 0.3f);
