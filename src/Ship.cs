@@ -646,7 +646,7 @@ public class Ship : ShipBasic
 
         // Integer division centres the grid. For example, shipSizeX 5 gives 5 / 2 * 3 = 6, plus
         // any offset added above.
-        transform.position = new Vector3(shipSizeX / 2 * 3, 0, shipSizeZ / 2 * 3) + offset;
+        transform.position = new Vector3(shipSizeX / 2 * GlobalGrid.tileSize, 0, shipSizeZ / 2 * GlobalGrid.tileSize) + offset;
         shipGrid = new ShipGrid(shipSizeX, shipSizeZ, this);
 
         int counter = 0;
