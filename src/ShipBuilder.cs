@@ -579,7 +579,7 @@ public class ShipBuilder : MonoBehaviour
 				Vector3 placeSize = placeGrid.endPos - placeGrid.startPos;
 				Vector3 placePos = placeGrid.startPos + placeSize / 2;
 				selectionBox.transform.position = placePos + Vector3.up * 1.51f;
-				selectionBox.transform.localScale = new Vector3(placeGrid.gridSize.x, 1f, placeGrid.gridSize.z) * 3;
+				selectionBox.transform.localScale = new Vector3(placeGrid.gridSize.x, 1f, placeGrid.gridSize.z) * GlobalGrid.tileSize;
 			}
 
 			bool canBuild = true;
@@ -641,7 +641,7 @@ public class ShipBuilder : MonoBehaviour
 				startPos = RoundV3 (hit.point, GlobalGrid.tileSize);
 			}
 			selectionBox.transform.position = startPos + Vector3.up * 1.51f;
-			selectionBox.transform.localScale = new Vector3 (1, 1f, 1) * 3;
+			selectionBox.transform.localScale = new Vector3 (1, 1f, 1) * GlobalGrid.tileSize;
 
 
 			bool canBuild = true;
