@@ -527,7 +527,7 @@ public class ShipGrid : ISerializationCallbackReceiver
 		}
 		// Local position is centred on the grid, 3 units per tile. For example, with sizeX 5, x 0
 		// gives -3 * 3 = -9.
-		newTile.localPos = new Vector3(x - Mathf.Round(sizeX / 2f), 0, z - Mathf.Round(sizeZ / 2f)) * 3;
+		newTile.localPos = new Vector3(x - Mathf.Round(sizeX / 2f), 0, z - Mathf.Round(sizeZ / 2f)) * GlobalGrid.tileSize;
 		newTile.GridPos = new Vector3(x, 0, z);
 		newTile.ParentGrid = this;
 		// New tiles start in the outer hull. AddTileToRoom moves them into a room later.
@@ -606,12 +606,12 @@ public class ShipGrid : ISerializationCallbackReceiver
 		Vector2 size = new Vector2(parentShip.shipSizeX, parentShip.shipSizeZ);
 		Vector3 offset = new Vector3();
 		if (parentShip.IsEven((int)size.y))
-			offset.z += 3f;
+			offset.z += GlobalGrid.tileSize;
 		if (parentShip.IsEven((int)size.x))
-			offset.x += 3f;
+			offset.x += GlobalGrid.tileSize;
 		// Centres the ship on the grid at 3 units per tile, adding one tile's width on even
 		// dimensions. For example, a size of 4 gives 4 / 2 * 3 + 3 = 9.
-		parentShip.transform.position = new Vector3((int)size.x / 2 * 3, 0, (int)size.y / 2 * 3) + offset;
+		parentShip.transform.position = new Vector3((int)size.x / 2 * GlobalGrid.tileSize, 0, (int)size.y / 2 * GlobalGrid.tileSize) + offset;
 	}
 
 	public IEnumerator ReloadTiles()
@@ -746,7 +746,7 @@ public class ShipGrid : ISerializationCallbackReceiver
 	/// <returns></returns>
 	public ShipObject CreateTileObject(ShipObjectPlaceable prefab,EventTreeSystem.ShipObjectData s)
 	{
-		var con = GameObject.Instantiate(prefab, (Vector3)s.gridPosition * 3, Quaternion.Euler(new Vector3(0, s.rotiation, 0)));
+		var con = GameObject.Instantiate(prefab, (Vector3)s.gridPosition * GlobalGrid.tileSize, Quaternion.Euler(new Vector3(0, s.rotiation, 0)));
 		con.name = prefab.name.ToLower();
 		con.ChangeHullType(hullBiomeType);
 		Vector3 dir = AngleToDir(s.rotiation);
@@ -760,7 +760,7 @@ public class ShipGrid : ISerializationCallbackReceiver
 			{
 				if (con.size.x > 1)
 				{
-					testPos.z += con.size.x / 2 * 3;
+					testPos.z += con.size.x / 2 * GlobalGrid.tileSize;
 				}
 			}
 		}
@@ -824,12 +824,12 @@ public class ShipGrid : ISerializationCallbackReceiver
 					// Tiles that fall out of bounds or on the outer edge are skipped, so the strip
 					// simply stops at the hull.
 					newSize.y += 150;
-					testPos += con.transform.forward * newData.GetLength(1) * 3;
+					testPos += con.transform.forward * newData.GetLength(1) * GlobalGrid.tileSize;
 					break;
 				case 90:
 				case 270:
 					newSize.x += 150;
-					testPos += con.transform.forward * newData.GetLength(0) * 3;
+					testPos += con.transform.forward * newData.GetLength(0) * GlobalGrid.tileSize;
 					break;
 			}
 			for (int i = 0; i < newSize.x; i++)
@@ -837,8 +837,8 @@ public class ShipGrid : ISerializationCallbackReceiver
 				for (int k = 0; k < newSize.y; k++)
 				{
 					// testPos is in world units, 3 per tile, so the walk is divided back into tiles.
-					Vector3 newP = new Vector3(testPos.x + dir.x * (i * 3), 0, testPos.z + dir.z * (k * 3));
-					newP /= 3;
+					Vector3 newP = new Vector3(testPos.x + dir.x * (i * GlobalGrid.tileSize), 0, testPos.z + dir.z * (k * GlobalGrid.tileSize));
+					newP /= GlobalGrid.tileSize;
 					if (TileIsInBounds(Mathf.Round(newP.x), Mathf.Round(newP.z)))
 					{
 						if (!IsOuterTile((int)Mathf.Round(newP.x), (int)Mathf.Round(newP.z)))
@@ -947,7 +947,7 @@ public class ShipGrid : ISerializationCallbackReceiver
 			{
 				if (con.size.x > 1)
 				{
-					testPos.z += con.size.x / 2 * 3;
+					testPos.z += con.size.x / 2 * GlobalGrid.tileSize;
 				}
 			}
 		}
@@ -961,18 +961,18 @@ public class ShipGrid : ISerializationCallbackReceiver
 				// This overload works in world units, 3 per tile, and divides by 3 to get grid
 				// indices. For example, a world x of 9 maps to tile 3. No bounds check is made
 				// first, so a position off the grid throws.
-				Vector3 newP = new Vector3(pos.x + dir.x * (i * 3), 0, pos.z + dir.z * (j * 3));
+				Vector3 newP = new Vector3(pos.x + dir.x * (i * GlobalGrid.tileSize), 0, pos.z + dir.z * (j * GlobalGrid.tileSize));
 				if (con.needsRotateFlip)
 				{
 					if ((int)con.transform.eulerAngles.y == 90)
 					{
 						if (con.size.x > 1)
 						{
-							newP.z += con.size.x / 2 * 3;
+							newP.z += con.size.x / 2 * GlobalGrid.tileSize;
 						}
 					}
 				}
-				newP /= 3;
+				newP /= GlobalGrid.tileSize;
 				if (n1 == -1)
 				{
 					n1 = tiles[(int)Mathf.Round(newP.x), (int)Mathf.Round(newP.z)].roomNumber;
@@ -992,26 +992,26 @@ public class ShipGrid : ISerializationCallbackReceiver
 				case 0:
 				case 180:
 					newSize.y += 150;
-					testPos += con.transform.forward * newData.GetLength(1) * 3;
+					testPos += con.transform.forward * newData.GetLength(1) * GlobalGrid.tileSize;
 					break;
 				case 90:
 				case 270:
 					newSize.x += 150;
-					testPos += con.transform.forward * newData.GetLength(0) * 3;
+					testPos += con.transform.forward * newData.GetLength(0) * GlobalGrid.tileSize;
 					break;
 			}
 			for (int i = 0; i < newSize.x; i++)
 			{
 				for (int j = 0; j < newSize.y; j++)
 				{
-					Vector3 newP = new Vector3(testPos.x + dir.x * (i * 3), 0, testPos.z + dir.z * (j * 3));
-					newP /= 3;
-					UnityEngine.Debug.DrawRay(newP * 3, Vector3.up * 2, Color.blue);
+					Vector3 newP = new Vector3(testPos.x + dir.x * (i * GlobalGrid.tileSize), 0, testPos.z + dir.z * (j * GlobalGrid.tileSize));
+					newP /= GlobalGrid.tileSize;
+					UnityEngine.Debug.DrawRay(newP * GlobalGrid.tileSize, Vector3.up * 2, Color.blue);
 					if (TileIsInBounds(Mathf.Round(newP.x), Mathf.Round(newP.z)))
 					{
 						if (!IsOuterTile((int)Mathf.Round(newP.x), (int)Mathf.Round(newP.z)))
 						{
-							UnityEngine.Debug.DrawRay(newP * 3, Vector3.up, Color.red, 20);
+							UnityEngine.Debug.DrawRay(newP * GlobalGrid.tileSize, Vector3.up, Color.red, 20);
 							tiles[(int)Mathf.Round(newP.x), (int)Mathf.Round(newP.z)].AddShipObject(con.shipObjectData);
 							tiles[(int)Mathf.Round(newP.x), (int)Mathf.Round(newP.z)].tileWallsData.claim = TileClaim.Claimed;
 							tiles[(int)Mathf.Round(newP.x), (int)Mathf.Round(newP.z)].ResetWalls();
