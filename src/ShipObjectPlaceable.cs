@@ -116,7 +116,7 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 		// 3 units, which is one tile.
 		if (needsRotateFlip && (int)base.transform.eulerAngles.y == 90 && size.x > 1f)
 		{
-			origin.z += size.x / 2f * 3f;
+			origin.z += size.x / 2f * GlobalGrid.tileSize;
 		}
 		Vector3 dir = ShipGrid.AngleToDir((int)base.transform.eulerAngles.y);
 		// Works on a deep copy so that setting outer walls and rotating never touch the stored
@@ -164,8 +164,8 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 			{
 				// World units are three per tile. The position is scaled down and rounded to get
 				// the tile index, and dir gives the sign of each axis for the current rotation.
-				Vector3 tilePos = new Vector3(origin.x + dir.x * (k * 3), 0f, origin.z + dir.z * (l * 3));
-				tilePos /= 3f;
+				Vector3 tilePos = new Vector3(origin.x + dir.x * (k * GlobalGrid.tileSize), 0f, origin.z + dir.z * (l * GlobalGrid.tileSize));
+				tilePos /= GlobalGrid.tileSize;
 				if (grid.TileIsInBounds((int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)))
 				{
 					// Inside cells need a tile that is not yet in a room, while cells marked
@@ -234,21 +234,21 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 			case 0:
 			case 180:
 				stripSize.y += 150f;
-				origin += base.transform.forward * (layout.GetLength(1) * 3);
+				origin += base.transform.forward * (layout.GetLength(1) * GlobalGrid.tileSize);
 				break;
 			case 90:
 			case 270:
 				stripSize.x += 150f;
-				origin += base.transform.forward * (layout.GetLength(0) * 3);
+				origin += base.transform.forward * (layout.GetLength(0) * GlobalGrid.tileSize);
 				break;
 			}
 			for (int stripX = 0; stripX < stripSize.x; stripX++)
 			{
 				for (int stripY = 0; stripY < stripSize.y; stripY++)
 				{
-					Vector3 stripTile = new Vector3(origin.x + dir.x * (stripX * 3), 0f, origin.z + dir.z * (stripY * 3));
-					stripTile /= 3f;
-					Debug.DrawRay(stripTile * 3f, Vector3.up * 2f, Color.blue);
+					Vector3 stripTile = new Vector3(origin.x + dir.x * (stripX * GlobalGrid.tileSize), 0f, origin.z + dir.z * (stripY * GlobalGrid.tileSize));
+					stripTile /= GlobalGrid.tileSize;
+					Debug.DrawRay(stripTile * GlobalGrid.tileSize, Vector3.up * 2f, Color.blue);
 					if (!grid.TileIsInBounds((int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)))
 					{
 						continue;
@@ -563,7 +563,7 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 		{
 			((Ship)parentShip).usedCombatSlots -= (int)level;
 		}
-		Vector3 origin = (Vector3)shipObjectData.gridPosition * 3;
+		Vector3 origin = (Vector3)shipObjectData.gridPosition * GlobalGrid.tileSize;
 		TileWallsData[,] layout = GenericCopier<TileWallsData[,]>.DeepCopy(replaceWallsData);
 		int angle = (int)base.transform.eulerAngles.y;
 		// Flipped parts at 0 or 180 degrees are turned into a mirrored 270 or 90, matching the
@@ -603,9 +603,9 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 		{
 			for (int j = 0; j < layout.GetLength(1); j++)
 			{
-				Vector3 tilePos = new Vector3(origin.x + dir.x * (i * 3), 0f, origin.z + dir.z * (j * 3));
-				tilePos /= 3f;
-				Debug.DrawRay(tilePos * 3f, Vector3.up * 3f, Color.green, 20f);
+				Vector3 tilePos = new Vector3(origin.x + dir.x * (i * GlobalGrid.tileSize), 0f, origin.z + dir.z * (j * GlobalGrid.tileSize));
+				tilePos /= GlobalGrid.tileSize;
+				Debug.DrawRay(tilePos * GlobalGrid.tileSize, Vector3.up * 3f, Color.green, 20f);
 				// If this part's entry is not found, index 0 is removed.
 				int entryIndex = 0;
 				for (int k = 0; k < shipGrid.tiles[(int)Mathf.Round(tilePos.x), (int)Mathf.Round(tilePos.z)].ShipObjects.Count; k++)
@@ -650,23 +650,23 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 			case 0:
 			case 180:
 				stripSize.y += 150f;
-				stripOrigin += base.transform.forward * (layout.GetLength(1) * 3);
+				stripOrigin += base.transform.forward * (layout.GetLength(1) * GlobalGrid.tileSize);
 				break;
 			case 90:
 			case 270:
 				stripSize.x += 150f;
-				stripOrigin += base.transform.forward * (layout.GetLength(0) * 3);
+				stripOrigin += base.transform.forward * (layout.GetLength(0) * GlobalGrid.tileSize);
 				break;
 			}
 			for (int l = 0; l < stripSize.x; l++)
 			{
 				for (int m = 0; m < stripSize.y; m++)
 				{
-					Vector3 stripTile = new Vector3(stripOrigin.x + dir.x * (l * 3), 0f, stripOrigin.z + dir.z * (m * 3));
-					stripTile /= 3f;
+					Vector3 stripTile = new Vector3(stripOrigin.x + dir.x * (l * GlobalGrid.tileSize), 0f, stripOrigin.z + dir.z * (m * GlobalGrid.tileSize));
+					stripTile /= GlobalGrid.tileSize;
 					if (shipGrid.TileIsInBounds((int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)) && !shipGrid.IsOuterTile((int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)))
 					{
-						Debug.DrawRay(stripTile * 3f, Vector3.up * 2f, Color.blue, 20f);
+						Debug.DrawRay(stripTile * GlobalGrid.tileSize, Vector3.up * 2f, Color.blue, 20f);
 						shipGrid.tiles[(int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)].tileWallsData.claim = TileClaim.Empty;
 						shipGrid.tiles[(int)Mathf.Round(stripTile.x), (int)Mathf.Round(stripTile.z)].ResetWalls();
 					}
