@@ -183,7 +183,7 @@ public class Fleet
                 return;
             }
 
-            if (MoveShips(destination, false))
+            if (MoveShips(destination))
             {
                 currentState = FleetState.Idle;
             }
@@ -217,7 +217,7 @@ public class Fleet
                 }
             }
 
-            if (MoveShips(nextGatePos, true))
+            if (MoveShips(nextGatePos))
             {
                 currentState = FleetState.Warping;
 
@@ -265,7 +265,7 @@ public class Fleet
     /// </summary>
     /// <param name="target"></param>
     /// <returns></returns>
-    public bool MoveShips(Vector3 target, bool toGate)
+    public bool MoveShips(Vector3 target)
     {
         // While SpawnFleet is running, the fleet does not move and is never treated as arrived.
         if (shipsLoading)
