@@ -78,7 +78,6 @@ public class MouseOverTooltip : MonoBehaviour, IPointerEnterHandler, IPointerExi
             if (languageCode != Language.CurrentLanguage())
             {
                 ChangeLanguage();
-                languageCode = Language.CurrentLanguage();
             }
             TextUILocalistion.changeLangauge += ChangeLanguage;
         }

@@ -35,7 +35,6 @@ public class TextUILocalistion : MonoBehaviour
         if(languageCode != Language.CurrentLanguage())
         {
             ChangeLanguage();
-            languageCode = Language.CurrentLanguage();
         }
 
         changeLangauge += ChangeLanguage;
