@@ -54,8 +54,8 @@ public class Drone : MonoBehaviour
         if (!atHome)
         {
             // Only a carried crate is let go: it is unparented and dropped to the y = 0 plane so
-            // it does not vanish with the drone.
-            if (currentMission.type == DroneType.retrieve && currentMission.missionObject != null)
+            // it does not vanish with the drone. A drone flying home has no mission left.
+            if (currentMission != null && currentMission.type == DroneType.retrieve && currentMission.missionObject != null)
             {
                 if(currentMission.missionObject != null)
                  {
@@ -68,6 +68,7 @@ public class Drone : MonoBehaviour
                 currentMission = null; 
             }
             atHome = true;
+            flyingHome = false;
             transform.SetParent(clamp);
             transform.localPosition = Vector3.zero;
             transform.localRotation = Quaternion.Euler(Vector3.zero);

@@ -855,6 +855,18 @@ public class CombatTests : GameTest
 
         Assert.Equal(new List<int> { 2, 1 }, clamp.container.inventory);
         Assert.Same(clamp.container.transform, food.transform.parent);
+        // A warp snaps the drone, flying home with no mission left, onto its clamp; it then fetches
+        // the next crate as from home.
+        Assert.False(drone.atHome);
+        ship.ResetDrones();
+        Assert.True(drone.atHome);
+        Assert.Equal(drone.clamp.position, drone.transform.position);
+        var water = pool.GetFromPool(GameData.itemData.GetItemData(1), new Vector3(30, 0, -40), false, false, false);
+        Host.Run(5);
+        water.indicateCrate.OnButtonClick();
+        for (int i = 0; i < 60 * 40 && clamp.container.inventory.Count < 3; i++)
+            Host.Step();
+        Assert.Equal(new List<int> { 2, 1, 1 }, clamp.container.inventory);
         for (int i = 0; i < 60 * 20 && !drone.atHome; i++)
             Host.Step();
         Assert.True(drone.atHome);
