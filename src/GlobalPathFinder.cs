@@ -312,15 +312,17 @@ public class GlobalPathFinder
             }
         }
 
-        if (pathIndex < completePath.Count)
+        // A new destination can rebuild the path list while this waits; a search for a sector
+        // that no longer stands at this index is dropped.
+        if (pathIndex < completePath.Count && completePath[pathIndex].sector == sector)
         {
             sectorPathFinder[completePath[pathIndex].sector].running = true;
             // Marks the sector busy before searching so overlapping requests queue or drop.
             yield return Timing.WaitUntilDone(Timing.RunCoroutine(sectorPathFinder[sector].FindPath(start, end)));
 
-            // The path list can shrink during the search, so the index is checked again before
-            // writing.
-            if (pathIndex < completePath.Count && sectorPathFinder.ContainsKey(sector))
+            // The path list can shrink or be rebuilt during the search, so the index and its sector
+            // are checked again before writing.
+            if (pathIndex < completePath.Count && sectorPathFinder.ContainsKey(sector) && completePath[pathIndex].sector == sector)
             {
                 completePath[pathIndex].waypoints = sectorPathFinder[sector].calculatedWaypoints;
                 sectorPathFinder[completePath[pathIndex].sector].running = false;
