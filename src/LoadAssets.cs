@@ -151,15 +151,14 @@ public class LoadAssets : MonoBehaviour
 
     void Start()
     {
-        loaded = false;
-
         // A second copy, for example from reloading the startup scene, destroys itself so only the
-        // first instance keeps running.
+        // first instance keeps running, and leaves the loaded flag as the first one set it.
         if (loadAssets != null)
         {
             Destroy(gameObject);
             return;
         }
+        loaded = false;
 
         loadAssets = this;
         DontDestroyOnLoad(gameObject);

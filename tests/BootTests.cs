@@ -60,6 +60,12 @@ public class BootTests : GameTest
         Assert.Equal(GameData.quests.Count, GameData.questNames.Count);
         Assert.Same(GameData.quests[1], GameData.quests[1].objectives[0].quest);
         Assert.Contains(GameData.conditionsNames, c => c.name == "Scene 1 - OpenWorldSpawn part1/Tutorial");
+
+        // The loader scene loaded once more: its second LoadAssets goes and the data stays loaded.
+        SceneManager.LoadScene("GameLoader", LoadSceneMode.Additive);
+        Host.Run(2);
+        Assert.Single(Object.FindObjectsOfType<LoadAssets>());
+        Assert.True(LoadAssets.Loaded);
     }
 
     [Fact]
