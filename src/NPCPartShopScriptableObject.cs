@@ -86,9 +86,8 @@ public class NPCPartShopScriptableObject : NPCScriptableObject
     public override void Reset()
     {
         base.Reset();
-        // Assigns the same list object, not a copy, so play-mode changes to entries also change
-        // the serialized list.
-        localSupplierList = SupplierList;
+        // A copy, so play-mode changes to entries leave the serialized list as it is.
+        localSupplierList = (List<NpcPartStandardItem>)DeepClone(SupplierList);
     }
 
     public NpcPartStandardItem GetTradeItem(int id)

@@ -68,8 +68,8 @@ public class NPCShopScriptableObject : NPCScriptableObject
     public override void Reset()
     {
         base.Reset();
-        // Shares the serialized list, so play-mode stock changes also change the asset's list.
-        localSupplierList = SupplierList;
+        // A copy, so play-mode stock changes leave the asset's list as it is.
+        localSupplierList = (List<NpcStandardItem>)DeepClone(SupplierList);
     }
 
     public NpcStandardItem GetTradeItem(int id)

@@ -211,6 +211,8 @@ public class EconomyTests : GameTest
         Assert.Equal(5000 - 2 * 1500 + 500, PlayerData.Money);
         Assert.Equal(1, PlayerData.AmountOfParts(1201));
         Assert.Equal(1, trader.NpcDataObject.GetTradeItem(1201).amount);
+        // The trader's data asset keeps the stock it was written with.
+        Assert.Equal(2, trader.NpcDataObject.supplierListBase.Single(i => i.itemID == 1201).amount);
 
         Host.Run(70);
         Assert.Equal(2, trader.NpcDataObject.GetTradeItem(1201).amount);
