@@ -151,10 +151,9 @@ public class Sector : ScriptableObject
         switch (type)
         {
             case SceneObject.Types.All:
-                // The cache is rebuilt only when the count of scene objects, gates and stations
-                // changes; changes in trade hubs or lanes alone keep the stale list. Waypoints are
-                // never included.
-                if (allSceneObjects.Count != sceneObjects.Count + gates.Count + stations.Count)
+                // The cache is rebuilt only when the count of the lists it joins changes.
+                // Waypoints are never included.
+                if (allSceneObjects.Count != sceneObjects.Count + gates.Count + stations.Count + tradeHubs.Count + transportLane.Count)
                 {
                     allSceneObjects.Clear();
                     allSceneObjects.AddRange(sceneObjects);
