@@ -543,12 +543,12 @@ public class ShipObjectPlaceable : ShipObject, ISerializationCallbackReceiver
 	}
 
 	/// <summary>
-	/// The part is returned to the player before the destroyed guard, so a repeated call still
-	/// gives the part back again.
+	/// The part is returned to the player only by the first call, as the destroyed guard below
+	/// stops a repeated one.
 	/// </summary>
 	public override void DestroyObject(ref ShipGrid shipGrid, bool updateWalls, bool givePart)
 	{
-		if (givePart)
+		if (givePart && !destroyed)
 		{
 			PlayerData.GivePart(ID, 1);
 		}

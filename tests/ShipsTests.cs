@@ -391,11 +391,15 @@ public class ShipsTests : GameTest
 
         Point(4, 4);
         Host.Run(2);
+        ShipObject engine = PartAt(4, 4).shipObject;
         Click(1);
         Host.Run(2);
         Assert.Null(PartAt(4, 4));
         Assert.Equal(2, PlayerData.AmountOfParts(1102));
         Assert.Equal(1, ship.hasEngine[(int)EngineObject.BoostType.Normal]);
+        // A part already destroyed gives nothing back when it is destroyed again.
+        engine.DestroyObject(ref ship.shipGrid, true, true);
+        Assert.Equal(2, PlayerData.AmountOfParts(1102));
         NoErrors();
     }
 
