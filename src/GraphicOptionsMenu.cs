@@ -226,8 +226,8 @@ public class GraphicOptionsMenu : MonoBehaviour
     void Update() {
         // Applied every frame so edits take effect live before they are saved.
         SetSetting();
-        // When the countdown runs out unconfirmed, the stored settings are restored and the window
-        // closes.
+        // When the countdown runs out unconfirmed, the stored settings and their screen mode are
+        // restored and the window closes.
         if(conformation.activeSelf){
             if (timer > 0){
                 timer -= Time.deltaTime;
@@ -235,7 +235,7 @@ public class GraphicOptionsMenu : MonoBehaviour
             }
             else if (timer <= 0){
                 timer = 0;
-                Load(false);
+                Load(true);
                 conformation.SetActive(false);
             }
         }

@@ -149,6 +149,7 @@ public class SettingsTests : GameTest
         Host.Run(11 * 60);
         Assert.False(menu.conformation.activeSelf);
         Assert.Equal(1920, GraphicOptionsMenu.options.resolution.width);
+        Assert.Equal(1920, Screen.width);
         Assert.Equal(2, menu.resolution.value);
     }
 
