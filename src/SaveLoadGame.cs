@@ -542,8 +542,10 @@ public class SaveLoadGame : MonoBehaviour
       PlayerData.player.ownedShip.shipGrid.rooms[index].roomHealth.hp = data.shipStats.hpRooms[index];
     for (int index = 0; index < data.shipStats.cargo.Count; ++index)
       PlayerData.player.ownedShip.AddItem(CratePool.instance.GetFromPool(GameData.itemData.GetItemData(data.shipStats.cargo[index])));
+    List<WeaponObject> loadedAmmo = new List<WeaponObject>();
     for (int savedAmmo = 0; savedAmmo < data.shipStats.ammo.Count; ++savedAmmo)
     {
+      bool placed = false;
       for (int room = 0; room < PlayerData.player.ownedShip.shipGrid.rooms.Count; ++room)
       {
         if (PlayerData.player.ownedShip.shipGrid.rooms[room].TypeOfShipObjectExists(Room.shipObjectType.Weapons))
@@ -551,10 +553,14 @@ public class SaveLoadGame : MonoBehaviour
           for (int weapon = 0; weapon < PlayerData.player.ownedShip.shipGrid.rooms[room].GetFromShipObjects(Room.shipObjectType.Weapons).Count; ++weapon)
           {
             WeaponObject shipObject = PlayerData.player.ownedShip.shipGrid.rooms[room].GetFromShipObjects(Room.shipObjectType.Weapons)[weapon] as WeaponObject;
-            // Only weapons still at max ammo are overwritten. Once set below max, a weapon no
-            // longer takes later entries with the same ID.
-            if (shipObject.weapontype == WeaponType.Ammo && shipObject.ID == data.shipStats.ammo[savedAmmo].ID && shipObject.ammo == shipObject.maxAmmo)
+            // Each entry goes to the first weapon of its ID that has not taken one yet, in the
+            // order the save walked them.
+            if (!placed && shipObject.weapontype == WeaponType.Ammo && shipObject.ID == data.shipStats.ammo[savedAmmo].ID && !loadedAmmo.Contains(shipObject))
+            {
               shipObject.ammo = data.shipStats.ammo[savedAmmo].amount;
+              loadedAmmo.Add(shipObject);
+              placed = true;
+            }
           }
         }
       }

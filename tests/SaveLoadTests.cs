@@ -225,6 +225,40 @@ public class SaveLoadTests : GameTest
         Assert.Equal(new[] { 4, 3, 2 }, new[] { 1, 2, 3 }.Select(i => Read(saves + "AutoSave_" + i + ".save").money));
     }
 
+    /// <summary>A point defence turret (ID 1009, 10 rounds at most) at the tile (x, z) of a design.</summary>
+    static string Turret(int x, int z) => "<ShipObjectData><ID>1009</ID><gridPosition><x>" + x + "</x><y>0</y><z>" + z + "</z></gridPosition><rotiation>0</rotiation><objectRoomType>Walls</objectRoomType><roomBiomeType>Generic</roomBiomeType></ShipObjectData>";
+
+    [Fact]
+    public void Load_GivesEachAmmoWeaponItsOwnSavedAmmo()
+    {
+        // The Starter with two point defence turrets, as a design the player owns.
+        string design = GamePath.GetGenericPath(GenericPaths.PlayerShipData, "Two Turrets");
+        File.WriteAllText(design, File.ReadAllText(GamePath.GetGenericPath(GenericPaths.PlayerShipData, "Starter")).Replace("<shipObjects>", "<shipObjects>" + Turret(4, 3) + Turret(4, 4)));
+        var spawn = new GameObject("TurretShipSpawn").AddComponent<SpawnShip>();
+        spawn.shipNames = new[] { "Two Turrets" };
+        spawn.faction = PlayerData.faction;
+        for (int i = 0; i < 600 && spawn.ship == null; i++)
+            Host.Step();
+        File.Delete(design);
+        PlayerData.player.ownedShip = spawn.ship;
+        Host.Step();
+        WeaponObject[] Turrets() => PlayerData.player.ownedShip.GetComponentsInChildren<WeaponObject>().Where(w => w.ID == 1009).ToArray();
+        Assert.Equal(2, Turrets().Length);
+        // The first turret is full, the second has fired six rounds.
+        Turrets()[1].ammo = 4;
+        Station();
+        Walk(true);
+        SaveAs(Menu<SaveUI>(), "Slot");
+
+        var ui = Menu<LoadUI>();
+        Click(ui.toggles[0].toggle);
+        Click(ui.loadButton);
+        for (int i = 0; i < 2000 && LoadAssets.somthingIsLoading.Contains("Load"); i++)
+            Step();
+        Assert.False(SaveLoadGame.loading);
+        Assert.Equal(new[] { 10, 4 }, Turrets().Select(w => w.ammo));
+    }
+
     [Fact]
     public void Load_RestoresMoneyShipCargoQuestsConditionsAndSectorScene()
     {
