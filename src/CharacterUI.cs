@@ -174,9 +174,9 @@ public class CharacterUI : MonoBehaviour
 		{
 			for (int i = 0; i < ammo.Length; i++)
 			{
-				ammo [i].value = value;
 				ammo [i].minValue = (maxValue / ammo.Length) * i;
 				ammo [i].maxValue = (maxValue / ammo.Length) * (i +1);
+				ammo [i].value = value;
 			}
 		}
 	}

@@ -5,8 +5,8 @@ public class IndicatorContainer : IndicateObject {
 	// Update is called once per frame
 	public void Update () {
 		if(currentIndicator != null){
-			currentIndicator.hpSlider.value = hp.hp;
 			currentIndicator.hpSlider.maxValue = hp.maxHP;
+			currentIndicator.hpSlider.value = hp.hp;
 		}
 	}
 }

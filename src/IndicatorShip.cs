@@ -72,15 +72,15 @@ public class IndicatorShip : IndicateObject
 				TimeSpan timeSpan = TimeSpan.FromSeconds((double)this.ship.meltDownTimer);
 				this.currentIndicator.meldownTimer.text = string.Concat(Language.Get("MELTDOWN_IN", "MENU"), ": ", string.Format("{0:D2}m:{1:D2}s", timeSpan.Minutes, timeSpan.Seconds));
 			}
-			this.currentIndicator.hpSlider.value = this.ship.shipHealth.hp;
 			this.currentIndicator.hpSlider.maxValue = this.ship.shipHealth.maxHP;
+			this.currentIndicator.hpSlider.value = this.ship.shipHealth.hp;
 			// Ships with a shield maxHP of zero or less hide the shield bar completely rather than
 			// showing an empty one.
 			if (this.ship.shield.maxHP > 0f)
 			{
 				this.currentIndicator.shieldSlider.gameObject.SetActive(true);
-				this.currentIndicator.shieldSlider.value = this.ship.shield.hp;
 				this.currentIndicator.shieldSlider.maxValue = this.ship.shield.maxHP;
+				this.currentIndicator.shieldSlider.value = this.ship.shield.hp;
 				if (!this.ship.shield.isActive)
 				{
 					this.currentIndicator.shieldColor.color = GameData.uiColor.shieldRecharge;

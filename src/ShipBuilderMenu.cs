@@ -348,14 +348,16 @@ public class ShipBuilderMenu : MonoBehaviour
                 sacle1 = 1 - sacle2;
             }
 
-            shipInfoStats[0].slider1.value = Mathf.Abs(stat.usedPower);
+            // Each maximum is set before its value, since a slider clamps its value to the current
+            // maximum.
             shipInfoStats[0].slider1.maxValue = stat.power;
+            shipInfoStats[0].slider1.value = Mathf.Abs(stat.usedPower);
             ((RectTransform)shipInfoStats[0].slider1.transform).SetWidth(Mathf.Clamp(200 * sacle1, 3, 197));
 
             // The second slider shows only the overflow beyond capacity; value equals maxValue, so
             // when it is shown it is always drawn full.
-            shipInfoStats[0].slider2.value = Mathf.Abs(stat.usedPower) - stat.power;
             shipInfoStats[0].slider2.maxValue = Mathf.Abs(stat.usedPower) - stat.power;
+            shipInfoStats[0].slider2.value = Mathf.Abs(stat.usedPower) - stat.power;
             ((RectTransform)shipInfoStats[0].slider2.transform).SetWidth(Mathf.Clamp(200 * sacle2, 0, 197));
 
             // The label reads used over capacity, e.g. "150\100".
@@ -369,12 +371,12 @@ public class ShipBuilderMenu : MonoBehaviour
                 sacle1 = 1 - sacle2;
             }
 
-            shipInfoStats[1].slider1.value = Mathf.Abs(stat.usedFuel);
             shipInfoStats[1].slider1.maxValue = stat.fuel;
+            shipInfoStats[1].slider1.value = Mathf.Abs(stat.usedFuel);
             ((RectTransform)shipInfoStats[1].slider1.transform).SetWidth(Mathf.Clamp(200 * sacle1, 3, 197));
 
-            shipInfoStats[1].slider2.value = Mathf.Abs(stat.usedFuel) - stat.fuel;
             shipInfoStats[1].slider2.maxValue = Mathf.Abs(stat.usedFuel) - stat.fuel;
+            shipInfoStats[1].slider2.value = Mathf.Abs(stat.usedFuel) - stat.fuel;
             ((RectTransform)shipInfoStats[1].slider2.transform).SetWidth(Mathf.Clamp(200 * sacle2, 0, 197));
 
             shipInfoStats[1].stat.text = Mathf.Abs(stat.usedFuel) + "\\" + stat.fuel;
@@ -389,12 +391,12 @@ public class ShipBuilderMenu : MonoBehaviour
                 sacle1 = 1 - sacle2;
             }
 
-            shipInfoStats[2].slider1.value = ship.usedCombatSlots;
             shipInfoStats[2].slider1.maxValue = ship.combatSlots;
+            shipInfoStats[2].slider1.value = ship.usedCombatSlots;
             ((RectTransform)shipInfoStats[2].slider1.transform).SetWidth(Mathf.Clamp(200 * sacle1, 3, 197));
 
-            shipInfoStats[2].slider2.value = (ship.usedCombatSlots - ship.combatSlots);
             shipInfoStats[2].slider2.maxValue = (ship.usedCombatSlots - ship.combatSlots);
+            shipInfoStats[2].slider2.value = (ship.usedCombatSlots - ship.combatSlots);
             ((RectTransform)shipInfoStats[2].slider2.transform).SetWidth(Mathf.Clamp(200 * sacle2, 0, 197));
 
             shipInfoStats[2].stat.text = ship.usedCombatSlots + "\\" + ship.combatSlots;
@@ -432,12 +434,12 @@ public class ShipBuilderMenu : MonoBehaviour
             // Turning figure is torque per mass offset by 1, shown against fixed narrow slider
             // ranges.
             float ctt = ((float)stat.torqueThrust / (float)stat.mass);
-            shipInfoStats[6].slider1.value = -(ctt - 1.0f);
             shipInfoStats[6].slider1.minValue = 0.8f;
             shipInfoStats[6].slider1.maxValue = 0.9f;
-            shipInfoStats[6].slider2.value = ctt - 1.0f;
+            shipInfoStats[6].slider1.value = -(ctt - 1.0f);
             shipInfoStats[6].slider2.minValue = -0.8f;
             shipInfoStats[6].slider2.maxValue = -0.5f;
+            shipInfoStats[6].slider2.value = ctt - 1.0f;
         }
 
         // Each line of this text must line up with the row labels in shipStatsNames; changing the

@@ -1298,6 +1298,7 @@ public class CombatTests : GameTest
         Assert.True(marker.gameObject.activeSelf);
         Assert.StartsWith("Crate", second.indicateCrate.currentIndicator.name);
         Assert.All(containers, c => Assert.StartsWith("Container", c.currentIndicator.name));
+        Assert.All(containers, c => Assert.Equal(c.hp.hp, c.currentIndicator.hpSlider.value));
         Assert.Equal(6, containers.Select(c => c.currentIndicator).Distinct().Count());
         crate.transform.position = new Vector3(5000, 0, 0);
         Host.Run(2);

@@ -102,6 +102,9 @@ public class ShipsTests : GameTest
         menu.layout = Add<ShipLayout>(menu.transform, "Layout");
         menu.repairUI = Wire(Add<RepairUI>(menu.transform, "Repair"));
         menu.repairUI.amount.maxValue = 100;
+        // The stats rows (power, fuel, combat slots, then the flight figures): two bars and a label each.
+        for (int i = 0; i < 7; i++)
+            menu.shipInfoStats.Add(new ShipBuilderMenu.ShipInfoStats { slider1 = Ui<Slider>("Bar", menu.transform), slider2 = Ui<Slider>("Overflow", menu.transform), stat = Ui<Text>("Stat", menu.transform) });
         menu.mainGroup = Add<ToggleGroup>(menu.transform, "Tabs");
         menu.mainGroup.allowSwitchOff = true;
         foreach (ShipPlaceableObjectType type in new[] { ShipPlaceableObjectType.Avionics, ShipPlaceableObjectType.Combat, ShipPlaceableObjectType.Auxiliary })
@@ -487,7 +490,13 @@ public class ShipsTests : GameTest
         Place(ship.shipGrid, 1104, 4, 4);
         Place(ship.shipGrid, 1202, 4, 2);
         Place(ship.shipGrid, 1203, 3, 2);
-        Host.Run(2);
+        Host.Step();
+        // The power bar shows the 3 used of 4 from the first frame, as its label reads; the turning
+        // bar its figure within its fixed range.
+        Assert.Equal("3\\4", menu.shipInfoStats[0].stat.text);
+        Assert.Equal(3, menu.shipInfoStats[0].slider1.value);
+        Assert.Equal(-0.8f, menu.shipInfoStats[6].slider2.value);
+        Host.Step();
         Assert.All(menu.checks, Assert.True);
         Assert.True(menu.canBuild && menu.buildShipButton.interactable);
         Assert.False(menu.toggles[0].toggle.gameObject.activeSelf);
