@@ -42,13 +42,13 @@ public class BreachingRound : APRound
 			if (allHits[i].collider.transform.root != this.fromShip.transform)
 			{
 				bool shouldDive = false;
-				// A hit is skipped when its collider's parent room is already in tempHits, which
-				// lets the round pass through a room it already damaged.
+				// A hit is skipped when its collider's health, as stored below, is already in
+				// tempHits, which lets the round pass through a room it already damaged.
 				for (int j = 0; j < tempHits.Count; j++)
 				{
 					if(allHits[i].collider.transform.parent != null)
 					{
-						RoomHealth room = allHits[i].collider.transform.parent.GetComponent<RoomHealth>();
+						Health room = allHits[i].collider.GetComponent<Health>();
 
 						if (room != null)
 						{

@@ -778,13 +778,15 @@ public class CombatTests : GameTest
         Impacts();
         var ship = MakeShip(true);
         Fly(ship);
-        var round = Round<BreachingRound>();
+        // A slow round stays in the room, which its ship holds, for several frames.
+        var round = Round<BreachingRound>(60);
         round.baseDamage = 10;
         round.damageLoss = 1;
         round.particleTrail = round.gameObject.AddComponent<ParticleSystem>();
         Gun(ship, round);
         var pad = Pilot(ship);
         var ai = Target(27);
+        ai.shipGrid.rooms[0].roomHealth.transform.SetParent(ai.transform);
         var wall = new GameObject("Hull Wall");
         wall.transform.position = new Vector3(0, 0, 24.5f);
         wall.AddComponent<BoxCollider>().size = new Vector3(10, 4, 1);
